@@ -26,6 +26,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using AuthenticationSchemes = Microsoft.AspNetCore.Server.HttpSys.AuthenticationSchemes;
+using IContainer = Autofac.IContainer;
 
 namespace Oblatix.CyveTor.Server.Hosting
 {

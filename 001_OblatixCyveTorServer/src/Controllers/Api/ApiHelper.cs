@@ -51,7 +51,7 @@ public static class ApiHelper
         return request.GetApiVersionFromContentType() ?? request.GetApiVersionFromAccept() ?? DefaultApiVersion;
     }
 
-    public static bool IsValidApiVersion(int? apiVersion)
+    public static bool IsValidApiVersion(this int? apiVersion)
     {
         // A null version compares false both ways, so it is never valid.
         return apiVersion >= MinSupportedApiVersion && apiVersion <= MaxSupportedApiVersion; 

@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Server.Hosting;
+
+public enum HttpConfigurationState
+{
+    Registered,
+    NotRegistered,
+    Conflict
+}

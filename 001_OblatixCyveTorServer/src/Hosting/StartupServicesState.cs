@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.Hosting;
+
+public enum StartupServicesState
+{
+    NotStarted,
+    Starting,
+    Started,
+    Failed
+}

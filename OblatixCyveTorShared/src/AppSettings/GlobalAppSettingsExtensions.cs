@@ -1,0 +1,19 @@
+namespace Oblatix.CyveTor.Shared.AppSettings;
+
+/// <summary>
+/// Typed reads of settings; a getter named Get{Group}{Name} reads the key "{group}.{name}".
+/// </summary>
+public static class GlobalAppSettingsExtensions
+{
+    /// <summary>
+    /// "Windows", "CyveTor" or "OpenIdConnect"; the setup stores no value for Windows.
+    /// </summary>
+    public static string AuthenticationType(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string>("web.authentication.type");
+
+    /// <summary>
+    /// The Windows sign-in protocols (such as Negotiate, NTLM), or null for the default ones.
+    /// </summary>
+    public static string[]? AuthenticationProtocols(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string[]?>("web.authentication.protocols");
+
+    public static string? GetEnvironmentEnvironmentId(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("environment.environmentId");
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.AppSettings;
+
+public interface ISettingsSource
+{
+    DynamicSettings Settings { get; }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Client;
+
+public interface IClientContextAccessor
+{
+    ClientContext Context { get; }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Client;
+
+public interface IClientContextScopeFactory
+{
+    IDisposable Create(ClientContext context);
+}

@@ -1,0 +1,12 @@
+namespace Oblatix.CyveTor.Shared.Helpers;
+
+public static class EnumerableExtensions
+{
+    public static void Each<T>(this IEnumerable<T> items, Action<T> action)
+    {
+        foreach (var item in items)
+        {
+            action(item);
+        }
+    }
+}

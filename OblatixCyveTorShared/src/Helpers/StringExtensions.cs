@@ -1,0 +1,25 @@
+namespace Oblatix.CyveTor.Shared.Helpers;
+
+public static class StringExtensions
+{
+    /// <summary>
+    /// Null-safe: two nulls are equal, a null and a string are not.
+    /// </summary>
+    public static bool EqualsIgnoringCase(this string? value, string? other)
+    {
+        return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// Splits at the last separator: "10.0.0.0/8" gives ("10.0.0.0", "8"). Without the separator
+    /// the whole value is the first part and the second is null.
+    /// </summary>
+    public static Tuple<string, string?> SplitLast(this string value, string separator)
+    {
+        var index = value.LastIndexOf(separator, StringComparison.Ordinal);
+
+        return index < 0
+            ? Tuple.Create<string, string?>(value, null)
+            : Tuple.Create<string, string?>(value[..index], value[(index + separator.Length)..]);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Startup;
+
+public enum HostEnvironmentType
+{
+    OnPremise,
+    Cloud
+}
