@@ -1,10 +1,14 @@
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Autofac;
-using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Settings.Migrations;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DatabaseInitialization;
+using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Startup;
@@ -61,6 +65,7 @@ public static class Program
         var fileLoggerWriter = new FileLoggerWriter(Path.Combine(HostEnvironment.DataFolder, "logs"));
         ApplicationLog.Writer = fileLoggerWriter;
 
+        var (databaseUpgrades, documentDatabase) = InitializeDatabases(appSettings);
         var plugins = LoadPlugins();
         var builder = new ContainerBuilder();
 
@@ -68,14 +73,18 @@ public static class Program
         builder.RegisterInstance(appSettings);
         builder.Register(_ => appSettings.GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
         builder.Register(_ => new WebHostConfiguration(appSettings.GetSnapshotForGlobalScope())).SingleInstance();
-        builder.RegisterModule<HostingModule>();
-        builder.RegisterModule<WebModule>();
-        builder.RegisterClient();
+        builder.RegisterInstance(databaseUpgrades);
+        builder.RegisterInstance(documentDatabase);
+        builder.RegisterShared();
+        builder.RegisterServer();
         builder.RegisterAssemblyTypes([typeof(Program).Assembly, ..plugins])
             .AssignableTo<IStartupService>()
             .As<IStartupService>();
 
         var container = builder.Build();
+        container.Resolve<IEnumerable<IDocumentDatabase>>().Each(d => d.Configure());
+        container.Resolve<DefaultSettingsMigrationService>().MigrateAsync().GetAwaiter().GetResult();
+
         var webHost = container.Resolve<IWebHost>(
             TypedParameter.From<IContainer>(container),
             new TypedParameter(typeof(ISettingsScopesAccessor), null));
@@ -83,6 +92,24 @@ public static class Program
         webHost.Initialize<Startup>(plugins, fileLoggerWriter);
 
         return webHost.Start() ? webHost : null;
+    }
+
+    /// <summary>
+    /// Creates the core and reports databases when missing, records their schema versions and
+    /// loads the stored settings.
+    /// </summary>
+    private static (DatabaseUpgrades, DocumentDatabase) InitializeDatabases(GlobalAppSettings appSettings)
+    {
+        var snapshot = appSettings.GetSnapshotForGlobalScope();
+        var databaseUpgrades = new DatabaseUpgrades();
+        var documentDatabase = new DocumentDatabase(DatabaseConnectionInfo.FromSettings(snapshot, "core", "database.connectionString"));
+        var reportsDatabase = DatabaseConnectionInfo.FromSettings(snapshot, "reports", "reporting.database.connectionString");
+
+        documentDatabase.InitializeAsync(databaseUpgrades, CancellationToken.None).GetAwaiter().GetResult();
+        databaseUpgrades.UpgradeAsync(reportsDatabase, "Reports", 1, CancellationToken.None).GetAwaiter().GetResult();
+        appSettings.UseDatabaseAsync(documentDatabase, CancellationToken.None).GetAwaiter().GetResult();
+
+        return (databaseUpgrades, documentDatabase);
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using Autofac;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Web;
 using Xunit;
@@ -11,18 +12,26 @@ namespace Oblatix.CyveTor.Server.Tests;
 /// </summary>
 public class ServerFixture : IDisposable
 {
-    private readonly IWebHost _host;
+    private readonly string[] _arguments;
+    private IWebHost _host;
 
     public ServerFixture()
+        : this(""" "api.maxSupportedVersion": 4 """)
+    {
+    }
+
+    protected ServerFixture(string settings)
     {
         DataFolder = Directory.CreateTempSubdirectory("cyvetor-tests").FullName;
-        var settingsFile = WriteSettings(DataFolder, FreePort(), """ "api.maxSupportedVersion": 4 """);
+        _arguments = ["--settings", WriteSettings(DataFolder, FreePort(), settings), "--dataFolder", DataFolder];
 
         // The test assembly's controllers (a body echo) are served beside the program's.
-        Startup.ApplicationParts.Add(typeof(ServerFixture).Assembly);
-        _host = Program.Start(["--settings", settingsFile, "--dataFolder", DataFolder])
-                ?? throw new InvalidOperationException("The server did not start.");
+        if (!Startup.ApplicationParts.Contains(typeof(ServerFixture).Assembly))
+        {
+            Startup.ApplicationParts.Add(typeof(ServerFixture).Assembly);
+        }
 
+        _host = StartHost();
         Client = new HttpClient { BaseAddress = new Uri(_host.Url + "/") };
         WaitUntilStarted();
     }
@@ -30,6 +39,20 @@ public class ServerFixture : IDisposable
     public string DataFolder { get; }
 
     public HttpClient Client { get; }
+
+    public T Resolve<T>() where T : notnull => Startup.Container.Resolve<T>();
+
+    /// <summary>
+    /// Stops the program and starts it again on the same settings and data folder.
+    /// </summary>
+    public void Restart()
+    {
+        _host.Stop("Restart");
+        _host = StartHost();
+        WaitUntilStarted();
+    }
+
+    private IWebHost StartHost() => Program.Start(_arguments) ?? throw new InvalidOperationException("The server did not start.");
 
     public static int FreePort()
     {
@@ -71,7 +94,7 @@ public class ServerFixture : IDisposable
         throw new TimeoutException("The startup services did not finish.");
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         _host.Stop("Tests done");
         Client.Dispose();
@@ -79,6 +102,9 @@ public class ServerFixture : IDisposable
     }
 }
 
+/// <summary>
+/// The test servers share the program's static start-up state, so only one runs at a time.
+/// </summary>
 [CollectionDefinition(Name)]
 public class ServerCollection : ICollectionFixture<ServerFixture>
 {

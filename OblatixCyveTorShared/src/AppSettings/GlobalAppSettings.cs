@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Shared.DocumentDb;
 
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
@@ -15,11 +16,13 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
     private static readonly SettingsScope GlobalScope = new("Global", "");
 
     private readonly object _lock = new();
+    private readonly SemaphoreSlim _commitLock = new(1, 1);
     private readonly Subject<SettingsScope> _scopeUpdated = new();
     private readonly Subject<IGlobalAppSettingsSnapshot> _changed = new();
     private readonly DynamicSettings _file;
     private ImmutableDictionary<SettingsScope, DynamicSettings> _stored = ImmutableDictionary<SettingsScope, DynamicSettings>.Empty;
     private ImmutableList<ISettingsSource> _readOnlySources = ImmutableList<ISettingsSource>.Empty;
+    private DocumentDatabase? _database;
 
     public GlobalAppSettings(string? settingsFilePath)
     {
@@ -44,6 +47,21 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
     /// Fires with the scope whose stored settings were committed.
     /// </summary>
     public IObservable<SettingsScope> ScopeUpdatedObservable => _scopeUpdated.AsObservable();
+
+    /// <summary>
+    /// Loads the stored settings of every scope from the core database, where commits are saved
+    /// from now on.
+    /// </summary>
+    public async Task UseDatabaseAsync(DocumentDatabase database, CancellationToken cancellationToken)
+    {
+        var stored = await database.GetAllAsync<StoredSettings>(StoredSettings.DocumentType, cancellationToken).ConfigureAwait(false);
+
+        lock (_lock)
+        {
+            _database = database;
+            _stored = stored.ToImmutableDictionary(s => s.Scope, s => DynamicSettings.FromJson(s.Values));
+        }
+    }
 
     public IGlobalAppSettingsSnapshot GetSnapshot(SettingsScope[]? scopes = null, bool useAccessor = true)
     {
@@ -96,21 +114,40 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
             .Aggregate(Defaults.Merge(_file), (merged, layer) => merged.Merge(layer));
     }
 
-    private Task CommitAsync(SettingsScope scope, IReadOnlyDictionary<string, object?> changes, CancellationToken cancellationToken)
+    private async Task CommitAsync(SettingsScope scope, IReadOnlyDictionary<string, object?> changes, CancellationToken cancellationToken)
     {
-        lock (_lock)
+        await _commitLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+        try
         {
-            _stored = _stored.SetItem(scope, Apply(GetStored(scope), changes));
+            var values = Apply(GetStored(scope), changes);
+
+            if (_database != null)
+            {
+                await _database.SaveAsync(StoredSettings.DocumentType, $"{scope.Type}:{scope.Id}", new StoredSettings(scope, values.ToJson()), cancellationToken).ConfigureAwait(false);
+            }
+
+            lock (_lock)
+            {
+                _stored = _stored.SetItem(scope, values);
+            }
+        }
+        finally
+        {
+            _commitLock.Release();
         }
 
         _scopeUpdated.OnNext(scope);
         _changed.OnNext(GetSnapshotForGlobalScope());
-        return Task.CompletedTask;
     }
 
     private static DynamicSettings Apply(DynamicSettings settings, IReadOnlyDictionary<string, object?> changes)
     {
         return changes.Aggregate(settings, (s, change) => s.Update(change.Key, change.Value));
+    }
+
+    private record StoredSettings(SettingsScope Scope, JObject Values)
+    {
+        public const string DocumentType = "Settings";
     }
 
     private class Snapshot(DynamicSettings settings) : IGlobalAppSettingsSnapshot

@@ -16,4 +16,13 @@ public static class GlobalAppSettingsExtensions
     public static string[]? AuthenticationProtocols(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string[]?>("web.authentication.protocols");
 
     public static string? GetEnvironmentEnvironmentId(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("environment.environmentId");
+
+    /// <summary>
+    /// "SQLite" (the default), "PostgreSql" or "MsSql".
+    /// </summary>
+    public static string? GetDatabaseProvider(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("database.provider");
+
+    public static void SetAllowAppendTags(this IGlobalAppSettingsUpdater updater, bool value) => updater.Update("allowAppendTags", value);
+
+    public static void SetWorkTimeActiveTime(this IGlobalAppSettingsUpdater updater, ServerActiveTimeSettings settings) => updater.Update("workTime.activeTime", settings);
 }

@@ -45,15 +45,15 @@ namespace Oblatix.CyveTor.Server.Settings.Migrations
                 // For CyveTor Server 3, set new settings as they're not by default
                 var previousSettings = updater.GetClientSettings();
 
-                // An empty with-expression makes a shallow copy, so the record read from the
-                // updater is not changed in place.
-                var clientSettings = previousSettings with { };
-
-                // Each profile is copied with Enabled set to true; a null Profiles array stays
-                // null.
-                clientSettings.Profiles = previousSettings.Profiles?
-                    .Select(p => p with { Enabled = true })
-                    .ToArray();
+                // The with-expression makes a copy, so the record read from the updater is not
+                // changed in place. Each profile is copied with Enabled set to true; a null
+                // Profiles array stays null.
+                var clientSettings = previousSettings with
+                {
+                    Profiles = previousSettings.Profiles?
+                        .Select(p => p with { Enabled = true })
+                        .ToArray()
+                };
 
                 updater.SetClientSettings(clientSettings);
             }

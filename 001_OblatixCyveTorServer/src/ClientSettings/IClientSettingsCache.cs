@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.ClientSettings;
+
+public interface IClientSettingsCache
+{
+    ClientSettingsCacheContent Get(int userId);
+}

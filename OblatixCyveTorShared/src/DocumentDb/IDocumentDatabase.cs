@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.DocumentDb;
+
+/// <summary>
+/// A store of documents in the core database; Configure runs once at start.
+/// </summary>
+public interface IDocumentDatabase
+{
+    void Configure();
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Multitenancy;
+
+public interface ITenantAccessor
+{
+    Tenant Tenant { get; }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Multitenancy;
+
+public interface ITenantScopeFactory
+{
+    IDisposable Create(int userId);
+}

@@ -1,0 +1,25 @@
+using Autofac;
+using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.Multitenancy;
+using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Users;
+using Oblatix.CyveTor.Shared.Users.Caching;
+
+namespace Oblatix.CyveTor.Shared;
+
+public static class SharedDesktopConfigurationExtensions
+{
+    /// <summary>
+    /// The stores and services of the shared library, one instance each.
+    /// </summary>
+    public static ContainerBuilder RegisterShared(this ContainerBuilder builder)
+    {
+        builder.RegisterType<UserDatabase>().AsSelf().As<IUserDatabase>().As<IDocumentDatabase>().SingleInstance();
+        builder.RegisterType<UserCache>().SingleInstance();
+        builder.RegisterType<TeamDatabase>().SingleInstance();
+        builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+        builder.RegisterType<TenantAccessor>().As<ITenantAccessor>().As<ITenantScopeFactory>().SingleInstance();
+
+        return builder;
+    }
+}

@@ -1,0 +1,13 @@
+namespace Oblatix.CyveTor.Shared.Teams;
+
+/// <summary>
+/// A team of users, stored as a document. Source names the outside system a team is synced from.
+/// </summary>
+public record Team(int TeamId, string Name, TeamMember[] Members, TeamSource? Source);
+
+/// <summary>
+/// A member of a team: a user, or one device (environment) of a user.
+/// </summary>
+public record TeamMember(int UserId, string? EnvironmentId);
+
+public record TeamSource(string Name);

@@ -1,0 +1,63 @@
+using Oblatix.CyveTor.Shared.DocumentDb;
+
+namespace Oblatix.CyveTor.Shared.Users;
+
+/// <summary>
+/// The users, as "User" documents. All users are read once at start and kept in memory, so reads
+/// need no database round trip; saves go to the database and then to memory.
+/// </summary>
+public class UserDatabase : IUserDatabase, IDocumentDatabase
+{
+    private const string DocumentType = "User";
+
+    private readonly DocumentDatabase _documentDatabase;
+    private readonly SemaphoreSlim _saveLock = new(1, 1);
+    private Dictionary<int, ServerUser> _users = new();
+
+    public UserDatabase(DocumentDatabase documentDatabase)
+    {
+        _documentDatabase = documentDatabase;
+    }
+
+    public IEnumerable<ServerUser> Users => _users.Values;
+
+    public void Configure()
+    {
+        _users = _documentDatabase.GetAllAsync<ServerUser>(DocumentType, CancellationToken.None).GetAwaiter().GetResult()
+            .ToDictionary(u => u.UserId);
+    }
+
+    public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => GetAsync(UserDatabaseQuery.All, cancellationToken);
+
+    public Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken)
+    {
+        return Task.FromResult(_users.Values.Where(query.Matches).OrderBy(u => u.UserId).ToArray());
+    }
+
+    public Task<ServerUser?> GetUserAsync(int userId, CancellationToken cancellationToken = default)
+    {
+        return Task.FromResult(_users.GetValueOrDefault(userId));
+    }
+
+    public Task<ServerUser[]> GetUsersAsync(CancellationToken cancellationToken, params int[] userIds)
+    {
+        return GetAsync(UserDatabaseQuery.All.WithUserIds(userIds), cancellationToken);
+    }
+
+    public async Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken)
+    {
+        await _saveLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+        try
+        {
+            var saved = user.UserId == 0 ? user with { UserId = _users.Keys.DefaultIfEmpty().Max() + 1 } : user;
+
+            await _documentDatabase.SaveAsync(DocumentType, saved.UserId.ToString(), saved, cancellationToken).ConfigureAwait(false);
+            _users = new Dictionary<int, ServerUser>(_users) { [saved.UserId] = saved };
+            return saved;
+        }
+        finally
+        {
+            _saveLock.Release();
+        }
+    }
+}
