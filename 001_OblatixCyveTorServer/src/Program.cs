@@ -85,9 +85,7 @@ public static class Program
         container.Resolve<IEnumerable<IDocumentDatabase>>().Each(d => d.Configure());
         container.Resolve<DefaultSettingsMigrationService>().MigrateAsync().GetAwaiter().GetResult();
 
-        var webHost = container.Resolve<IWebHost>(
-            TypedParameter.From<IContainer>(container),
-            new TypedParameter(typeof(ISettingsScopesAccessor), null));
+        var webHost = container.Resolve<IWebHost>(TypedParameter.From<IContainer>(container));
 
         webHost.Initialize<Startup>(plugins, fileLoggerWriter);
 

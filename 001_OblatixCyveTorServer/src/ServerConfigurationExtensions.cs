@@ -1,8 +1,15 @@
+using System.Reactive.Subjects;
 using Autofac;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Links;
+using Oblatix.CyveTor.Server.Mailing;
+using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
+using Oblatix.CyveTor.Server.PasswordPolicy;
+using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings.Migrations;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
@@ -19,11 +26,24 @@ public static class ServerConfigurationExtensions
         builder.RegisterModule<HostingModule>();
         builder.RegisterModule<WebModule>();
         builder.RegisterModule<ClientStatesModule>();
+        builder.RegisterModule<SecurityModule>();
         builder.RegisterClient();
+
+        // Event hubs: one subject for each event type, which publishers get as IObserver and
+        // subscribers as IObservable.
+        builder.RegisterGeneric(typeof(Subject<>)).As(typeof(IObservable<>)).As(typeof(IObserver<>)).SingleInstance();
+        builder.RegisterInstance(TimeProvider.System);
 
         builder.RegisterType<ClientSettingsCache>().As<IClientSettingsCache>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
         builder.RegisterType<DefaultSettingsMigrationService>();
+        builder.RegisterType<UserService>().As<IUserService>().SingleInstance();
+        builder.RegisterType<PasswordValidator>().SingleInstance();
+        builder.RegisterType<AccountControllerService>().InstancePerLifetimeScope();
+        builder.RegisterType<Uris>().As<IUris>().InstancePerLifetimeScope();
+        builder.RegisterType<SmtpMailSender>().As<IMailSender>();
+        builder.RegisterType<MailUrlBuilder>().InstancePerLifetimeScope();
+        builder.RegisterType<UserAccountMail>().InstancePerLifetimeScope();
 
         return builder;
     }

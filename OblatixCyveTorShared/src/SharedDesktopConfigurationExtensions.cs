@@ -17,6 +17,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<UserDatabase>().AsSelf().As<IUserDatabase>().As<IDocumentDatabase>().SingleInstance();
         builder.RegisterType<UserCache>().SingleInstance();
         builder.RegisterType<TeamDatabase>().SingleInstance();
+        builder.RegisterType<TeamMembersChecker>().SingleInstance();
         builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
         builder.RegisterType<TenantAccessor>().As<ITenantAccessor>().As<ITenantScopeFactory>().SingleInstance();
 

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Http.Json;
 using System.Text;
 using Autofac;
 using Oblatix.CyveTor.Server.Hosting;
@@ -84,17 +85,23 @@ public class HostingTests(ServerFixture server)
         Assert.Equal("""{"name":"compressed"}""", await response.Content.ReadAsStringAsync());
     }
 
+    /// <summary>
+    /// The program as a process of its own: it prints its address, creates the administrator
+    /// named on the command line, and stops cleanly on SIGTERM.
+    /// </summary>
     [Fact]
-    public void ProgramPrintsItsAddressAndStopsCleanlyOnSigterm()
+    public async Task ProgramPrintsItsAddressAddsTheCommandLineAdministratorAndStopsCleanlyOnSigterm()
     {
         var folder = Directory.CreateTempSubdirectory("cyvetor-process").FullName;
         try
         {
-            var settingsFile = ServerFixture.WriteSettings(folder, ServerFixture.FreePort());
+            var port = ServerFixture.FreePort();
+            var settingsFile = ServerFixture.WriteSettings(folder, port);
             var output = new StringBuilder();
             var listening = new ManualResetEventSlim();
             using var process = Process.Start(new ProcessStartInfo("dotnet",
-                [Path.Combine(AppContext.BaseDirectory, "Oblatix.CyveTor.Server.dll"), "--settings", settingsFile, "--dataFolder", folder])
+                [Path.Combine(AppContext.BaseDirectory, "Oblatix.CyveTor.Server.dll"), "--settings", settingsFile, "--dataFolder", folder,
+                 "--addAdmin", "true", "--username", "cli-admin", "--password", "Cli-Admin-Pass-9"])
             {
                 RedirectStandardOutput = true
             })!;
@@ -106,6 +113,14 @@ public class HostingTests(ServerFixture server)
             process.BeginOutputReadLine();
 
             Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), output.ToString());
+            using var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+            HttpStatusCode status;
+            // The administrator is added by a startup service, which may still be running.
+            for (var i = 0; (status = (await client.PostAsync("ui-api/account/login", JsonContent.Create(new { username = "cli-admin", password = "Cli-Admin-Pass-9" }))).StatusCode) != HttpStatusCode.OK && i < 100; i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Equal(HttpStatusCode.OK, status);
             Process.Start("kill", ["-TERM", process.Id.ToString()])!.WaitForExit();
 
             Assert.True(process.WaitForExit(30000), output.ToString());

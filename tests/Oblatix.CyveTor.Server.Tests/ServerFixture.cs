@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using Autofac;
 using Oblatix.CyveTor.Server.Hosting;
@@ -16,7 +17,7 @@ public class ServerFixture : IDisposable
     private IWebHost _host;
 
     public ServerFixture()
-        : this(""" "api.maxSupportedVersion": 4 """)
+        : this(""" "api.maxSupportedVersion": 4, "admin.username": "Admin", "admin.password": "Fixture-Admin-Pass-1" """)
     {
     }
 
@@ -40,7 +41,22 @@ public class ServerFixture : IDisposable
 
     public HttpClient Client { get; }
 
+    public const string AdminPassword = "Fixture-Admin-Pass-1";
+
     public T Resolve<T>() where T : notnull => Startup.Container.Resolve<T>();
+
+    /// <summary>
+    /// A client of its own, with its own cookies.
+    /// </summary>
+    public HttpClient CreateClient() => new(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = Client.BaseAddress };
+
+    /// <summary>
+    /// Signs in through ui-api/account/login; the client keeps the cookie.
+    /// </summary>
+    public async Task<HttpResponseMessage> LoginAsync(HttpClient client, string? username, string? password)
+    {
+        return await client.PostAsync("ui-api/account/login", JsonContent.Create(new { username, password }));
+    }
 
     /// <summary>
     /// Stops the program and starts it again on the same settings and data folder.

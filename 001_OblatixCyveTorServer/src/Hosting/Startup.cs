@@ -1,13 +1,22 @@
 using System.Reflection;
 using Autofac;
+using System.Security;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Server.HttpSys;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
+using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.Controllers.Api;
+using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.ServerVersioning;
+using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Json;
+using Oblatix.CyveTor.Shared.Startup;
 
 namespace Oblatix.CyveTor.Server.Hosting;
 
@@ -27,6 +36,23 @@ public class Startup
     public IServiceProvider ConfigureServices(IServiceCollection services)
     {
         services.AddHttpContextAccessor();
+        services.AddDataProtection().PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(HostEnvironment.DataFolder, "keys")));
+
+        var windowsAuthentication = OperatingSystem.IsWindows() && HostEnvironment.Type != HostEnvironmentType.Cloud
+                                    && Container.Resolve<GlobalAppSettings>().GetSnapshotForGlobalScope().AuthenticationType() == "Windows";
+        services.AddAuthentication(windowsAuthentication ? HttpSysDefaults.AuthenticationScheme : ServerAuthenticationSchemes.Cookies)
+            .AddCookie(ServerAuthenticationSchemes.Cookies, options =>
+            {
+                options.Cookie.Name = "CyveTor.Auth";
+                // The UI and the API answer with status codes rather than redirects.
+                options.Events.OnRedirectToLogin = context => SetStatusCode(context.Response, StatusCodes.Status401Unauthorized);
+                options.Events.OnRedirectToAccessDenied = context => SetStatusCode(context.Response, StatusCodes.Status403Forbidden);
+            });
+        services.AddAuthorization(options =>
+        {
+            options.AddPolicy("IsNotCloud", policy => policy.RequireAssertion(_ => HostEnvironment.Type != HostEnvironmentType.Cloud));
+            options.AddPolicy("McpTools", policy => policy.RequireAuthenticatedUser());
+        });
 
         var mvc = services.AddControllersWithViews()
             .AddNewtonsoftJson(options => JsonSettings.Apply(options.SerializerSettings));
@@ -52,7 +78,31 @@ public class Startup
         app.UseMiddleware<MinServerVersionCheckMiddleware>();
         app.UseMiddleware<AddServerVersionMiddleware>();
         app.UseMiddleware<ClientContextMiddleware>();
+        // A missing right (SecurityException) is answered with 403.
+        app.Use(async (context, next) =>
+        {
+            try
+            {
+                await next(context);
+            }
+            catch (SecurityException) when (!context.Response.HasStarted)
+            {
+                context.Response.StatusCode = StatusCodes.Status403Forbidden;
+            }
+        });
         app.UseRouting();
+        app.UseAuthentication();
+        // Shared reports run as their owner, and static files need no user.
+        app.UseWhen(context => !SharedReportRequestHelper.IsSharedReportUrl(context.Request.Path) && !SharedReportRequestHelper.IsStaticContent(context.Request.Path),
+            branch => branch.UseMiddleware<UserContextMiddleware>());
+        app.UseMiddleware<AddClientSettingsEtagMiddleware>();
+        app.UseAuthorization();
         app.UseEndpoints(endpoints => endpoints.MapControllers());
+    }
+
+    private static Task SetStatusCode(HttpResponse response, int statusCode)
+    {
+        response.StatusCode = statusCode;
+        return Task.CompletedTask;
     }
 }

@@ -24,7 +24,7 @@ public class LeaveApproverReader(IUserDatabase userDatabase, TeamDatabase teamDa
         // Only memberships with no EnvironmentId count. The server key is always appended, so a
         // user in no team still gets server-level approvers.
         var resourceKeys = teams.Where(t => t.Members.Any(m => m.UserId == userId && m.EnvironmentId is null)).Select(t => ResourceKey.Team(t.TeamId)).Append(ResourceKey.Server).ToArray();
-        var approvers = await _authorizationReader.GetAuthorizedUsersAsync(resourceKeys, Operation.UpdateLeaves, allUsers, cancellationToken).ConfigureAwait(false);
+        var approvers = await _authorizationReader.GetAuthorizedUsersAsync(resourceKeys, Operation.EditLeaveOfAbsenceRequests, allUsers, cancellationToken).ConfigureAwait(false);
         foreach (var user in approvers)
         {
             yield return user;

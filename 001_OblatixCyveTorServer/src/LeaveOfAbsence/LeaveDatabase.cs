@@ -172,6 +172,6 @@ public class LeaveDatabase : IDocumentDatabase
     {
         // Samo adminu ili ovlaÅ¡tenoj osobi u timu je dozvoljeno editirati offday.
         if (_userAccessor.HasValue && leaveUserId != _userAccessor.User.UserId)
-            await _authorizationReader.AssertAuthorizedAsync(_authorizationTokenAccessor.Token, leaveUserId, Operation.UpdateLeaves, cancellationToken);
+            await _authorizationReader.AssertAuthorizedAsync(_authorizationTokenAccessor.Token, leaveUserId, Operation.EditLeaveOfAbsenceRequests, cancellationToken);
     }
 }

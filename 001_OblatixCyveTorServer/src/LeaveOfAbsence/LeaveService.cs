@@ -433,7 +433,7 @@ public class LeaveService
     using var _ = Profiler.Task($"{nameof(LeaveService)}.{nameof(DeleteAllForUserAsync)}");
 
     // Needs DeleteUsers.
-    _authorizationTokenAccessor.Token.AssertAuthorized(Operation.DeleteUsers);
+    _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
     var allLeaves = await _leaveDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
     var leaveIdsToDelete = allLeaves

@@ -13,7 +13,7 @@ public class ServerAutoTagTimelineService(SharedServerAutoTagTimelineService ser
 		var user = userAccessor.User;
 		// Reuses the user's existing auto-tag timeline when one is found with Modify access, and
 		// creates one only otherwise.
-		return await serverAutoTagTimelineService.GetAutoTagTimelineAsync(user.UserId, Operation.Modify, cancellationToken).ConfigureAwait(false)
+		return await serverAutoTagTimelineService.GetAutoTagTimelineAsync(user.UserId, Operation.EditTimelines, cancellationToken).ConfigureAwait(false)
 			?? await serverAutoTagTimelineService.CreateServerAutoTagTimelineAsync(user, globalAppSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment(), Array.Empty<TimelineProperty>(), cancellationToken).ConfigureAwait(false);
 	}
 }

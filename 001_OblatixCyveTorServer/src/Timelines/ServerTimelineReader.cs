@@ -14,8 +14,8 @@ public class ServerTimelineReader(ITimelineService timelineService, TimelineServ
 		var timelines = await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false);
 		var authorizedTimelines = accessType switch
 		{
-			TimelineAccessType.Read => await timelineServiceHelper.GetAuthorizedTimelinesAsync(timelines, Operation.Read, cancellationToken).ConfigureAwait(false),
-			TimelineAccessType.Modify => await timelineServiceHelper.GetAuthorizedTimelinesAsync(timelines, Operation.Modify, cancellationToken).ConfigureAwait(false),
+			TimelineAccessType.Read => await timelineServiceHelper.GetAuthorizedTimelinesAsync(timelines, Operation.ViewAnyTimeline, cancellationToken).ConfigureAwait(false),
+			TimelineAccessType.Modify => await timelineServiceHelper.GetAuthorizedTimelinesAsync(timelines, Operation.EditTimelines, cancellationToken).ConfigureAwait(false),
 			TimelineAccessType.Write or TimelineAccessType.Delete => timelines.Where(t => timelineServiceHelper.HasWriteAccessToTimeline(t.OwnerId)).ToArray(),
 			_ => throw new ArgumentOutOfRangeException(nameof(accessType), accessType, "Invalid access type.")
 		};

@@ -112,7 +112,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
             // A null source list is passed through as null, leaving the factory to decide the
             // unrestricted case; duplicate sources collapse in the set.
             var filterNeeded = timesheetParameters.DataSources?.Select(ds => new TimelineFilter(ds.TeamId, ds.UserId, ds.EnvironmentId)).ToHashSet();
-            var timelineFilter = await _timelineFilterFactory.CreateAsync(Operation.Activities_Read, filterNeeded, false, cancellationToken)
+            var timelineFilter = await _timelineFilterFactory.CreateAsync(Operation.ViewAnyTimeline, filterNeeded, false, cancellationToken)
                 .ConfigureAwait(false);
 
             var timelines = (await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))

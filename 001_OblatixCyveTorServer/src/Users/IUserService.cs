@@ -7,6 +7,15 @@ namespace Oblatix.CyveTor.Server.Users;
 /// </summary>
 public interface IUserService
 {
+    IUserSource CreateUserSource(string username, string? displayName, string? password, string? cookieSecret, string? clientSecret,
+        string? lockSecret = null, string? email = null);
+
+    Task UnlockUserAsync(IUserSource userSource, CancellationToken cancellationToken);
+
+    Task ResetPasswordAsync(CyveTorUser userSource, CancellationToken cancellationToken);
+
+    Task<ServerUser?> ForgetPasswordAsync(CyveTorUser userSource, CancellationToken cancellationToken);
+
     /// <summary>
     /// For each user (by id), what the current user may do to that user.
     /// </summary>

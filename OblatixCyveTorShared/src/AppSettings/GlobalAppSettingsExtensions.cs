@@ -22,6 +22,11 @@ public static class GlobalAppSettingsExtensions
     /// </summary>
     public static string? GetDatabaseProvider(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("database.provider");
 
+    /// <summary>
+    /// The role of users who have none on the server; RegularUser (4) unless set.
+    /// </summary>
+    public static int GetPermissionsDefaultServerRoleId(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<int?>("permissions.defaultServerRoleId") ?? 4;
+
     public static void SetAllowAppendTags(this IGlobalAppSettingsUpdater updater, bool value) => updater.Update("allowAppendTags", value);
 
     public static void SetWorkTimeActiveTime(this IGlobalAppSettingsUpdater updater, ServerActiveTimeSettings settings) => updater.Update("workTime.activeTime", settings);

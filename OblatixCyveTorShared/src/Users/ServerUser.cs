@@ -31,6 +31,8 @@ public record ServerUser
 
     public string? CookieSecret { get; init; }
 
+    public string? ClientSecret { get; init; }
+
     public int? PrimaryTeamId { get; init; }
 
     public int ActiveStatus { get; init; }

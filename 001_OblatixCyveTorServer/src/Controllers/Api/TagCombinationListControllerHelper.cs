@@ -36,7 +36,7 @@ public class TagCombinationListControllerHelper
         // Reading every user's lists needs administrator rights; the user's own lists do not.
         if (getAll == true)
         {
-            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.Administrator);
+            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.IsAdmin);
         }
 
         var (fullHash, tagCombinations) = getAll == true

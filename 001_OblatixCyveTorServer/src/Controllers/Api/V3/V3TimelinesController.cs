@@ -73,7 +73,7 @@ public class V3TimelinesController(
             cancellationToken);
         var viewableTimelines = await _timelineServiceHelper.GetAuthorizedTimelinesAsync(
             timelines.Timelines,
-            Operation.ViewContent,
+            Operation.ViewAnyTimeline,
             cancellationToken);
         // Despite the name, this holds the keys that passed the ViewContent check. It drives the
         // last flag passed to the resource.

@@ -87,12 +87,12 @@ public class GetTeamsForMcpRequestHandler(
         var allTeams = await teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
 
         // Authorization for ManageAnyTeam without a team scope returns every team unfiltered.
-        if (token.IsAuthorized(Operation.ManageAnyTeam))
+        if (token.IsAuthorized(Operation.UserMembership_Edit))
         {
             return allTeams;
         }
 
-        var teamIds = token.GetAuthorizedTeamIds(Operation.ManageAnyTeam);
+        var teamIds = token.GetAuthorizedTeamIds(Operation.UserMembership_Edit);
         // With no authorized team ids the database result is ignored and an empty list returned.
         if (teamIds.Count == 0)
         {

@@ -45,7 +45,7 @@ public class VersionCheckController : Controller
         {
             CurrentVersion = currentVersion,
             LatestVersion = latestVersion,
-            IsAdmin = _authorizationTokenAccessor.Token.GetAuthorizedOperations().Any(o => o == Operation.ServerAdmin)
+            IsAdmin = _authorizationTokenAccessor.Token.GetAuthorizedOperations().Any(o => o == Operation.IsAdmin)
         };
     }
 }

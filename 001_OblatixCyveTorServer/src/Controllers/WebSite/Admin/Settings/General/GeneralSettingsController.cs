@@ -83,7 +83,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General
         public async Task<WorkTimeSettingsViewModel> GetWorkTime(CancellationToken cancellationToken)
         {
             // If multitenancy is disabled, we want users with regular admin privileges be able to edit this page
-            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ChangeServerWorkTimeOptions);
+            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageWorkingTimeSettings);
 
             IGlobalAppSettingsSnapshot settingsSnapshot = _globalAppSettings.GetSnapshot();
             ServerUser[] users;
@@ -191,7 +191,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General
             string customWorktimeSettingsJson)
         {
             // If multitenancy is disabled, we want users with regular admin privileges be able to edit this page
-            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ChangeServerWorkTimeOptions);
+            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageWorkingTimeSettings);
 
             IGlobalAppSettingsSnapshot settingsSnapshot = _globalAppSettings.GetSnapshot();
             // Each non-blank line becomes one tag combination key; a null activeTags gives null,
@@ -258,7 +258,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General
         public async Task SaveCustomWorkTimeSettings(string customWorkTimeSettingsJson)
         {
             // If multitenancy is disabled, we want users with regular admin privileges be able to edit this page
-            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ChangeServerWorkTimeOptions);
+            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageWorkingTimeSettings);
 
             IGlobalAppSettingsSnapshot settingsSnapshot = _globalAppSettings.GetSnapshot();
             

@@ -190,7 +190,7 @@ public class MyTimelinesController : Controller
             if (env?.OwnerId == null) return; // Environment not found or owner unknown
             // Renaming another user's device requires EditDevices; AssertAuthorized is expected to
             // throw rather than return when the caller lacks it.
-            if (env.OwnerId != _userAccessor.User.UserId) _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditDevices);
+            if (env.OwnerId != _userAccessor.User.UserId) _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditTimelines);
             // With multitenancy, a database shared with timelines of other users is never renamed,
             // even by an editor, and the request returns silently.
             if (_multitenancySettings.Enabled)

@@ -65,7 +65,7 @@ public class RolesController : Controller
 	public async Task<object> Get(CancellationToken cancellationToken)
 	{
 		global::Oblatix.CyveTor.Shared.Security.AuthorizationTokenExtensions.AssertAuthorized(
-			_authorizationTokenAccessor.Token, Operation.ServiceUserAuthentication);
+			_authorizationTokenAccessor.Token, Operation.ChangeServerPermissions);
 
 		// Resource roles for all teams present in the server database + server-wide roles
 		var teams = await _teamDatabase.GetAllAsync(cancellationToken);
@@ -131,7 +131,7 @@ public class RolesController : Controller
 	public async Task<object> Edit(string roleId, CancellationToken cancellationToken)
 	{
 		global::Oblatix.CyveTor.Shared.Security.AuthorizationTokenExtensions.AssertAuthorized(
-			_authorizationTokenAccessor.Token, Operation.ServiceUserAuthentication);
+			_authorizationTokenAccessor.Token, Operation.ChangeServerPermissions);
 
 		var resourceRoleKey = ResourceRoleKey.Parse(roleId);
 
@@ -163,7 +163,7 @@ public class RolesController : Controller
 	public async Task<IActionResult> Edit(string roleId, string selectedUsers)
 	{
 		global::Oblatix.CyveTor.Shared.Security.AuthorizationTokenExtensions.AssertAuthorized(
-			_authorizationTokenAccessor.Token, Operation.ServiceUserAuthentication);
+			_authorizationTokenAccessor.Token, Operation.ChangeServerPermissions);
 
 		var resourceRoleKey = ResourceRoleKey.Parse(roleId);
 

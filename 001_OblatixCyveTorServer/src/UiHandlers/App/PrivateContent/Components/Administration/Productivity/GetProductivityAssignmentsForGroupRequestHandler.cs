@@ -18,7 +18,7 @@ public class GetProductivityAssignmentsForGroupRequestHandler(IAuthorizationToke
     {
         // The administration check runs before any data is loaded, so an unauthorized caller gets
         // no users, teams or assignments.
-        authorizationTokenAccessor.Token.AssertAuthorized(Operation.Administration);
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.IsAdmin);
 
         var users = await userDatabase.GetAllUsersAsync(cancellationToken);
         var teams = await teamDatabase.GetAllAsync(cancellationToken);

@@ -35,7 +35,7 @@ public class GetUnapprovedLeaveRequestsRequestHandler(
          // A request shows only when its owner is in this set, even if the current user is named
          // as approver.
          var targetUsers = await authorizationReader.GetTargetUsersForOperationAsync(AuthorizationUser.Create(userAccessor.User),
-             Operation.LeaveViewLeaveApprovalsAll, allUsers, cancellationToken).ConfigureAwait(false);
+             Operation.EditLeaveOfAbsenceRequests, allUsers, cancellationToken).ConfigureAwait(false);
 
         var targetUserIds = targetUsers.Select(u => u.UserId).ToHashSet();
         // ToDictionary throws on a duplicate UserId; the lookup below throws if a leave's owner is

@@ -24,7 +24,7 @@ public class GetCanCurrentUserApproveLeaveRequestHandler(
 		// for the user's own leave, or with no user id given, the answer is whether they may skip
 		// approval.
 		var canCurrentUserApproveLeave = request.LeaveUserId is { } leaveUserId && leaveUserId != userAccessor.User.UserId
-			? authorizationTokenAccessor.Token.GetAuthorizedResourceKeys(Operation.LeaveApprove).Any()
+			? authorizationTokenAccessor.Token.GetAuthorizedResourceKeys(Operation.EditLeaveOfAbsenceRequests).Any()
 			: await leaveService.CanCurrentUserSkipApproval().ConfigureAwait(false);
 
 		return new(canCurrentUserApproveLeave);

@@ -53,7 +53,7 @@ public class GetNewAnnualLeaveSummaryRequestHandler : IRequestHandler<GetNewAnnu
         // user; asking about yourself needs no extra check.
         if (userId != _userAccessor.User.UserId)
         {
-            await _authorizationReader.AssertAuthorizedAsync(_authorizationTokenAccessor.Token, userId, Operation.AssignUserActivity, cancellationToken)
+            await _authorizationReader.AssertAuthorizedAsync(_authorizationTokenAccessor.Token, userId, Operation.EditLeaveOfAbsenceRequests, cancellationToken)
                 .ConfigureAwait(false);
         }
 

@@ -70,7 +70,7 @@ public class AttendanceService(
 		}
 
 		var timelineFilter = await _timelineFilterFactory.CreateAsync(
-			Operation.Basic,
+			Operation.ViewAnyTimeline,
 			TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds),
 			false,
 			cancellationToken

@@ -54,7 +54,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             // The timeline filter limits activity to timelines the caller holds ViewTimeline
             // rights for. The request's team or users narrow it further.
             var timelineFilter = await _timelineFilterFactory.CreateAsync(
-                Operation.ViewTimeline, 
+                Operation.ViewAnyTimeline, 
                 TimelineFilterUiFactory.CreateTimelineFilters(request.TeamId, request.UserIds), 
                 false, 
                 cancellationToken);
@@ -100,7 +100,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
             // Only teams the caller may view timelines for reach the report. Pairing this with the
             // ViewTimeline timeline filter keeps totals from counting teams whose activity was
             // filtered out.
-            var authorizedTeamIds = _authorizationTokenAccessor.Token.GetAuthorizedTeamIds(Operation.ViewTimeline);
+            var authorizedTeamIds = _authorizationTokenAccessor.Token.GetAuthorizedTeamIds(Operation.ViewAnyTimeline);
             var teams = await _teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
             var authorizedTeams = teams.Where(x => authorizedTeamIds.Contains(x.TeamId));
             

@@ -97,7 +97,7 @@ public class GetOverviewReportRequestHandler : IRequestHandler<GetOverviewReport
 
         var query = DayWorkSummaryQuery.GroupByUser(queryStartDate, dayDate) with
         {
-            Filter = await _timelineFilterFactory.CreateAsync(Operation.ReportRead, TimelineFilterUiFactory.CreateTimelineFilters(request.TeamId, request.UserIds), cancellationToken: cancellationToken)
+            Filter = await _timelineFilterFactory.CreateAsync(Operation.ViewReports, TimelineFilterUiFactory.CreateTimelineFilters(request.TeamId, request.UserIds), cancellationToken: cancellationToken)
         };
 
         // Every user id returned by the summary reader must exist in the user database, otherwise

@@ -80,7 +80,7 @@ public class ProductivityAndCategoriesTopGroupsService
         // records rather than read from the top-groups report.
         if (hasCustomAssignments)
         {
-            var timelineFilter = await _timelineFilterFactory.CreateAsync(Operation.Read,
+            var timelineFilter = await _timelineFilterFactory.CreateAsync(Operation.ViewAnyTimeline,
                 TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds), true, cancellationToken)
                 .ConfigureAwait(false);
 

@@ -27,7 +27,7 @@ public class DeleteLeaveTypeRequestHandler : IRequestHandler<DeleteLeaveTypeRequ
 
 	public async Task<Unit> Handle(DeleteLeaveTypeRequest request, CancellationToken cancellationToken)
 	{
-		_authorizationTokenAccessor.Token.AssertAuthorized(Operation.UpdateLeaveOfAbsence);
+		_authorizationTokenAccessor.Token.AssertAuthorized(Operation.ConfigureLeaveOfAbsence);
 
 		var leaveType = await _leaveTypeDatabase.GetAsync(request.Id, cancellationToken).ConfigureAwait(false);
 

@@ -24,7 +24,7 @@ public class ArchiveUserRequestHandler(
 		if (!userService.CanEditUsers)
 			return Unit.Value;
 
-		authorizationTokenAccessor.Token.AssertAuthorized(Operation.Manage);
+		authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
 		ServerUser? user = await userDatabase.GetUserAsync(request.UserId, cancellationToken).ConfigureAwait(false);
 

@@ -24,7 +24,7 @@ public class ChangeUserEmailRequestHandler(
 
 
 		// Needs only Write permission, whereas archiving needs Manage.
-		authorizationTokenAccessor.Token.AssertAuthorized(Operation.Write);
+		authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
 		await userService.ChangeUserEmailAsync(request.UserId, request.NewEmail, cancellationToken).ConfigureAwait(false);
 

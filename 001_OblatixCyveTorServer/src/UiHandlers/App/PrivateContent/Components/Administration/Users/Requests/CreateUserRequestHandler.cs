@@ -52,7 +52,7 @@ public class CreateUserRequestHandler : IRequestHandler<CreateUserRequest, Creat
         {
             throw new SecurityException("User is not authorized to edit users.");
         }
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.View);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         if (string.IsNullOrEmpty(request.Username))
         {

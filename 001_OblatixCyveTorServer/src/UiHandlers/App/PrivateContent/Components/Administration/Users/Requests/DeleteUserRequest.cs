@@ -33,7 +33,7 @@ public class DeleteUserRequestHandler : IRequestHandler<DeleteUserRequest, Unit>
         {
             return Unit.Value;
         }
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.View);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         // No check here stops callers from deleting their own account.
         await _userService.DeleteAsync(request.UserId, cancellationToken).ConfigureAwait(false);

@@ -37,7 +37,7 @@ public class GetServerRolesRequestHandler : IRequestHandler<GetServerRolesReques
 
     public async Task<GetServerRolesResponse> Handle(GetServerRolesRequest request, CancellationToken cancellationToken)
     {
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.View);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         // Get default role ID from settings
         int defaultRoleId = _globalAppSettings.GetSnapshot().GetPermissionsDefaultServerRoleId();

@@ -38,7 +38,7 @@ public class GetUserManagementUserByUsernameRequestHandler : IRequestHandler<Get
 
     public async Task<GetUserManagementUserByUsernameResponse> Handle(GetUserManagementUserByUsernameRequest request, CancellationToken cancellationToken)
     {
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.View);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         // An empty username returns no user instead of throwing, unlike user creation.
         if (string.IsNullOrEmpty(request.Username))

@@ -22,7 +22,7 @@ public class GetUserTeamsRequestHandler(IAuthorizationTokenAccessor authorizatio
 {
     public async Task<GetUserTeamsResponse> Handle(GetUserTeamsRequest request, CancellationToken cancellationToken)
     {
-        authorizationTokenAccessor.Token.AssertAuthorized(Operation.Edit);
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         var user = await userDatabase.GetUserAsync(request.UserId, cancellationToken).ConfigureAwait(false);
         if (user is null)

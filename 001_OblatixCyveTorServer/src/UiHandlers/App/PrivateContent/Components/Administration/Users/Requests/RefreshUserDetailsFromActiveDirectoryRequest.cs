@@ -16,7 +16,7 @@ public class RefreshUserDetailsFromActiveDirectoryRequestHandler(IAuthorizationT
 {
     public async Task<Unit> Handle(RefreshUserDetailsFromActiveDirectoryRequest request, CancellationToken cancellationToken)
     {
-        authorizationTokenAccessor.Token.AssertAuthorized(Operation.Edit);
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         // With no user ID every user is refreshed; the single-user lookup ignores the caller's
         // cancellation token.

@@ -21,7 +21,7 @@ public class RenameUserRequestHandler(IUserDatabase userDatabase, IAuthorization
             return Unit.Value;
         }
 
-        authorizationTokenAccessor.Token.AssertAuthorized(Operation.Edit);
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
         // An unknown user ID is ignored rather than reported.
         if (await userDatabase.GetUserAsync(request.UserId, cancellationToken).ConfigureAwait(false) is { } user)
         {

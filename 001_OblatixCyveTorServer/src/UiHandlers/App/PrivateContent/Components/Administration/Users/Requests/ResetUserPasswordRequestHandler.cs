@@ -42,7 +42,7 @@ public class ResetUserPasswordRequestHandler : IRequestHandler<ResetUserPassword
         if (!_userService.CanEditUsers)
             throw new SecurityException("User is not authorized to edit users.");
 
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.Manage);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
         var userToUnlock = _userCache.Get(request.UserId);
         if (userToUnlock == null)
             return new ResetUserPasswordResponse(null);

@@ -36,7 +36,7 @@ public class RestoreUserFromArchiveRequestHandler : IRequestHandler<RestoreUserF
         if (!isAuthorized)
             return Unit.Value;
 
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.Manage);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
         var user = await _userDatabase.GetUserAsync(request.UserId, cancellationToken).ConfigureAwait(false);
         if (user == null)
             return Unit.Value;

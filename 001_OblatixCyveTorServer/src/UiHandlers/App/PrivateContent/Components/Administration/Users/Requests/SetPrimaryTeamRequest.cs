@@ -43,7 +43,7 @@ public class SetPrimaryTeamRequestHandler : IRequestHandler<SetPrimaryTeamReques
     /// <inheritdoc />
     public async Task<Unit> Handle(SetPrimaryTeamRequest request, CancellationToken cancellationToken)
     {
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.Manage);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         var user = await _userDatabase.GetUserAsync(request.UserId, cancellationToken).ConfigureAwait(false);
         if (user == null || user.PrimaryTeamId == request.TeamId)

@@ -29,7 +29,7 @@ public class GetWorkFreeDaysRequestHandler(GlobalAppSettings appSettings, IAutho
     {
         // The permission check runs before any settings are read, so an unauthorised caller gets
         // nothing back.
-        authorizationTokenAccessor.Token.AssertAuthorized(Operation.GloballyManageSpecialWorkDays);
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageWorkingTimeSettings);
 
         var settings = appSettings.GetSnapshot();
 

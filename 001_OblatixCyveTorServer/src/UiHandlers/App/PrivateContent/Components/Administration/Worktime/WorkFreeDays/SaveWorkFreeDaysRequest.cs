@@ -22,7 +22,7 @@ public class SaveWorkFreeDaysRequestHandler(WorkFreeDaysService workFreeDaysServ
 {
     public async Task<Unit> Handle(SaveWorkFreeDaysRequest request, CancellationToken cancellationToken)
     {
-        authorizationTokenAccessor.Token.AssertAuthorized(Operation.GloballyManageSpecialWorkDays);
+        authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageWorkingTimeSettings);
 
         try
         {

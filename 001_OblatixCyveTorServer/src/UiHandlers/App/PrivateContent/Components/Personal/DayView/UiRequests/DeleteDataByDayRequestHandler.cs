@@ -69,7 +69,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
                 // edit are kept.
                 if (request.UserId != null)
                 {
-                    var timelines = (await _timelineServiceHelper.GetAuthorizedTimelinesAsync(result.Timelines.Where(t => t.OwnerId == request.UserId).ToArray(), Operation.EditTimeline, cancellationToken).ConfigureAwait(false)).ToArray();
+                    var timelines = (await _timelineServiceHelper.GetAuthorizedTimelinesAsync(result.Timelines.Where(t => t.OwnerId == request.UserId).ToArray(), Operation.EditTimelines, cancellationToken).ConfigureAwait(false)).ToArray();
 
                     result = new GetTimelinesResult(timelines, result.TimelineEnvironments, result.Users);
                 }

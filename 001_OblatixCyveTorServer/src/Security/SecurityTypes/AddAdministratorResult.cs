@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.Security.SecurityTypes;
+
+public enum AddAdministratorResult
+{
+    Ok,
+    Failed
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Security;
+
+public record struct ResourceTypeOperation(ResourceType ResourceType, Operation Operation);
