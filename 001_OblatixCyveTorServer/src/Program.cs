@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Shared.DatabaseInitialization;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Startup;
 using Oblatix.CyveTor.Shared.SystemInformation;
@@ -80,6 +81,11 @@ public static class Program
         builder.RegisterAssemblyTypes([typeof(Program).Assembly, ..plugins])
             .AssignableTo<IStartupService>()
             .As<IStartupService>();
+
+        // Requests and their handlers come from the server, the shared library and the plug-ins.
+        Assembly[] requestAssemblies = [typeof(Program).Assembly, typeof(SharedDesktopConfigurationExtensions).Assembly, ..plugins];
+        builder.RegisterInstance(new RequestTypeCache(requestAssemblies));
+        builder.RegisterAssemblyTypes(requestAssemblies).AsClosedTypesOf(typeof(IRequestHandler<,>));
 
         var container = builder.Build();
         container.Resolve<IEnumerable<IDocumentDatabase>>().Each(d => d.Configure());

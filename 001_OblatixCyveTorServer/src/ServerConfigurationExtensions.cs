@@ -8,11 +8,15 @@ using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Links;
 using Oblatix.CyveTor.Server.Mailing;
 using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
+using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.PasswordPolicy;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings.Migrations;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.Ipc;
+using Oblatix.CyveTor.Shared.Mediator;
+using Oblatix.CyveTor.Shared.TranslationServices;
 
 namespace Oblatix.CyveTor.Server;
 
@@ -44,6 +48,16 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<SmtpMailSender>().As<IMailSender>();
         builder.RegisterType<MailUrlBuilder>().InstancePerLifetimeScope();
         builder.RegisterType<UserAccountMail>().InstancePerLifetimeScope();
+
+        builder.RegisterType<NotificationService>().SingleInstance();
+        builder.RegisterType<NotificationsSavedService>().SingleInstance();
+        builder.RegisterType<LongRunningTaskRunner>().SingleInstance();
+        builder.RegisterType<LongRunningTaskCancellationManager>().SingleInstance();
+        builder.RegisterType<SseSender>().AsSelf().As<ISseSender>().SingleInstance();
+        builder.RegisterType<TranslationCache>().SingleInstance();
+        builder.RegisterType<LanguagesEnumerator>().SingleInstance();
+        builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
+        builder.RegisterType<RemoteRequestHandler>().SingleInstance();
 
         return builder;
     }

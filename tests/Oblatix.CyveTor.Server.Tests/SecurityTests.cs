@@ -72,7 +72,7 @@ public class SecurityTests(ServerFixture server)
     [Fact]
     public async Task LockSecretSetsThePasswordAndTheUserThenSignsIn()
     {
-        await CreateUserAsync("dave", lockSecret: "lock-secret-dave");
+        await server.CreateUserAsync("dave", lockSecret: "lock-secret-dave");
         using var client = server.CreateClient();
 
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("ui-api/account/setPassword/unknown-secret")).StatusCode);
@@ -89,9 +89,9 @@ public class SecurityTests(ServerFixture server)
     [Fact]
     public async Task RolesDecideWhoMaySignIn()
     {
-        await CreateUserAsync("erin", password: "Erin-Pass-5150");
-        await CreateUserAsync("frank", password: "Frank-Pass-5150", archived: true);
-        var gina = await CreateUserAsync("gina", password: "Gina-Pass-5150");
+        await server.CreateUserAsync("erin", password: "Erin-Pass-5150");
+        await server.CreateUserAsync("frank", password: "Frank-Pass-5150", archived: true);
+        var gina = await server.CreateUserAsync("gina", password: "Gina-Pass-5150");
         await server.Resolve<ServerRoleDatabase>().AddMembersAsync(
             new ResourceRoleKey(new ResourceKey(ResourceType.Collection, "reports"), ServerRole.ContentReader.ServerRoleId), CancellationToken.None, gina.UserId);
 
@@ -100,7 +100,7 @@ public class SecurityTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.OK, (await server.LoginAsync(client, "erin", "Erin-Pass-5150")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await server.LoginAsync(client, "frank", "Frank-Pass-5150")).StatusCode);
 
-        await SetDefaultRoleAsync(ServerRole.NoUiPermissions.ServerRoleId);
+        await server.SetDefaultRoleAsync(ServerRole.NoUiPermissions.ServerRoleId);
         try
         {
             Assert.Equal(HttpStatusCode.Forbidden, (await server.LoginAsync(client, "erin", "Erin-Pass-5150")).StatusCode);
@@ -109,35 +109,10 @@ public class SecurityTests(ServerFixture server)
         }
         finally
         {
-            await SetDefaultRoleAsync(null);
+            await server.SetDefaultRoleAsync(null);
         }
 
         Assert.Equal(HttpStatusCode.OK, (await server.LoginAsync(client, "erin", "Erin-Pass-5150")).StatusCode);
-    }
-
-    private async Task SetDefaultRoleAsync(int? roleId)
-    {
-        using var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
-        updater.Update("permissions.defaultServerRoleId", roleId);
-        await updater.CommitAsync();
-        // Role changes reach the rights cache in the background.
-        await server.Resolve<AuthorizerCache>().RefreshIfStaleAsync(TimeSpan.Zero);
-    }
-
-    private Task<ServerUser> CreateUserAsync(string username, string? password = null, string? lockSecret = null, bool archived = false)
-    {
-        return server.Resolve<IUserDatabase>().SaveAsync(new ServerUser
-        {
-            UserType = "CyveTor",
-            UserKey = username,
-            Username = username,
-            Name = username,
-            DisplayName = username,
-            Password = password == null ? null : server.Resolve<PasswordHasher>().HashPassword(password),
-            LockSecret = EncryptionHelper.Encrypt(lockSecret),
-            CookieSecret = EncryptionHelper.Encrypt(username + "-cookie"),
-            ActiveStatus = archived ? ServerUser.EActiveStatus.Archived : ServerUser.EActiveStatus.Active
-        }, CancellationToken.None);
     }
 
     private record HomeModel(Dictionary<string, string> Links);

@@ -3,6 +3,10 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using Autofac;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Server.Web;
 using Xunit;
 
@@ -66,6 +70,34 @@ public class ServerFixture : IDisposable
         _host.Stop("Restart");
         _host = StartHost();
         WaitUntilStarted();
+    }
+
+    public async Task SetDefaultRoleAsync(int? roleId)
+    {
+        using var updater = await Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
+        updater.Update("permissions.defaultServerRoleId", roleId);
+        await updater.CommitAsync();
+        // Role changes reach the rights cache in the background.
+        await Resolve<AuthorizerCache>().RefreshIfStaleAsync(TimeSpan.Zero);
+    }
+
+    /// <summary>
+    /// A user of the server's own sign-in, stored through the program's user database.
+    /// </summary>
+    public Task<ServerUser> CreateUserAsync(string username, string? password = null, string? lockSecret = null, bool archived = false)
+    {
+        return Resolve<IUserDatabase>().SaveAsync(new ServerUser
+        {
+            UserType = "CyveTor",
+            UserKey = username,
+            Username = username,
+            Name = username,
+            DisplayName = username,
+            Password = password == null ? null : Resolve<PasswordHasher>().HashPassword(password),
+            LockSecret = EncryptionHelper.Encrypt(lockSecret),
+            CookieSecret = EncryptionHelper.Encrypt(username + "-cookie"),
+            ActiveStatus = archived ? ServerUser.EActiveStatus.Archived : ServerUser.EActiveStatus.Active
+        }, CancellationToken.None);
     }
 
     private IWebHost StartHost() => Program.Start(_arguments) ?? throw new InvalidOperationException("The server did not start.");

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Autofac;
+using System.ComponentModel.DataAnnotations;
 using System.Security;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
@@ -13,8 +14,11 @@ using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.ServerVersioning;
+using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Ipc;
+using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Json;
 using Oblatix.CyveTor.Shared.Startup;
 
@@ -78,7 +82,8 @@ public class Startup
         app.UseMiddleware<MinServerVersionCheckMiddleware>();
         app.UseMiddleware<AddServerVersionMiddleware>();
         app.UseMiddleware<ClientContextMiddleware>();
-        // A missing right (SecurityException) is answered with 403.
+        // A missing right (SecurityException) is answered with 403, invalid input
+        // (ValidationException) with 400.
         app.Use(async (context, next) =>
         {
             try
@@ -89,15 +94,28 @@ public class Startup
             {
                 context.Response.StatusCode = StatusCodes.Status403Forbidden;
             }
+            catch (ValidationException e) when (!context.Response.HasStarted)
+            {
+                context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                await context.Response.WriteAsync(e.Message);
+            }
         });
         app.UseRouting();
         app.UseAuthentication();
+        app.UseUiRequestsAuthentication();
         // Shared reports run as their owner, and static files need no user.
         app.UseWhen(context => !SharedReportRequestHelper.IsSharedReportUrl(context.Request.Path) && !SharedReportRequestHelper.IsStaticContent(context.Request.Path),
             branch => branch.UseMiddleware<UserContextMiddleware>());
         app.UseMiddleware<AddClientSettingsEtagMiddleware>();
         app.UseAuthorization();
-        app.UseEndpoints(endpoints => endpoints.MapControllers());
+        app.UseEndpoints(endpoints =>
+        {
+            endpoints.MapUiRequests();
+            endpoints.MapControllers();
+            // The browser's stream of server-sent events for the signed-in user.
+            endpoints.MapGet("ui-api/events", (HttpContext context, SseSender sseSender, IUserAccessor userAccessor) =>
+                sseSender.StreamAsync(userAccessor.User.UserId, context.Response, context.RequestAborted)).RequireAuthorization();
+        });
     }
 
     private static Task SetStatusCode(HttpResponse response, int statusCode)

@@ -78,7 +78,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
             var columnGenerator = await GetTimesheetTreeBuilderAsync(timesheetParameters, totalsColumnGenerator, cancellationToken)
                .ConfigureAwait(false);
 
-            var translation = await _translationCache.GetTranslationAsync(allowOverriding: false, cancellationToken);
+            var translation = await _translationCache.GetTranslationAsync(false, cancellationToken);
             var treeList = columnGenerator.GetTreeList(true, false, translation);
             var appSettingsSnapshot = _appSettings.GetSnapshot();
             var displayDateFormat = appSettingsSnapshot.GetDisplayDateFormat();

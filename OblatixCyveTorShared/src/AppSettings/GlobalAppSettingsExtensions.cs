@@ -27,6 +27,13 @@ public static class GlobalAppSettingsExtensions
     /// </summary>
     public static int GetPermissionsDefaultServerRoleId(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<int?>("permissions.defaultServerRoleId") ?? 4;
 
+    /// <summary>
+    /// The short name of the server's display language; English unless set.
+    /// </summary>
+    public static string GetDisplayLanguage(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("display.language") ?? "en";
+
+    public static void SetDisplayLanguage(this IGlobalAppSettingsUpdater updater, string language) => updater.Update("display.language", language);
+
     public static void SetAllowAppendTags(this IGlobalAppSettingsUpdater updater, bool value) => updater.Update("allowAppendTags", value);
 
     public static void SetWorkTimeActiveTime(this IGlobalAppSettingsUpdater updater, ServerActiveTimeSettings settings) => updater.Update("workTime.activeTime", settings);

@@ -45,9 +45,15 @@ public static class AuthorizationTokenExtensions
             .ToArray();
     }
 
+    /// <summary>
+    /// The resources on which the operation is granted; an administrator has every operation on
+    /// the server.
+    /// </summary>
     public static IEnumerable<ResourceKey> GetAuthorizedResourceKeys(this AuthorizationToken token, Operation operation)
     {
-        return token.Operations.Where(kv => kv.Value.Contains(operation)).Select(kv => kv.Key);
+        return token.Operations
+            .Where(kv => kv.Value.Contains(operation) || kv.Key == ResourceKey.Server && kv.Value.Contains(Operation.IsAdmin))
+            .Select(kv => kv.Key);
     }
 
     public static IEnumerable<string> GetAuthorizedResourceIds(this AuthorizationToken token, ResourceTypeOperation resourceTypeOperation)

@@ -1,7 +1,6 @@
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Shared.TranslationServices;
 using Oblatix.CyveTor.Shared.Security;
-using Oblatix.CyveTor.Shared.Notifications.Templates;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

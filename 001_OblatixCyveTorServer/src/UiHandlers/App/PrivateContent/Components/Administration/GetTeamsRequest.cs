@@ -7,7 +7,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
     /// Login is enforced at the request level; the handler additionally checks the GetTeams
     /// permission.
     /// </summary>
-    [UiRequest(UiRequestAccess.RequireLogin)]
+    [UiRequest(UiRequestAccess.View)]
     public record GetTeamsRequest : IRequest<GetTeamsResponse>;
 
     public record GetTeamsResponse(GetTeamModel[] TeamWithUsers);

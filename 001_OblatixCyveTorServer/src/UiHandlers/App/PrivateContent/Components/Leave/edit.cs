@@ -8,7 +8,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
 
-[UiRequest(UiRequestAccess.User)]
+[UiRequest(UiRequestAccess.View)]
 public record EditLeaveRequest(
     int? Id,
     int? UserId,

@@ -6,7 +6,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
 
-[UiRequest(UiRequestAccess.User)]
+[UiRequest(UiRequestAccess.View)]
 public record GetLeaveRequest(int LeaveId) : IRequest<GetLeaveResponse>;
 
 public record GetLeaveResponse(

@@ -7,7 +7,7 @@ using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.UserEmails;
 
-[UiRequest(UiRequestAccess.User)]
+[UiRequest(UiRequestAccess.View)]
 public record GetUserEmailRequest : IRequest<GetUserEmailsResponse>;
 
 public record GetUserEmailsResponse(string[] Emails);

@@ -7,7 +7,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Controls.DevicePi
 /// Carries no user id, so the devices returned depend on server-side context rather than request
 /// input.
 /// </summary>
-[UiRequest(UiRequestAccess.Public)]
+[UiRequest(UiRequestAccess.View)]
 public record GetDevicesForUserRequest : IRequest<GetDevicesForUserResponse>;
 
 public record GetDevicesForUserResponse(DeviceModel[] Devices);

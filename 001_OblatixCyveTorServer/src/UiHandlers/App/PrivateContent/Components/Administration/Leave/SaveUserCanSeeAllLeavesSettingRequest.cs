@@ -6,7 +6,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Leave;
 
-[UiRequest(UiRequestAccess.AuthorizeOnly)]
+[UiRequest(UiRequestAccess.Modify)]
 public record SaveUserCanSeeAllLeavesSettingRequest(bool Enabled) : IRequest;
 
 public class SaveUserCanSeeAllLeavesSettingRequestHandler : IRequestHandler<SaveUserCanSeeAllLeavesSettingRequest>

@@ -12,7 +12,7 @@ using Oblatix.CyveTor.Shared.TranslationServices;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Productivity;
 
-[UiRequest(UiRequestAccess.Admin)]
+[UiRequest(UiRequestAccess.Modify)]
 public record GetAdministrationProductivityRequest : IRequest<GetAdministrationProductivityResponse>;
 
 public record GetAdministrationProductivityResponse(

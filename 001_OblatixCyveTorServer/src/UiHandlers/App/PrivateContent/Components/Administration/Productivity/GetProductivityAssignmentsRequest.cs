@@ -13,7 +13,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
 /// Any signed-in user may send this request, unlike the per-group handler, which requires
 /// administration rights.
 /// </summary>
-[UiRequest(UiRequestAccess.User)]
+[UiRequest(UiRequestAccess.View)]
 public record GetProductivityAssignmentsRequest(string? Filter) : IRequest<GetProductivityAssignmentsResponse>;
 
 public record GetProductivityAssignmentsResponse(ProductivityTypeNameModels[] ProductivityTypeNames, GroupReportModel[] Groups);

@@ -7,5 +7,5 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
 /// <summary>
 /// Admin-only request. Enable switches automatic category assignment on or off.
 /// </summary>
-[UiRequest(UiRequestAccess.Admin)]
+[UiRequest(UiRequestAccess.Modify)]
 public record SaveEnableAutomaticCategoriesRequest(bool Enable) : IRequest<Unit>;

@@ -4,7 +4,7 @@ using Oblatix.CyveTor.Shared.Workplaces.Settings;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Workplace;
 
-[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.Authenticated)]
+[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.View)]
 public record WorkplaceRuleIpValidationRequest(string IpAddress) : IRequest<WorkplaceRuleIpValidationResponse>;
 public record WorkplaceRuleIpValidationResponse(bool IsValid);
 public class WorkplaceRuleIpValidationRequestHandler : IRequestHandler<WorkplaceRuleIpValidationRequest, WorkplaceRuleIpValidationResponse>

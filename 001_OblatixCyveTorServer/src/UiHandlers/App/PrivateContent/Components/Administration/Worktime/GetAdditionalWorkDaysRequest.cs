@@ -6,5 +6,5 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
 /// <summary>
 /// Declares the request only; its response type and handler are defined elsewhere.
 /// </summary>
-[UiRequest(UiRequestAccess.LimitResourceHttpMethods)]
+[UiRequest(UiRequestAccess.Modify)]
 public record GetAdditionalWorkDaysRequest : IRequest<GetAdditionalWorkDaysResponse>;

@@ -8,7 +8,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave.
 /// Any signed-in user may send this request; the handler itself narrows the results to that user's
 /// own approvals.
 /// </summary>
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record GetUnapprovedLeaveRequestsRequest()
     : IRequest<GetUnapprovedLeaveRequestsResponse>
 {

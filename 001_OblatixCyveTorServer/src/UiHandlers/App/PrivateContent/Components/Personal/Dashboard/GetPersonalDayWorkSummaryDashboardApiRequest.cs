@@ -20,7 +20,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
 /// <summary>
 /// Gets the personal dashboard for one calendar date. The request can only be sent as a GET.
 /// </summary>
-[UiRequest(UiRequestAccess.Get)]
+[UiRequest(UiRequestAccess.View)]
 public record GetPersonalDayWorkSummaryDashboardRequest(DateOnly Date) : IRequest<GetPersonalDayWorkSummaryDashboardResponse>;
 
 public record GetPersonalDayWorkSummaryDashboardResponse(

@@ -8,7 +8,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
 /// <summary>
 /// Any signed-in user may send this. Checks on which leave they may touch are left to LeaveService.
 /// </summary>
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record CancelDeleteLeaveRequestRequest(
         int? LeaveId,
         string Timestamp)

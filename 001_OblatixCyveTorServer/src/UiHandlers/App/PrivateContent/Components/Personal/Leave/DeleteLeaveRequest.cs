@@ -9,7 +9,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
 /// Any signed-in user may send this. Ownership and permission checks are left to
 /// LeaveService.DeleteAsync.
 /// </summary>
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record DeleteLeaveRequest(int LeaveId) : IRequest<Unit>;
 
 public class DeleteLeaveRequestHandler(LeaveService leaveService) : IRequestHandler<DeleteLeaveRequest, Unit>

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Leave;
 
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record GetApproverListRequest() : IRequest<GetApproverListResponse>;
 
 public record GetApproverListResponse(LeaveUserModel[] Approvers);

@@ -7,5 +7,5 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
 /// <summary>
 /// LeaveUserId is nullable, so the request can be sent without a user id.
 /// </summary>
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record GetCanCurrentUserApproveLeaveRequest(int? LeaveUserId) : IRequest<GetCanCurrentUserApproveLeaveResponse>;

@@ -10,7 +10,7 @@ using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Leave;
 
-[UiRequest(UiRequestAccess.All)]
+[UiRequest(UiRequestAccess.View)]
 public record GetLeavesForCurrentUserRequest(int Year) : IRequest<GetLeavesForCurrentUserResponse>;
 
 public record GetLeavesForCurrentUserResponse(LeaveModel[] Leaves);

@@ -12,7 +12,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
 /// Previews the work days a new annual leave would take; IgnoreLeaveId leaves one existing leave
 /// out, as when that leave is being edited.
 /// </summary>
-[UiRequest(UiRequestAccess.All)]
+[UiRequest(UiRequestAccess.View)]
 public record GetNewAnnualLeaveSummaryRequest(
 	int? UserId,
 	DateOnly NewLeaveFrom,

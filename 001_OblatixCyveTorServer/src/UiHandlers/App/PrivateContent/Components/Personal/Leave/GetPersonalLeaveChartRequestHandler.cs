@@ -13,7 +13,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Leave;
 
-[UiRequest(UiRequestAccess.AuthenticatedUser)]
+[UiRequest(UiRequestAccess.View)]
 public record GetPersonalLeaveChartRequest(int Year) : IRequest<GetPersonalLeaveChartResponse>;
 
 public record GetPersonalLeaveChartResponse(LeaveChartHeaderItem[] HeaderItems, LeaveChartModelItem[] Items);

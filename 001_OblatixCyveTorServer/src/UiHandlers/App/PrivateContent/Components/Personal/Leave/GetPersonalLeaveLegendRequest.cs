@@ -18,7 +18,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
 /// <summary>
 /// Gets leave legend.
 /// </summary>
-[UiRequest(UiRequestAccess.UserOnly)]
+[UiRequest(UiRequestAccess.View)]
 public record GetPersonalLeaveLegendRequest(int Year) : IRequest<GetPersonalLeaveLegendResponse>;
 
 /// <summary>

@@ -16,7 +16,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// <summary>
 /// Authenticated access is required before the export runs.
 /// </summary>
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record AttendanceExportUserDetailsRequest(
     DateOnly From,
     DateOnly To,

@@ -5,7 +5,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.TagEditor
 {
-    [UiRequest(UiRequestAccess.Full)]
+    [UiRequest(UiRequestAccess.Modify)]
     public record ChangeTagColorRequest(int CommonId, string NewColor, int? UserId, int? TeamId) : IRequest<Unit>, ITagEditorUpdateRequest;
 
     public class ChangeTagColorRequestHandler : IRequestHandler<ChangeTagColorRequest, Unit>

@@ -4,7 +4,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Leave.LeaveType;
 
-[UiRequest(UiRequestAccess.AuthorizeOnly)]
+[UiRequest(UiRequestAccess.Modify)]
 public record ConfirmDeleteLeavesForLeaveTypeRequest(int Id) : IRequest<ConfirmDeleteLeavesForLeaveTypeResponse>;
 
 public record ConfirmDeleteLeavesForLeaveTypeResponse(int LeaveCount);

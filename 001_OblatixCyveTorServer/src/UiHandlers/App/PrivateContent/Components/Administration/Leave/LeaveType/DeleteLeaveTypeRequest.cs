@@ -6,7 +6,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Leave.LeaveType;
 
-[UiRequest(UiRequestAccess.AuthorizeOnly)]
+[UiRequest(UiRequestAccess.Modify)]
 public record DeleteLeaveTypeRequest(int Id) : IRequest;
 
 public class DeleteLeaveTypeRequestHandler : IRequestHandler<DeleteLeaveTypeRequest>

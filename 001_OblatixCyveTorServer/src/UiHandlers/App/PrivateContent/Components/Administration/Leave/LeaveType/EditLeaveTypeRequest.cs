@@ -7,7 +7,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Leave.LeaveType;
 
-[UiRequest(UiRequestAccess.AuthorizeOnly)]
+[UiRequest(UiRequestAccess.Modify)]
 public record EditLeaveTypeRequest(int? Id, string TypeName, string Color) : IRequest;
 
 public class EditLeaveTypeRequestHandler : IRequestHandler<EditLeaveTypeRequest>

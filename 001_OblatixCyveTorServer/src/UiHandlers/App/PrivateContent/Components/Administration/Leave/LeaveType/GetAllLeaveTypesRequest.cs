@@ -5,5 +5,5 @@ using Oblatix.CyveTor.Shared.UiWebApiModel.LeaveApi;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Leave.LeaveType;
 
-[UiRequest(UiRequestAccess.MembershipOnly)]
+[UiRequest(UiRequestAccess.View)]
 public record GetAllLeaveTypesRequest : IRequest<GetAllLeaveTypesResponse>;

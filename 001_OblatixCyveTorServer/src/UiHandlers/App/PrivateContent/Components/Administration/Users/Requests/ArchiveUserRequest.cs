@@ -9,7 +9,7 @@ using Oblatix.CyveTor.Server.Security.ServerRoles;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Users.Requests;
 
-[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.Authenticated)]
+[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.View)]
 public record ArchiveUserRequest(int UserId, bool KeepUserAsAdministrator) : IRequest<Unit>;
 public class ArchiveUserRequestHandler(
 	IUserDatabase userDatabase,

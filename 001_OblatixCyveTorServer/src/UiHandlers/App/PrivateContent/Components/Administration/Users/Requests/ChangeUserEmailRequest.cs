@@ -7,7 +7,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Users.Requests;
 
-[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.Authenticated)]
+[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.View)]
 public record ChangeUserEmailRequest(int UserId, string NewEmail) : IRequest<Unit>;
 public class ChangeUserEmailRequestHandler(
 	IAuthorizationTokenAccessor authorizationTokenAccessor,

@@ -6,7 +6,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
 /// <summary>
 /// RoleIds lists the roles assigned to the new user; DisplayName may be null.
 /// </summary>
-[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.Authenticated)]
+[UiRequest(CyveTor.Shared.Ui.UiRequestAccess.View)]
 public record CreateUserRequest(string Username, string? DisplayName, int[] RoleIds) : IRequest<CreateUserResponse>;
 
 /// <summary>

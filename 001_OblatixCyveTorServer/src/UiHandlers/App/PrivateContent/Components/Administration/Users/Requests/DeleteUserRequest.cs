@@ -6,7 +6,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Users.Requests;
 
-[UiRequest(UiRequestAccess.ServerUser)]
+[UiRequest(UiRequestAccess.Modify)]
 public record DeleteUserRequest(int UserId) : IRequest<Unit>;
 
 /// <summary>

@@ -8,7 +8,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Users.Requests;
 
-[UiRequest(UiRequestAccess.ServerUser)]
+[UiRequest(UiRequestAccess.Modify)]
 public record GetServerRolesRequest : IRequest<GetServerRolesResponse>;
 
 public record GetServerRolesResponse(ServerRoleModel[] Roles);

@@ -8,7 +8,7 @@ using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Users.Requests;
 
-[UiRequest(UiRequestAccess.ServerUser)]
+[UiRequest(UiRequestAccess.Modify)]
 public record GetUserManagementUserByUsernameRequest(string Username) : IRequest<GetUserManagementUserByUsernameResponse>;
 
 public record GetUserManagementUserByUsernameResponse(UserManagementUserModel? User);

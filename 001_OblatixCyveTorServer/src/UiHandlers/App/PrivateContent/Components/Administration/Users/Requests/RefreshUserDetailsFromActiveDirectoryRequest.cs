@@ -9,7 +9,7 @@ using static Oblatix.CyveTor.Shared.Helpers.StringExtensions;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Users.Requests;
 
-[UiRequest(UiRequestAccess.Edit)]
+[UiRequest(UiRequestAccess.Modify)]
 public record RefreshUserDetailsFromActiveDirectoryRequest(int? UserId) : IRequest<Unit>;
 
 public class RefreshUserDetailsFromActiveDirectoryRequestHandler(IAuthorizationTokenAccessor authorizationTokenAccessor, IUserDatabase userDatabase, IUserService userService) : IRequestHandler<RefreshUserDetailsFromActiveDirectoryRequest, Unit>

@@ -6,7 +6,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
     /// <summary>
     /// Login alone admits the request; the handler also requires ManageWorkingTimeSettings.
     /// </summary>
-    [UiRequest(Shared.Ui.UiRequestAccess.RequireLogin)]
+    [UiRequest(Shared.Ui.UiRequestAccess.View)]
     public record GetSavedWorkFreeDaysRequest : IRequest<GetSavedWorkFreeDaysResponse>;
 
     /// <summary>

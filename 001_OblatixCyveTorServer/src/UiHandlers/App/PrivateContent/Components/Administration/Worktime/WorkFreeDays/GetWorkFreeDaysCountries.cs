@@ -5,7 +5,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Worktime.WorkFreeDays;
 
-[UiRequest(UiRequestAccess.PrivateContentJavaScript)]
+[UiRequest(UiRequestAccess.View)]
 public record GetWorkFreeDaysCountriesRequest : IRequest<GetWorkFreeDaysCountriesResponse>;
 
 public record GetWorkFreeDaysCountriesResponse(

@@ -5,7 +5,7 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Worktime.WorkFreeDays;
 
-[UiRequest(UiRequestAccess.PrivateContentJavaScript)]
+[UiRequest(UiRequestAccess.View)]
 public record GetWorkFreeDaysForYearsRequest(string Country, int FromYear, int ToYear)
     : IRequest<GetWorkFreeDaysForYearsResponse>;
 

@@ -6,5 +6,5 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
 /// <summary>
 /// Carries no parameters; the request alone selects the data.
 /// </summary>
-[UiRequest(UiRequestAccess.PrivateContentJavaScript)]
+[UiRequest(UiRequestAccess.View)]
 public record GetWorkFreeDaysRequest : IRequest<GetWorkFreeDaysResponse>;

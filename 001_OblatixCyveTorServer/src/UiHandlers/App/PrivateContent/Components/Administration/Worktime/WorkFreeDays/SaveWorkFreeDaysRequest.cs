@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Worktime.WorkFreeDays;
 
-[UiRequest(UiRequestAccess.LimitResourceHttpMethods)]
+[UiRequest(UiRequestAccess.Modify)]
 public record SaveWorkFreeDaysRequest(WorkFreeDayModel[] Days, WorkFreeDaysCountryModel SelectedCountry, int[] ManualEntryYears) : IRequest<Unit>;
 
 public record WorkFreeDayModel(DateOnly Date, string Name)

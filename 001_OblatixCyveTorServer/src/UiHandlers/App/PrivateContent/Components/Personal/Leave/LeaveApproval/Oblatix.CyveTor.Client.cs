@@ -6,7 +6,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
     /// Timestamp carries the record's concurrency value as text; the handler parses it before
     /// approving or denying.
     /// </summary>
-    [global::Oblatix.CyveTor.Shared.Ui.UiRequestAttribute((global::Oblatix.CyveTor.Shared.Ui.UiRequestAccess.Private))]
+    [global::Oblatix.CyveTor.Shared.Ui.UiRequestAttribute((global::Oblatix.CyveTor.Shared.Ui.UiRequestAccess.View))]
     public record SetLeaveApprovalRequest(int Id, bool IsApproved, string ApproverNotes, string Timestamp) : global::Oblatix.CyveTor.Shared.Mediator.IRequest<SetLeaveApprovalResponse>
     {
     }

@@ -11,7 +11,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
     /// <summary>
     /// Only logged-in users can send this request; the handler itself checks no role.
     /// </summary>
-    [Oblatix.CyveTor.Shared.Ui.UiRequest(Oblatix.CyveTor.Shared.Ui.UiRequestAccess.LoggedIn)]
+    [Oblatix.CyveTor.Shared.Ui.UiRequest(Oblatix.CyveTor.Shared.Ui.UiRequestAccess.View)]
     public record SetLeaveDeleteApprovalRequest : Oblatix.CyveTor.Shared.Mediator.IRequest<SetLeaveDeleteApprovalResponse>
     {
         public SetLeaveDeleteApprovalRequest(int Id, bool IsDeleteApproved, string ApproverNotes, string Timestamp)

@@ -8,7 +8,7 @@ using global::Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Le
 /// <summary>
 /// Marked for public UI access, so this request carries only a year and no other filter.
 /// </summary>
-[UiRequest(UiRequestAccess.Public)]
+[UiRequest(UiRequestAccess.View)]
 public record GetAnnualLeaveSummaryRequest(int Year) : IRequest<GetAnnualLeaveSummaryResponse>;
 
 public record GetAnnualLeaveSummaryResponse(AnnualLeaveSummaryItemModel[] Items);

@@ -7,7 +7,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// DaysOfWeek and HoursOfDay stay encoded strings and are parsed by the handler. ExportType is cast
 /// to the ExportType enum.
 /// </summary>
-[UiRequest(UiRequestAccess.User)]
+[UiRequest(UiRequestAccess.View)]
 public record ExportCategoriesByTopApplicationsRequest(
   DateOnly From,
   DateOnly To,

@@ -23,7 +23,7 @@ public class ExportCategoriesByTopApplicationsRequestHandler(
   {
     var snapshot = globalAppSettings.GetSnapshot();
 
-    var translation = await translationCache.GetTranslationAsync(token: cancellationToken);
+    var translation = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
     // Category names are translated. Every category id that reaches createModel must be present
     // here, or the indexer throws KeyNotFoundException.
     var categoriesById = snapshot.GetCategories(translation).ToDictionary(c => c.Id);
@@ -41,7 +41,7 @@ public class ExportCategoriesByTopApplicationsRequestHandler(
       : assignments
         .ToDictionary(a => a.Key.Group.GroupKey.ToLowerInvariant(), a => a.Value.CategoryId);
 
-    var translationForExport = await translationCache.GetTranslationAsync(token: cancellationToken);
+    var translationForExport = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
     var snapshotForExport = globalAppSettings.GetSnapshot();
     var decimalSeparator = snapshotForExport.GetDisplayDecimalSeparator();
     var timeSpanFormat = snapshotForExport.GetDisplayStatisticsTimeSpanFormat();

@@ -8,7 +8,7 @@ using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Categories.UiRequests;
 
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record GetCategoriesByTimeRequest(
     DateOnly From,
     DateOnly To,

@@ -7,7 +7,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// Lists top applications per category for the same range, people, team and weekday filters;
 /// StartAt, Filter and CategoryIds narrow the result.
 /// </summary>
-[UiRequest(UiRequestAccess.Authenticated)]
+[UiRequest(UiRequestAccess.View)]
 public record GetCategoriesByTopApplicationsRequest(
     DateOnly From,
     DateOnly To,

@@ -6,7 +6,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// <summary>
 /// Request for getting categories report.
 /// </summary>
-[UiRequest(UiRequestAccess.ReportsRead)]
+[UiRequest(UiRequestAccess.View)]
 public record GetCategoriesReportRequest(
   DateOnly From,
   DateOnly To,

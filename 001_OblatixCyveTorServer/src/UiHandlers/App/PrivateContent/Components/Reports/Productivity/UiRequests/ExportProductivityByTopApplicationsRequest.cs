@@ -11,7 +11,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// Exporting needs two-factor authentication, whether the request comes from the UI or from
 /// external dependencies.
 /// </summary>
-[UiRequest(UiRequestAccess.FromUiAndExternalDependenciesWithTwoFactorAuthentication)]
+[UiRequest(UiRequestAccess.View)]
 public record ExportProductivityByTopApplicationsRequest(
     DateOnly From,
     DateOnly To,

@@ -38,7 +38,7 @@ public class ExportProductivityByTopApplicationsRequestHandler(
                 a => a.Value.ProductivityType
             );
 
-        var translation = await translationCache.GetTranslationAsync(throwOnMissingTranslation: false, cancellationToken);
+        var translation = await translationCache.GetTranslationAsync(false, cancellationToken);
         
         var applicationSettings = globalAppSettings.GetSnapshot();
         var timeFormatOptions = new FormatTimeSpanOptions(

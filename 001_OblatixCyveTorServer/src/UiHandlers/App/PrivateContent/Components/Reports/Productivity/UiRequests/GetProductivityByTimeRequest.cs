@@ -16,7 +16,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
     /// Read-only UI request: tracked time for the given users or team between From and To, grouped
     /// by the GroupByTime value and limited to the weekdays in DaysOfWeek.
     /// </summary>
-    [UiRequest(UiRequestAccess.Read)]
+    [UiRequest(UiRequestAccess.View)]
     public record GetProductivityByTimeRequest(DateOnly From, DateOnly To, string[] UserIds, int? TeamId, int GroupByTime, string DaysOfWeek, string HoursOfDay)
         : IRequest<GetProductivityByTimeResponse>, IProductivityRequest;
 

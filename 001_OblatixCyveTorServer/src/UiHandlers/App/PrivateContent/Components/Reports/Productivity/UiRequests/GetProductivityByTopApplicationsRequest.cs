@@ -9,7 +9,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
     /// Read-only UI request for the top applications by productivity. StartAt is the paging offset,
     /// and Filter and ProductivityTypes narrow which applications are returned.
     /// </summary>
-    [UiRequest(UiRequestAccess.Read)]
+    [UiRequest(UiRequestAccess.View)]
     public record GetProductivityByTopApplicationsRequest(DateOnly From, DateOnly To, string[] UserIds, int? TeamId, string DaysOfWeek, string HoursOfDay, int StartAt, string Filter,
             ProductivityTypeModel[] ProductivityTypes)
         : IRequest<GetProductivityByTopApplicationsResponse>;

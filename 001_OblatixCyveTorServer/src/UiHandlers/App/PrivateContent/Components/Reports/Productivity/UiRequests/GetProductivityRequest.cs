@@ -9,7 +9,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// Marked with public UI access. UserIds, TeamId, DaysOfWeek and HoursOfDay may be null, and the
 /// source data reader receives them as they are.
 /// </summary>
-[UiRequest(UiRequestAccess.Public)]
+[UiRequest(UiRequestAccess.View)]
 public record GetProductivityRequest(DateOnly From, DateOnly To, string[]? UserIds, int? TeamId, string? DaysOfWeek, string? HoursOfDay) : IRequest<GetProductivityResponse>, IProductivityRequest;
 
 public record GetProductivityResponse(ProductivityByHourModel ProductivityByHour, ProductivityByTeamsOrUsersModel[] ProductivityByUsers, ProductivityByTeamsOrUsersModel[] ProductivityByTeams, ProductivityHeaderModel Header);

@@ -7,7 +7,7 @@ using Oblatix.CyveTor.Shared.Ui;
 // ReSharper disable once CheckNamespace
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.TimesheetContainer.TimesheetEmails;
 
-[UiRequest(UiRequestAccess.ApiTokenWithUi)]
+[UiRequest(UiRequestAccess.Modify)]
 public record DeleteTimesheetEmailRequest(string TimesheetEmailId) : IRequest<Unit>;
 
 public class DeleteTimesheetEmailRequestHandler : IRequestHandler<DeleteTimesheetEmailRequest, Unit>

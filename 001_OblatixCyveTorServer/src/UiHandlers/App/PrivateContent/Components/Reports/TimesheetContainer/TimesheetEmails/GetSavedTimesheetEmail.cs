@@ -6,7 +6,7 @@ using Oblatix.CyveTor.Shared.Ui;
 // ReSharper disable once CheckNamespace
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.TimesheetContainer.TimesheetEmails;
 
-[UiRequest(UiRequestAccess.ApiTokenWithUi)]
+[UiRequest(UiRequestAccess.Modify)]
 public record GetSavedTimesheetEmailsRequest : IRequest<GetSavedTimeSheetEmailResponse>;
 
 /// <summary>

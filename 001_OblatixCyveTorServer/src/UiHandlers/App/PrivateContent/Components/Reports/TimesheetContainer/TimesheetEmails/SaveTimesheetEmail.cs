@@ -8,7 +8,7 @@ using Oblatix.CyveTor.Shared.Ui;
 // ReSharper disable once CheckNamespace
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.TimesheetContainer.TimesheetEmails;
 
-[UiRequest(UiRequestAccess.ApiTokenWithUi)]
+[UiRequest(UiRequestAccess.Modify)]
 public record SaveTimesheetEmailRequest(TimesheetEmailReportModel TimesheetEmailToSave) : IRequest<Unit>;
 
 public class SaveTimesheetEmailRequestHandler : IRequestHandler<SaveTimesheetEmailRequest, Unit>

@@ -10,7 +10,7 @@ using Oblatix.CyveTor.Shared.Ui;
 // ReSharper disable once CheckNamespace
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.TimesheetContainer.TimesheetEmails;
 
-[UiRequest(UiRequestAccess.ApiTokenWithUi)]
+[UiRequest(UiRequestAccess.Modify)]
 public record SendTestTimesheetEmailRequest(TimesheetEmailReportModel TimesheetEmailReport) : IRequest<Unit>;
 
 public class SendTestTimesheetEmailRequestHandler : IRequestHandler<SendTestTimesheetEmailRequest, Unit>

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.TranslationServices;
+
+public record LanguageModel(string ShortName, string LongName);
