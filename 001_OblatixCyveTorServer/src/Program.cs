@@ -104,10 +104,10 @@ public static class Program
     /// </summary>
     private static (DatabaseUpgrades, DocumentDatabase) InitializeDatabases(GlobalAppSettings appSettings)
     {
-        var snapshot = appSettings.GetSnapshotForGlobalScope();
+        var settings = appSettings.GetSnapshotForGlobalScope().GetDynamicSettings();
         var databaseUpgrades = new DatabaseUpgrades();
-        var documentDatabase = new DocumentDatabase(DatabaseConnectionInfo.FromSettings(snapshot, "core", "database.connectionString"));
-        var reportsDatabase = DatabaseConnectionInfo.FromSettings(snapshot, "reports", "reporting.database.connectionString");
+        var documentDatabase = new DocumentDatabase(DatabaseConnectionInfo.FromSettings(settings, "core", "database.connectionString"));
+        var reportsDatabase = DatabaseConnectionInfo.FromSettings(settings, "reports", "reporting.database.connectionString");
 
         documentDatabase.InitializeAsync(databaseUpgrades, CancellationToken.None).GetAwaiter().GetResult();
         databaseUpgrades.UpgradeAsync(reportsDatabase, "Reports", 1, CancellationToken.None).GetAwaiter().GetResult();

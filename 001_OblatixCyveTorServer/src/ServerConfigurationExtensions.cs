@@ -12,8 +12,16 @@ using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.PasswordPolicy;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings.Migrations;
+using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
+using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
+using Oblatix.CyveTor.Server.Setup.Pages;
+using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Authentication;
+using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Database;
+using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Language;
+using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.PortNumber;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ipc;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.TranslationServices;
@@ -58,6 +66,16 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<LanguagesEnumerator>().SingleInstance();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();
+
+        builder.RegisterType<SettingsFileUpdater>().SingleInstance();
+        builder.RegisterType<DatabaseSetupState>().InstancePerLifetimeScope();
+        builder.RegisterType<DatabaseServiceProviderFactory>().SingleInstance();
+        builder.RegisterType<DatabaseConnectionHandler>();
+        builder.RegisterType<SetupDatabaseServiceProvider>().As<ISetupDatabaseServiceProvider>().InstancePerLifetimeScope();
+        builder.RegisterType<LanguageConfigSummary>().As<IConfigSummary>();
+        builder.RegisterType<PortNumberConfigSummary>().As<IConfigSummary>();
+        builder.RegisterType<ConnectionStringsConfigSummary>().As<IConfigSummary>();
+        builder.RegisterType<AuthenticationTypeConfigSummary>().As<IConfigSummary>();
 
         return builder;
     }

@@ -5,6 +5,9 @@ using System.Security;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.StaticWebAssets;
+using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Server.HttpSys;
 using Microsoft.Extensions.DependencyInjection;
@@ -13,6 +16,7 @@ using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.ServerVersioning;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Web;
@@ -26,6 +30,15 @@ namespace Oblatix.CyveTor.Server.Hosting;
 
 public class Startup
 {
+    /// <summary>
+    /// Serves the framework's static files (such as _framework/blazor.web.js) from where the
+    /// build keeps them; a published program has them in its web root.
+    /// </summary>
+    public Startup(IWebHostEnvironment environment, IConfiguration configuration)
+    {
+        StaticWebAssetsLoader.UseStaticWebAssets(environment, configuration);
+    }
+
     /// <summary>
     /// The program's container, built before the host; the host's services are added in a child
     /// scope of it.
@@ -60,6 +73,8 @@ public class Startup
 
         var mvc = services.AddControllersWithViews()
             .AddNewtonsoftJson(options => JsonSettings.Apply(options.SerializerSettings));
+
+        services.AddRazorComponents().AddInteractiveServerComponents();
 
         foreach (var assembly in ApplicationParts)
         {
@@ -108,10 +123,14 @@ public class Startup
             branch => branch.UseMiddleware<UserContextMiddleware>());
         app.UseMiddleware<AddClientSettingsEtagMiddleware>();
         app.UseAuthorization();
+        app.UseAntiforgery();
         app.UseEndpoints(endpoints =>
         {
             endpoints.MapUiRequests();
             endpoints.MapControllers();
+            // The setup pages (Blazor, rendered interactively on the server).
+            endpoints.MapStaticAssets();
+            endpoints.MapRazorComponents<App>().AddInteractiveServerRenderMode();
             // The browser's stream of server-sent events for the signed-in user.
             endpoints.MapGet("ui-api/events", (HttpContext context, SseSender sseSender, IUserAccessor userAccessor) =>
                 sseSender.StreamAsync(userAccessor.User.UserId, context.Response, context.RequestAborted)).RequireAuthorization();

@@ -19,7 +19,7 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
     private readonly SemaphoreSlim _commitLock = new(1, 1);
     private readonly Subject<SettingsScope> _scopeUpdated = new();
     private readonly Subject<IGlobalAppSettingsSnapshot> _changed = new();
-    private readonly DynamicSettings _file;
+    private DynamicSettings _file;
     private ImmutableDictionary<SettingsScope, DynamicSettings> _stored = ImmutableDictionary<SettingsScope, DynamicSettings>.Empty;
     private ImmutableList<ISettingsSource> _readOnlySources = ImmutableList<ISettingsSource>.Empty;
     private DocumentDatabase? _database;
@@ -27,9 +27,7 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
     public GlobalAppSettings(string? settingsFilePath)
     {
         SettingsFilePath = settingsFilePath;
-        _file = settingsFilePath != null && File.Exists(settingsFilePath)
-            ? DynamicSettings.FromJson(JObject.Parse(File.ReadAllText(settingsFilePath)))
-            : new DynamicSettings();
+        _file = ReadSettingsFile();
     }
 
     public string? SettingsFilePath { get; }
@@ -61,6 +59,15 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
             _database = database;
             _stored = stored.ToImmutableDictionary(s => s.Scope, s => DynamicSettings.FromJson(s.Values));
         }
+    }
+
+    /// <summary>
+    /// Reads the settings file again, after it was written.
+    /// </summary>
+    public void ReloadSettingsFile()
+    {
+        _file = ReadSettingsFile();
+        _changed.OnNext(GetSnapshotForGlobalScope());
     }
 
     public IGlobalAppSettingsSnapshot GetSnapshot(SettingsScope[]? scopes = null, bool useAccessor = true)
@@ -98,6 +105,13 @@ public class GlobalAppSettings : IObservable<IGlobalAppSettingsSnapshot>
     /// Observers get the global snapshot after every change.
     /// </summary>
     public IDisposable Subscribe(IObserver<IGlobalAppSettingsSnapshot> observer) => _changed.Subscribe(observer);
+
+    internal DynamicSettings ReadSettingsFile()
+    {
+        return SettingsFilePath != null && File.Exists(SettingsFilePath)
+            ? DynamicSettings.FromJson(JObject.Parse(File.ReadAllText(SettingsFilePath)))
+            : new DynamicSettings();
+    }
 
     private SettingsScope[] ResolveScopes(SettingsScope[]? scopes, bool useAccessor)
     {

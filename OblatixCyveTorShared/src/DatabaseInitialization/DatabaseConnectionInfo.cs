@@ -21,13 +21,13 @@ public class DatabaseConnectionInfo
     }
 
     /// <summary>
-    /// The database named by the settings; without a connection string, SQLite keeps it in the
-    /// file {key}.db in the data folder.
+    /// The database named by the settings (SQLite unless database.provider says otherwise); without
+    /// a connection string, SQLite keeps it in the file {key}.db in the data folder.
     /// </summary>
-    public static DatabaseConnectionInfo FromSettings(IGlobalAppSettingsSnapshot snapshot, string key, string connectionStringSetting)
+    public static DatabaseConnectionInfo FromSettings(DynamicSettings settings, string key, string connectionStringSetting)
     {
-        var provider = snapshot.GetDatabaseProvider()!;
-        var connectionString = snapshot.Get<string?>(connectionStringSetting);
+        var provider = settings.Get<string?>("database.provider") ?? "SQLite";
+        var connectionString = settings.Get<string?>(connectionStringSetting);
 
         if (string.IsNullOrEmpty(connectionString) && provider.Equals("SQLite", StringComparison.OrdinalIgnoreCase))
         {

@@ -20,4 +20,6 @@ public class SystemInfo
     public Version ApplicationVersion { get; }
 
     public string ApplicationVersionString => ApplicationVersion.ToString();
+
+    public bool IsWindows() => OperatingSystem.IsWindows();
 }

@@ -12,4 +12,6 @@ public static class AuthenticationSettingsExtensions
     {
         return snapshot.Get<string?>("web.authentication.type") ?? "Windows";
     }
+
+    public static bool IsWindowsAuthentication(this IGlobalAppSettingsSnapshot snapshot) => snapshot.GetAuthenticationTypeOrDefault() == "Windows";
 }
