@@ -7,6 +7,7 @@ using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Links;
 using Oblatix.CyveTor.Server.Mailing;
+using Oblatix.CyveTor.Server.Mailing.TestMail;
 using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.PasswordPolicy;
@@ -53,7 +54,9 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<PasswordValidator>().SingleInstance();
         builder.RegisterType<AccountControllerService>().InstancePerLifetimeScope();
         builder.RegisterType<Uris>().As<IUris>().InstancePerLifetimeScope();
-        builder.RegisterType<SmtpMailSender>().As<IMailSender>();
+        builder.RegisterType<SmtpMailSender>().AsSelf().As<IMailSender>();
+        builder.RegisterType<PredefinedSmtpProviderDic>().SingleInstance();
+        builder.RegisterType<TestMail>();
         builder.RegisterType<MailUrlBuilder>().InstancePerLifetimeScope();
         builder.RegisterType<UserAccountMail>().InstancePerLifetimeScope();
 
