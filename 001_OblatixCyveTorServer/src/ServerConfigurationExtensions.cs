@@ -3,6 +3,8 @@ using Autofac;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
+using Oblatix.CyveTor.Server.Controllers.Api;
+using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Links;
@@ -48,6 +50,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterInstance(TimeProvider.System);
 
         builder.RegisterType<ClientSettingsCache>().As<IClientSettingsCache>().SingleInstance();
+        builder.RegisterType<ClientStateControllerHelper>().InstancePerLifetimeScope();
+        builder.RegisterType<TagSourceService>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
         builder.RegisterType<DefaultSettingsMigrationService>();
         builder.RegisterType<UserService>().As<IUserService>().SingleInstance();

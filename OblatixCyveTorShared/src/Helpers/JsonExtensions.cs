@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+using Oblatix.CyveTor.Shared.Json;
+
+namespace Oblatix.CyveTor.Shared.Helpers;
+
+public static class JsonExtensions
+{
+    public static string ToJson(this object? value) => JsonConvert.SerializeObject(value, JsonSettings.Default);
+}
