@@ -11,6 +11,7 @@ using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Mediator;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Startup;
 using Oblatix.CyveTor.Shared.SystemInformation;
@@ -66,7 +67,7 @@ public static class Program
         var fileLoggerWriter = new FileLoggerWriter(Path.Combine(HostEnvironment.DataFolder, "logs"));
         ApplicationLog.Writer = fileLoggerWriter;
 
-        var (databaseUpgrades, documentDatabase) = InitializeDatabases(appSettings);
+        var (databaseUpgrades, documentDatabase, activityReportDatabase) = InitializeDatabases(appSettings);
         var plugins = LoadPlugins();
         var builder = new ContainerBuilder();
 
@@ -76,6 +77,7 @@ public static class Program
         builder.Register(_ => new WebHostConfiguration(appSettings.GetSnapshotForGlobalScope())).SingleInstance();
         builder.RegisterInstance(databaseUpgrades);
         builder.RegisterInstance(documentDatabase);
+        builder.RegisterInstance(activityReportDatabase).As<IActivityReportDatabase>();
         builder.RegisterShared();
         builder.RegisterServer();
         builder.RegisterAssemblyTypes([typeof(Program).Assembly, ..plugins])
@@ -102,18 +104,20 @@ public static class Program
     /// Creates the core and reports databases when missing, records their schema versions and
     /// loads the stored settings.
     /// </summary>
-    private static (DatabaseUpgrades, DocumentDatabase) InitializeDatabases(GlobalAppSettings appSettings)
+    private static (DatabaseUpgrades, DocumentDatabase, ActivityReportDatabase) InitializeDatabases(GlobalAppSettings appSettings)
     {
         var settings = appSettings.GetSnapshotForGlobalScope().GetDynamicSettings();
         var databaseUpgrades = new DatabaseUpgrades();
         var documentDatabase = new DocumentDatabase(DatabaseConnectionInfo.FromSettings(settings, "core", "database.connectionString"));
         var reportsDatabase = DatabaseConnectionInfo.FromSettings(settings, "reports", "reporting.database.connectionString");
 
+        var activityReportDatabase = new ActivityReportDatabase(reportsDatabase);
+
         documentDatabase.InitializeAsync(databaseUpgrades, CancellationToken.None).GetAwaiter().GetResult();
-        databaseUpgrades.UpgradeAsync(reportsDatabase, "Reports", 1, CancellationToken.None).GetAwaiter().GetResult();
+        activityReportDatabase.InitializeAsync(databaseUpgrades, CancellationToken.None).GetAwaiter().GetResult();
         appSettings.UseDatabaseAsync(documentDatabase, CancellationToken.None).GetAwaiter().GetResult();
 
-        return (databaseUpgrades, documentDatabase);
+        return (databaseUpgrades, documentDatabase, activityReportDatabase);
     }
 
     /// <summary>

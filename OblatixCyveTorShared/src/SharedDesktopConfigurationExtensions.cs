@@ -1,7 +1,12 @@
 using Autofac;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Multitenancy;
+using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
+using Oblatix.CyveTor.Shared.Timelines.Locking;
+using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Users.Caching;
 
@@ -20,6 +25,15 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TeamMembersChecker>().SingleInstance();
         builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
         builder.RegisterType<TenantAccessor>().As<ITenantAccessor>().As<ITenantScopeFactory>().SingleInstance();
+
+        builder.RegisterType<TimelineService>().As<ITimelineService>().As<IDocumentDatabase>().SingleInstance();
+        builder.RegisterType<TimelineEnvironmentDatabase>().SingleInstance();
+        builder.RegisterType<TimelineLockService>().SingleInstance();
+        builder.RegisterType<TimelineServiceHelper>().SingleInstance();
+        builder.RegisterType<TimelineHandlerHelper>().SingleInstance();
+        builder.RegisterType<TimelinesHandlerHelper>().SingleInstance();
+        builder.RegisterType<ServerTagTimelineService>().SingleInstance();
+        builder.RegisterType<ServerAutoTagTimelineService>().SingleInstance();
 
         return builder;
     }

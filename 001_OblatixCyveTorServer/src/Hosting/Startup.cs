@@ -20,6 +20,7 @@ using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.ServerVersioning;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ipc;
 using Oblatix.CyveTor.Shared.Security;
@@ -97,13 +98,24 @@ public class Startup
         app.UseMiddleware<MinServerVersionCheckMiddleware>();
         app.UseMiddleware<AddServerVersionMiddleware>();
         app.UseMiddleware<ClientContextMiddleware>();
-        // A missing right (SecurityException) is answered with 403, invalid input
-        // (ValidationException) with 400.
+        // Something missing (NotFoundException) is answered with 404, a change against changed
+        // data (ConcurrencyValidationException) with 409, a missing right (SecurityException)
+        // with 403, invalid input (ValidationException) with 400.
         app.Use(async (context, next) =>
         {
             try
             {
                 await next(context);
+            }
+            catch (NotFoundException e) when (!context.Response.HasStarted)
+            {
+                context.Response.StatusCode = StatusCodes.Status404NotFound;
+                await context.Response.WriteAsync(e.Message);
+            }
+            catch (ConcurrencyValidationException e) when (!context.Response.HasStarted)
+            {
+                context.Response.StatusCode = StatusCodes.Status409Conflict;
+                await context.Response.WriteAsJsonAsync(new { code = e.Code, message = e.Message });
             }
             catch (SecurityException) when (!context.Response.HasStarted)
             {

@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared.SystemInformation;
+
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
 /// <summary>
@@ -16,6 +18,19 @@ public static class GlobalAppSettingsExtensions
     public static string[]? AuthenticationProtocols(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string[]?>("web.authentication.protocols");
 
     public static string? GetEnvironmentEnvironmentId(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("environment.environmentId");
+
+    /// <summary>
+    /// The server as a device, which its own timelines (such as the users' tag timelines) are homed
+    /// on: its environment id ("server" unless environment.environmentId is set) and machine name.
+    /// </summary>
+    public static SystemEnvironment GetCurrentSystemEnvironment(this IGlobalAppSettingsSnapshot snapshot)
+    {
+        return new SystemEnvironment
+        {
+            { "environmentId", snapshot.GetEnvironmentEnvironmentId() ?? "server" },
+            { "deviceName", Environment.MachineName }
+        };
+    }
 
     /// <summary>
     /// "SQLite" (the default), "PostgreSql" or "MsSql".

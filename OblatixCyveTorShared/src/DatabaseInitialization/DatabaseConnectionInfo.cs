@@ -50,6 +50,24 @@ public class DatabaseConnectionInfo
 
     public string TextType => IsMsSql ? "NVARCHAR(MAX)" : "TEXT";
 
+    /// <summary>
+    /// Reads all rows of a query, each through the given function.
+    /// </summary>
+    public async Task<T[]> QueryAsync<T>(string sql, Func<System.Data.Common.DbDataReader, T> read, CancellationToken cancellationToken, params (string Name, object? Value)[] parameters)
+    {
+        await using var connection = await OpenAsync(cancellationToken).ConfigureAwait(false);
+        await using var command = CreateCommand(connection, sql, parameters);
+        await using var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+
+        var rows = new List<T>();
+        while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
+        {
+            rows.Add(read(reader));
+        }
+
+        return rows.ToArray();
+    }
+
     private bool IsMsSql => Provider.Equals("MsSql", StringComparison.OrdinalIgnoreCase);
 
     public async Task<DbConnection> OpenAsync(CancellationToken cancellationToken)

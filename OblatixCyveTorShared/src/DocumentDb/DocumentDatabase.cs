@@ -23,6 +23,11 @@ public class DocumentDatabase
 
     public string ConnectionInfoKey => _connectionInfo.Key;
 
+    /// <summary>
+    /// The core database, for the data kept in plain tables beside the documents.
+    /// </summary>
+    public DatabaseConnectionInfo ConnectionInfo => _connectionInfo;
+
     public Task InitializeAsync(DatabaseUpgrades databaseUpgrades, CancellationToken cancellationToken)
     {
         return databaseUpgrades.UpgradeAsync(_connectionInfo, DbKind, Version, cancellationToken);

@@ -21,4 +21,9 @@ public static class Profiler
             }
         });
     }
+
+    /// <summary>
+    /// Records a failure with what was being done.
+    /// </summary>
+    public static void Error(Exception exception, string message) => ApplicationLog.WriteError($"{message} {exception}");
 }

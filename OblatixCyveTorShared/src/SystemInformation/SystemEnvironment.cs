@@ -1,4 +1,5 @@
 using System.Collections;
+using Newtonsoft.Json;
 
 namespace Oblatix.CyveTor.Shared.SystemInformation;
 
@@ -6,6 +7,7 @@ namespace Oblatix.CyveTor.Shared.SystemInformation;
 /// What a client tells of the device it runs on, as named values ("environmentId", "deviceName",
 /// …); the environment id identifies the device.
 /// </summary>
+[JsonConverter(typeof(Converter))]
 public class SystemEnvironment : IEnumerable<KeyValuePair<string, string>>
 {
     private readonly Dictionary<string, string> _values = new(StringComparer.OrdinalIgnoreCase);
@@ -23,4 +25,28 @@ public class SystemEnvironment : IEnumerable<KeyValuePair<string, string>>
     public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => _values.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+    /// <summary>
+    /// Written as a JSON object of its values.
+    /// </summary>
+    private class Converter : JsonConverter<SystemEnvironment>
+    {
+        public override void WriteJson(JsonWriter writer, SystemEnvironment? value, JsonSerializer serializer)
+        {
+            serializer.Serialize(writer, value?._values);
+        }
+
+        public override SystemEnvironment? ReadJson(JsonReader reader, Type objectType, SystemEnvironment? existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            var values = serializer.Deserialize<Dictionary<string, string>>(reader);
+            if (values == null)
+            {
+                return null;
+            }
+
+            var environment = new SystemEnvironment();
+            values.ToList().ForEach(kv => environment.Add(kv.Key, kv.Value));
+            return environment;
+        }
+    }
 }

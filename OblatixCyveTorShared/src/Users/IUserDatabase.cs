@@ -14,4 +14,9 @@ public interface IUserDatabase
     /// Stores the user; a UserId of 0 gets the next free id. Returns the stored user.
     /// </summary>
     Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Keeps the user from being deleted until the result is disposed.
+    /// </summary>
+    Task<IDisposable> LockDeleteAsync(int userId);
 }

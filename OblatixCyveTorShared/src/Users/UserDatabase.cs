@@ -12,6 +12,7 @@ public class UserDatabase : IUserDatabase, IDocumentDatabase
 
     private readonly DocumentDatabase _documentDatabase;
     private readonly SemaphoreSlim _saveLock = new(1, 1);
+    private readonly System.Collections.Concurrent.ConcurrentDictionary<int, SemaphoreSlim> _deleteLocks = new();
     private Dictionary<int, ServerUser> _users = new();
 
     public UserDatabase(DocumentDatabase documentDatabase)
@@ -59,5 +60,12 @@ public class UserDatabase : IUserDatabase, IDocumentDatabase
         {
             _saveLock.Release();
         }
+    }
+
+    public async Task<IDisposable> LockDeleteAsync(int userId)
+    {
+        var semaphore = _deleteLocks.GetOrAdd(userId, _ => new SemaphoreSlim(1, 1));
+        await semaphore.WaitAsync().ConfigureAwait(false);
+        return new Disposable(() => semaphore.Release());
     }
 }

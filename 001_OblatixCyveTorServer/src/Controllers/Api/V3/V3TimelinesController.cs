@@ -239,7 +239,7 @@ public class V3TimelinesController(
                 _userAccessor.User,
                 timeline,
                 timelineEnvironment,
-                serverId: null,
+                updateState: null,
                 propertyResource: V3TimelinePropertyResource.CreateDefault,
                 isServerTagTimeline: isServerTagTimeline,
                 includeUserProperties: true

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Oblatix.CyveTor.Shared.Json;
 
-namespace Oblatix.CyveTor.Shared.Helpers;
+namespace Oblatix.CyveTor.Shared;
 
 public static class JsonExtensions
 {

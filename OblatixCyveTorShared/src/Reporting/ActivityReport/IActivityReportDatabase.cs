@@ -1,0 +1,21 @@
+using Oblatix.CyveTor.Shared.Timelines;
+
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+
+/// <summary>
+/// The activities of the timelines (entities of their change logs with a start and an end), as the
+/// reports read them.
+/// </summary>
+public interface IActivityReportDatabase
+{
+    IAsyncEnumerable<TimelineActivitySummary> GetTimelineActivitySummaries(string[] timelinePublishKeys, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// The activities that overlap from..to, by the publish key of their timeline.
+    /// </summary>
+    IAsyncEnumerable<IGrouping<string, ActivityTime>> GetActivityTimesAsync(string[] timelinePublishKeys, DateTime from, DateTime to, CancellationToken cancellationToken);
+
+    Task SaveChangesAsync(string timelinePublishKey, IEnumerable<Change> changes, CancellationToken cancellationToken);
+
+    Task DeleteTimelineAsync(string timelinePublishKey, CancellationToken cancellationToken);
+}

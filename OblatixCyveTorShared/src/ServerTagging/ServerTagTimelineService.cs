@@ -1,0 +1,37 @@
+using System.Data;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.SystemInformation;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
+using Oblatix.CyveTor.Shared.Users;
+
+namespace Oblatix.CyveTor.Shared.ServerTagging;
+
+/// <summary>
+/// Each user's tag timeline that the server keeps: schema Tag, homed on the server's own device,
+/// key "ServerTag/{userId}".
+/// </summary>
+public class ServerTagTimelineService(ITimelineService timelineService, GlobalAppSettings appSettings)
+{
+    public bool IsServerTagTimeline(Timeline timeline, string? serverEnvironmentId = null)
+    {
+        return timeline.Schema.Type.Name == ChangeLogSchemas.Tag.Type.Name
+               && timeline.EnvironmentId == (serverEnvironmentId ?? appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment().EnvironmentId);
+    }
+
+    public Task<Timeline?> GetServerTagTimelineAsync(int userId, CancellationToken cancellationToken)
+    {
+        return timelineService.GetTimelineAsync(Key(userId), cancellationToken);
+    }
+
+    /// <summary>
+    /// Throws DBConcurrencyException when the user has one.
+    /// </summary>
+    public Task<Timeline> CreateServerTagTimelineAsync(ServerUser user, SystemEnvironment clientEnvironment, TimelineProperty[]? properties, CancellationToken cancellationToken = default)
+    {
+        return timelineService.CreateTimelineAsync(CreateTimeline.ServerMaster(Key(user.UserId), null,
+            appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment(), user.UserId, "Tags", ChangeLogSchemas.Tag, properties, clientEnvironment), cancellationToken);
+    }
+
+    private static string Key(int userId) => $"ServerTag/{userId}";
+}

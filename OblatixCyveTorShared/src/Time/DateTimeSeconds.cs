@@ -1,0 +1,14 @@
+namespace Oblatix.CyveTor.Shared.Time;
+
+/// <summary>
+/// A point in time to the whole second.
+/// </summary>
+public readonly record struct DateTimeSeconds
+{
+    public DateTimeSeconds(DateTime dateTime)
+    {
+        DateTime = new DateTime(dateTime.Ticks - dateTime.Ticks % TimeSpan.TicksPerSecond, dateTime.Kind);
+    }
+
+    public DateTime DateTime { get; }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Timelines.DeviceConnection;
+
+public static class TimelineConnectionExtensions
+{
+    public static TimelineConnectionStates GetConnectionState(this Timeline timeline) => timeline.ConnectionState;
+}

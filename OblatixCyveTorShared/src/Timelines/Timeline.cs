@@ -1,0 +1,42 @@
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
+using Oblatix.CyveTor.Shared.Timelines.DeviceConnection;
+
+namespace Oblatix.CyveTor.Shared.Timelines;
+
+/// <summary>
+/// A log of changes that a device or the server publishes, owned by a user and homed on a device
+/// (EnvironmentId). TimelineKey is chosen by its creator; PublishKey keys its change log and the
+/// report data. Timestamp changes with every write.
+/// </summary>
+public record Timeline
+{
+    public string TimelineKey { get; init; }
+
+    public string PublishKey { get; init; }
+
+    public int OwnerId { get; init; }
+
+    public string EnvironmentId { get; init; }
+
+    public string Name { get; init; }
+
+    public ChangeLogSchema Schema { get; init; }
+
+    public string? Source { get; init; }
+
+    public string? ExternalAddress { get; init; }
+
+    public RandomSequence Timestamp { get; init; }
+
+    public RandomSequence? LastChangeId { get; init; }
+
+    public TimelineConnectionStates ConnectionState { get; init; }
+
+    public TimelineProperty[] Properties { get; init; } = [];
+
+    public DateTime CreatedUtcTime { get; init; }
+
+    public DateTime UpdatedUtcTime { get; init; }
+
+    public RandomSequence? GetLastChangeId() => LastChangeId;
+}

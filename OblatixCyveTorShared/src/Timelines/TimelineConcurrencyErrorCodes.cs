@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.Timelines;
+
+public static class TimelineConcurrencyErrorCodes
+{
+    public const string InvalidTimestamp = "InvalidTimestamp";
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Timelines;
+
+public class TimelineNotFoundException(string timelineKey) : Exception($"Timeline '{timelineKey}' does not exist.");

@@ -1,0 +1,47 @@
+using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
+
+namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
+
+/// <summary>
+/// Which timelines the current user may use: their own always; others' with the operation on the
+/// server, or on a team the owner (or the owner's device) is a member of.
+/// </summary>
+public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor, TeamDatabase teamDatabase)
+{
+    public async Task<Timeline[]> GetAuthorizedTimelinesAsync(IEnumerable<Timeline> timelines, Operation operation, CancellationToken cancellationToken)
+    {
+        var token = authorizationTokenAccessor.Token;
+        if (token.IsAuthorized(operation))
+        {
+            return timelines.ToArray();
+        }
+
+        var teamIds = token.GetAuthorizedTeamIds(operation).ToHashSet();
+        var members = teamIds.Count == 0
+            ? []
+            : (await teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false)).Where(t => teamIds.Contains(t.TeamId)).SelectMany(t => t.Members).ToArray();
+        var currentUserId = userAccessor.HasValue ? userAccessor.User.UserId : (int?) null;
+
+        return timelines.Where(t => t.OwnerId == currentUserId
+                                    || members.Any(m => m.UserId == t.OwnerId && (m.EnvironmentId == null || m.EnvironmentId == t.EnvironmentId)))
+            .ToArray();
+    }
+
+    public async Task<bool> HasAccessToTimelineAsync(Timeline timeline, TimelineEnvironment? timelineEnvironment, TimelineAccessType accessType, CancellationToken cancellationToken)
+    {
+        var operation = accessType switch
+        {
+            TimelineAccessType.View or TimelineAccessType.Read => Operation.ViewAnyTimeline,
+            TimelineAccessType.Edit or TimelineAccessType.EditLog or TimelineAccessType.Modify => Operation.EditTimelines,
+            _ => (Operation?) null
+        };
+
+        return HasWriteAccessToTimeline(timeline.OwnerId)
+               || operation != null && (await GetAuthorizedTimelinesAsync([timeline], operation.Value, cancellationToken).ConfigureAwait(false)).Length == 1;
+    }
+
+    public bool HasWriteAccessToTimeline(int ownerId) => userAccessor.HasValue && userAccessor.User.UserId == ownerId;
+}
