@@ -79,7 +79,7 @@ public class PostgreSqlTests(PostgreSqlServerFixture server)
     public async Task StartOnPostgreSqlCreatesBothDatabasesAndKeepsSettings()
     {
         Assert.True(PostgreSqlServerFixture.CountTables(0) >= 2);
-        Assert.Equal(1, PostgreSqlServerFixture.CountTables(1));
+        Assert.Equal(2, PostgreSqlServerFixture.CountTables(1));
         StorageChecks.AssertDefaultSettingsStored(server);
         await StorageChecks.AssertSettingsPersistAsync(server);
     }
