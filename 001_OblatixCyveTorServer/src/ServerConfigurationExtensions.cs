@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
+using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Links;
@@ -52,6 +53,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<ClientSettingsCache>().As<IClientSettingsCache>().SingleInstance();
         builder.RegisterType<ClientStateControllerHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();
+        builder.RegisterType<ScreenshotsDatabase>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
         builder.RegisterType<DefaultSettingsMigrationService>();
         builder.RegisterType<UserService>().As<IUserService>().SingleInstance();

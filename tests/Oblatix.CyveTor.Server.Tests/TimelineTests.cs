@@ -103,6 +103,27 @@ public class TimelineTests(ServerFixture server)
         Assert.Contains("InvalidTimestamp", await stale.Content.ReadAsStringAsync());
     }
 
+    [Fact]
+    public async Task EnvironmentsAreListedReadAndReplacedWithTheirTimelines()
+    {
+        using var oldDevice = await DeviceClientAsync("uma", "uma-old");
+        await PostAsync(oldDevice, "api/timelines", new { timelineKey = "uma-apps", name = "Apps", schema = new { name = "Application" } });
+
+        var environments = await ReadAsync(await oldDevice.GetAsync("api/environments?ownedOnly=true"));
+        Assert.Equal(["uma-old"], environments["environments"]!.AsArray().Select(e => e!["environmentId"]!.GetValue<string>()));
+        Assert.Equal("uma-old", (await ReadAsync(await oldDevice.GetAsync("api/environments/uma-old")))["environmentId"]!.GetValue<string>());
+        Assert.Equal(HttpStatusCode.NotFound, (await oldDevice.GetAsync("api/environments/no-such-device")).StatusCode);
+
+        using var newDevice = server.CreateClient();
+        await server.LoginAsync(newDevice, "uma", "uma-Pass-2468");
+        newDevice.DefaultRequestHeaders.TryAddWithoutValidation("Accept", ApiV3Tests.MediaType);
+        newDevice.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "uma-new");
+        var replaced = await ReadAsync(await PostAsync(newDevice, "api/environments", new { replaceEnvironmentId = "uma-old" }));
+
+        Assert.Equal("uma-new", replaced["environmentId"]!.GetValue<string>());
+        Assert.Equal("uma-new", (await ReadAsync(await newDevice.GetAsync("api/timelines/uma-apps")))["environmentId"]!.GetValue<string>());
+    }
+
     private async Task<HttpClient> DeviceClientAsync(string username, string environmentId)
     {
         await server.CreateUserAsync(username, password: $"{username}-Pass-2468");

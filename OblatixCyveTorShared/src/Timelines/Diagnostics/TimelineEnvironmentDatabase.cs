@@ -34,6 +34,18 @@ public class TimelineEnvironmentDatabase(DocumentDatabase documentDatabase)
         return timelineEnvironment;
     }
 
+    /// <summary>
+    /// Gives the device the name its owner chose.
+    /// </summary>
+    public async Task<TimelineEnvironment> CreateOrUpdateDeviceDisplayNameAsync(string environmentId, string? deviceDisplayName, int? ownerId, CancellationToken cancellationToken = default)
+    {
+        var existing = await GetAsync(environmentId, cancellationToken).ConfigureAwait(false);
+        var timelineEnvironment = new TimelineEnvironment(existing?.Environment ?? new SystemEnvironment { { "environmentId", environmentId } },
+            existing?.OwnerId ?? ownerId, deviceDisplayName);
+        await documentDatabase.SaveAsync(DocumentType, environmentId, timelineEnvironment, cancellationToken).ConfigureAwait(false);
+        return timelineEnvironment;
+    }
+
     public static bool EnvironmentsEqual(SystemEnvironment? environment, SystemEnvironment? other)
     {
         return environment != null && other != null
