@@ -5,6 +5,8 @@ using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
+using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
+using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
@@ -28,6 +30,7 @@ using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ipc;
 using Oblatix.CyveTor.Shared.Mediator;
+using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.TranslationServices;
 
 namespace Oblatix.CyveTor.Server;
@@ -54,6 +57,9 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<ClientStateControllerHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();
         builder.RegisterType<ScreenshotsDatabase>().SingleInstance();
+        builder.RegisterType<ServerTimelineReader>().As<ITimelineReader>().SingleInstance();
+        builder.RegisterType<Timelines.ServerAutoTagTimelineService>().As<IAutoTagTimelineService>().SingleInstance();
+        builder.RegisterType<ActivityTimeTimelineReader>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
         builder.RegisterType<DefaultSettingsMigrationService>();
         builder.RegisterType<UserService>().As<IUserService>().SingleInstance();

@@ -1,8 +1,7 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
-using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
-using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Xunit;
 
@@ -57,13 +56,13 @@ public class TimelineTests(ServerFixture server)
         await PostAsync(client, "api/timelines", new { timelineKey = "paul-apps", name = "Apps", schema = new { name = "Application" } });
         await PostChangesAsync(client, "paul-apps", null, Activity("a1", 8), Activity("a2", 10), new { entityId = "g1", values = new { name = "Editors" } });
 
-        var timeline = (await server.Resolve<ITimelineService>().GetTimelineAsync("paul-apps"))!;
-        var times = await server.Resolve<IActivityReportDatabase>()
-            .GetActivityTimesAsync([timeline.PublishKey], new DateTime(2026, 12, 13, 9, 30, 0, DateTimeKind.Utc), new DateTime(2026, 12, 14), CancellationToken.None)
-            .SelectMany(g => g.ToAsyncEnumerable()).ToArrayAsync();
+        var report = await server.Resolve<ActivityTimeTimelineReader>().GetAsync(
+            new ActivityTimeTimelineQuery(new DateOnly(2026, 12, 13), new DateOnly(2026, 12, 13), t => t.TimelineKey == "paul-apps"));
 
-        var activity = Assert.Single(times);
-        Assert.Equal(("a2", new DateTime(2026, 12, 13, 10, 0, 0)), (activity.EntityId, activity.StartTime.DateTime));
+        var timeline = Assert.Single(report);
+        Assert.Equal(["a1", "a2"], timeline.ActivityTimes.Select(a => a.EntityId));
+        Assert.Equal((new DateTime(2026, 12, 13, 8, 0, 0), new DateTime(2026, 12, 13, 10, 45, 0)),
+            (timeline.FirstActivityStartTime.DateTime, timeline.LastActivityEndTime.DateTime));
     }
 
     [Fact]

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Time;
+
+/// <summary>
+/// How long after midnight a working day starts (a day that starts at 04:00 takes the night's
+/// work into the day before).
+/// </summary>
+public readonly record struct DayStartShift(TimeSpan Shift);
