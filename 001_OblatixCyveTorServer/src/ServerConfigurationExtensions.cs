@@ -8,6 +8,7 @@ using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Screenshots;
+using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Links;
@@ -55,6 +56,8 @@ public static class ServerConfigurationExtensions
 
         builder.RegisterType<ClientSettingsCache>().As<IClientSettingsCache>().SingleInstance();
         builder.RegisterType<ClientStateControllerHelper>().InstancePerLifetimeScope();
+        builder.RegisterType<TagCombinationListControllerHelper>().InstancePerLifetimeScope();
+        builder.RegisterType<TagCombinationListService>().SingleInstance();
         builder.RegisterType<TagSourceService>().SingleInstance();
         builder.RegisterType<ScreenshotsDatabase>().SingleInstance();
         builder.RegisterType<ServerTimelineReader>().As<ITimelineReader>().SingleInstance();

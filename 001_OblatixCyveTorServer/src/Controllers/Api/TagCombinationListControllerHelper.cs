@@ -85,7 +85,7 @@ public class TagCombinationListControllerHelper
 
         // Saving is refused unless the source is manual, so lists fed from another source are not
         // overwritten here.
-        if (_tagCombinationListService.GetSourceSettings().SourceType != TagCombinationSourceType.Manual)
+        if (_tagCombinationListService.GetSourceSettings().SourceType != TagCombinationListSourceType.Manual)
         {
             return new ObjectResult("Tag combination source type is not set to 'Manual'. ") { StatusCode = StatusCodes.Status400BadRequest };
         }
