@@ -10,6 +10,8 @@ public static class ApplicationLog
 
     public static void WriteInfo(string message) => Writer?.Write("Information", "Application", message);
 
+    public static void WriteInfo(string format, params object[] args) => WriteInfo(string.Format(format, args));
+
     public static void WriteError(string message) => Writer?.Write("Error", "Application", message);
 
     public static void WriteError(Exception exception) => WriteError(exception.ToString());

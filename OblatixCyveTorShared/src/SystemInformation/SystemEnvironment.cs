@@ -1,5 +1,6 @@
 using System.Collections;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Oblatix.CyveTor.Shared.SystemInformation;
 
@@ -21,6 +22,20 @@ public class SystemEnvironment : IEnumerable<KeyValuePair<string, string>>
     public string EnvironmentId => this["environmentId"];
 
     public void Add(string key, string value) => _values[key] = value;
+
+    /// <summary>
+    /// From the object that a client of protocol version 2 sends (JSON object or expando).
+    /// </summary>
+    public static SystemEnvironment CreateFromLegacy(object legacyEnvironment)
+    {
+        var environment = new SystemEnvironment();
+        foreach (var property in JObject.FromObject(legacyEnvironment).Properties())
+        {
+            environment.Add(property.Name, property.Value.Type == JTokenType.Null ? null : property.Value.ToString());
+        }
+
+        return environment;
+    }
 
     public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => _values.GetEnumerator();
 

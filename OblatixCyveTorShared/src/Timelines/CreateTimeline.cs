@@ -10,6 +10,10 @@ namespace Oblatix.CyveTor.Shared.Timelines;
 public record CreateTimeline(string TimelineKey, string? ExternalAddress, SystemEnvironment Environment, int OwnerId, string Name,
     ChangeLogSchema Schema, TimelineProperty[]? Properties, SystemEnvironment CurrentEnvironment, string? Source)
 {
+    public DeviceUpdateState? DeviceUpdateState { get; init; }
+
+    public Dictionary<int, string>? SourceIdMap { get; init; }
+
     /// <summary>
     /// A timeline whose change log the server keeps, published by a client (or the server).
     /// </summary>
@@ -17,5 +21,18 @@ public record CreateTimeline(string TimelineKey, string? ExternalAddress, System
         ChangeLogSchema schema, TimelineProperty[]? properties, SystemEnvironment currentEnvironment)
     {
         return new CreateTimeline(timelineKey, externalAddress, environment, ownerId, name, schema, properties, currentEnvironment, null);
+    }
+
+    /// <summary>
+    /// A timeline that a device fills by uploading activities (protocol version 2).
+    /// </summary>
+    public static CreateTimeline MasterWithActivitiesUpdateProtocol(string timelineKey, int ownerId, string name, ChangeLogSchema schema,
+        TimelineProperty[]? properties, DeviceUpdateState deviceUpdateState, Dictionary<int, string> sourceIdMap, string? externalAddress, SystemEnvironment environment)
+    {
+        return new CreateTimeline(timelineKey, externalAddress, environment, ownerId, name, schema, properties, environment, null)
+        {
+            DeviceUpdateState = deviceUpdateState,
+            SourceIdMap = sourceIdMap
+        };
     }
 }

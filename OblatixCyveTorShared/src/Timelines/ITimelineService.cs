@@ -27,6 +27,13 @@ public interface ITimelineService
     /// </summary>
     Task<Timeline> AddChangesAsync(Timeline timeline, Change[] changes, string? reason, SystemEnvironment environment, bool reenableSource, CancellationToken cancellationToken);
 
+    /// <summary>
+    /// Appends the changes of an upload (protocol version 2) and stores the device's new update
+    /// state and activity id map with them.
+    /// </summary>
+    Task<Timeline> AddLegacyTimelineChangesAsync(Timeline timeline, Change[] changes, string? reason, DeviceUpdateState deviceUpdateState,
+        Dictionary<int, string> sourceIdMap, SystemEnvironment environment, CancellationToken cancellationToken);
+
     Task<Timeline> SetPropertyUpdatesAsync(Timeline timeline, TimelinePropertyUpdates propertyUpdates, CancellationToken cancellationToken);
 
     Task SetHomeEnvironmentAsync(Timeline timeline, string environmentId, bool reenableSource, SystemEnvironment environment);

@@ -1,5 +1,6 @@
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 using Oblatix.CyveTor.Shared.Timelines.DeviceConnection;
+using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 
 namespace Oblatix.CyveTor.Shared.Timelines;
 
@@ -38,5 +39,16 @@ public record Timeline
 
     public DateTime UpdatedUtcTime { get; init; }
 
+    /// <summary>
+    /// Protocol version 2: the device's update state, and the entity id of each activity id the
+    /// device sent.
+    /// </summary>
+    public DeviceUpdateState DeviceUpdateState { get; init; } = new(null, null);
+
+    public Dictionary<int, string> SourceIdMap { get; init; } = new();
+
     public RandomSequence? GetLastChangeId() => LastChangeId;
+
+    public string? GetDeviceDisplayName(TimelineEnvironment? timelineEnvironment) =>
+        timelineEnvironment?.DeviceDisplayName ?? timelineEnvironment?.Environment["deviceName"];
 }

@@ -66,6 +66,8 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
                 ExternalAddress = createTimeline.ExternalAddress,
                 Timestamp = RandomSequence.First(),
                 Properties = createTimeline.Properties ?? [],
+                DeviceUpdateState = createTimeline.DeviceUpdateState ?? new DeviceUpdateState(null, null),
+                SourceIdMap = createTimeline.SourceIdMap ?? new Dictionary<int, string>(),
                 CreatedUtcTime = now,
                 UpdatedUtcTime = now
             };
@@ -150,6 +152,13 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
             LastChangeId = changeId,
             ConnectionState = reenableSource ? TimelineConnectionStates.Connected : timeline.ConnectionState
         }, cancellationToken).ConfigureAwait(false);
+    }
+
+    public async Task<Timeline> AddLegacyTimelineChangesAsync(Timeline timeline, Change[] changes, string? reason, DeviceUpdateState deviceUpdateState,
+        Dictionary<int, string> sourceIdMap, SystemEnvironment environment, CancellationToken cancellationToken)
+    {
+        var updated = await AddChangesAsync(timeline, changes, reason, environment, false, cancellationToken).ConfigureAwait(false);
+        return await UpdateAsync(updated with { DeviceUpdateState = deviceUpdateState, SourceIdMap = sourceIdMap }, cancellationToken).ConfigureAwait(false);
     }
 
     public Task<Timeline> SetPropertyUpdatesAsync(Timeline timeline, TimelinePropertyUpdates propertyUpdates, CancellationToken cancellationToken)

@@ -35,9 +35,9 @@ public class TimelineEnvironmentDatabase(DocumentDatabase documentDatabase)
     }
 
     /// <summary>
-    /// Gives the device the name its owner chose.
+    /// Gives the device the name its owner chose (also for the device of a source timeline).
     /// </summary>
-    public async Task<TimelineEnvironment> CreateOrUpdateDeviceDisplayNameAsync(string environmentId, string? deviceDisplayName, int? ownerId, CancellationToken cancellationToken = default)
+    public async Task<TimelineEnvironment> CreateOrUpdateDeviceDisplayNameAsync(string environmentId, string? deviceDisplayName, int? ownerId, bool isSourceTimeline = false, CancellationToken cancellationToken = default)
     {
         var existing = await GetAsync(environmentId, cancellationToken).ConfigureAwait(false);
         var timelineEnvironment = new TimelineEnvironment(existing?.Environment ?? new SystemEnvironment { { "environmentId", environmentId } },

@@ -141,7 +141,7 @@ public class TimelinesController : Controller
                     _userAccessor.User.UserId,
                     timelineResource.Name,
                     schema,
-                    [],
+                    Array.Empty<TimelineProperty>(),
                     deviceUpdateState,
                     new Dictionary<int, string>(),
                     null,

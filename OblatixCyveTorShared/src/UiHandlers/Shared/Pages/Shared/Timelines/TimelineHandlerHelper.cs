@@ -15,13 +15,17 @@ public class TimelineHandlerHelper(ITimelineService timelineService, TimelineEnv
 {
     public async Task<GetTimelineResult> GetTimelineAsync(string timelineKey, TimelineAccessType accessType, IncludeTimelineSourceType includeSourceType, CancellationToken cancellationToken)
     {
-        var timeline = await timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false)
-                       ?? throw new NotFoundException("Timeline does not exist.");
+        var timeline = await timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
         return await GetTimelineAsync(timeline, accessType, includeSourceType, cancellationToken).ConfigureAwait(false);
     }
 
-    public async Task<GetTimelineResult> GetTimelineAsync(Timeline timeline, TimelineAccessType accessType, IncludeTimelineSourceType includeSourceType, CancellationToken cancellationToken)
+    public async Task<GetTimelineResult> GetTimelineAsync(Timeline? timeline, TimelineAccessType accessType, IncludeTimelineSourceType includeSourceType, CancellationToken cancellationToken)
     {
+        if (timeline == null)
+        {
+            throw new NotFoundException("Timeline does not exist.");
+        }
+
         if (includeSourceType == IncludeTimelineSourceType.WithPublicChangeLog && timeline.ExternalAddress != null)
         {
             throw new NotFoundException("Timeline has no change log.");

@@ -43,5 +43,13 @@ public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationToke
                || operation != null && (await GetAuthorizedTimelinesAsync([timeline], operation.Value, cancellationToken).ConfigureAwait(false)).Length == 1;
     }
 
+    /// <summary>
+    /// The same check for a timeline known by its owner and device.
+    /// </summary>
+    public Task<bool> HasAccessToTimelineAsync(int ownerId, string? deviceDisplayName, string? environmentId, TimelineAccessType accessType, CancellationToken cancellationToken)
+    {
+        return HasAccessToTimelineAsync(new Timeline { OwnerId = ownerId, EnvironmentId = environmentId }, null, accessType, cancellationToken);
+    }
+
     public bool HasWriteAccessToTimeline(int ownerId) => userAccessor.HasValue && userAccessor.User.UserId == ownerId;
 }
