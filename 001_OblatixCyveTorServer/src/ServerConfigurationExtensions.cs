@@ -7,6 +7,9 @@ using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Server.LegacyTimelines;
+using Oblatix.CyveTor.Server.ServerTagging;
+using Oblatix.CyveTor.Server.ServerTagging.AvailableTagsReading;
+using Oblatix.CyveTor.Server.ServerTagging.Validation;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
 using Oblatix.CyveTor.Server.Screenshots;
@@ -33,6 +36,8 @@ using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ipc;
 using Oblatix.CyveTor.Shared.Mediator;
+using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
+using Oblatix.CyveTor.Shared.Tags.Validation;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.TranslationServices;
 
@@ -50,6 +55,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterModule<ClientStatesModule>();
         builder.RegisterModule<SecurityModule>();
         builder.RegisterClient();
+        builder.RegisterServerTagging();
 
         // Event hubs: one subject for each event type, which publishers get as IObserver and
         // subscribers as IObservable.
@@ -66,6 +72,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<TagSourceService>().SingleInstance();
         builder.RegisterType<ScreenshotsDatabase>().SingleInstance();
         builder.RegisterType<ServerTimelineReader>().As<ITimelineReader>().SingleInstance();
+        builder.RegisterType<ServerApprovedTagsContainerReader>().As<IApprovedTagsContainerReader>().InstancePerLifetimeScope();
+        builder.RegisterType<ServerAvailableTagsReader>().As<IAvailableTagsReader>().InstancePerLifetimeScope();
         builder.RegisterType<Timelines.ServerAutoTagTimelineService>().As<IAutoTagTimelineService>().SingleInstance();
         builder.RegisterType<ActivityTimeTimelineReader>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();

@@ -1,7 +1,9 @@
 using Autofac;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Multitenancy;
-using Oblatix.CyveTor.Shared.ServerTagging;
+using Oblatix.CyveTor.Shared.Reporting;
+using Oblatix.CyveTor.Shared.ServerTagging.DayView;
+using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
@@ -32,8 +34,9 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TimelineServiceHelper>().SingleInstance();
         builder.RegisterType<TimelineHandlerHelper>().SingleInstance();
         builder.RegisterType<TimelinesHandlerHelper>().SingleInstance();
-        builder.RegisterType<ServerTagTimelineService>().SingleInstance();
-        builder.RegisterType<ServerAutoTagTimelineService>().SingleInstance();
+        builder.RegisterType<TagEditingUserHelper>().SingleInstance();
+        builder.RegisterType<AvailableTagsBuilder>().SingleInstance();
+        builder.RegisterType<ReportService>().SingleInstance();
 
         return builder;
     }

@@ -23,7 +23,7 @@ public class TimelineTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.OK, (await PostAsync(client, "api/timelines", new { name = "AutoTags", schema = new { name = "AutoTag" } })).StatusCode);
 
         var list = await ReadAsync(await client.GetAsync("api/timelines?ownedOnly=true"));
-        Assert.Equal(["nina-apps", $"ServerAutoTag/{await UserIdAsync("nina")}", $"ServerTag/{await UserIdAsync("nina")}"],
+        Assert.Equal(["nina-apps", $"ServerAutoTag-{await UserIdAsync("nina")}", $"ServerTag-{await UserIdAsync("nina")}"],
             list["timelines"]!.AsArray().Select(t => t!["timelineKey"]!.GetValue<string>()).Order());
 
         var timeline = await ReadAsync(await client.GetAsync("api/timelines/nina-apps"));

@@ -10,7 +10,7 @@ namespace Oblatix.CyveTor.Shared.ServerTagging;
 
 /// <summary>
 /// Each user's auto-tag timeline that the server keeps: schema AutoTag, homed on the server's own
-/// device, key "ServerAutoTag/{userId}".
+/// device, key "ServerAutoTag-{userId}".
 /// </summary>
 public class ServerAutoTagTimelineService(ITimelineService timelineService, TimelineServiceHelper timelineServiceHelper, GlobalAppSettings appSettings)
 {
@@ -32,5 +32,5 @@ public class ServerAutoTagTimelineService(ITimelineService timelineService, Time
             appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment(), user.UserId, "AutoTags", ChangeLogSchemas.AutoTag, properties, clientEnvironment), cancellationToken);
     }
 
-    private static string Key(int userId) => $"ServerAutoTag/{userId}";
+    private static string Key(int userId) => $"ServerAutoTag-{userId}";
 }

@@ -9,7 +9,7 @@ namespace Oblatix.CyveTor.Shared.ServerTagging;
 
 /// <summary>
 /// Each user's tag timeline that the server keeps: schema Tag, homed on the server's own device,
-/// key "ServerTag/{userId}".
+/// key "ServerTag-{userId}".
 /// </summary>
 public class ServerTagTimelineService(ITimelineService timelineService, GlobalAppSettings appSettings)
 {
@@ -33,5 +33,5 @@ public class ServerTagTimelineService(ITimelineService timelineService, GlobalAp
             appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment(), user.UserId, "Tags", ChangeLogSchemas.Tag, properties, clientEnvironment), cancellationToken);
     }
 
-    private static string Key(int userId) => $"ServerTag/{userId}";
+    private static string Key(int userId) => $"ServerTag-{userId}";
 }

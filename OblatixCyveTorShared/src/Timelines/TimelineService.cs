@@ -1,5 +1,6 @@
 using System.Data;
 using Newtonsoft.Json;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Json;
 using Oblatix.CyveTor.Shared.Logging;
@@ -15,7 +16,7 @@ namespace Oblatix.CyveTor.Shared.Timelines;
 /// database, by publish key and sequence). The activities among the changes go to the reports.
 /// </summary>
 public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironmentDatabase timelineEnvironmentDatabase,
-    IActivityReportDatabase activityReportDatabase, TimeProvider timeProvider) : ITimelineService, IDocumentDatabase
+    IActivityReportDatabase activityReportDatabase, TimeProvider timeProvider, GlobalAppSettings appSettings) : ITimelineService, IDocumentDatabase
 {
     private const string DocumentType = "Timeline";
 
@@ -47,8 +48,11 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
                 throw new DBConcurrencyException("Timeline with the same key already exist.");
             }
 
+            // The server's own device, which every user's tag timelines are homed on, belongs to
+            // no user.
+            var isServerEnvironment = createTimeline.Environment.EnvironmentId == appSettings.GetSnapshot().GetCurrentSystemEnvironment().EnvironmentId;
             var environment = await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(createTimeline.Environment, createTimeline.OwnerId, cancellationToken).ConfigureAwait(false);
-            if (environment?.OwnerId is { } ownerId && ownerId != createTimeline.OwnerId)
+            if (!isServerEnvironment && environment?.OwnerId is { } ownerId && ownerId != createTimeline.OwnerId)
             {
                 throw new InvalidOperationException($"Environment '{createTimeline.Environment.EnvironmentId}' belongs to another user.");
             }

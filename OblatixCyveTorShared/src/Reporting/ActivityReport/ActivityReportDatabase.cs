@@ -56,6 +56,12 @@ public class ActivityReportDatabase(DatabaseConnectionInfo reports) : IActivityR
         }
     }
 
+    public Task<JObject[]> GetActivityValuesAsync(string timelinePublishKey, CancellationToken cancellationToken)
+    {
+        return reports.QueryAsync("SELECT Content FROM Activities WHERE PublishKey = @key ORDER BY EndTime DESC",
+            r => JObject.Parse(r.GetString(0)), cancellationToken, ("@key", timelinePublishKey));
+    }
+
     /// <summary>
     /// A set entity with a start and an end is stored (replacing its earlier values); a deleted
     /// one, or one set without them, is removed.

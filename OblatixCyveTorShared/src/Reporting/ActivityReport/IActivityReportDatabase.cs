@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
@@ -14,6 +15,11 @@ public interface IActivityReportDatabase
     /// The activities that overlap from..to, by the publish key of their timeline.
     /// </summary>
     IAsyncEnumerable<IGrouping<string, ActivityTime>> GetActivityTimesAsync(string[] timelinePublishKeys, DateTime from, DateTime to, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// The values of the timeline's activities, the one that ended last first.
+    /// </summary>
+    Task<JObject[]> GetActivityValuesAsync(string timelinePublishKey, CancellationToken cancellationToken);
 
     Task SaveChangesAsync(string timelinePublishKey, IEnumerable<Change> changes, CancellationToken cancellationToken);
 

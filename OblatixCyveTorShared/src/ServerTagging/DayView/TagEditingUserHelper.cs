@@ -1,0 +1,29 @@
+using System.Security;
+using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Users;
+
+namespace Oblatix.CyveTor.Shared.ServerTagging.DayView;
+
+/// <summary>
+/// Whose tags the current user edits: their own, or another user's with the right to edit that
+/// user's timelines.
+/// </summary>
+public class TagEditingUserHelper(IUserAccessor userAccessor, IUserDatabase userDatabase, TimelineServiceHelper timelineServiceHelper)
+{
+    public async Task<ServerUser> GetUserForTagEditingAsync(int? userId, CancellationToken cancellationToken)
+    {
+        if (userId == null || userId == userAccessor.User.UserId)
+        {
+            return userAccessor.User;
+        }
+
+        if (!await timelineServiceHelper.HasAccessToTimelineAsync(userId.Value, null, null, TimelineAccessType.Edit, cancellationToken).ConfigureAwait(false))
+        {
+            throw new SecurityException("Not allowed to edit the tags of this user.");
+        }
+
+        return await userDatabase.GetUserAsync(userId.Value, cancellationToken).ConfigureAwait(false)
+               ?? throw new NotFoundException($"User {userId} does not exist.");
+    }
+}
