@@ -1,6 +1,7 @@
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Tags;
 
 namespace Oblatix.CyveTor.Server.TagCombinationLists;
@@ -10,7 +11,8 @@ namespace Oblatix.CyveTor.Server.TagCombinationLists;
 /// (setting tagging.tagCombinationListSource), the file as it is when read. In a file every line
 /// is a tag combination; a line "[user1, user2]" starts the combinations of those users.
 /// </summary>
-public class TagCombinationListService(DocumentDatabase documentDatabase, GlobalAppSettings appSettings, TimeProvider timeProvider)
+public class TagCombinationListService(DocumentDatabase documentDatabase, GlobalAppSettings appSettings, TimeProvider timeProvider,
+    IObserver<TagCombinationListFileUpdateCheckComplete> fileUpdateCheckComplete)
 {
     private const string DocumentType = "TagCombinationList";
     private const string DocumentId = "list";
@@ -26,6 +28,20 @@ public class TagCombinationListService(DocumentDatabase documentDatabase, Global
         using var updater = await appSettings.GetUpdaterForGlobalScopeAsync(cancellationToken).ConfigureAwait(false);
         updater.Update(SourceSetting, settings);
         await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
+
+        if (settings.SourceType == TagCombinationListSourceType.File)
+        {
+            try
+            {
+                await GetAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch (Exception e) when (e is IOException or InvalidTagNameException)
+            {
+                ApplicationLog.WriteError(e);
+            }
+
+            fileUpdateCheckComplete.OnNext(new TagCombinationListFileUpdateCheckComplete(settings.SourceFilePath));
+        }
     }
 
     public async Task<TagCombinationListDocument?> GetAsync(CancellationToken cancellationToken)
@@ -34,7 +50,10 @@ public class TagCombinationListService(DocumentDatabase documentDatabase, Global
         if (source.SourceType == TagCombinationListSourceType.File && File.Exists(source.SourceFilePath))
         {
             var text = await File.ReadAllTextAsync(source.SourceFilePath, cancellationToken).ConfigureAwait(false);
-            return Create(Parse(text), File.GetLastWriteTimeUtc(source.SourceFilePath));
+            return Create(text.ParseTagCombinationLists(), File.GetLastWriteTimeUtc(source.SourceFilePath)) with
+            {
+                UnparsedTagCombinations = text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToArray()
+            };
         }
 
         return await documentDatabase.GetAsync<TagCombinationListDocument>(DocumentType, DocumentId, cancellationToken).ConfigureAwait(false);
@@ -54,7 +73,7 @@ public class TagCombinationListService(DocumentDatabase documentDatabase, Global
     public async Task<(string Hash, string[] TagCombinations)> GetAllTagCombinationsAsync(CancellationToken cancellationToken)
     {
         var document = await GetAsync(cancellationToken).ConfigureAwait(false);
-        return WithHash(document?.TagCombinations.SelectMany(g => g.TagCombinations) ?? []);
+        return WithHash(document?.UserTagCombinations.SelectMany(g => g.TagCombinations) ?? []);
     }
 
     public async Task<(string Hash, string[] TagCombinations)> GetUserTagCombinationsAsync(int userId, string username, CancellationToken cancellationToken)
@@ -67,7 +86,7 @@ public class TagCombinationListService(DocumentDatabase documentDatabase, Global
     /// </summary>
     public Task<(string Hash, string[] TagCombinations)> GetUserTagCombinationsAsync(TagCombinationListDocument? document, int userId, string username, CancellationToken cancellationToken)
     {
-        return Task.FromResult(WithHash(document?.TagCombinations
+        return Task.FromResult(WithHash(document?.UserTagCombinations
             .Where(g => g.Users.Length == 0 || g.Users.Contains(username, StringComparer.OrdinalIgnoreCase))
             .SelectMany(g => g.TagCombinations) ?? []));
     }
@@ -75,7 +94,8 @@ public class TagCombinationListService(DocumentDatabase documentDatabase, Global
     private static TagCombinationListDocument Create(Dictionary<string[], string[]> tagCombinations, DateTime updatedUtcTime)
     {
         var groups = tagCombinations.Select(kv => new UserTagCombinations(kv.Key, kv.Value.Select(Normalize).Distinct().ToArray())).ToArray();
-        return new TagCombinationListDocument(groups, null, updatedUtcTime);
+        var lines = groups.SelectMany(g => g.Users.Length == 0 ? g.TagCombinations : g.TagCombinations.Prepend($"[{string.Join(", ", g.Users)}]")).ToArray();
+        return new TagCombinationListDocument(groups, lines, null, updatedUtcTime);
     }
 
     private static string Normalize(string tagCombination)
@@ -83,24 +103,6 @@ public class TagCombinationListService(DocumentDatabase documentDatabase, Global
         var tags = tagCombination.GetAllSingleTagsInSingleCasingFromTagCombination();
         var invalid = tags.FirstOrDefault(t => !TagUtil.IsValidTag(t)) ?? (tags.Length == 0 ? tagCombination : null);
         return invalid != null ? throw new InvalidTagNameException(invalid) : string.Join(", ", tags);
-    }
-
-    private static Dictionary<string[], string[]> Parse(string text)
-    {
-        var groups = new List<(string[] Users, List<string> TagCombinations)> { ([], []) };
-        foreach (var line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
-        {
-            if (line.StartsWith('[') && line.EndsWith(']'))
-            {
-                groups.Add((line[1..^1].Split(',').Select(u => u.Trim()).Where(u => u.Length > 0).ToArray(), []));
-            }
-            else
-            {
-                groups[^1].TagCombinations.Add(line);
-            }
-        }
-
-        return groups.ToDictionary(g => g.Users, g => g.TagCombinations.ToArray());
     }
 
     private static (string Hash, string[] TagCombinations) WithHash(IEnumerable<string> tagCombinations)

@@ -49,6 +49,11 @@ public static class GlobalAppSettingsExtensions
 
     public static void SetDisplayLanguage(this IGlobalAppSettingsUpdater updater, string language) => updater.Update("display.language", language);
 
+    /// <summary>
+    /// Whether clients may add tags to a combination of the approved list; off unless set.
+    /// </summary>
+    public static bool GetAllowAppendTags(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool?>("allowAppendTags") ?? false;
+
     public static void SetAllowAppendTags(this IGlobalAppSettingsUpdater updater, bool value) => updater.Update("allowAppendTags", value);
 
     public static void SetWorkTimeActiveTime(this IGlobalAppSettingsUpdater updater, ServerActiveTimeSettings settings) => updater.Update("workTime.activeTime", settings);

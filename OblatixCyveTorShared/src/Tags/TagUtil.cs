@@ -19,4 +19,26 @@ public static class TagUtil
     {
         return tagCombination.Split(',').Select(t => t.Trim()).Where(t => t.Length > 0).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
     }
+
+    /// <summary>
+    /// A list as text: a tag combination a line; a line "[user1, user2]" starts the combinations
+    /// of those users. User names (none for everyone) to their combinations.
+    /// </summary>
+    public static Dictionary<string[], string[]> ParseTagCombinationLists(this string text)
+    {
+        var groups = new List<(string[] Users, List<string> TagCombinations)> { ([], []) };
+        foreach (var line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+        {
+            if (line.StartsWith('[') && line.EndsWith(']'))
+            {
+                groups.Add((line[1..^1].Split(',').Select(u => u.Trim()).Where(u => u.Length > 0).ToArray(), []));
+            }
+            else
+            {
+                groups[^1].TagCombinations.Add(line);
+            }
+        }
+
+        return groups.ToDictionary(g => g.Users, g => g.TagCombinations.ToArray());
+    }
 }

@@ -1,0 +1,52 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Oblatix.CyveTor.Server.Tests;
+
+[Collection(ServerCollection.Name)]
+public class AdminControllerTests(ServerFixture server)
+{
+    [Fact]
+    public async Task TagListIsEditedManuallyOrReadFromAFileByTagManagersOnly()
+    {
+        using var admin = server.CreateClient();
+        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+
+        Assert.Equal(HttpStatusCode.OK, (await EditTagsAsync(admin, "Manual", manualTags: "Project A,  Design\n[ruth]\nSupport")).StatusCode);
+        var tags = JsonNode.Parse(await admin.GetStringAsync("ui-api/tags"))!;
+        Assert.Equal(["Project A, Design", "[ruth]", "Support"], tags["manualTags"]!.AsArray().Select(t => t!.GetValue<string>()));
+        Assert.Equal(HttpStatusCode.BadRequest, (await EditTagsAsync(admin, "Manual", manualTags: "Bad\ttag")).StatusCode);
+
+        var file = Path.Combine(server.DataFolder, "tags.txt");
+        await File.WriteAllTextAsync(file, "Alpha\n[ruth]\nBeta, Gamma\n");
+        try
+        {
+            Assert.Equal(HttpStatusCode.OK, (await EditTagsAsync(admin, "File", fileLocation: file)).StatusCode);
+            var editTags = JsonNode.Parse(await admin.GetStringAsync("ui-api/tags/editTags"))!;
+            Assert.Equal(("File", file), (editTags["sourceType"]!.GetValue<string>(), editTags["fileLocation"]!.GetValue<string>()));
+            using var request = new HttpRequestMessage(HttpMethod.Get, "api/tagCombinationList?getAll=true");
+            request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v2+json");
+            var list = JsonNode.Parse(await (await admin.SendAsync(request)).Content.ReadAsStringAsync())!;
+            Assert.Equal(["Alpha", "Beta, Gamma"], list["tagCombinations"]!.AsArray().Select(t => t!.GetValue<string>()));
+        }
+        finally
+        {
+            await EditTagsAsync(admin, "Manual", manualTags: "");
+        }
+
+        await server.CreateUserAsync("ruth", password: "Ruth-Pass-1357");
+        using var ruth = server.CreateClient();
+        await server.LoginAsync(ruth, "ruth", "Ruth-Pass-1357");
+        Assert.Equal(HttpStatusCode.Forbidden, (await ruth.GetAsync("ui-api/tags")).StatusCode);
+    }
+
+    private static Task<HttpResponseMessage> EditTagsAsync(HttpClient client, string inputType, string? manualTags = null, string? fileLocation = null)
+    {
+        return client.PostAsync("ui-api/tags/editTags", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["inputType"] = inputType, ["manualTags"] = manualTags ?? "", ["fileLocation"] = fileLocation ?? "", ["allowAppendTags"] = "true"
+        }));
+    }
+}
