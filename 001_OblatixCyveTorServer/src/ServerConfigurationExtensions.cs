@@ -6,6 +6,7 @@ using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
+using Oblatix.CyveTor.Server.LatestVersionChecks;
 using Oblatix.CyveTor.Server.LegacyTimelines;
 using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.ServerTagging.AvailableTagsReading;
@@ -67,6 +68,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<TagCombinationListControllerHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagCombinationListService>().SingleInstance();
         builder.RegisterType<LegacyTimelineDatabase>().SingleInstance();
+        builder.RegisterType<LatestVersionChecker>().SingleInstance();
         builder.RegisterType<LegacyTimelineChangeGenerator>().SingleInstance();
         builder.RegisterType<ErrorHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();

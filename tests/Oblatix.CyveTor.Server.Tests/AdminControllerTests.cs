@@ -1,6 +1,8 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests;
@@ -40,6 +42,68 @@ public class AdminControllerTests(ServerFixture server)
         using var ruth = server.CreateClient();
         await server.LoginAsync(ruth, "ruth", "Ruth-Pass-1357");
         Assert.Equal(HttpStatusCode.Forbidden, (await ruth.GetAsync("ui-api/tags")).StatusCode);
+    }
+
+    [Fact]
+    public async Task VersionCheckNamesTheNewerVersionOfTheUpdateCheckServer()
+    {
+        var port = ServerFixture.FreePort();
+        var stub = Path.Combine(RepositoryFolder(), "stubs", "update-check", "update_check_server.py");
+        using var updateCheckServer = Process.Start("/usr/bin/python3", [stub, "--port", port.ToString(), "--version", "99.2.1"]);
+        try
+        {
+            for (var i = 0; i < 100 && !await AcceptsAsync(port); i++)
+            {
+                await Task.Delay(100);
+            }
+
+            using (var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+            {
+                updater.Update("versionCheck.url", $"http://127.0.0.1:{port}/latest");
+                await updater.CommitAsync();
+            }
+
+            server.Restart();
+            using var admin = server.CreateClient();
+            await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+            JsonNode? versionInfo = null;
+            for (var i = 0; i < 50 && versionInfo?["latestVersion"] == null; i++)
+            {
+                await Task.Delay(100);
+                versionInfo = JsonNode.Parse(await admin.GetStringAsync("ui-api/versionCheck"))!;
+            }
+
+            Assert.Equal(("99.2.1", true), (versionInfo!["latestVersion"]?.GetValue<string>(), versionInfo["isAdmin"]!.GetValue<bool>()));
+        }
+        finally
+        {
+            updateCheckServer.Kill();
+        }
+    }
+
+    private static async Task<bool> AcceptsAsync(int port)
+    {
+        try
+        {
+            using var client = new System.Net.Sockets.TcpClient();
+            await client.ConnectAsync("127.0.0.1", port);
+            return true;
+        }
+        catch (System.Net.Sockets.SocketException)
+        {
+            return false;
+        }
+    }
+
+    private static string RepositoryFolder()
+    {
+        var folder = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(folder, "stubs")))
+        {
+            folder = Path.GetDirectoryName(folder)!;
+        }
+
+        return folder;
     }
 
     private static Task<HttpResponseMessage> EditTagsAsync(HttpClient client, string inputType, string? manualTags = null, string? fileLocation = null)
