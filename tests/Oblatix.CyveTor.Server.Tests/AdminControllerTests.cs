@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Teams;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests;
@@ -42,6 +43,57 @@ public class AdminControllerTests(ServerFixture server)
         using var ruth = server.CreateClient();
         await server.LoginAsync(ruth, "ruth", "Ruth-Pass-1357");
         Assert.Equal(HttpStatusCode.Forbidden, (await ruth.GetAsync("ui-api/tags")).StatusCode);
+    }
+
+    [Fact]
+    public async Task RoleMembersAreReplacedByTheEditAndOnlyPermissionManagersSeeRoles()
+    {
+        using var admin = server.CreateClient();
+        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        await server.CreateUserAsync("sven", password: "Sven-Pass-2468");
+        await server.CreateUserAsync("tilda", password: "Tilda-Pass-2468");
+
+        await EditRoleAsync(admin, "Server:0;2", "sven\nTILDA\nnobody");
+        await EditRoleAsync(admin, "Server:0;2", "tilda\n");
+        var role = JsonNode.Parse(await admin.GetStringAsync("ui-api/roles/edit?roleId=Server:0;2"))!;
+        Assert.Equal("Content reader", role["name"]!.GetValue<string>());
+        Assert.Equal(["tilda"], role["users"]!.AsArray().Select(u => u!.GetValue<string>()));
+        var roles = JsonNode.Parse(await admin.GetStringAsync("ui-api/roles"))!["roleWithUsers"]!.AsArray();
+        Assert.True(roles.Single(r => r!["roleId"]!.GetValue<string>() == "Server:0;4")!["isDefault"]!.GetValue<bool>());
+
+        using var sven = server.CreateClient();
+        await server.LoginAsync(sven, "sven", "Sven-Pass-2468");
+        Assert.Equal(HttpStatusCode.Forbidden, (await sven.GetAsync("ui-api/roles")).StatusCode);
+        var operations = JsonNode.Parse(await sven.GetStringAsync("ui-api/roles/getLoggedUserRoles"))!.AsArray().Select(o => o!.GetValue<string>()).ToArray();
+        Assert.Contains("user_View", operations);
+        Assert.DoesNotContain("manageTags", operations);
+    }
+
+    [Fact]
+    public async Task TeamEditFormListsTheMembersAndDeleteRemovesTheTeam()
+    {
+        using var admin = server.CreateClient();
+        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        var ulla = await server.CreateUserAsync("ulla", password: "Ulla-Pass-2468");
+        var teams = server.Resolve<TeamDatabase>();
+        var team = await teams.SaveAsync(new Team(0, "Design", [new TeamMember(ulla.UserId, null)], null), CancellationToken.None);
+
+        var form = JsonNode.Parse(await admin.GetStringAsync($"ui-api/teams/edit?teamId={team.TeamId}"))!;
+        Assert.Equal(("Design", "ulla"), (form["name"]!.GetValue<string>(), form["users"]!.AsArray().Single()!.GetValue<string>()));
+        Assert.Equal("", JsonNode.Parse(await admin.GetStringAsync("ui-api/teams/edit"))!["name"]!.GetValue<string>());
+
+        await admin.PostAsync("ui-api/teams/delete", new FormUrlEncodedContent(new Dictionary<string, string> { ["teamId"] = team.TeamId.ToString() }));
+        Assert.Null(await teams.GetAsync(team.TeamId, CancellationToken.None));
+
+        using var ullaClient = server.CreateClient();
+        await server.LoginAsync(ullaClient, "ulla", "Ulla-Pass-2468");
+        Assert.Equal(HttpStatusCode.Forbidden, (await ullaClient.GetAsync("ui-api/teams/edit")).StatusCode);
+    }
+
+    private static async Task EditRoleAsync(HttpClient client, string roleId, string selectedUsers)
+    {
+        var response = await client.PostAsync("ui-api/roles/edit", new FormUrlEncodedContent(new Dictionary<string, string> { ["roleId"] = roleId, ["selectedUsers"] = selectedUsers }));
+        response.EnsureSuccessStatusCode();
     }
 
     [Fact]

@@ -7,6 +7,16 @@ namespace Oblatix.CyveTor.Server.Users;
 /// </summary>
 public interface IUserService
 {
+    /// <summary>
+    /// Whether the users can be changed here (the administrators among them too).
+    /// </summary>
+    bool CanEditUsers { get; }
+
+    /// <summary>
+    /// The users of the sources, created when the server has none of that type and key.
+    /// </summary>
+    Task<ServerUser[]> GetOrCreateUsersAsync(IUserSource[] userSources, CancellationToken cancellationToken);
+
     IUserSource CreateUserSource(string username, string? displayName, string? password, string? cookieSecret, string? clientSecret,
         string? lockSecret = null, string? email = null);
 

@@ -9,6 +9,30 @@ namespace Oblatix.CyveTor.Server.Users;
 /// </summary>
 public class UserService(IUserDatabase userDatabase, PasswordHasher passwordHasher, AuthorizationReader authorizationReader) : IUserService
 {
+    /// <summary>
+    /// The users live in the server's own database, which the server always writes.
+    /// </summary>
+    public bool CanEditUsers => true;
+
+    public async Task<ServerUser[]> GetOrCreateUsersAsync(IUserSource[] userSources, CancellationToken cancellationToken)
+    {
+        var users = new List<ServerUser>();
+        foreach (var source in userSources)
+        {
+            users.Add((await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(source.UserType, source.UserKey), cancellationToken).ConfigureAwait(false)).SingleOrDefault()
+                      ?? await userDatabase.SaveAsync(new ServerUser
+                      {
+                          UserType = source.UserType,
+                          UserKey = source.UserKey,
+                          Username = source.Username,
+                          Name = source.Username,
+                          DisplayName = source.Username
+                      }, cancellationToken).ConfigureAwait(false));
+        }
+
+        return users.ToArray();
+    }
+
     public IUserSource CreateUserSource(string username, string? displayName, string? password, string? cookieSecret, string? clientSecret,
         string? lockSecret = null, string? email = null)
     {

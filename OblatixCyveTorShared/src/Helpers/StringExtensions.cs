@@ -22,4 +22,20 @@ public static class StringExtensions
             ? Tuple.Create<string, string?>(value, null)
             : Tuple.Create<string, string?>(value[..index], value[(index + separator.Length)..]);
     }
+
+    /// <summary>
+    /// The lines of the text, whatever line breaks it has.
+    /// </summary>
+    public static string[] SplitIntoLines(this string value, StringSplitOptions options = StringSplitOptions.None)
+    {
+        return value.Split(["\r\n", "\r", "\n"], options);
+    }
+
+    /// <summary>
+    /// "ManageTags" gives "manageTags".
+    /// </summary>
+    public static string ToCamelCase(this string value)
+    {
+        return string.IsNullOrEmpty(value) ? value : char.ToLowerInvariant(value[0]) + value[1..];
+    }
 }
