@@ -11,7 +11,7 @@ namespace Oblatix.CyveTor.Server.Security.SecurityTypes;
 /// Windows and Active Directory accounts; the password is the account's own and is not kept.
 /// </summary>
 [SupportedOSPlatform("windows")]
-public class WindowsSecurity(IUserDatabase userDatabase, ServerRoleDatabase serverRoleDatabase, IWindowsUserFinder windowsUserFinder) : ISecurityService
+public class WindowsSecurity(IUserService userService, ServerRoleDatabase serverRoleDatabase, IWindowsUserFinder windowsUserFinder) : ISecurityService
 {
     public async Task<AddAdministratorResult> AddAdministratorAsync(string username, string? password, bool updateExisting, bool writeToConsole, CancellationToken cancellationToken)
     {
@@ -27,15 +27,7 @@ public class WindowsSecurity(IUserDatabase userDatabase, ServerRoleDatabase serv
             return AddAdministratorResult.Failed;
         }
 
-        var user = (await userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(windowsUser.UserType, windowsUser.UserKey), cancellationToken).ConfigureAwait(false)).SingleOrDefault()
-                   ?? await userDatabase.SaveAsync(new ServerUser
-                   {
-                       UserType = windowsUser.UserType,
-                       UserKey = windowsUser.UserKey,
-                       Username = windowsUser.Username,
-                       Name = windowsUser.Username,
-                       DisplayName = windowsUser.Username
-                   }, cancellationToken).ConfigureAwait(false);
+        var user = (await userService.GetOrCreateUsersAsync([windowsUser], cancellationToken).ConfigureAwait(false)).Single();
 
         await serverRoleDatabase.AddMembersAsync(new ResourceRoleKey(ResourceKey.Server, ServerRole.Administrator.ServerRoleId), cancellationToken, user.UserId).ConfigureAwait(false);
 
