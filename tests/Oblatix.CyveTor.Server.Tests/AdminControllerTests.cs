@@ -90,9 +90,28 @@ public class AdminControllerTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.Forbidden, (await ullaClient.GetAsync("ui-api/teams/edit")).StatusCode);
     }
 
-    private static async Task EditRoleAsync(HttpClient client, string roleId, string selectedUsers)
+    private static Task EditRoleAsync(HttpClient client, string roleId, string selectedUsers) =>
+        PostFormAsync(client, "ui-api/roles/edit", ("roleId", roleId), ("selectedUsers", selectedUsers));
+
+    [Fact]
+    public async Task ScreenshotsSettingsAreSavedAndDisablingKeepsTheRest()
     {
-        var response = await client.PostAsync("ui-api/roles/edit", new FormUrlEncodedContent(new Dictionary<string, string> { ["roleId"] = roleId, ["selectedUsers"] = selectedUsers }));
+        using var admin = server.CreateClient();
+        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+
+        await PostFormAsync(admin, "ui-api/screenshotsSettings", ("screenshotsEnabled", "true"), ("path", "/srv/shots"), ("isPathDefault", "false"), ("daysLimitValue", "30"));
+        await PostFormAsync(admin, "ui-api/screenshotsSettings", ("screenshotsEnabled", "false"));
+        Assert.Equal("""{"enabled":false,"dir":"/srv/shots","keepDays":30}""", await admin.GetStringAsync("ui-api/screenshotsSettings"));
+
+        await server.CreateUserAsync("vince", password: "Vince-Pass-2468");
+        using var vince = server.CreateClient();
+        await server.LoginAsync(vince, "vince", "Vince-Pass-2468");
+        Assert.Equal(HttpStatusCode.Forbidden, (await vince.GetAsync("ui-api/screenshotsSettings")).StatusCode);
+    }
+
+    private static async Task PostFormAsync(HttpClient client, string path, params (string Name, string Value)[] fields)
+    {
+        var response = await client.PostAsync(path, new FormUrlEncodedContent(fields.ToDictionary(f => f.Name, f => f.Value)));
         response.EnsureSuccessStatusCode();
     }
 
