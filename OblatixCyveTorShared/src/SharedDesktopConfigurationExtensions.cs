@@ -2,6 +2,7 @@ using Autofac;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Reporting;
+using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;
 using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
 using Oblatix.CyveTor.Shared.Teams;
@@ -37,6 +38,8 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TagEditingUserHelper>().SingleInstance();
         builder.RegisterType<AvailableTagsBuilder>().SingleInstance();
         builder.RegisterType<ReportService>().SingleInstance();
+        builder.RegisterType<CommonReportingQueries>().SingleInstance();
+        builder.RegisterType<TimelinesViewHelper>().SingleInstance();
 
         return builder;
     }

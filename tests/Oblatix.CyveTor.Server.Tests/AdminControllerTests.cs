@@ -1,8 +1,11 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Teams;
 using Xunit;
 
@@ -113,6 +116,38 @@ public class AdminControllerTests(ServerFixture server)
     {
         var response = await client.PostAsync(path, new FormUrlEncodedContent(fields.ToDictionary(f => f.Name, f => f.Value)));
         response.EnsureSuccessStatusCode();
+    }
+
+    [Fact]
+    public async Task UserTeamListIsEveryoneTheTeamsMembersOrOnlyOneself()
+    {
+        var wanda = await server.CreateUserAsync("wanda", password: "Wanda-Pass-2468");
+        var xaver = await server.CreateUserAsync("xaver", password: "Xaver-Pass-2468");
+        foreach (var (user, password) in new[] { ("wanda", "Wanda-Pass-2468"), ("xaver", "Xaver-Pass-2468") })
+        {
+            using var device = server.CreateClient();
+            await server.LoginAsync(device, user, password);
+            device.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", user + "-pc");
+            (await device.PostAsync("api/timelines", JsonContent.Create(new { timelineKey = user + "-apps", name = "Apps", schema = new { name = "Application" } },
+                new MediaTypeHeaderValue(ApiV3Tests.MediaType)))).EnsureSuccessStatusCode();
+        }
+
+        var team = await server.Resolve<TeamDatabase>().SaveAsync(new Team(0, "Wanda's team", [new TeamMember(wanda.UserId, null)], null), CancellationToken.None);
+        await server.Resolve<ServerRoleDatabase>().SetMembersAsync(
+            new ResourceRoleKey(ResourceKey.Team(team.TeamId), ServerRole.ContentReader.ServerRoleId), CancellationToken.None, xaver.UserId);
+
+        Assert.Equal("wanda, xaver | Wanda's team", await UserTeamAsync("xaver", "Xaver-Pass-2468"));
+        Assert.Equal("wanda | ", await UserTeamAsync("wanda", "Wanda-Pass-2468"));
+        Assert.Contains("xaver", await UserTeamAsync("admin", ServerFixture.AdminPassword));
+    }
+
+    private async Task<string> UserTeamAsync(string username, string password)
+    {
+        using var client = server.CreateClient();
+        await server.LoginAsync(client, username, password);
+        var userTeam = JsonNode.Parse(await client.GetStringAsync("ui-api/analytics/userTeam"))!;
+        return string.Join(", ", userTeam["users"]!.AsArray().Select(u => u!["name"]!.GetValue<string>())) + " | "
+               + string.Join(", ", userTeam["teams"]!.AsArray().Select(t => t!["name"]!.GetValue<string>()));
     }
 
     [Fact]

@@ -15,8 +15,13 @@ public class ServerTagTimelineService(ITimelineService timelineService, GlobalAp
 {
     public bool IsServerTagTimeline(Timeline timeline, string? serverEnvironmentId = null)
     {
-        return timeline.Schema.Type.Name == ChangeLogSchemas.Tag.Type.Name
-               && timeline.EnvironmentId == (serverEnvironmentId ?? appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment().EnvironmentId);
+        return IsServerTagTimeline(timeline.EnvironmentId, timeline.Schema.Type.Name,
+            serverEnvironmentId ?? appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment().EnvironmentId);
+    }
+
+    public bool IsServerTagTimeline(string environmentId, string schemaName, string serverEnvironmentId)
+    {
+        return schemaName == ChangeLogSchemas.Tag.Type.Name && environmentId == serverEnvironmentId;
     }
 
     public Task<Timeline?> GetServerTagTimelineAsync(int userId, CancellationToken cancellationToken)

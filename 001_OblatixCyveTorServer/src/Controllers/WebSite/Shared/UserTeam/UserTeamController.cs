@@ -104,7 +104,7 @@ public class UserTeamController : Controller
 		CancellationToken cancellationToken = default)
 	{
 		var sources = await _commonReportingQueries.GetDevicesAsync(null, cancellationToken);
-		var deviceInfo = _globalAppSettings.GetSnapshot().GetEnvironment();
+		var deviceInfo = _globalAppSettings.GetSnapshot().GetCurrentSystemEnvironment();
 		var users = serverUsers
 			.Where(u => u.Status != ServerUserStatus.Disabled)
 			.Select(u =>

@@ -1,0 +1,16 @@
+namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
+
+/// <summary>
+/// How the pages name devices.
+/// </summary>
+public class TimelinesViewHelper
+{
+    /// <summary>
+    /// The server's own device (where the users' tag timelines live) is "Server"; any other device
+    /// has the name it is given.
+    /// </summary>
+    public string GetDeviceName(string environmentId, string serverEnvironmentId, Func<string> deviceName)
+    {
+        return environmentId == serverEnvironmentId ? "Server" : deviceName();
+    }
+}
