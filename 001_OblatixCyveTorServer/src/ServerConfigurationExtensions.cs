@@ -28,6 +28,7 @@ using Oblatix.CyveTor.Server.Settings.Migrations;
 using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
 using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
 using Oblatix.CyveTor.Server.Setup.Pages;
+using Oblatix.CyveTor.Server.SharedReports;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Authentication;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Database;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Language;
@@ -69,6 +70,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<TagCombinationListService>().SingleInstance();
         builder.RegisterType<LegacyTimelineDatabase>().SingleInstance();
         builder.RegisterType<LatestVersionChecker>().SingleInstance();
+        builder.RegisterType<SharedReportsDatabase>().SingleInstance();
         builder.RegisterType<LegacyTimelineChangeGenerator>().SingleInstance();
         builder.RegisterType<ErrorHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();

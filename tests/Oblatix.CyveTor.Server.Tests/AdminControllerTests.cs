@@ -151,6 +151,32 @@ public class AdminControllerTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task SharedReportsAreCreatedWithValidTagsResetEditedAndDeleted()
+    {
+        using var admin = server.CreateClient();
+        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+
+        await PostFormAsync(admin, "ui-api/sharedReportSettings/edit", ("name", "Client X"), ("tagCombinations", "Project A,  Design\nBad\ttag"), ("billableFilterType", "1"));
+        var created = JsonNode.Parse(await admin.GetStringAsync("ui-api/sharedReportSettings/getAll"))!.AsArray().Single(r => r!["name"]!.GetValue<string>() == "Client X")!;
+        var id = created["id"]!.GetValue<int>();
+        Assert.Equal(["Project A, Design"], created["tagCombinations"]!.AsArray().Select(t => t!.GetValue<string>()));
+
+        await PostFormAsync(admin, "ui-api/sharedReportSettings/reset", ("id", id.ToString()));
+        await PostFormAsync(admin, "ui-api/sharedReportSettings/edit", ("id", id.ToString()), ("name", "Client Y"), ("tagCombinations", "Support"), ("billableFilterType", "0"));
+        var edited = JsonNode.Parse(await admin.GetStringAsync($"ui-api/sharedReportSettings/get?id={id}"))!;
+        Assert.NotEqual(created["hash"]!.GetValue<string>(), edited["hash"]!.GetValue<string>());
+        Assert.Equal(("Client Y", "All"), (edited["name"]!.GetValue<string>(), edited["billableFilterType"]!.GetValue<string>()));
+
+        await PostFormAsync(admin, "ui-api/sharedReportSettings/delete", ("id", id.ToString()));
+        Assert.DoesNotContain(JsonNode.Parse(await admin.GetStringAsync("ui-api/sharedReportSettings/getAll"))!.AsArray(), r => r!["id"]!.GetValue<int>() == id);
+
+        await server.CreateUserAsync("yara", password: "Yara-Pass-2468");
+        using var yara = server.CreateClient();
+        await server.LoginAsync(yara, "yara", "Yara-Pass-2468");
+        Assert.Equal(HttpStatusCode.Forbidden, (await yara.GetAsync("ui-api/sharedReportSettings/getAll")).StatusCode);
+    }
+
+    [Fact]
     public async Task VersionCheckNamesTheNewerVersionOfTheUpdateCheckServer()
     {
         var port = ServerFixture.FreePort();

@@ -15,7 +15,7 @@ public static class TagUtil
     /// <summary>
     /// The tags of a combination, trimmed, each once whatever its casing (the first casing wins).
     /// </summary>
-    public static string[] GetAllSingleTagsInSingleCasingFromTagCombination(this string tagCombination)
+    public static string[] GetAllSingleTagsInSingleCasingFromTagCombination(string tagCombination)
     {
         return tagCombination.Split(',').Select(t => t.Trim()).Where(t => t.Length > 0).Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
     }
