@@ -177,6 +177,28 @@ public class AdminControllerTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task SetupChecksTheTrackersAccountAndDownloadsTheDeploymentFile()
+    {
+        using var admin = server.CreateClient();
+        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        await server.CreateUserAsync("zeno", password: "Zeno-Pass-2468");
+        await server.CreateUserAsync("zora", lockSecret: "unlock-me");
+
+        Assert.Equal("\"Valid\"", await admin.GetStringAsync("ui-api/setup/checkUser?clientUsername=Zeno"));
+        Assert.Equal("\"Invalid\"", await admin.GetStringAsync("ui-api/setup/checkUser?clientUsername=zora"));
+
+        var download = await admin.PostAsync("ui-api/setup", null);
+        Assert.Equal("CyveTorTrackerSettings.json", download.Content.Headers.ContentDisposition!.FileName);
+        var deploymentFile = JsonNode.Parse(await download.Content.ReadAsStringAsync())!;
+        Assert.Equal(("forbid", server.Client.BaseAddress!.GetLeftPart(UriPartial.Authority)),
+            (deploymentFile["_override"]!.GetValue<string>(), deploymentFile["server"]!["url"]!.GetValue<string>()));
+
+        using var zeno = server.CreateClient();
+        await server.LoginAsync(zeno, "zeno", "Zeno-Pass-2468");
+        Assert.Equal(HttpStatusCode.Forbidden, (await zeno.GetAsync("ui-api/setup")).StatusCode);
+    }
+
+    [Fact]
     public async Task VersionCheckNamesTheNewerVersionOfTheUpdateCheckServer()
     {
         var port = ServerFixture.FreePort();

@@ -7,10 +7,14 @@ using System.Threading;
 using System.Security.Principal;
 using System.DirectoryServices.AccountManagement;
 using Oblatix.CyveTor.Server.ClientSettings;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Security;
 
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
 {
+	using Shared = global::Oblatix.CyveTor.Shared;
+
 	[Obfuscation(Exclude = false, Feature = "control flow", ApplyToMembers = true)]
 	[Route("ui-api/setup")]
     public class SetupController : Controller
