@@ -17,8 +17,7 @@ public class AdminControllerTests(ServerFixture server)
     [Fact]
     public async Task TagListIsEditedManuallyOrReadFromAFileByTagManagersOnly()
     {
-        using var admin = server.CreateClient();
-        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
 
         Assert.Equal(HttpStatusCode.OK, (await EditTagsAsync(admin, "Manual", manualTags: "Project A,  Design\n[ruth]\nSupport")).StatusCode);
         var tags = JsonNode.Parse(await admin.GetStringAsync("ui-api/tags"))!;
@@ -42,17 +41,14 @@ public class AdminControllerTests(ServerFixture server)
             await EditTagsAsync(admin, "Manual", manualTags: "");
         }
 
-        await server.CreateUserAsync("ruth", password: "Ruth-Pass-1357");
-        using var ruth = server.CreateClient();
-        await server.LoginAsync(ruth, "ruth", "Ruth-Pass-1357");
+        using var ruth = await PlainUserAsync("ruth", "Ruth-Pass-1357");
         Assert.Equal(HttpStatusCode.Forbidden, (await ruth.GetAsync("ui-api/tags")).StatusCode);
     }
 
     [Fact]
     public async Task RoleMembersAreReplacedByTheEditAndOnlyPermissionManagersSeeRoles()
     {
-        using var admin = server.CreateClient();
-        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
         await server.CreateUserAsync("sven", password: "Sven-Pass-2468");
         await server.CreateUserAsync("tilda", password: "Tilda-Pass-2468");
 
@@ -64,8 +60,7 @@ public class AdminControllerTests(ServerFixture server)
         var roles = JsonNode.Parse(await admin.GetStringAsync("ui-api/roles"))!["roleWithUsers"]!.AsArray();
         Assert.True(roles.Single(r => r!["roleId"]!.GetValue<string>() == "Server:0;4")!["isDefault"]!.GetValue<bool>());
 
-        using var sven = server.CreateClient();
-        await server.LoginAsync(sven, "sven", "Sven-Pass-2468");
+        using var sven = await ClientAsync("sven", "Sven-Pass-2468");
         Assert.Equal(HttpStatusCode.Forbidden, (await sven.GetAsync("ui-api/roles")).StatusCode);
         var operations = JsonNode.Parse(await sven.GetStringAsync("ui-api/roles/getLoggedUserRoles"))!.AsArray().Select(o => o!.GetValue<string>()).ToArray();
         Assert.Contains("user_View", operations);
@@ -75,8 +70,7 @@ public class AdminControllerTests(ServerFixture server)
     [Fact]
     public async Task TeamEditFormListsTheMembersAndDeleteRemovesTheTeam()
     {
-        using var admin = server.CreateClient();
-        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
         var ulla = await server.CreateUserAsync("ulla", password: "Ulla-Pass-2468");
         var teams = server.Resolve<TeamDatabase>();
         var team = await teams.SaveAsync(new Team(0, "Design", [new TeamMember(ulla.UserId, null)], null), CancellationToken.None);
@@ -88,8 +82,7 @@ public class AdminControllerTests(ServerFixture server)
         await admin.PostAsync("ui-api/teams/delete", new FormUrlEncodedContent(new Dictionary<string, string> { ["teamId"] = team.TeamId.ToString() }));
         Assert.Null(await teams.GetAsync(team.TeamId, CancellationToken.None));
 
-        using var ullaClient = server.CreateClient();
-        await server.LoginAsync(ullaClient, "ulla", "Ulla-Pass-2468");
+        using var ullaClient = await ClientAsync("ulla", "Ulla-Pass-2468");
         Assert.Equal(HttpStatusCode.Forbidden, (await ullaClient.GetAsync("ui-api/teams/edit")).StatusCode);
     }
 
@@ -99,17 +92,27 @@ public class AdminControllerTests(ServerFixture server)
     [Fact]
     public async Task ScreenshotsSettingsAreSavedAndDisablingKeepsTheRest()
     {
-        using var admin = server.CreateClient();
-        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
 
         await PostFormAsync(admin, "ui-api/screenshotsSettings", ("screenshotsEnabled", "true"), ("path", "/srv/shots"), ("isPathDefault", "false"), ("daysLimitValue", "30"));
         await PostFormAsync(admin, "ui-api/screenshotsSettings", ("screenshotsEnabled", "false"));
         Assert.Equal("""{"enabled":false,"dir":"/srv/shots","keepDays":30}""", await admin.GetStringAsync("ui-api/screenshotsSettings"));
 
-        await server.CreateUserAsync("vince", password: "Vince-Pass-2468");
-        using var vince = server.CreateClient();
-        await server.LoginAsync(vince, "vince", "Vince-Pass-2468");
+        using var vince = await PlainUserAsync("vince", "Vince-Pass-2468");
         Assert.Equal(HttpStatusCode.Forbidden, (await vince.GetAsync("ui-api/screenshotsSettings")).StatusCode);
+    }
+
+    private async Task<HttpClient> ClientAsync(string username, string password)
+    {
+        var client = server.CreateClient();
+        await server.LoginAsync(client, username, password);
+        return client;
+    }
+
+    private async Task<HttpClient> PlainUserAsync(string username, string password)
+    {
+        await server.CreateUserAsync(username, password: password);
+        return await ClientAsync(username, password);
     }
 
     private static async Task PostFormAsync(HttpClient client, string path, params (string Name, string Value)[] fields)
@@ -125,8 +128,7 @@ public class AdminControllerTests(ServerFixture server)
         var xaver = await server.CreateUserAsync("xaver", password: "Xaver-Pass-2468");
         foreach (var (user, password) in new[] { ("wanda", "Wanda-Pass-2468"), ("xaver", "Xaver-Pass-2468") })
         {
-            using var device = server.CreateClient();
-            await server.LoginAsync(device, user, password);
+            using var device = await ClientAsync(user, password);
             device.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", user + "-pc");
             (await device.PostAsync("api/timelines", JsonContent.Create(new { timelineKey = user + "-apps", name = "Apps", schema = new { name = "Application" } },
                 new MediaTypeHeaderValue(ApiV3Tests.MediaType)))).EnsureSuccessStatusCode();
@@ -143,8 +145,7 @@ public class AdminControllerTests(ServerFixture server)
 
     private async Task<string> UserTeamAsync(string username, string password)
     {
-        using var client = server.CreateClient();
-        await server.LoginAsync(client, username, password);
+        using var client = await ClientAsync(username, password);
         var userTeam = JsonNode.Parse(await client.GetStringAsync("ui-api/analytics/userTeam"))!;
         return string.Join(", ", userTeam["users"]!.AsArray().Select(u => u!["name"]!.GetValue<string>())) + " | "
                + string.Join(", ", userTeam["teams"]!.AsArray().Select(t => t!["name"]!.GetValue<string>()));
@@ -153,8 +154,7 @@ public class AdminControllerTests(ServerFixture server)
     [Fact]
     public async Task SharedReportsAreCreatedWithValidTagsResetEditedAndDeleted()
     {
-        using var admin = server.CreateClient();
-        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
 
         await PostFormAsync(admin, "ui-api/sharedReportSettings/edit", ("name", "Client X"), ("tagCombinations", "Project A,  Design\nBad\ttag"), ("billableFilterType", "1"));
         var created = JsonNode.Parse(await admin.GetStringAsync("ui-api/sharedReportSettings/getAll"))!.AsArray().Single(r => r!["name"]!.GetValue<string>() == "Client X")!;
@@ -170,17 +170,14 @@ public class AdminControllerTests(ServerFixture server)
         await PostFormAsync(admin, "ui-api/sharedReportSettings/delete", ("id", id.ToString()));
         Assert.DoesNotContain(JsonNode.Parse(await admin.GetStringAsync("ui-api/sharedReportSettings/getAll"))!.AsArray(), r => r!["id"]!.GetValue<int>() == id);
 
-        await server.CreateUserAsync("yara", password: "Yara-Pass-2468");
-        using var yara = server.CreateClient();
-        await server.LoginAsync(yara, "yara", "Yara-Pass-2468");
+        using var yara = await PlainUserAsync("yara", "Yara-Pass-2468");
         Assert.Equal(HttpStatusCode.Forbidden, (await yara.GetAsync("ui-api/sharedReportSettings/getAll")).StatusCode);
     }
 
     [Fact]
     public async Task SetupChecksTheTrackersAccountAndDownloadsTheDeploymentFile()
     {
-        using var admin = server.CreateClient();
-        await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
         await server.CreateUserAsync("zeno", password: "Zeno-Pass-2468");
         await server.CreateUserAsync("zora", lockSecret: "unlock-me");
 
@@ -193,8 +190,7 @@ public class AdminControllerTests(ServerFixture server)
         Assert.Equal(("forbid", server.Client.BaseAddress!.GetLeftPart(UriPartial.Authority)),
             (deploymentFile["_override"]!.GetValue<string>(), deploymentFile["server"]!["url"]!.GetValue<string>()));
 
-        using var zeno = server.CreateClient();
-        await server.LoginAsync(zeno, "zeno", "Zeno-Pass-2468");
+        using var zeno = await ClientAsync("zeno", "Zeno-Pass-2468");
         Assert.Equal(HttpStatusCode.Forbidden, (await zeno.GetAsync("ui-api/setup")).StatusCode);
     }
 
@@ -218,8 +214,7 @@ public class AdminControllerTests(ServerFixture server)
             }
 
             server.Restart();
-            using var admin = server.CreateClient();
-            await server.LoginAsync(admin, "admin", ServerFixture.AdminPassword);
+            using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
             JsonNode? versionInfo = null;
             for (var i = 0; i < 50 && versionInfo?["latestVersion"] == null; i++)
             {
