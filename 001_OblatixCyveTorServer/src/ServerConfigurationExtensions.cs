@@ -4,6 +4,7 @@ using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.Api;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Server.LatestVersionChecks;
@@ -71,6 +72,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<LegacyTimelineDatabase>().SingleInstance();
         builder.RegisterType<LatestVersionChecker>().SingleInstance();
         builder.RegisterType<SharedReportsDatabase>().SingleInstance();
+        builder.RegisterType<ScreenshotsDiagnosticsService>().SingleInstance();
+        builder.RegisterType<MyTimelinesControllerService>().InstancePerLifetimeScope();
         builder.RegisterType<LegacyTimelineChangeGenerator>().SingleInstance();
         builder.RegisterType<ErrorHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();

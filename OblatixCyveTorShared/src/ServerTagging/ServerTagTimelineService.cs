@@ -13,7 +13,9 @@ namespace Oblatix.CyveTor.Shared.ServerTagging;
 /// </summary>
 public class ServerTagTimelineService(ITimelineService timelineService, GlobalAppSettings appSettings)
 {
-    public bool IsServerTagTimeline(Timeline timeline, string? serverEnvironmentId = null)
+    public bool IsServerTagTimeline(Timeline timeline) => IsServerTagTimeline(timeline, null);
+
+    public bool IsServerTagTimeline(Timeline timeline, string? serverEnvironmentId)
     {
         return IsServerTagTimeline(timeline.EnvironmentId, timeline.Schema.Type.Name,
             serverEnvironmentId ?? appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment().EnvironmentId);

@@ -21,6 +21,10 @@ public class SystemEnvironment : IEnumerable<KeyValuePair<string, string>>
 
     public string EnvironmentId => this["environmentId"];
 
+    public string? ApplicationVersion => this["applicationVersion"];
+
+    public string? DeviceSystemName => this["deviceSystemName"];
+
     public void Add(string key, string value) => _values[key] = value;
 
     /// <summary>

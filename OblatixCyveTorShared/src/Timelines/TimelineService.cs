@@ -48,11 +48,8 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
                 throw new DBConcurrencyException("Timeline with the same key already exist.");
             }
 
-            // The server's own device, which every user's tag timelines are homed on, belongs to
-            // no user.
-            var isServerEnvironment = createTimeline.Environment.EnvironmentId == appSettings.GetSnapshot().GetCurrentSystemEnvironment().EnvironmentId;
-            var environment = await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(createTimeline.Environment, createTimeline.OwnerId, cancellationToken).ConfigureAwait(false);
-            if (!isServerEnvironment && environment?.OwnerId is { } ownerId && ownerId != createTimeline.OwnerId)
+            var environment = await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(createTimeline.Environment, OwnerOf(createTimeline.Environment, createTimeline.OwnerId), cancellationToken).ConfigureAwait(false);
+            if (environment?.OwnerId is { } ownerId && ownerId != createTimeline.OwnerId)
             {
                 throw new InvalidOperationException($"Environment '{createTimeline.Environment.EnvironmentId}' belongs to another user.");
             }
@@ -149,7 +146,7 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
         }
 
         await activityReportDatabase.SaveChangesAsync(timeline.PublishKey, stored, cancellationToken).ConfigureAwait(false);
-        await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(environment, timeline.OwnerId, cancellationToken).ConfigureAwait(false);
+        await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(environment, OwnerOf(environment, timeline.OwnerId), cancellationToken).ConfigureAwait(false);
 
         return await UpdateAsync(timeline with
         {
@@ -177,6 +174,14 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
             EnvironmentId = environmentId,
             ConnectionState = reenableSource ? TimelineConnectionStates.Connected : timeline.ConnectionState
         }, CancellationToken.None);
+    }
+
+    /// <summary>
+    /// The server's own device, which every user's tag timelines are homed on, belongs to no user.
+    /// </summary>
+    private int? OwnerOf(SystemEnvironment environment, int ownerId)
+    {
+        return environment.EnvironmentId == appSettings.GetSnapshot().GetCurrentSystemEnvironment().EnvironmentId ? null : ownerId;
     }
 
     private async Task<Timeline> UpdateAsync(Timeline timeline, CancellationToken cancellationToken)

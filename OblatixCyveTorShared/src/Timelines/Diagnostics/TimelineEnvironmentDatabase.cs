@@ -21,7 +21,7 @@ public class TimelineEnvironmentDatabase(DocumentDatabase documentDatabase)
     /// Stores what the client tells of its device; null for an environment without id. A device
     /// keeps the owner it had.
     /// </summary>
-    public async Task<TimelineEnvironment?> CreateOrUpdateSystemEnvironmentAsync(SystemEnvironment environment, int ownerId, CancellationToken cancellationToken = default)
+    public async Task<TimelineEnvironment?> CreateOrUpdateSystemEnvironmentAsync(SystemEnvironment environment, int? ownerId, CancellationToken cancellationToken = default)
     {
         if (string.IsNullOrEmpty(environment.EnvironmentId))
         {

@@ -70,7 +70,7 @@ public class MyTimelinesController : Controller
         var timelines = await _timelineServiceHelper.GetTimelinesVisibleToCurrentUserAsync(cancellationToken);
         var timelineEnvironments = (await _timelineEnvironmentDatabase.GetAllAsync(cancellationToken)).ToDictionary(x => x.Environment.EnvironmentId);
         var appSettings = _appSettings.GetSnapshot();
-        var deviceInfo = appSettings.GetEnvironment();
+        var deviceInfo = appSettings.GetCurrentSystemEnvironment();
         var users = (await _userDatabase.GetAllUsersAsync(cancellationToken)).ToDictionary(u => u.UserId);
         var isAuthorizedToEditTimelines = _authorizationTokenAccessor.Token.IsAuthorized(Operation.EditTimelines);
         // Screenshot diagnostics are gathered only when screenshots are enabled; entries without a
@@ -105,7 +105,7 @@ public class MyTimelinesController : Controller
                     Usernames = owners.Select(o => o.Username).ToArray(),
                     DeviceDisplayName = _timelinesViewHelper.GetDeviceName(g.Key.Environment.EnvironmentId, deviceInfo.EnvironmentId, () => g.Key.DeviceDisplayName),
                     NoOfTimelines = g.Count(),
-                    UpdatedUtcTime = g.OrderByDescending(x => x.Timeline.LastUpdate.UpdatedUtcTime).First().Timeline.LastUpdate.UpdatedUtcTime,
+                    UpdatedUtcTime = g.OrderByDescending(x => x.Timeline.UpdatedUtcTime).First().Timeline.UpdatedUtcTime,
                     Versions = [g.Key.Environment.ApplicationVersion],
                     CanRename = g.Key.OwnerId != null && (isAuthorizedToEditTimelines || (owners.Length == 1 && owners[0].UserId == _userAccessor.User.UserId)),
                     CanDelete = g.Key.OwnerId != null && (isAuthorizedToEditTimelines || (owners.Length == 1 && owners[0].UserId == _userAccessor.User.UserId)),
@@ -117,7 +117,7 @@ public class MyTimelinesController : Controller
                         DisplayName = x.Timeline.Name ?? "",
                         SchemaName = x.Timeline.Schema?.Type?.Name ?? "",
                         CurrentChangeId = x.Timeline.GetLastChangeId()?.Sequence ?? 0,
-                        UpdatedUtcTime = x.Timeline.LastUpdate.UpdatedUtcTime,
+                        UpdatedUtcTime = x.Timeline.UpdatedUtcTime,
                         Version = x.TimelineEnvironment.Environment.ApplicationVersion,
                         DeviceDisplayName = _timelinesViewHelper.GetDeviceName(x.Timeline, deviceInfo,
                             eid => timelineEnvironments[eid]) ?? "",

@@ -9,7 +9,7 @@ namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 /// Which timelines the current user may use: their own always; others' with the operation on the
 /// server, or on a team the owner (or the owner's device) is a member of.
 /// </summary>
-public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor, TeamDatabase teamDatabase)
+public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationTokenAccessor, IUserAccessor userAccessor, TeamDatabase teamDatabase, ITimelineService timelineService)
 {
     public async Task<Timeline[]> GetAuthorizedTimelinesAsync(IEnumerable<Timeline> timelines, Operation operation, CancellationToken cancellationToken)
     {
@@ -28,6 +28,14 @@ public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationToke
         return timelines.Where(t => t.OwnerId == currentUserId
                                     || members.Any(m => m.UserId == t.OwnerId && (m.EnvironmentId == null || m.EnvironmentId == t.EnvironmentId)))
             .ToArray();
+    }
+
+    /// <summary>
+    /// The timelines the current user may view: their own and those they may read.
+    /// </summary>
+    public async Task<Timeline[]> GetTimelinesVisibleToCurrentUserAsync(CancellationToken cancellationToken)
+    {
+        return await GetAuthorizedTimelinesAsync(await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false), Operation.ViewAnyTimeline, cancellationToken).ConfigureAwait(false);
     }
 
     public async Task<bool> HasAccessToTimelineAsync(Timeline timeline, TimelineEnvironment? timelineEnvironment, TimelineAccessType accessType, CancellationToken cancellationToken)

@@ -1,3 +1,7 @@
+using Oblatix.CyveTor.Shared.SystemInformation;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
+
 namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 /// <summary>
@@ -12,5 +16,13 @@ public class TimelinesViewHelper
     public string GetDeviceName(string environmentId, string serverEnvironmentId, Func<string> deviceName)
     {
         return environmentId == serverEnvironmentId ? "Server" : deviceName();
+    }
+
+    /// <summary>
+    /// The name of the timeline's device, its environment looked up by id.
+    /// </summary>
+    public string? GetDeviceName(Timeline timeline, SystemEnvironment serverEnvironment, Func<string, TimelineEnvironment?> getEnvironment)
+    {
+        return GetDeviceName(timeline.EnvironmentId, serverEnvironment.EnvironmentId, () => timeline.GetDeviceDisplayName(getEnvironment(timeline.EnvironmentId)));
     }
 }
