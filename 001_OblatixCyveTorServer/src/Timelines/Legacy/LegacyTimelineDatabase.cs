@@ -28,6 +28,11 @@ public class LegacyTimelineDatabase(DocumentDatabase documentDatabase, ITimeline
 
     public async Task<string> GetLegacyTimelineIdAsync(string publishKey, CancellationToken cancellationToken)
     {
+        if (await documentDatabase.GetAsync<LegacyTimelineId>(DocumentType, publishKey, cancellationToken).ConfigureAwait(false) is { } existing)
+        {
+            return existing.Id;
+        }
+
         await CreateLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
