@@ -23,6 +23,7 @@ using Oblatix.CyveTor.Server.Mailing;
 using Oblatix.CyveTor.Server.Mailing.TestMail;
 using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
 using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.PasswordPolicy;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings.Migrations;
@@ -102,6 +103,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<SseSender>().AsSelf().As<ISseSender>().SingleInstance();
         builder.RegisterType<TranslationCache>().SingleInstance();
         builder.RegisterType<LanguagesEnumerator>().SingleInstance();
+        builder.RegisterType<GeneralSettingsControllerService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();
 

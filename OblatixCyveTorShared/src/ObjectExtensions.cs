@@ -6,4 +6,11 @@ public static class ObjectExtensions
     {
         return values.Contains(value, comparer);
     }
+
+    /// <summary>
+    /// The value; a null one throws, naming the expression it came from.
+    /// </summary>
+    public static T MustNotBeNull<T>(this T? value, string name) where T : class => value ?? throw new ArgumentNullException(name);
+
+    public static T MustNotBeNull<T>(this T? value, string name) where T : struct => value ?? throw new ArgumentNullException(name);
 }

@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
+using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines.ViewProperties;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Users.Caching;
 
@@ -40,6 +41,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<ReportService>().SingleInstance();
         builder.RegisterType<CommonReportingQueries>().SingleInstance();
         builder.RegisterType<TimelinesViewHelper>().SingleInstance();
+        builder.RegisterType<TimelineViewPropertiesRegistry>().As<ITimelineViewPropertiesRegistry>().SingleInstance();
 
         return builder;
     }

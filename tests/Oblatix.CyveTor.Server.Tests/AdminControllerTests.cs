@@ -102,6 +102,108 @@ public class AdminControllerTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.Forbidden, (await vince.GetAsync("ui-api/screenshotsSettings")).StatusCode);
     }
 
+    [Fact]
+    public async Task GeneralSettingsAreSavedForEveryoneAndAnUnknownExportFormatIsLeftOut()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        (string, string)[] general = [("language", "en"), ("firstDayOfWeek", "0"), ("hourFormat24", "false"), ("dateFormat", "dd.MM.yyyy"),
+            ("decimalSeparator", ","), ("useDecimalHourFormat", "true"), ("csvDelimiter", ";")];
+        await PostFormAsync(admin, "ui-api/generalSettings", [..general, ("serverUrl", "https://time.example.test:8443/"), ("exportDateFormat", "iso"), ("timeZone", "Europe/Tallinn")]);
+        await PostFormAsync(admin, "ui-api/generalSettings", [..general, ("exportDateFormat", "nonsense"), ("timeZone", "")]);
+
+        using var wilma = await PlainUserAsync("wilma", "Wilma-Pass-2468");
+        var settings = JsonNode.Parse(await wilma.GetStringAsync("ui-api/generalSettings"))!;
+        Assert.Equal("Sunday|false|dd.MM.yyyy|,|true|;|Iso|", string.Join("|", new[] { "firstDayOfWeek", "hourFormat24", "dateFormat", "decimalSeparator",
+            "useDecimalHourFormat", "csvDelimiter", "exportDateFormat", "timeZone" }.Select(k => settings[k]?.ToString())));
+        Assert.Equal("""{"serverUrl":"https://time.example.test:8443/","isServerUrlEditable":true}""", await admin.GetStringAsync("ui-api/generalSettings/getSettingsUIData"));
+        var timeZones = JsonNode.Parse(await admin.GetStringAsync("ui-api/generalSettings/getTimeZones"))!.AsArray();
+        Assert.Equal(("", "System default"), (timeZones[0]!["ianaId"]!.GetValue<string>(), timeZones[0]!["displayName"]!.GetValue<string>()));
+        Assert.Contains(timeZones, t => t!["ianaId"]!.GetValue<string>() == "Europe/Tallinn");
+        Assert.Equal(HttpStatusCode.Forbidden, (await wilma.PostAsync("ui-api/generalSettings", new FormUrlEncodedContent(general.ToDictionary(f => f.Item1, f => f.Item2)))).StatusCode);
+    }
+
+    [Fact]
+    public async Task WorkTimeKeepsTheUsersOwnAndCountsRequiredPresenceFromTheShiftedDayStart()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var xena = await server.CreateUserAsync("xena", password: "Xena-Pass-2468");
+        try
+        {
+            await PostFormAsync(admin, "ui-api/generalSettings/postWorktime", ("expectedUserWorkHoursEnabled", "true"), ("expectedUserWorkHours", "7.5"), ("shiftDayStart", "4"),
+                ("requiredPresenceEnabled", "true"), ("requiredPresenceFrom", "02:00"), ("requiredPresenceTo", "04:00"),
+                ("activeTimeSource", "2"), ("activeTagsType", "1"), ("activeTags", "Project A,  Design\nBad\ttag\n"),
+                ("customWorktimeSettingsJson", $$"""[{"ownerId":{{xena.UserId}},"requiredPresenceType":1,"requiredPresenceFrom":"07:00:00","requiredPresenceTo":"15:00:00","expectedUserWorkHoursType":2}]"""));
+            Assert.Equal(HttpStatusCode.InternalServerError, (await admin.PostAsync("ui-api/generalSettings/postWorktime", new FormUrlEncodedContent(new Dictionary<string, string>
+                { ["expectedUserWorkHoursEnabled"] = "true", ["expectedUserWorkHours"] = "7,5" }))).StatusCode);
+
+            var workTime = JsonNode.Parse(await admin.GetStringAsync("ui-api/generalSettings/getWorkTime"))!;
+            var settings = workTime["settings"]!;
+            Assert.Equal((7.5, 22 * 3600, 24 * 3600), (settings["expectedUserWorkHours"]!.GetValue<double>(), settings["requiredPresenceFromInSeconds"]!.GetValue<int>(), settings["requiredPresenceToInSeconds"]!.GetValue<int>()));
+            Assert.Equal("""{"activeTimeSource":2,"activeTagsType":1,"activeTags":"Project A, Design"}""", workTime["activeTimeSettings"]!.ToJsonString());
+            Assert.Equal($$"""[{"ownerId":{{xena.UserId}},"requiredPresenceType":"Custom","requiredPresenceFrom":"07:00:00","requiredPresenceTo":"15:00:00","expectedUserWorkHours":null,"expectedUserWorkHoursType":"Disabled"}]""",
+                workTime["customWorkTimeSettings"]!.ToJsonString());
+
+            await PostFormAsync(admin, "ui-api/generalSettings/saveCustomWorkTimeSettings", ("customWorkTimeSettingsJson", "[]"));
+            Assert.Empty(JsonNode.Parse(await admin.GetStringAsync("ui-api/generalSettings/getWorkTime"))!["customWorkTimeSettings"]!.AsArray());
+        }
+        finally
+        {
+            await PostFormAsync(admin, "ui-api/generalSettings/postWorktime", ("shiftDayStart", "0"), ("activeTimeSource", "3"), ("activeTagsType", "0"));
+        }
+
+        using var xenaClient = await ClientAsync("xena", "Xena-Pass-2468");
+        Assert.Equal(HttpStatusCode.Forbidden, (await xenaClient.GetAsync("ui-api/generalSettings/getWorkTime")).StatusCode);
+    }
+
+    [Fact]
+    public async Task PasswordPolicyAndDefaultRoleAreSavedWithinTheirLimitsAndThePolicyHolds()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        try
+        {
+            await PostFormAsync(admin, "ui-api/generalSettings/savePasswordPolicy", ("minPasswordLength", "10"), ("minPasswordCharacterGroups", "3"));
+            await PostFormAsync(admin, "ui-api/generalSettings/savePasswordPolicy", ("minPasswordLength", "5"), ("minPasswordCharacterGroups", "1"));
+            Assert.Equal("""{"minPasswordLength":10,"minPasswordCharacterGroups":3}""", await admin.GetStringAsync("ui-api/generalSettings/getPasswordPolicy"));
+            var validation = await admin.PostAsJsonAsync("ui-api/account/validatePassword", new { username = "admin", password = "only lower case letters here" });
+            Assert.Contains("\"success\":false", await validation.Content.ReadAsStringAsync());
+
+            await PostFormAsync(admin, "ui-api/generalSettings/saveDefaultRole", ("roleId", "3"));
+            await PostFormAsync(admin, "ui-api/generalSettings/saveDefaultRole", ("roleId", "99"));
+            var roles = JsonNode.Parse(await admin.GetStringAsync("ui-api/roles"))!["roleWithUsers"]!.AsArray();
+            Assert.True(roles.Single(r => r!["roleId"]!.GetValue<string>() == "Server:0;3")!["isDefault"]!.GetValue<bool>());
+        }
+        finally
+        {
+            await PostFormAsync(admin, "ui-api/generalSettings/savePasswordPolicy", ("minPasswordLength", "8"), ("minPasswordCharacterGroups", "0"));
+            await server.SetDefaultRoleAsync(null);
+        }
+    }
+
+    [Fact]
+    public async Task UiPreferencesAreEachUsersOwnAndTheSettingsAnswer304WhileUnchanged()
+    {
+        using var yvonne = await PlainUserAsync("yvonne", "Yvonne-Pass-2468");
+        using var zelda = await PlainUserAsync("zelda", "Zelda-Pass-2468");
+        var etag = (await yvonne.GetAsync("ui-api/generalSettings")).Headers.ETag!;
+        Assert.Equal(HttpStatusCode.NotModified, (await GetIfNoneMatchAsync(yvonne, etag)).StatusCode);
+
+        await PostFormAsync(yvonne, "ui-api/generalSettings/saveTheme", ("darkTheme", "true"));
+        await PostFormAsync(yvonne, "ui-api/generalSettings/saveLeftMenuCollapsed", ("isLeftMenuCollapsed", "true"));
+        await PostFormAsync(yvonne, "ui-api/generalSettings/setNoDataModalClosed");
+
+        var changed = await GetIfNoneMatchAsync(yvonne, etag);
+        var settings = JsonNode.Parse(await changed.Content.ReadAsStringAsync())!;
+        Assert.Equal((true, true, true), (settings["darkTheme"]!.GetValue<bool>(), settings["isLeftMenuCollapsed"]!.GetValue<bool>(), settings["noDataModalClosed"]!.GetValue<bool>()));
+        Assert.Null(JsonNode.Parse(await zelda.GetStringAsync("ui-api/generalSettings"))!["darkTheme"]);
+    }
+
+    private static Task<HttpResponseMessage> GetIfNoneMatchAsync(HttpClient client, EntityTagHeaderValue etag)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, "ui-api/generalSettings");
+        request.Headers.IfNoneMatch.Add(etag);
+        return client.SendAsync(request);
+    }
+
     private async Task<HttpClient> ClientAsync(string username, string password)
     {
         var client = server.CreateClient();

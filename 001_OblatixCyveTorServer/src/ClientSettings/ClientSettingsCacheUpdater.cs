@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using System.Text;
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Server.ClientSettings;

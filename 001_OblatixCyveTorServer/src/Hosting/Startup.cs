@@ -11,6 +11,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Server.HttpSys;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FeatureManagement;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
@@ -76,6 +77,7 @@ public class Startup
             .AddNewtonsoftJson(options => JsonSettings.Apply(options.SerializerSettings));
 
         services.AddRazorComponents().AddInteractiveServerComponents();
+        services.AddFeatureManagement();
 
         foreach (var assembly in ApplicationParts)
         {

@@ -21,14 +21,15 @@ public static class GlobalAppSettingsExtensions
 
     /// <summary>
     /// The server as a device, which its own timelines (such as the users' tag timelines) are homed
-    /// on: its environment id ("server" unless environment.environmentId is set) and machine name.
+    /// on: its environment id ("server" unless environment.environmentId is set) and name
+    /// (environment.deviceName, or the machine name).
     /// </summary>
     public static SystemEnvironment GetCurrentSystemEnvironment(this IGlobalAppSettingsSnapshot snapshot)
     {
         return new SystemEnvironment
         {
             { "environmentId", snapshot.GetEnvironmentEnvironmentId() ?? "server" },
-            { "deviceName", Environment.MachineName }
+            { "deviceName", snapshot.Get<string?>("environment.deviceName") ?? Environment.MachineName }
         };
     }
 
@@ -56,5 +57,5 @@ public static class GlobalAppSettingsExtensions
 
     public static void SetAllowAppendTags(this IGlobalAppSettingsUpdater updater, bool value) => updater.Update("allowAppendTags", value);
 
-    public static void SetWorkTimeActiveTime(this IGlobalAppSettingsUpdater updater, ServerActiveTimeSettings settings) => updater.Update("workTime.activeTime", settings);
+    public static bool GetAnnualLeaveAllowanceEnabled(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("leave.annualLeaveAllowanceEnabled");
 }

@@ -9,4 +9,12 @@ public static class EnumerableExtensions
             action(item);
         }
     }
+
+    public static void RemoveRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+    {
+        foreach (var item in items)
+        {
+            collection.Remove(item);
+        }
+    }
 }

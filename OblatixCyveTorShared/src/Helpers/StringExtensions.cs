@@ -32,6 +32,15 @@ public static class StringExtensions
     }
 
     /// <summary>
+    /// The host of an address: "https://time.example.com:8443/" gives "time.example.com"; a value
+    /// that is no address is its own name.
+    /// </summary>
+    public static string GetDeviceNameFromUrl(this string url)
+    {
+        return Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.Host : url;
+    }
+
+    /// <summary>
     /// "ManageTags" gives "manageTags".
     /// </summary>
     public static string ToCamelCase(this string value)

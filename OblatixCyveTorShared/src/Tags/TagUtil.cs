@@ -21,6 +21,11 @@ public static class TagUtil
     }
 
     /// <summary>
+    /// The combination as it is shown: its tags trimmed, each once, joined with ", ".
+    /// </summary>
+    public static string GetTagCombinationDisplayKeyFromName(this string name) => string.Join(", ", GetAllSingleTagsInSingleCasingFromTagCombination(name));
+
+    /// <summary>
     /// A list as text: a tag combination a line; a line "[user1, user2]" starts the combinations
     /// of those users. User names (none for everyone) to their combinations.
     /// </summary>

@@ -4,4 +4,9 @@ namespace Oblatix.CyveTor.Shared.Time;
 /// How long after midnight a working day starts (a day that starts at 04:00 takes the night's
 /// work into the day before).
 /// </summary>
-public readonly record struct DayStartShift(TimeSpan Shift);
+public readonly record struct DayStartShift(TimeSpan Shift)
+{
+    public DayStartShift(sbyte hours) : this(TimeSpan.FromHours(hours))
+    {
+    }
+}

@@ -235,7 +235,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General
                 // Hours are parsed with the invariant culture, so "7.5" is accepted and "7,5"
                 // throws; when disabled, the stored hours are kept.
                 updater.SetWorkTimeExpectedWorkHours(new ExpectedWorkHoursSettings(expectedUserWorkHoursEnabled,
-                    expectedUserWorkHoursEnabled ? double.Parse(expectedUserWorkHours, CultureInfo.InvariantCulture) : expectedWorkHoursCurrentSettings.Hours));
+                    expectedUserWorkHoursEnabled ? double.Parse(expectedUserWorkHours, NumberStyles.Float, CultureInfo.InvariantCulture) : expectedWorkHoursCurrentSettings.Hours));
 
                 // An empty tag list is stored as null rather than an empty array; otherwise
                 // combinations containing any invalid single tag are dropped silently.

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Timelines.Analytics.Categories;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.Security;

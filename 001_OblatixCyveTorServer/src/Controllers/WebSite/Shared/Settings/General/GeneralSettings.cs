@@ -10,7 +10,6 @@ using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 using Oblatix.CyveTor.Shared.UserSettings.Dto.Common;
-using Oblatix.CyveTor.Shared.UserSettings.Dto.Dtos;
 using Oblatix.CyveTor.Shared.UserSettings.Extensions.Theme;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared;

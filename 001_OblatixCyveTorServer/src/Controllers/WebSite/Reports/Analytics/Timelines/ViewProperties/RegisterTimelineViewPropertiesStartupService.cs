@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.DeviceInformation;
 using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines.ViewProperties;
@@ -46,7 +45,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Timelines
         {
             // Tag and AutoTag timelines are claimed only when their key carries this server's
             // environment id; Productivity and Categories match any environment.
-            DeviceInfo environment = snapshot.GetEnvironment();
+            var environment = snapshot.GetCurrentSystemEnvironment();
             // One shared instance is passed to all four environment registrations, so all of them
             // report the same owner name, environment id and value 1.
             var environmentViewProperties = new EnvironmentViewProperties(

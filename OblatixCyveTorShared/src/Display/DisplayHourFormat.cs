@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Display;
+
+public enum DisplayHourFormat
+{
+    Format12,
+    Format24
+}
