@@ -18,5 +18,7 @@ public interface IUserDatabase
     /// <summary>
     /// Keeps the user from being deleted until the result is disposed.
     /// </summary>
+    Task DeleteAsync(int userId, CancellationToken cancellationToken);
+
     Task<IDisposable> LockDeleteAsync(int userId);
 }

@@ -37,6 +37,16 @@ public record ServerUser
 
     public int ActiveStatus { get; init; }
 
+    public ServerUser Archive() => this with { ActiveStatus = EActiveStatus.Archived };
+
+    public ServerUser Activate() => this with { ActiveStatus = EActiveStatus.Active };
+
+    /// <summary>
+    /// The user with new names; a null e-mail address keeps the one it has.
+    /// </summary>
+    public ServerUser Update(string username, string displayName, string userKey, string? email) =>
+        this with { Username = username, DisplayName = displayName, UserKey = userKey, Email = email ?? Email };
+
     /// <summary>
     /// The values of ActiveStatus.
     /// </summary>

@@ -62,6 +62,22 @@ public class UserDatabase : IUserDatabase, IDocumentDatabase
         }
     }
 
+    public async Task DeleteAsync(int userId, CancellationToken cancellationToken)
+    {
+        await _saveLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+        try
+        {
+            await _documentDatabase.DeleteAsync(DocumentType, userId.ToString(), cancellationToken).ConfigureAwait(false);
+            var users = new Dictionary<int, ServerUser>(_users);
+            users.Remove(userId);
+            _users = users;
+        }
+        finally
+        {
+            _saveLock.Release();
+        }
+    }
+
     public async Task<IDisposable> LockDeleteAsync(int userId)
     {
         var semaphore = _deleteLocks.GetOrAdd(userId, _ => new SemaphoreSlim(1, 1));

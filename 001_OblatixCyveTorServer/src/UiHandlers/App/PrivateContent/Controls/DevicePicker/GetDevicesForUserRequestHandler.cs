@@ -40,7 +40,7 @@ public class GetDevicesForUserRequestHandler : IRequestHandler<GetDevicesForUser
 		// lookup lets each timeline find its device record.
 		var devices = environmentDevices.ToDictionary(t => t.Environment.EnvironmentId);
 		var timelines = await _timelineService.GetTimelinesAsync(cancellationToken);
-		var environment = _globalAppSettings.GetSnapshot().GetEnvironment();
+		var environment = _globalAppSettings.GetSnapshot().GetCurrentSystemEnvironment();
 
 		// Only timelines owned by the signed-in user are kept, one per environment, so several
 		// timelines on the same device give a single entry. A missing device record passes null to

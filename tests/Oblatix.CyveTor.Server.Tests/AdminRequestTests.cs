@@ -1,0 +1,149 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Services;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Users;
+using Xunit;
+
+namespace Oblatix.CyveTor.Server.Tests;
+
+[Collection(ServerCollection.Name)]
+public class AdminRequestTests(ServerFixture server)
+{
+    [Fact]
+    public async Task CreatedUserSetsThePasswordThroughTheLinkAndAResetLocksItAgain()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var roles = await RequestAsync(admin, "GetServerRoles", new { });
+        Assert.True(roles["roles"]!.AsArray().Single(r => r!["roleId"]!.GetValue<string>() == "4")!["isDefault"]!.GetValue<bool>());
+
+        var created = (await RequestAsync(admin, "CreateUser", new { username = "abel", displayName = "Abel A", roleIds = new[] { 2, 4 } }))["createdUser"]!;
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(admin, "CreateUser", new { username = "Abel", displayName = "Abel", roleIds = new[] { 4 } })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(admin, "CreateUser", new { username = "abel2", displayName = "Abel", roleIds = new[] { 99 } })).StatusCode);
+        var userId = created["userId"]!.GetValue<int>();
+        Assert.Equal([userId], await server.Resolve<ServerRoleDatabase>().GetServerRoleMembersAsync(new ResourceRoleKey(ResourceKey.Server, 2), CancellationToken.None));
+
+        await SetPasswordAsync(created["activationLink"]!.GetValue<string>(), "Abel-Strong-Pass-9");
+        using var abel = await ClientAsync("abel", "Abel-Strong-Pass-9");
+        Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync(abel, "ResetUserPassword", new { userId })).StatusCode);
+
+        var reset = (await RequestAsync(admin, "ResetUserPassword", new { userId }))["updatedUser"]!;
+        Assert.Equal(HttpStatusCode.Unauthorized, (await server.LoginAsync(server.CreateClient(), "abel", "Abel-Strong-Pass-9")).StatusCode);
+        await SetPasswordAsync(reset["activationLink"]!.GetValue<string>(), "Abel-Other-Pass-7");
+        using var _ = await ClientAsync("abel", "Abel-Other-Pass-7");
+    }
+
+    [Fact]
+    public async Task UsersAreRenamedArchivedRestoredAndDeletedWithTheirTimelines()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var bea = await server.CreateUserAsync("bea@example.test", password: "Bea-Pass-2468");
+        await RequestAsync(admin, "RenameUser", new { userId = bea.UserId, newDisplayName = "Beatrice" });
+        await RequestAsync(admin, "ChangeUserEmail", new { userId = bea.UserId, newEmail = "beatrice@example.test" });
+        var found = (await RequestAsync(admin, "GetUserManagementUserByUsername", new { username = "bea@example.test" }))["user"]!;
+        Assert.Equal("Beatrice|beatrice@example.test|SetPrimaryTeam,Archive", $"{found["displayName"]}|{found["email"]}|{string.Join(",", found["allowedOperations"]!.AsArray())}");
+        Assert.Contains("bea@example.test", (await RequestAsync(admin, "GetUserEmail", new { }))["emails"]!.AsArray().Select(e => e!.GetValue<string>()));
+
+        var adminId = (await server.Resolve<IUserDatabase>().GetAllUsersAsync(CancellationToken.None)).Single(u => u.UserKey == "admin").UserId;
+        Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync(admin, "ArchiveUser", new { userId = adminId, keepUserAsAdministrator = true })).StatusCode);
+        await RequestAsync(admin, "ArchiveUser", new { userId = bea.UserId, keepUserAsAdministrator = false });
+        Assert.NotEqual(HttpStatusCode.OK, (await server.LoginAsync(server.CreateClient(), "bea@example.test", "Bea-Pass-2468")).StatusCode);
+        await RequestAsync(admin, "RestoreUserFromArchive", new { userId = bea.UserId });
+
+        using var beaClient = await ClientAsync("bea@example.test", "Bea-Pass-2468");
+        beaClient.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "bea-pc");
+        beaClient.DefaultRequestHeaders.Add("CyveTor-Env-DeviceName", "BEA-PC");
+        using var timeline = new HttpRequestMessage(HttpMethod.Post, "api/timelines") { Content = JsonContent.Create(new { timelineKey = "bea-apps", name = "Apps", schema = new { name = "Application" } }) };
+        timeline.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
+        (await beaClient.SendAsync(timeline)).EnsureSuccessStatusCode();
+        Assert.Equal("""{"devices":[{"name":"BEA-PC","id":"bea-pc"}]}""", (await RequestAsync(beaClient, "GetDevicesForUser", new { })).ToJsonString());
+
+        await RequestAsync(admin, "DeleteUser", new { userId = bea.UserId });
+        Assert.Null((await RequestAsync(admin, "GetUserManagementUserByUsername", new { username = "bea@example.test" }))["user"]);
+        Assert.DoesNotContain(await server.Resolve<ITimelineService>().GetTimelinesAsync(CancellationToken.None), t => t.TimelineKey == "bea-apps");
+    }
+
+    [Fact]
+    public async Task PrimaryTeamIsOneOfTheUsersTeams()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var cleo = await server.CreateUserAsync("cleo", password: "Cleo-Pass-2468");
+        var teams = server.Resolve<TeamDatabase>();
+        var support = await teams.SaveAsync(new Team(0, "Support", [new TeamMember(cleo.UserId, null)], null), CancellationToken.None);
+        var sales = await teams.SaveAsync(new Team(0, "Sales", [], new TeamSource("ActiveDirectory")), CancellationToken.None);
+
+        await RequestAsync(admin, "SetPrimaryTeam", new { userId = cleo.UserId, teamId = sales.TeamId });
+        Assert.Null((await server.Resolve<IUserDatabase>().GetUserAsync(cleo.UserId))!.PrimaryTeamId);
+        await RequestAsync(admin, "SetPrimaryTeam", new { userId = cleo.UserId, teamId = support.TeamId });
+        Assert.Equal($$"""{"teams":[{"teamId":{{support.TeamId}},"name":"Support"}],"primaryTeamId":{{support.TeamId}}}""",
+            (await RequestAsync(admin, "GetUserTeams", new { userId = cleo.UserId })).ToJsonString());
+
+        var listed = (await RequestAsync(admin, "GetTeams", new { }))["teamWithUsers"]!.AsArray();
+        Assert.Equal("1|False,0|True", string.Join(",", new[] { support, sales }.Select(t => listed.Single(l => l!["teamId"]!.GetValue<int>() == t.TeamId)!)
+            .Select(l => $"{l!["count"]}|{l["isExternal"]!.GetValue<bool>()}")));
+    }
+
+    [Fact]
+    public async Task ActiveDirectoryRequestsAnswerThatWindowsSignInIsNotInUse()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var refresh = await PostAsync(admin, "RefreshUserDetailsFromActiveDirectory", new { userId = (int?) null });
+        Assert.Equal((HttpStatusCode.BadRequest, "Windows sign-in is not in use on this server."), (refresh.StatusCode, await refresh.Content.ReadAsStringAsync()));
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(admin, "CreateActiveDirectoryTeam", new { domainName = "CORP", groupSid = "S-1-5-21-1-2-3-513" })).StatusCode);
+    }
+
+    [Fact]
+    public async Task WorkplaceRuleAddressesAreValidated()
+    {
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var results = new List<bool>();
+        foreach (var address in new[] { "192.168.1.0/24", "fe80::1/64", "10.0.0.7", "192.168.1.300", "10.1", "10.0.0.0/33" })
+        {
+            results.Add((await RequestAsync(admin, "WorkplaceRuleIpValidation", new { ipAddress = address }))["isValid"]!.GetValue<bool>());
+        }
+
+        Assert.Equal([true, true, true, false, false, false], results);
+    }
+
+    [Fact]
+    public async Task FavoriteLinksAreEachUsersOwnAndHeldOnce()
+    {
+        var dora = await server.CreateUserAsync("dora", password: "Dora-Pass-2468");
+        using var client = await ClientAsync("dora", "Dora-Pass-2468");
+        await RequestAsync(client, "AddOrRemoveFavoriteLink", new { url = "/reports/tags", add = true, type = "Report" });
+        await RequestAsync(client, "AddOrRemoveFavoriteLink", new { url = "/reports/tags", add = true, type = "Report" });
+        await RequestAsync(client, "AddOrRemoveFavoriteLink", new { url = "/dayView", add = true, type = "Page" });
+        await RequestAsync(client, "AddOrRemoveFavoriteLink", new { url = "/reports/tags", add = false, type = "Report" });
+
+        var settings = server.Resolve<GlobalAppSettings>();
+        Assert.Equal([new FavoriteLink("/dayView", FavoriteLinkType.Page)], settings.GetSnapshot(SettingsScopes.User(dora.UserId)).Get<FavoriteLink[]>("favoriteLinks"));
+        Assert.Null(settings.GetSnapshotForGlobalScope().Get<FavoriteLink[]?>("favoriteLinks"));
+    }
+
+    private async Task SetPasswordAsync(string link, string password)
+    {
+        var secret = link[(link.LastIndexOf('/') + 1)..];
+        (await server.CreateClient().PostAsJsonAsync($"ui-api/account/setPassword/{secret}", new { password })).EnsureSuccessStatusCode();
+    }
+
+    private async Task<HttpClient> ClientAsync(string username, string password)
+    {
+        var client = server.CreateClient();
+        (await server.LoginAsync(client, username, password)).EnsureSuccessStatusCode();
+        return client;
+    }
+
+    private static Task<HttpResponseMessage> PostAsync(HttpClient client, string request, object body) => client.PostAsJsonAsync($"ui-api/requests/{request}", body);
+
+    private static async Task<JsonNode> RequestAsync(HttpClient client, string request, object body)
+    {
+        var response = await PostAsync(client, request, body);
+        response.EnsureSuccessStatusCode();
+        return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
+    }
+}
