@@ -37,6 +37,7 @@ using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Language;
 using Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.PortNumber;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Ipc;
 using Oblatix.CyveTor.Shared.Mediator;
@@ -104,6 +105,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<TranslationCache>().SingleInstance();
         builder.RegisterType<LanguagesEnumerator>().SingleInstance();
         builder.RegisterType<GeneralSettingsControllerService>().InstancePerLifetimeScope();
+        builder.RegisterType<WorkFreeDaysService>().SingleInstance();
+        builder.RegisterType<WorkFreeDaysHttpClient>().SingleInstance();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();
 

@@ -1,3 +1,5 @@
+using System.Runtime.CompilerServices;
+
 namespace Oblatix.CyveTor.Shared;
 
 public static class ObjectExtensions
@@ -10,7 +12,7 @@ public static class ObjectExtensions
     /// <summary>
     /// The value; a null one throws, naming the expression it came from.
     /// </summary>
-    public static T MustNotBeNull<T>(this T? value, string name) where T : class => value ?? throw new ArgumentNullException(name);
+    public static T MustNotBeNull<T>(this T? value, [CallerArgumentExpression(nameof(value))] string? name = null) where T : class => value ?? throw new ArgumentNullException(name);
 
-    public static T MustNotBeNull<T>(this T? value, string name) where T : struct => value ?? throw new ArgumentNullException(name);
+    public static T MustNotBeNull<T>(this T? value, [CallerArgumentExpression(nameof(value))] string? name = null) where T : struct => value ?? throw new ArgumentNullException(name);
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
@@ -334,15 +333,9 @@ public class AdminControllerTests(ServerFixture server)
     public async Task VersionCheckNamesTheNewerVersionOfTheUpdateCheckServer()
     {
         var port = ServerFixture.FreePort();
-        var stub = Path.Combine(RepositoryFolder(), "stubs", "update-check", "update_check_server.py");
-        using var updateCheckServer = Process.Start("/usr/bin/python3", [stub, "--port", port.ToString(), "--version", "99.2.1"]);
+        using var updateCheckServer = await ServerFixture.StartStubAsync("update-check/update_check_server.py", port, "--version", "99.2.1");
         try
         {
-            for (var i = 0; i < 100 && !await AcceptsAsync(port); i++)
-            {
-                await Task.Delay(100);
-            }
-
             using (var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
             {
                 updater.Update("versionCheck.url", $"http://127.0.0.1:{port}/latest");
@@ -364,31 +357,6 @@ public class AdminControllerTests(ServerFixture server)
         {
             updateCheckServer.Kill();
         }
-    }
-
-    private static async Task<bool> AcceptsAsync(int port)
-    {
-        try
-        {
-            using var client = new System.Net.Sockets.TcpClient();
-            await client.ConnectAsync("127.0.0.1", port);
-            return true;
-        }
-        catch (System.Net.Sockets.SocketException)
-        {
-            return false;
-        }
-    }
-
-    private static string RepositoryFolder()
-    {
-        var folder = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(folder, "stubs")))
-        {
-            folder = Path.GetDirectoryName(folder)!;
-        }
-
-        return folder;
     }
 
     private static Task<HttpResponseMessage> EditTagsAsync(HttpClient client, string inputType, string? manualTags = null, string? fileLocation = null)

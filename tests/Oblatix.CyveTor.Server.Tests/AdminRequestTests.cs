@@ -125,6 +125,54 @@ public class AdminRequestTests(ServerFixture server)
         Assert.Null(settings.GetSnapshotForGlobalScope().Get<FavoriteLink[]?>("favoriteLinks"));
     }
 
+    [Fact]
+    public async Task WorkFreeDaysComeFromTheHolidayServiceAndAreSavedWithTheirCountry()
+    {
+        var port = ServerFixture.FreePort();
+        using var holidayService = await ServerFixture.StartStubAsync("work-free-days/work_free_days_server.py", port);
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        var settings = server.Resolve<GlobalAppSettings>();
+        try
+        {
+            using (var updater = await settings.GetUpdaterForGlobalScopeAsync())
+            {
+                updater.Update("workFreeDays.url", $"http://127.0.0.1:{port}");
+                updater.Update("workFreeDays.additionalWorkDays", new[] { new { date = "2027-03-27", name = "Moved work day" } });
+                await updater.CommitAsync();
+            }
+
+            var countries = await RequestAsync(admin, "GetWorkFreeDaysCountries", new { });
+            Assert.Contains(countries["allCountries"]!.AsArray(), c => c!["countryCode"]!.GetValue<string>() == "EE");
+            var estonia = (await RequestAsync(admin, "GetWorkFreeDaysFromApi", new { country = "EE", year = 2027 }))["workFreeDays"]!.AsArray();
+            Assert.Contains(estonia, d => d!.ToJsonString() == """{"date":"2027-03-26","name":"Good Friday"}""");
+            Assert.Contains("404", (await RequestAsync(admin, "GetWorkFreeDaysFromApi", new { country = "XX", year = 2027 }))["responseError"]!.GetValue<string>());
+            Assert.Equal(22, (await RequestAsync(admin, "GetWorkFreeDaysForYears", new { country = "us", fromYear = 2026, toYear = 2027 }))["workFreeDays"]!.AsArray().Count);
+
+            await RequestAsync(admin, "SaveWorkFreeDays", new
+            {
+                days = new[] { new { date = "2027-12-24", name = "Christmas Eve" }, new { date = "2027-01-01", name = "New Year" } },
+                selectedCountry = new { name = "Estonia", countryCode = "EE" },
+                manualEntryYears = new[] { 2028 }
+            });
+            Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync(admin, "SaveWorkFreeDays", new { days = new[] { new { date = "2027-13-01", name = "Bad" } } })).StatusCode);
+            Assert.Equal("""{"selectedCountry":{"name":"Estonia","countryCode":"EE"},"workFreeDays":[{"date":"2027-01-01","name":"New Year"},{"date":"2027-12-24","name":"Christmas Eve"}],"manualEntryYears":[2028],"customCountry":{"name":"Other","countryCode":"Other"}}""",
+                (await RequestAsync(admin, "GetWorkFreeDays", new { })).ToJsonString());
+            Assert.Equal(2, (await RequestAsync(admin, "GetSavedWorkFreeDays", new { }))["workFreeDays"]!.AsArray().Count);
+            Assert.Equal("""{"additionalWorkDays":[{"date":"2027-03-27","name":"Moved work day"}]}""", (await RequestAsync(admin, "GetAdditionalWorkDays", new { })).ToJsonString());
+
+            await server.CreateUserAsync("emil", password: "Emil-Pass-2468");
+            using var emil = await ClientAsync("emil", "Emil-Pass-2468");
+            Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync(emil, "GetWorkFreeDays", new { })).StatusCode);
+        }
+        finally
+        {
+            holidayService.Kill();
+            await RequestAsync(admin, "SaveWorkFreeDays", new { days = Array.Empty<object>(), selectedCountry = new { name = "Other", countryCode = "Other" }, manualEntryYears = Array.Empty<int>() });
+        }
+
+        Assert.Equal("Other|0", $"{(await RequestAsync(admin, "GetWorkFreeDays", new { }))["selectedCountry"]!["countryCode"]}|{(await RequestAsync(admin, "GetSavedWorkFreeDays", new { }))["workFreeDays"]!.AsArray().Count}");
+    }
+
     private async Task SetPasswordAsync(string link, string password)
     {
         var secret = link[(link.LastIndexOf('/') + 1)..];

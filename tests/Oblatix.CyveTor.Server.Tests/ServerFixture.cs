@@ -111,6 +111,35 @@ public class ServerFixture : IDisposable
         return port;
     }
 
+    /// <summary>
+    /// Starts a stand-in of stubs/ on the port and waits until it takes connections.
+    /// </summary>
+    public static async Task<System.Diagnostics.Process> StartStubAsync(string script, int port, params string[] arguments)
+    {
+        var folder = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(folder, "stubs")))
+        {
+            folder = Path.GetDirectoryName(folder)!;
+        }
+
+        var stub = System.Diagnostics.Process.Start("/usr/bin/python3", [Path.Combine(folder, "stubs", script), "--port", port.ToString(), .. arguments]);
+        for (var i = 0; i < 100; i++)
+        {
+            try
+            {
+                using var client = new TcpClient();
+                await client.ConnectAsync(IPAddress.Loopback, port);
+                break;
+            }
+            catch (SocketException)
+            {
+                await Task.Delay(100);
+            }
+        }
+
+        return stub;
+    }
+
     public static string WriteSettings(string folder, int port, string more = "")
     {
         var file = Path.Combine(folder, "settings.json");

@@ -8,7 +8,8 @@ using Oblatix.CyveTor.Shared.Mediator;
 namespace Oblatix.CyveTor.Shared.Ipc;
 
 /// <summary>
-/// Runs a request named by a remote caller: the JSON body becomes the request, its handler runs,
+/// Runs a request named by a remote caller: the JSON body becomes the request (a body that does
+/// not answers 400), its handler runs,
 /// and the answer is written as JSON, as a file (FileStreamResponse) or as a streamed JSON array
 /// (IAsyncEnumerable).
 /// </summary>
@@ -28,7 +29,15 @@ public class RemoteRequestHandler(RequestTypeCache requestTypeCache)
 
         using var reader = new StreamReader(context.Request.Body);
         var body = await reader.ReadToEndAsync(context.RequestAborted).ConfigureAwait(false);
-        var request = JsonConvert.DeserializeObject(string.IsNullOrWhiteSpace(body) ? "{}" : body, requestType, JsonSettings.Default)!;
+        object request;
+        try
+        {
+            request = JsonConvert.DeserializeObject(string.IsNullOrWhiteSpace(body) ? "{}" : body, requestType, JsonSettings.Default)!;
+        }
+        catch (JsonException e)
+        {
+            return Results.BadRequest(e.Message);
+        }
 
         var response = await context.RequestServices.GetRequiredService<LocalMediator>().SendAsync(request, context.RequestAborted).ConfigureAwait(false);
 

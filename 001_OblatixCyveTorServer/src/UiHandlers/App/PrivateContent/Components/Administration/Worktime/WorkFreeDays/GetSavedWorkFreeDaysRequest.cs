@@ -3,6 +3,8 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Worktime.WorkFreeDays
 {
+    using Shared = global::Oblatix.CyveTor.Shared;
+
     /// <summary>
     /// Login alone admits the request; the handler also requires ManageWorkingTimeSettings.
     /// </summary>

@@ -7,9 +7,6 @@ using Oblatix.CyveTor.Shared.Ui;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Worktime.WorkFreeDays;
 
-[UiRequest]
-public record GetWorkFreeDaysRequest : IRequest<GetWorkFreeDaysResponse>;
-
 /// <summary>
 /// CustomCountry always carries the fixed "other" entry so the client can offer it next to real
 /// countries; SelectedCountry equals it when no country code is stored.
