@@ -25,6 +25,8 @@ using Oblatix.CyveTor.Server.Mailing.UserAccountMail;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Settings.General;
 using Oblatix.CyveTor.Server.PasswordPolicy;
+using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
+using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings.Migrations;
 using Oblatix.CyveTor.Server.Setup.DatabaseConnectionHandling;
@@ -107,6 +109,11 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<GeneralSettingsControllerService>().InstancePerLifetimeScope();
         builder.RegisterType<WorkFreeDaysService>().SingleInstance();
         builder.RegisterType<WorkFreeDaysHttpClient>().SingleInstance();
+        builder.RegisterType<AssignmentUpdaterFactory>().SingleInstance();
+        builder.RegisterType<CategoriesAutomaticAssignmentScheduler>().SingleInstance();
+        builder.RegisterType<WebCatClient>().SingleInstance();
+        builder.RegisterType<WebCatServiceChecker>().SingleInstance();
+        builder.RegisterType<WebCatServiceStatus>().SingleInstance();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();
 

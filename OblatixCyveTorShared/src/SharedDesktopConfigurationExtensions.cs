@@ -1,7 +1,9 @@
 using Autofac;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Multitenancy;
+using Oblatix.CyveTor.Shared.ProductivityAndCategories.Database;
 using Oblatix.CyveTor.Shared.Reporting;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;
 using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
@@ -42,6 +44,8 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<CommonReportingQueries>().SingleInstance();
         builder.RegisterType<TimelinesViewHelper>().SingleInstance();
         builder.RegisterType<TimelineViewPropertiesRegistry>().As<ITimelineViewPropertiesRegistry>().SingleInstance();
+        builder.RegisterType<ApplicationGroupsReader>().SingleInstance();
+        builder.RegisterType<ProductivityAssignmentsReader>().SingleInstance();
 
         return builder;
     }

@@ -58,9 +58,7 @@ public class AdminRequestTests(ServerFixture server)
         using var beaClient = await ClientAsync("bea@example.test", "Bea-Pass-2468");
         beaClient.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "bea-pc");
         beaClient.DefaultRequestHeaders.Add("CyveTor-Env-DeviceName", "BEA-PC");
-        using var timeline = new HttpRequestMessage(HttpMethod.Post, "api/timelines") { Content = JsonContent.Create(new { timelineKey = "bea-apps", name = "Apps", schema = new { name = "Application" } }) };
-        timeline.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
-        (await beaClient.SendAsync(timeline)).EnsureSuccessStatusCode();
+        await V3PostAsync(beaClient, "api/timelines", new { timelineKey = "bea-apps", name = "Apps", schema = new { name = "Application" } });
         Assert.Equal("""{"devices":[{"name":"BEA-PC","id":"bea-pc"}]}""", (await RequestAsync(beaClient, "GetDevicesForUser", new { })).ToJsonString());
 
         await RequestAsync(admin, "DeleteUser", new { userId = bea.UserId });
@@ -131,12 +129,11 @@ public class AdminRequestTests(ServerFixture server)
         var port = ServerFixture.FreePort();
         using var holidayService = await ServerFixture.StartStubAsync("work-free-days/work_free_days_server.py", port);
         using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
-        var settings = server.Resolve<GlobalAppSettings>();
         try
         {
-            using (var updater = await settings.GetUpdaterForGlobalScopeAsync())
+            await SetGlobalAsync(("workFreeDays.url", $"http://127.0.0.1:{port}"));
+            using (var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
             {
-                updater.Update("workFreeDays.url", $"http://127.0.0.1:{port}");
                 updater.Update("workFreeDays.additionalWorkDays", new[] { new { date = "2027-03-27", name = "Moved work day" } });
                 await updater.CommitAsync();
             }
@@ -171,6 +168,77 @@ public class AdminRequestTests(ServerFixture server)
         }
 
         Assert.Equal("Other|0", $"{(await RequestAsync(admin, "GetWorkFreeDays", new { }))["selectedCountry"]!["countryCode"]}|{(await RequestAsync(admin, "GetSavedWorkFreeDays", new { }))["workFreeDays"]!.AsArray().Count}");
+    }
+
+    [Fact]
+    public async Task AutomaticCategoriesComeFromTheWebCatServiceAndTurningThemOffWipesTheAssignments()
+    {
+        var port = ServerFixture.FreePort();
+        using var webCat = await ServerFixture.StartStubAsync("webcat/webcat_server.py", port, "--api-key", "fynn-key");
+        using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
+        await SetGlobalAsync(("webCat.url", $"http://127.0.0.1:{port}"), ("webCat.apiKey", "fynn-key"));
+        await server.CreateUserAsync("fynn", password: "Fynn-Pass-2468");
+        using var fynn = await ClientAsync("fynn", "Fynn-Pass-2468");
+        fynn.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "fynn-pc");
+        await V3PostAsync(fynn, "api/timelines", new { timelineKey = "fynn-apps", name = "Apps", schema = new { name = "Application" } });
+        await V3PostAsync(fynn, "api/timelines/fynn-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { ("f1", 8, "FynnCode.exe"), ("f2", 9, "FynnCode.exe"), ("f3", 10, "Outlook-Fynn"), ("f4", 11, "chrome") }
+                .Select(a => new { entityId = a.Item1, values = new { start = $"2026-12-10T{a.Item2:00}:00:00Z", end = $"2026-12-10T{a.Item2:00}:30:00Z", name = a.Item3 } })
+        });
+        try
+        {
+            Assert.Equal("FynnCode.exe|3600|", GroupSummary(await RequestAsync(admin, "GetProductivityAssignments", new { filter = "fynncode" })));
+            Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync(fynn, "SaveEnableAutomaticCategories", new { enable = true })).StatusCode);
+
+            await RequestAsync(admin, "SaveEnableAutomaticCategories", new { enable = true });
+            var groups = "";
+            for (var i = 0; i < 50 && !groups.EndsWith("|2"); i++)
+            {
+                await Task.Delay(100);
+                groups = GroupSummary(await RequestAsync(admin, "GetProductivityAssignments", new { filter = "fynn" }));
+            }
+
+            var categories = (await RequestAsync(admin, "GetAdministrationProductivity", new { }))["categoriesForSelection"]!.AsArray();
+            var development = categories.Single(c => c!["name"]!.GetValue<string>() == "Development")!;
+            Assert.Equal($"FynnCode.exe|3600|{development["id"]},Outlook-Fynn|1800|2", groups);
+            Assert.False(development["isReadOnly"]!.GetValue<bool>());
+            Assert.Equal($$"""[{"assignee":null,"productivityType":null,"categoryId":{{development["id"]}}}]""",
+                (await RequestAsync(admin, "GetProductivityAssignmentsForGroup", new { groupType = 1, groupKey = "FynnCode.exe" }))["assignments"]!.ToJsonString());
+
+            await SetGlobalAsync(("webCat.apiKey", "wrong-key"));
+            Assert.Contains("API key", (await RequestAsync(admin, "GetAdministrationProductivity", new { }))["webCatServiceError"]!.GetValue<string>());
+        }
+        finally
+        {
+            await RequestAsync(admin, "SaveEnableAutomaticCategories", new { enable = false });
+            webCat.Kill();
+        }
+
+        Assert.Equal("FynnCode.exe|3600|", GroupSummary(await RequestAsync(admin, "GetProductivityAssignments", new { filter = "fynncode" })));
+        Assert.DoesNotContain((await RequestAsync(admin, "GetAdministrationProductivity", new { }))["categoriesForSelection"]!.AsArray(), c => c!["name"]!.GetValue<string>() == "Development");
+    }
+
+    private static string GroupSummary(JsonNode assignments) =>
+        string.Join(",", assignments["groups"]!.AsArray().Select(g => $"{g!["key"]}|{g["totalSeconds"]!["seconds"]}|{g["categoryId"]}"));
+
+    private async Task SetGlobalAsync(params (string Key, string Value)[] settings)
+    {
+        using var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
+        foreach (var (key, value) in settings)
+        {
+            updater.Update(key, value);
+        }
+
+        await updater.CommitAsync();
+    }
+
+    private static async Task V3PostAsync(HttpClient client, string path, object body)
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };
+        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
+        (await client.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
     private async Task SetPasswordAsync(string link, string password)

@@ -91,6 +91,6 @@ public record AssigneeModel(AssigneeTypeModel Type, int Id)
 
 public record ProductivityTypeNameModels(ProductivityTypeModel ProductivityType, string Name)
 {
-    public static ProductivityTypeNameModels Create(ProductivityAndCategories.Settings.ProductivityTypeName productivity) => 
+    public static ProductivityTypeNameModels Create(ProductivityTypeName productivity) => 
         new(productivity.ProductivityType.ToProductivityTypeModel(), productivity.Name);
 }

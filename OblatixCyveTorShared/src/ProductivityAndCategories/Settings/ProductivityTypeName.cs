@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
+
+public record ProductivityTypeName(ProductivityType ProductivityType, string Name);
