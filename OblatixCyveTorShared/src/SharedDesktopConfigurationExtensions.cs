@@ -46,6 +46,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TimelineViewPropertiesRegistry>().As<ITimelineViewPropertiesRegistry>().SingleInstance();
         builder.RegisterType<ApplicationGroupsReader>().SingleInstance();
         builder.RegisterType<ProductivityAssignmentsReader>().SingleInstance();
+        builder.RegisterType<DocumentDatabaseWithCachingFactory>().SingleInstance();
 
         return builder;
     }

@@ -104,6 +104,21 @@ public class LeaveService
     return await GetWithUserAsync(year, _userAccessor.User.UserId, approvedOnly, cancellationToken);
   }
 
+  /// <summary>
+  /// The user's leave in the year (0: the current one), with its user, type, working days and
+  /// allowed operations.
+  /// </summary>
+  public async Task<LeaveWithUser[]> GetWithUserAsync(int year, int userId, bool approvedOnly, CancellationToken cancellationToken = default)
+  {
+    year = year == 0 ? DateTime.UtcNow.Year : year;
+    return await GetWithUserAsync(new LeaveQuery([userId], new DateOnly(year, 1, 1), new DateOnly(year, 12, 31), approvedOnly), cancellationToken).ConfigureAwait(false);
+  }
+
+  public async Task<LeaveWithUser[]> GetWithUserAsync(LeaveQuery query, CancellationToken cancellationToken = default)
+  {
+    return await GetWithUserAsync(await GetAsync(query, cancellationToken).ConfigureAwait(false), cancellationToken).ConfigureAwait(false);
+  }
+
   public async Task<LeaveWithUser[]> GetWithUserAsync(Leave[] leaves, CancellationToken cancellationToken = default)
   {
     var users = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Multitenancy;
 

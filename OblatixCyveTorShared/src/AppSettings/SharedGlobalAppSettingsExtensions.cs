@@ -71,6 +71,14 @@ public static class SharedGlobalAppSettingsExtensions
 
     public static bool GetLeaveApprovalRequired(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("leave.approvalRequired");
 
+    public static bool GetUsersCanSeeOtherUsersLeaves(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("leave.usersCanSeeOtherUsersLeaves");
+
+    public static void SetUsersCanSeeOtherUsersLeaves(this IGlobalAppSettingsUpdater updater, bool value) => updater.Update("leave.usersCanSeeOtherUsersLeaves", value);
+
+    public static bool GetTeamContentEditorCanSkipApproval(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("leave.teamContentEditorCanSkipApproval");
+
+    public static bool GetHalfDayLeaveEnabled(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("leave.halfDayLeaveEnabled");
+
     public static void SetPermissionsDefaultServerRoleId(this IGlobalAppSettingsUpdater updater, int roleId) => updater.Update("permissions.defaultServerRoleId", roleId);
 
     /// <summary>

@@ -17,4 +17,8 @@ public static class EnumerableExtensions
             collection.Remove(item);
         }
     }
+
+    public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct => items.Where(i => i.HasValue).Select(i => i!.Value);
+
+    public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : class => items.Where(i => i != null).Select(i => i!);
 }

@@ -87,9 +87,9 @@ public class LeaveNotificationSender
         // in-app notification already stored.
         if (mail != null)
         {
-            // The caller does not wait for delivery; cancelling the token later may still stop a
-            // send that is in flight.
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            // The caller does not wait for delivery, and the send outlives the request, whose token
+            // is cancelled when it ends.
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 
@@ -140,7 +140,7 @@ public class LeaveNotificationSender
 
         if (mail != null)
         {
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 
@@ -169,7 +169,7 @@ public class LeaveNotificationSender
 
         if (mail != null)
         {
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 
@@ -177,10 +177,9 @@ public class LeaveNotificationSender
         Leave leave,
         CancellationToken cancellationToken)
     {
-        // The leave must still be Pending when this is called, so it has to run before the status
-        // is set to approved, or nothing is sent.
+        // The leave is the one just approved; anything else sends nothing.
         if (!leave.ApproverId.HasValue
-            || leave.ApprovalStatus != LeaveApprovalStatus.Pending
+            || leave.ApprovalStatus != LeaveApprovalStatus.Approved
             || !_appSettings.GetSnapshot().GetLeaveApprovalRequired())
         {
             return;
@@ -201,7 +200,7 @@ public class LeaveNotificationSender
 
         if (mail != null)
         {
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 
@@ -236,7 +235,7 @@ public class LeaveNotificationSender
 
         if (mail != null)
         {
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 
@@ -263,7 +262,7 @@ public class LeaveNotificationSender
 
         if (mail != null)
         {
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 
@@ -292,7 +291,7 @@ public class LeaveNotificationSender
 
         if (mail != null)
         {
-            _mailSender.SendAsync(mail, cancellationToken: cancellationToken).Forget();
+            _mailSender.SendAsync(mail, cancellationToken: CancellationToken.None).Forget();
         }
     }
 }

@@ -1,6 +1,5 @@
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Leave.Models;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
-using Oblatix.CyveTor.Server.UiHandlers.Controllers.WebSite.Leave.Models;
 using Oblatix.CyveTor.Shared.TranslationServices;
 using Oblatix.CyveTor.Shared.Users;
 #pragma warning disable CS8618 // Non-nullable field is uninitialized. Consider declaring as nullable.
@@ -27,7 +26,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave
     /// are supplied by the caller, and the timestamp is turned into text so it matches the string
     /// form the report-side overload passes on unchanged.
     /// </summary>
-    public static LeaveModel Create(Leave leave, Shared.Users.ServerUser user, LeaveType leaveType, int? approverId, string? approverDisplayName, 
+    public static LeaveModel Create(LeaveOfAbsence.Leave leave, ServerUser user, LeaveType leaveType, int? approverId, string? approverDisplayName, 
       decimal noOfWorkingDays, LeaveOperation[] allowedOperations, ITranslation translation)
       => new LeaveModel(leave.Id, LeaveUserModel.Create(user), LeaveTypeModel.Create(leaveType,translation), leave.From, leave.To,
         leave.ApprovalStatus.ToLeaveApprovalStatusModel(), leave.DayFractionType.ToDayFractionTypeModel(), approverId, approverDisplayName, leave.Timestamp.ToString(), allowedOperations.Select(o=>o.ToLeaveOperationModel()).ToArray(), noOfWorkingDays);
@@ -105,7 +104,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave
     public static LeaveUserModel Create(Server.Controllers.WebSite.Reports.Leave.Models.LeaveUserModel user)
       => new LeaveUserModel(user.UserId, user.Username, user.DisplayName);
     
-    public static LeaveUserModel Create(Shared.Users.ServerUser user)
+    public static LeaveUserModel Create(ServerUser user)
       => new LeaveUserModel(user.UserId, user.Username, user.DisplayName);
   }
 

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.WorkDay;
 using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared.AppSettings;

@@ -80,7 +80,7 @@ public class GetNewAnnualLeaveSummaryRequestHandler : IRequestHandler<GetNewAnnu
         var leaveBalanceYearsPersonTotalFiltered = leaveBalanceYearsPersonTotal.Where(l => l.Id != ignoreLeaveId).ToArray();
         var leaveRemainingByYear = await _annualLeaveReader.GetAnnualLeaveRemainingAsync(newLeave.Start.Year, newLeave.End.Year, [userId],
                 leaveBalanceYearsPersonTotalFiltered, [new UserLeaveInterval(userId, newLeave.Start, newLeave.End, dayFractionType)], cancellationToken)
-            .ToDictionaryAsync(l => l.Year, cancellationToken)
+            .ToDictionaryAsync(l => l.Year, cancellationToken: cancellationToken)
             .ConfigureAwait(false);
         // Only years that go negative contribute, each as a positive overdraft; a year with no
         // balance row counts as zero. Example: remaining -2 in one year and 3 in the next gives 2,

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Attendance;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.WorkDay;
@@ -5,17 +6,12 @@ using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.WorkDay;
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Leave;
 
 /// <summary>
-/// One header cell per chart date; the count and link members default to null for callers that only
-/// need the date and its day type.
+/// One header cell per leave type: its days in all, and of them the working, weekend and work-free
+/// days.
 /// </summary>
-public record LeaveChartHeaderItem(
-    DateOnly Date, 
-    DayWorkTypeInfoViewModel? WorkType, 
-    int? LeavesCount, 
-    PersonalLeaveChartLeaveTypeCount[]? LeaveTypesCount = null,
-    PersonalLeaveChartLeaveAndWorkTypeCount[]? LeaveAndWorkTypesCount = null,
-    string? PrimaryLinkForReport = null,
-    string? SecondaryLinkForReport = null);
+public record LeaveChartHeaderItem(LeaveChartLeaveTypeModel LeaveType, int Count, int WorkDaysCount, int WeekendsCount, int WorkFreeDaysCount);
+
+public record LeaveChartLeaveTypeModel(int Id, string Name, string Color, string? SpecialType, bool IsEditable);
 
 /// <summary>
 /// Optional members default to null, so a bare day-type item carries no leave types or approval
@@ -30,4 +26,4 @@ public record PersonalLeaveChartLeaveTypeCount(LeaveType LeaveType, int Count);
 /// </summary>
 public record PersonalLeaveChartLeaveAndWorkTypeCount(LeaveType? LeaveType, int LeaveCount, DayWorkType? DayWorkType, DateOnly Date);
 
-public record PersonalLeaveChartLeaveTypeWithUsernames(LeaveType LeaveType, IReadOnlyCollection<string> Usernames);
+public record PersonalLeaveChartLeaveTypeWithUsernames(LeaveChartLeaveTypeModel LeaveType, DayFractionTypeModel DayFractionType, string[] Usernames, int LeaveId);

@@ -1,7 +1,6 @@
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Attendance;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Leave.Models;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.PrivateController;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.WorkDay;

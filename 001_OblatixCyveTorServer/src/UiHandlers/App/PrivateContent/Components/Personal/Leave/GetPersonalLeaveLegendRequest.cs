@@ -1,11 +1,7 @@
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Leave.Models;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.PrivateController;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AnnualLeaveDays;
-using Oblatix.CyveTor.Server.LeaveOfAbsence.Periods;
-using Oblatix.CyveTor.Server.LeaveOfAbsence.Periods.Companies;
-using Oblatix.CyveTor.Server.Pages;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;

@@ -47,7 +47,7 @@ public class GetAnnualLeaveSummaryRequestHandler(LeaveService leaveService, Leav
                 Operation.ViewReports, users, cancellationToken).ConfigureAwait(false);
         }
 
-        var leaves = await leaveService.GetAsync(new(users.Select(u => u.UserId).ToArray(), from, to, false), cancellationToken).ConfigureAwait(false);
+        var leaves = await leaveService.GetAsync(new LeaveQuery(users.Select(u => u.UserId).ToArray(), from, to, false), cancellationToken).ConfigureAwait(false);
 
         LeaveWithUser[] leavesWithUser = await leaveService.GetWithUserAsync(leaves, cancellationToken).ConfigureAwait(false);
         var leavesByUserIds = leavesWithUser.GroupBy(l => l.User.UserId).ToDictionary(g => g.Key, g => g.ToArray());
@@ -89,7 +89,7 @@ public class GetAnnualLeaveSummaryRequestHandler(LeaveService leaveService, Leav
                         l.To).Length * l.DayFractionType.ToDayFractionValue()))).ToArray()
                         ?? []
             })
-            .Select(x => new AnnualLeaveSummaryItemModel(LeaveUserModel.Create(x.User),
+            .Select(x => new AnnualLeaveSummaryItemModel(Components.Leave.LeaveUserModel.Create(x.User),
                 x.LeaveTypeWithDays.Select(LeaveDaysModel.Create).ToArray(),
                 AnnualLeaveRemainingModel.Create(createAnnualLeaveRemainingForUser?.Invoke(x.User.UserId)),
                 x.LeaveTypeWithDays.Sum(l => l.TotalWorkDays)))

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.LeaveOfAbsence;
+
+public enum DayFractionType
+{
+    Entire,
+    HalfDay
+}

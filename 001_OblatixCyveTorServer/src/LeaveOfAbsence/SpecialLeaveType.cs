@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.LeaveOfAbsence;
+
+public enum SpecialLeaveType
+{
+    AnnualLeave
+}

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
+
+public enum LeaveApprovalStatusModel
+{
+    Pending,
+    Approved,
+    NotRequired,
+    DeleteRequested
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Leave;
+
+public enum SpecialLeaveTypeModel
+{
+    AnnualLeave
+}

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.Reporting.ReportQueries;
+
+public enum GroupByUnit
+{
+    Day,
+    Month,
+    Year,
+    Team
+}
