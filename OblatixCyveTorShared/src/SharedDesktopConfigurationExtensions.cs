@@ -47,6 +47,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<ApplicationGroupsReader>().SingleInstance();
         builder.RegisterType<ProductivityAssignmentsReader>().SingleInstance();
         builder.RegisterType<DocumentDatabaseWithCachingFactory>().SingleInstance();
+        builder.RegisterType<TimelinesHandlerService>().InstancePerLifetimeScope();
 
         return builder;
     }

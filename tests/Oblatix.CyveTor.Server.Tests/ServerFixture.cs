@@ -102,6 +102,29 @@ public class ServerFixture : IDisposable
 
     private IWebHost StartHost() => Program.Start(_arguments) ?? throw new InvalidOperationException("The server did not start.");
 
+    /// <summary>
+    /// A client signed in as the user.
+    /// </summary>
+    public async Task<HttpClient> SignInAsync(string username, string password)
+    {
+        var client = CreateClient();
+        (await LoginAsync(client, username, password)).EnsureSuccessStatusCode();
+        return client;
+    }
+
+    public static Task<HttpResponseMessage> PostRequestAsync(HttpClient client, string request, object body) => client.PostAsJsonAsync($"ui-api/requests/{request}", body);
+
+    /// <summary>
+    /// Posts the UI request, expects the status, and gives the answer (an empty object for another
+    /// status than 200).
+    /// </summary>
+    public static async Task<System.Text.Json.Nodes.JsonNode> RequestAsync(HttpClient client, string request, object body, HttpStatusCode status = HttpStatusCode.OK)
+    {
+        var response = await PostRequestAsync(client, request, body);
+        Assert.Equal(status, response.StatusCode);
+        return status == HttpStatusCode.OK ? System.Text.Json.Nodes.JsonNode.Parse(await response.Content.ReadAsStringAsync())! : new System.Text.Json.Nodes.JsonObject();
+    }
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

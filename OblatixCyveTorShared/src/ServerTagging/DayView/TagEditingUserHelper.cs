@@ -26,4 +26,23 @@ public class TagEditingUserHelper(IUserAccessor userAccessor, IUserDatabase user
         return await userDatabase.GetUserAsync(userId.Value, cancellationToken).ConfigureAwait(false)
                ?? throw new NotFoundException($"User {userId} does not exist.");
     }
+
+    /// <summary>
+    /// The other users whose tags the current user may edit.
+    /// </summary>
+    public async Task<ServerUser[]> GetUsersForTagEditingAsync(CancellationToken cancellationToken)
+    {
+        var users = new List<ServerUser>();
+        foreach (var user in (await userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false)).Where(u => u.UserId != userAccessor.User.UserId))
+        {
+            if (await timelineServiceHelper.HasAccessToTimelineAsync(user.UserId, null, null, TimelineAccessType.Edit, cancellationToken).ConfigureAwait(false))
+            {
+                users.Add(user);
+            }
+        }
+
+        return users.ToArray();
+    }
+
+    public Task AssertUserForTagEditingAsync(int? userId, CancellationToken cancellationToken) => GetUserForTagEditingAsync(userId, cancellationToken);
 }

@@ -5,10 +5,20 @@ using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 /// <summary>
-/// How the pages name devices.
+/// How the pages name devices, and whether they list every timeline.
 /// </summary>
-public class TimelinesViewHelper
+public class TimelinesViewHelper(TimelineServiceHelper timelineServiceHelper)
 {
+    /// <summary>
+    /// Whether the user has timelines (that the current user may see, for another user) other than
+    /// the ones listed.
+    /// </summary>
+    public async Task<bool> CheckForNewTimelines(string[] existingTimelineKeys, int userId, bool forOtherUser, CancellationToken cancellationToken)
+    {
+        var timelines = await timelineServiceHelper.GetTimelinesVisibleToCurrentUserAsync(cancellationToken).ConfigureAwait(false);
+        return timelines.Any(t => t.OwnerId == userId && !existingTimelineKeys.Contains(t.TimelineKey));
+    }
+
     /// <summary>
     /// The server's own device (where the users' tag timelines live) is "Server"; any other device
     /// has the name it is given.
