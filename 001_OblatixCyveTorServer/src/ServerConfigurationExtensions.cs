@@ -29,6 +29,8 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AnnualLeaveDays;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveRequests;
 using Oblatix.CyveTor.Server.PasswordPolicy;
+using Oblatix.CyveTor.Server.Plugins.AutoTagging.ServerTagging;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.DayView.UiRequests;
 using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment;
 using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat;
 using Oblatix.CyveTor.Server.Security;
@@ -129,6 +131,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<AnnualLeaveReader>().SingleInstance();
         builder.RegisterType<RangeServiceProvider>().SingleInstance();
         builder.RegisterType<VisibleUsersChecker>().InstancePerLifetimeScope();
+        builder.RegisterType<AutoTagActivityReader>().SingleInstance();
+        builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();
 

@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Shared.ProductivityAndCategories.Database;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
+using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;
 using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
 using Oblatix.CyveTor.Shared.Teams;
@@ -48,6 +49,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<ProductivityAssignmentsReader>().SingleInstance();
         builder.RegisterType<DocumentDatabaseWithCachingFactory>().SingleInstance();
         builder.RegisterType<TimelinesHandlerService>().InstancePerLifetimeScope();
+        builder.RegisterType<TagService>().SingleInstance();
 
         return builder;
     }

@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 using Xunit;
 
@@ -18,9 +19,7 @@ public class DayViewTests(ServerFixture server)
         await server.CreateUserAsync("saara", password: "Saara-Pass-2468");
         using var saara = await server.SignInAsync("saara", "Saara-Pass-2468");
         saara.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "saara-pc");
-        using var timeline = new HttpRequestMessage(HttpMethod.Post, "api/timelines") { Content = JsonContent.Create(new { timelineKey = "saara-apps", name = "Apps", schema = new { name = "Application" } }) };
-        timeline.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
-        (await saara.SendAsync(timeline)).EnsureSuccessStatusCode();
+        await V3PostAsync(saara, "api/timelines", new { timelineKey = "saara-apps", name = "Apps", schema = new { name = "Application" } });
 
         Assert.True((await ServerFixture.RequestAsync(saara, "CheckForNewTimelines", new { existingTimelineKeys = Array.Empty<string>() }))["hasNewTimelines"]!.GetValue<bool>());
         Assert.False((await ServerFixture.RequestAsync(saara, "CheckForNewTimelines", new { existingTimelineKeys = new[] { "saara-apps" } }))["hasNewTimelines"]!.GetValue<bool>());
@@ -57,5 +56,69 @@ public class DayViewTests(ServerFixture server)
             settings.GetSnapshot(SettingsScopes.User(tuuli.UserId)).GetEnvironmentDisplay()!.Environments!);
         var forTuuli = Assert.Single(settings.GetSnapshot(SettingsScopes.User(urmas.UserId)).GetEnvironmentDisplay()!.OtherUsers!);
         Assert.Equal((tuuli.UserId, "tuuli-pc"), (forTuuli.UserId, forTuuli.Environments.Single().EnvironmentId));
+    }
+
+    [Fact]
+    public async Task AutoTagsOfADayOrARangeBecomeTagsButOnlyApprovedOnesAndOneRangeRunAtATime()
+    {
+        var vilja = await server.CreateUserAsync("vilja", password: "Vilja-Pass-2468");
+        using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
+        await SetTagListAsync(admin);
+        using var client = await server.SignInAsync("vilja", "Vilja-Pass-2468");
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "vilja-pc");
+        await V3PostAsync(client, "api/timelines", new { timelineKey = "vilja-autotags", name = "Auto tags", schema = new { name = "AutoTag" } });
+        await V3PostAsync(client, "api/timelines/vilja-autotags/changes", new
+        {
+            schema = new { name = "AutoTag" },
+            changes = new[] { ("a1", "2027-01-11T08", "Project X, Design"), ("a2", "2027-01-11T11", "Meeting"), ("a3", "2027-01-12T09", "Support") }
+                .Select(a => new { entityId = a.Item1, values = new { start = a.Item2 + ":00:00Z", end = a.Item2 + ":45:00Z", tagCombination = a.Item3, notes = "auto" } })
+        });
+
+        var day = new { timelineKey = "vilja-autotags", date = "2027-01-11", tagMode = "Overwrite" };
+        Assert.Equal("Success", (await ServerFixture.RequestAsync(client, "TransferAutoTagsToTags", day))["resultCode"]!.GetValue<string>());
+        await ServerFixture.RequestAsync(client, "TransferAutoTagsToTags", day with { tagMode = "Untagged" });
+        Assert.Equal("Meeting:1|Project X,Design:1", await TagsAsync(client));
+
+        var range = new { timelineKey = "vilja-autotags", from = "2027-01-11", to = "2027-01-12", tagMode = "Overwrite" };
+        using (await server.Resolve<TimelineLockService>().LockTimelineForUpdateAsync($"ServerTag-{vilja.UserId}", TimeSpan.FromSeconds(5)))
+        {
+            await ServerFixture.RequestAsync(client, "TransferAutoTagsToTagsForRange", range);
+            Assert.Contains("already running", await (await ServerFixture.PostRequestAsync(client, "TransferAutoTagsToTagsForRange", range)).Content.ReadAsStringAsync());
+        }
+
+        for (var i = 0; i < 50 && !(await TagsAsync(client)).Contains("Support"); i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.Equal("Meeting:1|Project X,Design:1|Support:1", await TagsAsync(client));
+
+        await SetTagListAsync(admin, "Meeting");
+        try
+        {
+            Assert.Equal("SomeTagsNotApproved", (await ServerFixture.RequestAsync(client, "TransferAutoTagsToTags", day))["resultCode"]!.GetValue<string>());
+        }
+        finally
+        {
+            await SetTagListAsync(admin);
+        }
+    }
+
+    private static async Task SetTagListAsync(HttpClient admin, params string[] tagCombinations)
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, "api/tagCombinationList") { Content = JsonContent.Create(new { tagCombinations }) };
+        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v2+json");
+        request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/vnd.cyvetor.v2+json");
+        (await admin.SendAsync(request)).EnsureSuccessStatusCode();
+    }
+
+    private static async Task<string> TagsAsync(HttpClient client) => string.Join("|", (await ServerFixture.RequestAsync(client, "GetTags", new { includeExternalSources = false }))["tags"]!.AsArray()
+        .Select(t => $"{string.Join(",", t!["tags"]!.AsArray())}:{t["count"]}").Order());
+
+    private static async Task V3PostAsync(HttpClient client, string path, object body)
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };
+        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
+        (await client.SendAsync(request)).EnsureSuccessStatusCode();
     }
 }

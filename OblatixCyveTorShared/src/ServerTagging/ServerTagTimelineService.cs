@@ -40,5 +40,14 @@ public class ServerTagTimelineService(ITimelineService timelineService, GlobalAp
             appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment(), user.UserId, "Tags", ChangeLogSchemas.Tag, properties, clientEnvironment), cancellationToken);
     }
 
+    /// <summary>
+    /// The user's server Tag timeline, created when the user has none.
+    /// </summary>
+    public async Task<Timeline?> EnsureServerTagTimelineCreatedForUserAsync(ServerUser user, CancellationToken cancellationToken)
+    {
+        return await GetServerTagTimelineAsync(user.UserId, cancellationToken).ConfigureAwait(false)
+               ?? await CreateServerTagTimelineAsync(user, appSettings.GetSnapshot(null, false).GetCurrentSystemEnvironment(), null, cancellationToken).ConfigureAwait(false);
+    }
+
     private static string Key(int userId) => $"ServerTag-{userId}";
 }

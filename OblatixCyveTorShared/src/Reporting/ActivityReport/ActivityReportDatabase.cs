@@ -62,6 +62,14 @@ public class ActivityReportDatabase(DatabaseConnectionInfo reports) : IActivityR
             r => JObject.Parse(r.GetString(0)), cancellationToken, ("@key", timelinePublishKey));
     }
 
+    public Task<StoredActivity[]> GetActivitiesAsync(string timelinePublishKey, DateTime from, DateTime to, CancellationToken cancellationToken)
+    {
+        return reports.QueryAsync(
+            "SELECT EntityId, StartTime, EndTime, Content FROM Activities WHERE PublishKey = @key AND EndTime > @from AND StartTime < @to ORDER BY StartTime",
+            r => new StoredActivity(r.GetString(0), ToTime(r.GetInt64(1)).DateTime, ToTime(r.GetInt64(2)).DateTime, JObject.Parse(r.GetString(3))),
+            cancellationToken, ("@key", timelinePublishKey), ("@from", ToSeconds(from)), ("@to", ToSeconds(to)));
+    }
+
     /// <summary>
     /// A set entity with a start and an end is stored (replacing its earlier values); a deleted
     /// one, or one set without them, is removed.

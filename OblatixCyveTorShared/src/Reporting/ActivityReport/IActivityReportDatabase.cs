@@ -21,6 +21,11 @@ public interface IActivityReportDatabase
     /// </summary>
     Task<JObject[]> GetActivityValuesAsync(string timelinePublishKey, CancellationToken cancellationToken);
 
+    /// <summary>
+    /// The activities of the timeline that overlap from..to, the earliest first.
+    /// </summary>
+    Task<StoredActivity[]> GetActivitiesAsync(string timelinePublishKey, DateTime from, DateTime to, CancellationToken cancellationToken);
+
     Task SaveChangesAsync(string timelinePublishKey, IEnumerable<Change> changes, CancellationToken cancellationToken);
 
     Task DeleteTimelineAsync(string timelinePublishKey, CancellationToken cancellationToken);

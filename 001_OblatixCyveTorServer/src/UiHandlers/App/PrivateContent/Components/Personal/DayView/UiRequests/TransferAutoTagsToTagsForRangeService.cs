@@ -8,7 +8,6 @@ using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Mediator;
-using Oblatix.CyveTor.Shared.Reporting.Activities;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;

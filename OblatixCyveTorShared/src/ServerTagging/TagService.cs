@@ -1,0 +1,101 @@
+using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Databases.Timelines;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Tagging;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.Locking;
+
+namespace Oblatix.CyveTor.Shared.ServerTagging;
+
+/// <summary>
+/// Writes tags into a tag timeline as tag activities (values start, end, tagCombination, notes and,
+/// for tags set by someone else, editedBy), under the timeline's lock.
+/// </summary>
+public class TagService(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, TimelineLockService timelineLockService, GlobalAppSettings appSettings)
+{
+    /// <summary>
+    /// With Overwrite, the tags there are cut where the new ones lie; with Untagged, the new ones
+    /// are cut where tags are.
+    /// </summary>
+    public async Task<TagSaveResult> SaveAsync(Timeline timeline, TagActivityToSave[] activities, TagMode tagMode, string? editedBy = null, CancellationToken cancellationToken = default)
+    {
+        var newTags = activities.Where(a => a.TimeInterval != null)
+            .Select(a => (Start: a.TimeInterval!.Start.UtcDateTime, End: a.TimeInterval.End.UtcDateTime, Activity: a)).ToArray();
+        if (newTags.Length == 0)
+        {
+            return new TagSaveResult(timeline);
+        }
+
+        using var timelineLock = await timelineLockService.LockAndGetTimelineForUpdateAsync(timeline.TimelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false);
+        var existing = await activityReportDatabase.GetActivitiesAsync(timelineLock.Timeline.PublishKey, newTags.Min(t => t.Start), newTags.Max(t => t.End), cancellationToken)
+            .ConfigureAwait(false);
+        var changes = new List<Change>();
+
+        if (tagMode == TagMode.Overwrite)
+        {
+            foreach (var activity in existing)
+            {
+                var pieces = Subtract((activity.StartTime, activity.EndTime), newTags.Select(t => (t.Start, t.End)));
+                changes.AddRange(pieces.Length == 0
+                    ? [new Change(null, activity.EntityId, ChangeAction.Delete, null)]
+                    : pieces.Select((p, i) => new Change(null, i == 0 ? activity.EntityId : NewId(), ChangeAction.Set, WithTimes(activity.Values, p))));
+            }
+
+            changes.AddRange(newTags.Select(t => new Change(null, NewId(), ChangeAction.Set, Values(t.Activity, (t.Start, t.End), editedBy))));
+        }
+        else
+        {
+            foreach (var tag in newTags)
+            {
+                changes.AddRange(Subtract((tag.Start, tag.End), existing.Select(a => (a.StartTime, a.EndTime)))
+                    .Select(p => new Change(null, NewId(), ChangeAction.Set, Values(tag.Activity, p, editedBy))));
+            }
+        }
+
+        var updated = await timelineService.AddChangesAsync(timelineLock.Timeline, changes.ToArray(), "Tags", appSettings.GetSnapshot().GetCurrentSystemEnvironment(), false, cancellationToken)
+            .ConfigureAwait(false);
+        return new TagSaveResult(updated);
+    }
+
+    private static (DateTime Start, DateTime End)[] Subtract((DateTime Start, DateTime End) interval, IEnumerable<(DateTime Start, DateTime End)> cuts)
+    {
+        var pieces = new List<(DateTime Start, DateTime End)> { interval };
+        foreach (var cut in cuts)
+        {
+            pieces = pieces.SelectMany(p => new[] { (p.Start, cut.Start < p.End ? cut.Start : p.End), (cut.End > p.Start ? cut.End : p.Start, p.End) })
+                .Where(p => p.Item1 < p.Item2)
+                .ToList();
+        }
+
+        return pieces.ToArray();
+    }
+
+    private static EntityValues Values(TagActivityToSave activity, (DateTime Start, DateTime End) time, string? editedBy)
+    {
+        var values = WithTimes(new JObject { ["tagCombination"] = activity.TagCombination, ["notes"] = activity.Notes }, time);
+        if (editedBy != null)
+        {
+            values["editedBy"] = editedBy;
+        }
+
+        return values;
+    }
+
+    private static EntityValues WithTimes(JObject values, (DateTime Start, DateTime End) time)
+    {
+        var entityValues = new EntityValues();
+        foreach (var (name, value) in values)
+        {
+            entityValues[name] = value;
+        }
+
+        entityValues["start"] = DateTime.SpecifyKind(time.Start, DateTimeKind.Utc);
+        entityValues["end"] = DateTime.SpecifyKind(time.End, DateTimeKind.Utc);
+        return entityValues;
+    }
+
+    private static string NewId() => Guid.NewGuid().ToString("N");
+}
+
+public record TagSaveResult(Timeline UpdatedTimeline);
