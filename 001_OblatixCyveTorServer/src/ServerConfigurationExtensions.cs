@@ -132,6 +132,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<RangeServiceProvider>().SingleInstance();
         builder.RegisterType<VisibleUsersChecker>().InstancePerLifetimeScope();
         builder.RegisterType<AutoTagActivityReader>().SingleInstance();
+        builder.RegisterType<ScreenshotsDeleteService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();

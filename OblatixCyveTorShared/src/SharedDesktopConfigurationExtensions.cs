@@ -9,6 +9,7 @@ using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;
 using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
 using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.TimelineEntities;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
@@ -50,6 +51,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<DocumentDatabaseWithCachingFactory>().SingleInstance();
         builder.RegisterType<TimelinesHandlerService>().InstancePerLifetimeScope();
         builder.RegisterType<TagService>().SingleInstance();
+        builder.RegisterType<ActivityService>().SingleInstance();
 
         return builder;
     }

@@ -3,7 +3,9 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 using Xunit;
@@ -103,6 +105,36 @@ public class DayViewTests(ServerFixture server)
             await SetTagListAsync(admin);
         }
     }
+
+    [Fact]
+    public async Task DeletingADaysDataCutsTheActivitiesAndScreenshotsOfTheTimesOnTheDevices()
+    {
+        var wendel = await server.CreateUserAsync("wendel", password: "Wendel-Pass-2468");
+        using var client = await server.SignInAsync("wendel", "Wendel-Pass-2468");
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "wendel-pc");
+        await V3PostAsync(client, "api/timelines", new { timelineKey = "wendel-apps", name = "Apps", schema = new { name = "Application" } });
+        await V3PostAsync(client, "api/timelines/wendel-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { ("w1", "08:00", "10:00"), ("w2", "10:30", "11:00"), ("w3", "09:10", "09:20") }
+                .Select(a => new { entityId = a.Item1, values = new { start = $"2027-01-11T{a.Item2}:00Z", end = $"2027-01-11T{a.Item3}:00Z", name = "Editor" } })
+        });
+        var folder = Directory.CreateDirectory(Path.Combine(server.DataFolder, "screenshots", wendel.UserId.ToString(), "wendel-pc")).FullName;
+        File.WriteAllText(Path.Combine(folder, "20270111T091500+0000_1920x1080_1000_1.jpg"), "");
+        File.WriteAllText(Path.Combine(folder, "20270111T120000+0000_1920x1080_1000_0.jpg"), "");
+
+        var range = new[] { new { fromMilliSeconds = Milliseconds("2027-01-11T09:00"), toMilliSeconds = Milliseconds("2027-01-11T10:45") } };
+        Assert.Equal(HttpStatusCode.Forbidden, (await ServerFixture.PostRequestAsync(client, "DeleteDataByDay", new { userId = 1, environmentIds = new[] { "pc" }, timeIntervals = range })).StatusCode);
+        var changed = await ServerFixture.RequestAsync(client, "DeleteDataByDay", new { environmentIds = new[] { "wendel-pc" }, timeIntervals = range });
+
+        Assert.Equal("wendel-apps", changed["changedTimelines"]!.AsArray().Single()!["timelineKey"]!.GetValue<string>());
+        var timeline = (await server.Resolve<ITimelineService>().GetTimelineAsync("wendel-apps"))!;
+        var activities = await server.Resolve<IActivityReportDatabase>().GetActivitiesAsync(timeline.PublishKey, new DateTime(2027, 1, 11), new DateTime(2027, 1, 12), CancellationToken.None);
+        Assert.Equal("w1 08:00-09:00|w2 10:45-11:00", string.Join("|", activities.Select(a => $"{a.EntityId} {a.StartTime:HH:mm}-{a.EndTime:HH:mm}")));
+        Assert.Equal(["20270111T120000+0000_1920x1080_1000_0.jpg"], Directory.GetFiles(folder).Select(Path.GetFileName));
+    }
+
+    private static long Milliseconds(string clockTime) => (long)(DateTime.Parse(clockTime + ":00Z").ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
 
     private static async Task SetTagListAsync(HttpClient admin, params string[] tagCombinations)
     {

@@ -59,6 +59,12 @@ public static class SharedGlobalAppSettingsExtensions
     /// </summary>
     public static string? GetGeneralTimeZoneId(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<string?>("general.timeZoneId");
 
+    /// <summary>
+    /// The server's time zone, or the system's own when none is set (or it is not known here).
+    /// </summary>
+    public static TimeZoneInfo GetTimeZoneInfoOrLocal(this IGlobalAppSettingsSnapshot snapshot) =>
+        snapshot.GetGeneralTimeZoneId() is { } id && TimeZoneInfo.TryFindSystemTimeZoneById(id, out var timeZone) ? timeZone : TimeZoneInfo.Local;
+
     public static void SetGeneralTimeZoneId(this IGlobalAppSettingsUpdater updater, string? timeZoneId) => updater.Update("general.timeZoneId", timeZoneId);
 
     public static bool GetNoDataModalClosed(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<bool>("noDataModalClosed");

@@ -1,8 +1,8 @@
-using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Databases.Timelines;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Tagging;
+using Oblatix.CyveTor.Shared.TimelineEntities;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
 
@@ -36,10 +36,10 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
         {
             foreach (var activity in existing)
             {
-                var pieces = Subtract((activity.StartTime, activity.EndTime), newTags.Select(t => (t.Start, t.End)));
+                var pieces = ActivityService.Subtract((activity.StartTime, activity.EndTime), newTags.Select(t => (t.Start, t.End)));
                 changes.AddRange(pieces.Length == 0
                     ? [new Change(null, activity.EntityId, ChangeAction.Delete, null)]
-                    : pieces.Select((p, i) => new Change(null, i == 0 ? activity.EntityId : NewId(), ChangeAction.Set, WithTimes(activity.Values, p))));
+                    : pieces.Select((p, i) => new Change(null, i == 0 ? activity.EntityId : NewId(), ChangeAction.Set, ActivityService.WithTimes(activity, p))));
             }
 
             changes.AddRange(newTags.Select(t => new Change(null, NewId(), ChangeAction.Set, Values(t.Activity, (t.Start, t.End), editedBy))));
@@ -48,7 +48,7 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
         {
             foreach (var tag in newTags)
             {
-                changes.AddRange(Subtract((tag.Start, tag.End), existing.Select(a => (a.StartTime, a.EndTime)))
+                changes.AddRange(ActivityService.Subtract((tag.Start, tag.End), existing.Select(a => (a.StartTime, a.EndTime)))
                     .Select(p => new Change(null, NewId(), ChangeAction.Set, Values(tag.Activity, p, editedBy))));
             }
         }
@@ -58,41 +58,21 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
         return new TagSaveResult(updated);
     }
 
-    private static (DateTime Start, DateTime End)[] Subtract((DateTime Start, DateTime End) interval, IEnumerable<(DateTime Start, DateTime End)> cuts)
-    {
-        var pieces = new List<(DateTime Start, DateTime End)> { interval };
-        foreach (var cut in cuts)
-        {
-            pieces = pieces.SelectMany(p => new[] { (p.Start, cut.Start < p.End ? cut.Start : p.End), (cut.End > p.Start ? cut.End : p.Start, p.End) })
-                .Where(p => p.Item1 < p.Item2)
-                .ToList();
-        }
-
-        return pieces.ToArray();
-    }
-
     private static EntityValues Values(TagActivityToSave activity, (DateTime Start, DateTime End) time, string? editedBy)
     {
-        var values = WithTimes(new JObject { ["tagCombination"] = activity.TagCombination, ["notes"] = activity.Notes }, time);
+        var values = new EntityValues
+        {
+            ["start"] = DateTime.SpecifyKind(time.Start, DateTimeKind.Utc),
+            ["end"] = DateTime.SpecifyKind(time.End, DateTimeKind.Utc),
+            ["tagCombination"] = activity.TagCombination,
+            ["notes"] = activity.Notes
+        };
         if (editedBy != null)
         {
             values["editedBy"] = editedBy;
         }
 
         return values;
-    }
-
-    private static EntityValues WithTimes(JObject values, (DateTime Start, DateTime End) time)
-    {
-        var entityValues = new EntityValues();
-        foreach (var (name, value) in values)
-        {
-            entityValues[name] = value;
-        }
-
-        entityValues["start"] = DateTime.SpecifyKind(time.Start, DateTimeKind.Utc);
-        entityValues["end"] = DateTime.SpecifyKind(time.End, DateTimeKind.Utc);
-        return entityValues;
     }
 
     private static string NewId() => Guid.NewGuid().ToString("N");

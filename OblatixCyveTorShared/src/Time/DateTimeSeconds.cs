@@ -3,7 +3,7 @@ namespace Oblatix.CyveTor.Shared.Time;
 /// <summary>
 /// A point in time to the whole second.
 /// </summary>
-public readonly record struct DateTimeSeconds
+public readonly record struct DateTimeSeconds : IComparable<DateTimeSeconds>
 {
     public DateTimeSeconds(DateTime dateTime)
     {
@@ -11,4 +11,8 @@ public readonly record struct DateTimeSeconds
     }
 
     public DateTime DateTime { get; }
+
+    public static explicit operator DateTimeSeconds(DateTime dateTime) => new(dateTime);
+
+    public int CompareTo(DateTimeSeconds other) => DateTime.CompareTo(other.DateTime);
 }

@@ -20,6 +20,8 @@ using Oblatix.CyveTor.Shared;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.DayView.UiRequests
 {
+    using Shared = global::Oblatix.CyveTor.Shared;
+
     public class DeleteDataByDayRequestHandler : IRequestHandler<DeleteDataByDayRequest, DeleteDataByDayResponse>
     {
         private readonly TimelinesHandlerHelper _timelinesHandlerHelper;
@@ -63,7 +65,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
                 // A null UserId makes the second argument true; timelines are then not narrowed to
                 // one owner or re-authorized below.
                 var result = await _timelinesHandlerHelper.GetTimelinesAsync(
-                    timelineKeys: null, request.UserId == null, environmentIds: new[] { environmentId }, isOwnerTimeline: null, includeTimelineSourceType: IncludeTimelineSourceType.WithPublicChangeLog, cancellationToken).ConfigureAwait(false);
+                    null, request.UserId == null, new[] { environmentId }, null, IncludeTimelineSourceType.WithPublicChangeLog, cancellationToken).ConfigureAwait(false);
 
                 // When editing for another user, only that user's timelines that the caller may
                 // edit are kept.
