@@ -69,6 +69,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterModule<WebModule>();
         builder.RegisterModule<ClientStatesModule>();
         builder.RegisterModule<SecurityModule>();
+        builder.RegisterModule<ServerApiModule>();
         builder.RegisterClient();
         builder.RegisterServerTagging();
 
@@ -78,8 +79,6 @@ public static class ServerConfigurationExtensions
         builder.RegisterInstance(TimeProvider.System);
 
         builder.RegisterType<ClientSettingsCache>().As<IClientSettingsCache>().SingleInstance();
-        builder.RegisterType<ClientStateControllerHelper>().InstancePerLifetimeScope();
-        builder.RegisterType<TagCombinationListControllerHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagCombinationListService>().SingleInstance();
         builder.RegisterType<LegacyTimelineDatabase>().SingleInstance();
         builder.RegisterType<LatestVersionChecker>().SingleInstance();
@@ -133,6 +132,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<VisibleUsersChecker>().InstancePerLifetimeScope();
         builder.RegisterType<AutoTagActivityReader>().SingleInstance();
         builder.RegisterType<ScreenshotsDeleteService>().SingleInstance();
+        builder.RegisterType<ScreenshotsService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();

@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Shared.ProductivityAndCategories.Database;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
+using Oblatix.CyveTor.Shared.Screenshots.Storage;
 using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;
 using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
@@ -52,6 +53,8 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TimelinesHandlerService>().InstancePerLifetimeScope();
         builder.RegisterType<TagService>().SingleInstance();
         builder.RegisterType<ActivityService>().SingleInstance();
+        builder.RegisterType<ScreenshotStorageService>().SingleInstance();
+        builder.RegisterType<ScreenshotCaptureFileService>().SingleInstance();
 
         return builder;
     }

@@ -8,6 +8,7 @@ using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
+using SkiaSharp;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests;
@@ -134,7 +135,67 @@ public class DayViewTests(ServerFixture server)
         Assert.Equal(["20270111T120000+0000_1920x1080_1000_0.jpg"], Directory.GetFiles(folder).Select(Path.GetFileName));
     }
 
+    [Fact]
+    public async Task ScreenshotsOfADeviceAreListedDownloadedGivenThumbnailsAndDeletedByTheOwnerAlone()
+    {
+        var ansgar = await server.CreateUserAsync("ansgar", password: "Ansgar-Pass-1357");
+        await server.CreateUserAsync("berit", password: "Berit-Pass-1357");
+        using var client = await server.SignInAsync("ansgar", "Ansgar-Pass-1357");
+        using var other = await server.SignInAsync("berit", "Berit-Pass-1357");
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "ansgar-pc");
+        await V3PostAsync(client, "api/timelines", new { timelineKey = "ansgar-apps", name = "Apps", schema = new { name = "Application" } });
+        var folder = Directory.CreateDirectory(Path.Combine(server.DataFolder, "ansgar-shots", ansgar.UserId.ToString(), "ansgar-pc")).FullName;
+        string[] names = ["20270111T091500+0100_640x400_100_1.png", "20270111T100000+0100_640x400_100_0.png", "20270111T120000+0100_640x400_100_1.png"];
+        foreach (var name in names)
+        {
+            using var bitmap = new SKBitmap(640, 400);
+            bitmap.Erase(SKColors.Teal);
+            using var file = File.Create(Path.Combine(folder, name));
+            bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+        }
+
+        var day = new { environmentId = "ansgar-pc", from = Milliseconds("2027-01-11T09:00"), to = Milliseconds("2027-01-11T11:00"), offset = 60 };
+        await ServerFixture.RequestAsync(client, "GetScreenshotsForDay", day, HttpStatusCode.BadRequest);
+        await SetScreenshotsAsync(true, Path.Combine(server.DataFolder, "ansgar-shots"));
+        try
+        {
+            var list = await ServerFixture.RequestAsync(client, "GetScreenshotsForDay", day);
+            Assert.Equal($"{names[0]}:|{names[1]}:", string.Join("|", list["screenshots"]!.AsArray().Select(s => $"{s!["screenshotFileUrl"]}:{s["thumbnailUrl"]}")));
+            await ServerFixture.RequestAsync(other, "GetScreenshotsForDay", day, HttpStatusCode.Forbidden);
+            var later = await ServerFixture.RequestAsync(client, "GetScreenshotsForDay", new { day.environmentId, from = 0, to = 0, offset = 60, updatedAfterTimestamp = list["timestamp"]!.GetValue<string>() });
+            Assert.Equal(names[2], later["screenshots"]!.AsArray().Single()!["screenshotFileUrl"]!.GetValue<string>());
+
+            var thumbnails = await ServerFixture.RequestAsync(client, "GenerateTimelineThumbnails", new { day.environmentId, urls = names[0] + "?v=1" });
+            var thumbnail = thumbnails["screenshots"]!.AsArray().Single()!["thumbnailUrl"]!.GetValue<string>();
+            Assert.Equal("20270111T091500+0100_640x400_100_1_thumb.jpg", thumbnail);
+            using (var image = SKBitmap.Decode(await (await ServerFixture.PostRequestAsync(client, "DownloadScreenshot", new { day.environmentId, url = thumbnail })).Content.ReadAsStreamAsync()))
+            {
+                Assert.Equal((320, 200), (image.Width, image.Height));
+            }
+
+            await ServerFixture.RequestAsync(client, "GenerateTimelineThumbnails", new { day.environmentId, urls = "shot.png" }, HttpStatusCode.BadRequest);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, names[1])), await (await ServerFixture.PostRequestAsync(client, "DownloadScreenshot", new { day.environmentId, url = names[1] })).Content.ReadAsByteArrayAsync());
+
+            await ServerFixture.RequestAsync(client, "DeleteTimelineScreenshot", new { day.environmentId, image = names[0] });
+            await ServerFixture.RequestAsync(other, "DeleteScreenshotsInRange", new { timelineKeys = new[] { "ansgar-apps" }, selections = new[] { new { start = day.from, end = day.to } } }, HttpStatusCode.Forbidden);
+            await ServerFixture.RequestAsync(client, "DeleteScreenshotsInRange", new { timelineKeys = new[] { "ansgar-apps" }, selections = new[] { new { start = day.from, end = day.to } } });
+            Assert.Equal([names[2]], Directory.GetFiles(folder).Select(Path.GetFileName));
+        }
+        finally
+        {
+            await SetScreenshotsAsync(false, null);
+        }
+    }
+
     private static long Milliseconds(string clockTime) => (long)(DateTime.Parse(clockTime + ":00Z").ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
+
+    private async Task SetScreenshotsAsync(bool enabled, string? dir)
+    {
+        using var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
+        updater.Update("screenshots.enabled", enabled);
+        updater.Update("screenshots.dir", dir);
+        await updater.CommitAsync();
+    }
 
     private static async Task SetTagListAsync(HttpClient admin, params string[] tagCombinations)
     {

@@ -1,15 +1,31 @@
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.Screenshots.Storage;
 
 namespace Oblatix.CyveTor.Server.Screenshots;
 
 /// <summary>
 /// The screenshots of each user's device, one "Screenshots" document per user and device
-/// ("{userId}/{environmentId}").
+/// ("{userId}/{environmentId}") naming the storage (folder) its files lie in; a device without one
+/// keeps them in the folder named after it.
 /// </summary>
-public class ScreenshotsDatabase(DocumentDatabase documentDatabase)
+public class ScreenshotsDatabase(DocumentDatabase documentDatabase, ScreenshotStorageService screenshotStorageService)
 {
     private const string DocumentType = "Screenshots";
+
+    /// <summary>
+    /// The device's screenshots, or null when it has none.
+    /// </summary>
+    public async Task<ScreenshotsDocument?> GetAsync(string userId, string? environmentId, CancellationToken cancellationToken)
+    {
+        if (environmentId == null)
+        {
+            return null;
+        }
+
+        var document = await documentDatabase.GetAsync<ScreenshotsDocument>(DocumentType, Key(userId, environmentId), cancellationToken).ConfigureAwait(false);
+        return document ?? (Directory.Exists(screenshotStorageService.GetFolder(int.Parse(userId), environmentId)) ? new ScreenshotsDocument(environmentId, environmentId) : null);
+    }
 
     /// <summary>
     /// Moves the screenshots of a device that was replaced to the device that replaces it.
@@ -28,3 +44,5 @@ public class ScreenshotsDatabase(DocumentDatabase documentDatabase)
 
     private static string Key(string userId, string environmentId) => $"{userId}/{environmentId}";
 }
+
+public record ScreenshotsDocument(string EnvironmentId, string StorageId);

@@ -18,6 +18,8 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace Oblatix.CyveTor.Server.Controllers.Api.V2;
 
+using Shared = global::Oblatix.CyveTor.Shared;
+
 [Route("api/timelines")]
 [Authorize]
 public class TimelinesController : Controller

@@ -21,6 +21,8 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace Oblatix.CyveTor.Server.Controllers.Api.V3;
 
+using Shared = global::Oblatix.CyveTor.Shared;
+
 /// <summary>
 /// Serves a timeline's newest public changes and accepts new changes from the owner; every action
 /// requires an authenticated user.

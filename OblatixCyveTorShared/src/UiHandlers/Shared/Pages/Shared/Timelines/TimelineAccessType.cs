@@ -2,7 +2,7 @@ namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 /// <summary>
 /// What is done with a timeline: reading it (View, Read), changing its content (Edit, EditLog,
-/// Modify), or what only its owner may do (Write, Delete).
+/// Modify, and ManageAll for others' timelines), or what only its owner may do (Write, Delete).
 /// </summary>
 public enum TimelineAccessType
 {
@@ -12,5 +12,6 @@ public enum TimelineAccessType
     EditLog,
     Modify,
     Write,
-    Delete
+    Delete,
+    ManageAll
 }

@@ -43,7 +43,7 @@ public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationToke
         var operation = accessType switch
         {
             TimelineAccessType.View or TimelineAccessType.Read => Operation.ViewAnyTimeline,
-            TimelineAccessType.Edit or TimelineAccessType.EditLog or TimelineAccessType.Modify => Operation.EditTimelines,
+            TimelineAccessType.Edit or TimelineAccessType.EditLog or TimelineAccessType.Modify or TimelineAccessType.ManageAll => Operation.EditTimelines,
             _ => (Operation?) null
         };
 

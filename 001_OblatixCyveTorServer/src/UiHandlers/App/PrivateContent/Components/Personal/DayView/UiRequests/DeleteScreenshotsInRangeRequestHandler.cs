@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.DayView.UiRequests
 {
+    using Shared = global::Oblatix.CyveTor.Shared;
+
     public class DeleteScreenshotsInRangeRequestHandler : Oblatix.CyveTor.Shared.Mediator.IRequestHandler<Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.DayView.UiRequests.DeleteScreenshotsInRangeRequest, Oblatix.CyveTor.Shared.Unit>
     {
         private readonly ScreenshotsService _screenshotsService;

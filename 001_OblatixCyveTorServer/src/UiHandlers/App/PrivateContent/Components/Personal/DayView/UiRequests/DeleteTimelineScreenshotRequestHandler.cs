@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.DayView.UiRequests
 {
+    using Shared = global::Oblatix.CyveTor.Shared;
+
     public class DeleteTimelineScreenshotRequestHandler : Oblatix.CyveTor.Shared.Mediator.IRequestHandler<
         Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.DayView.UiRequests.DeleteTimelineScreenshotRequest,
         Shared.Unit>

@@ -1,7 +1,5 @@
 using Oblatix.CyveTor.Server.Controllers.Shared;
-using Oblatix.CyveTor.Server.ScreenshotCapturing;
 using Oblatix.CyveTor.Shared.Mediator;
-using Oblatix.CyveTor.Shared.ServerTagging.Screenshots;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.DayView.UiRequests;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
