@@ -4,6 +4,7 @@ using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories.Database;
 using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.Screenshots.Storage;
 using Oblatix.CyveTor.Shared.ServerTagging;
@@ -53,6 +54,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TimelinesHandlerService>().InstancePerLifetimeScope();
         builder.RegisterType<TagService>().SingleInstance();
         builder.RegisterType<ActivityService>().SingleInstance();
+        builder.RegisterType<ReportActivityReader>().As<IActivityReader>().SingleInstance();
         builder.RegisterType<ScreenshotStorageService>().SingleInstance();
         builder.RegisterType<ScreenshotCaptureFileService>().SingleInstance();
 

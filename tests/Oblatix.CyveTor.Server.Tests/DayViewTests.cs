@@ -187,6 +187,39 @@ public class DayViewTests(ServerFixture server)
         }
     }
 
+    [Fact]
+    public async Task SaveTagTagsARangeOrEachWeekdayReplacesTheEditedTagAndRefusesUnapprovedTags()
+    {
+        await server.CreateUserAsync("cosima", password: "Cosima-Pass-1357");
+        using var client = await server.SignInAsync("cosima", "Cosima-Pass-1357");
+        using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
+        object Tag(string start, string end, string tags, bool eachDay = false, int? activityId = null, string date = "2027-01-11") => new
+        {
+            timeIntervals = new[] { new { start, end } }, tagCombination = tags, isBillable = false, notes = "n", activityId, eachDay, onlyWeekdays = eachDay, date
+        };
+        static string Activities(JsonNode answer) => string.Join("|", answer["timeline"]!["activities"]!.AsArray().Select(a => $"{a!["name"]} {a["startTime"]}-{a["endTime"]}"));
+        await SetTagListAsync(admin);
+
+        var saved = await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-11T09:00:00", "2027-01-11T10:30:00", "Project A, design"));
+        Assert.Equal("Project A, design 2027-01-11T09:00:00-2027-01-11T10:30:00", Activities(saved));
+        var edited = await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-11T09:30:00", "2027-01-11T10:00:00", "Project A",
+            activityId: saved["timeline"]!["activities"]![0]!["activityId"]!.GetValue<int>()));
+        Assert.Equal("Project A 2027-01-11T09:30:00-2027-01-11T10:00:00", Activities(edited));
+
+        await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-15T17:00:00", "2027-01-19T18:00:00", "Admin", eachDay: true, date: "2027-01-18"));
+        Assert.Equal("Admin:3|Project A:1", await TagsAsync(client));
+
+        await SetTagListAsync(admin, "Admin");
+        try
+        {
+            Assert.Equal(406, (await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-12T09:00:00", "2027-01-12T10:00:00", "Secret")))["status"]!.GetValue<int>());
+        }
+        finally
+        {
+            await SetTagListAsync(admin);
+        }
+    }
+
     private static long Milliseconds(string clockTime) => (long)(DateTime.Parse(clockTime + ":00Z").ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
 
     private async Task SetScreenshotsAsync(bool enabled, string? dir)

@@ -1,9 +1,11 @@
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Databases.Timelines;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Tagging;
 using Oblatix.CyveTor.Shared.TimelineEntities;
 using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.ChangeLogs;
 using Oblatix.CyveTor.Shared.Timelines.Locking;
 
 namespace Oblatix.CyveTor.Shared.ServerTagging;
@@ -12,7 +14,8 @@ namespace Oblatix.CyveTor.Shared.ServerTagging;
 /// Writes tags into a tag timeline as tag activities (values start, end, tagCombination, notes and,
 /// for tags set by someone else, editedBy), under the timeline's lock.
 /// </summary>
-public class TagService(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, TimelineLockService timelineLockService, GlobalAppSettings appSettings)
+public class TagService(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, TimelineLockService timelineLockService, GlobalAppSettings appSettings,
+    IActivityReader activityReader)
 {
     /// <summary>
     /// With Overwrite, the tags there are cut where the new ones lie; with Untagged, the new ones
@@ -28,9 +31,38 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
         }
 
         using var timelineLock = await timelineLockService.LockAndGetTimelineForUpdateAsync(timeline.TimelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false);
-        var existing = await activityReportDatabase.GetActivitiesAsync(timelineLock.Timeline.PublishKey, newTags.Min(t => t.Start), newTags.Max(t => t.End), cancellationToken)
-            .ConfigureAwait(false);
+        return new TagSaveResult(await SaveLockedAsync(timelineLock.Timeline, newTags, tagMode, editedBy, null, cancellationToken).ConfigureAwait(false));
+    }
+
+    /// <summary>
+    /// Saves the tag over the times in a timeline whose lock the caller holds (the timeline's
+    /// report is already read, so it is not waited for): the tags there are cut where it lies, and
+    /// the tag activity being edited (activityId, one of the activities read) is replaced. Gives the
+    /// activities read again by the same query.
+    /// </summary>
+    public async Task<TagActivitySaveResult> SaveTagActivityAsync(Timeline timeline, TimelineActivitySummary? report, ActivityReaderResult readerResult, int? activityId, string tagCombination,
+        string? notes, ActivityTimeInterval[] timeIntervals, string? editedBy, CancellationToken cancellationToken)
+    {
+        var editedEntityId = activityId != null && readerResult.Activities.TryGetValue(activityId.Value, out var edited) ? edited.EntityId : null;
+        var newTags = timeIntervals.Select(i => (Start: i.Start.UtcDateTime, End: i.End.UtcDateTime, Activity: new TagActivityToSave(activityId, tagCombination, notes, i))).ToArray();
+        if (newTags.Length > 0)
+        {
+            await SaveLockedAsync(timeline, newTags, TagMode.Overwrite, editedBy, editedEntityId, cancellationToken).ConfigureAwait(false);
+        }
+
+        return new TagActivitySaveResult(await activityReader.GetBatchAsync(readerResult.Query, cancellationToken).ConfigureAwait(false));
+    }
+
+    private async Task<Timeline> SaveLockedAsync(Timeline timeline, (DateTime Start, DateTime End, TagActivityToSave Activity)[] newTags, TagMode tagMode, string? editedBy,
+        string? replacedEntityId, CancellationToken cancellationToken)
+    {
+        var existing = (await activityReportDatabase.GetActivitiesAsync(timeline.PublishKey, newTags.Min(t => t.Start), newTags.Max(t => t.End), cancellationToken)
+            .ConfigureAwait(false)).Where(a => a.EntityId != replacedEntityId).ToArray();
         var changes = new List<Change>();
+        if (replacedEntityId != null)
+        {
+            changes.Add(new Change(null, replacedEntityId, ChangeAction.Delete, null));
+        }
 
         if (tagMode == TagMode.Overwrite)
         {
@@ -53,9 +85,9 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
             }
         }
 
-        var updated = await timelineService.AddChangesAsync(timelineLock.Timeline, changes.ToArray(), "Tags", appSettings.GetSnapshot().GetCurrentSystemEnvironment(), false, cancellationToken)
+        var updated = await timelineService.AddChangesAsync(timeline, changes.ToArray(), "Tags", appSettings.GetSnapshot().GetCurrentSystemEnvironment(), false, cancellationToken)
             .ConfigureAwait(false);
-        return new TagSaveResult(updated);
+        return updated;
     }
 
     private static EntityValues Values(TagActivityToSave activity, (DateTime Start, DateTime End) time, string? editedBy)
@@ -79,3 +111,5 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
 }
 
 public record TagSaveResult(Timeline UpdatedTimeline);
+
+public record TagActivitySaveResult(ActivityReaderResult ActivitiesAfterUpdate);

@@ -1,3 +1,6 @@
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Tags.Labels;
+
 namespace Oblatix.CyveTor.Shared.Tags;
 
 /// <summary>
@@ -24,6 +27,25 @@ public static class TagUtil
     /// The combination as it is shown: its tags trimmed, each once, joined with ", ".
     /// </summary>
     public static string GetTagCombinationDisplayKeyFromName(this string name) => string.Join(", ", GetAllSingleTagsInSingleCasingFromTagCombination(name));
+
+    /// <summary>
+    /// The tags as one combination, joined with ", ".
+    /// </summary>
+    public static string GetDisplayKey(this string[] tags) => string.Join(", ", tags);
+
+    /// <summary>
+    /// The name of a tag combination's groups: its tags but the labels (such as Billable).
+    /// </summary>
+    public static string GetTagName(this ReportGroup[] groups) => string.Join(", ", groups.Select(g => g.Key).Where(k => !string.Equals(k, TagLabels.Billable, StringComparison.OrdinalIgnoreCase)));
+
+    public static bool IsTagBillable(this ReportGroup[] groups) => groups.Any(g => string.Equals(g.Key, TagLabels.Billable, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>
+    /// The colour (hex digits) of a tag combination: the list's own, else that of its first group
+    /// that has one and does not skip it, else grey.
+    /// </summary>
+    public static string GetColor<T>(string? listColor, T[] groups, Func<T, string?> color, Func<T, bool> skipColor) =>
+        (listColor ?? groups.Where(g => !skipColor(g)).Select(color).FirstOrDefault(c => c != null) ?? "9E9E9E").TrimStart('#');
 
     /// <summary>
     /// A list as text: a tag combination a line; a line "[user1, user2]" starts the combinations

@@ -14,5 +14,7 @@ public readonly record struct DateTimeSeconds : IComparable<DateTimeSeconds>
 
     public static explicit operator DateTimeSeconds(DateTime dateTime) => new(dateTime);
 
+    public static implicit operator DateTime(DateTimeSeconds dateTimeSeconds) => dateTimeSeconds.DateTime;
+
     public int CompareTo(DateTimeSeconds other) => DateTime.CompareTo(other.DateTime);
 }

@@ -9,4 +9,6 @@ public readonly record struct DayStartShift(TimeSpan Shift)
     public DayStartShift(sbyte hours) : this(TimeSpan.FromHours(hours))
     {
     }
+
+    public static implicit operator TimeSpan(DayStartShift dayStartShift) => dayStartShift.Shift;
 }

@@ -49,6 +49,11 @@ public record Timeline
 
     public RandomSequence? GetLastChangeId() => LastChangeId;
 
+    /// <summary>
+    /// The kind of timeline its type belongs to ("Group" for applications and tags).
+    /// </summary>
+    public string GetTimelineTypeName() => Schema.BaseType?.Name ?? Schema.Type.Name;
+
     public string? GetDeviceDisplayName(TimelineEnvironment? timelineEnvironment) =>
         timelineEnvironment?.DeviceDisplayName ?? timelineEnvironment?.Environment["deviceName"];
 }

@@ -12,6 +12,12 @@ public interface IActivityReportDatabase
     IAsyncEnumerable<TimelineActivitySummary> GetTimelineActivitySummaries(string[] timelinePublishKeys, CancellationToken cancellationToken);
 
     /// <summary>
+    /// The timeline's report: the span of its activities, none while it has none.
+    /// </summary>
+    Task<TimelineActivitySummary?> GetReportAsync(string timelinePublishKey, CancellationToken cancellationToken) =>
+        GetTimelineActivitySummaries([timelinePublishKey], cancellationToken).FirstOrDefaultAsync(cancellationToken).AsTask();
+
+    /// <summary>
     /// The activities that overlap from..to, by the publish key of their timeline.
     /// </summary>
     IAsyncEnumerable<IGrouping<string, ActivityTime>> GetActivityTimesAsync(string[] timelinePublishKeys, DateTime from, DateTime to, CancellationToken cancellationToken);

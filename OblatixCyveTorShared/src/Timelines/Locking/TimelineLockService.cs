@@ -27,7 +27,7 @@ public class TimelineLockService(ITimelineService timelineService)
     /// <summary>
     /// Locks the timeline and reads it; throws NotFoundException when it does not exist.
     /// </summary>
-    public async Task<TimelineLock> LockAndGetTimelineForUpdateAsync(string timelineKey, TimeSpan timeout, CancellationToken cancellationToken = default)
+    public async Task<SingleTimelineLock> LockAndGetTimelineForUpdateAsync(string timelineKey, TimeSpan timeout, CancellationToken cancellationToken = default)
     {
         var timelineLock = await LockTimelineForUpdateAsync(timelineKey, timeout, cancellationToken).ConfigureAwait(false);
         var timeline = await timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
@@ -38,13 +38,13 @@ public class TimelineLockService(ITimelineService timelineService)
             throw new NotFoundException("Timeline does not exist.");
         }
 
-        return new TimelineLock(timeline, timelineLock);
+        return new SingleTimelineLock(timeline, timelineLock);
     }
 
     public bool IsTimelineLocked(string timelineKey) => _locks.TryGetValue(timelineKey, out var semaphore) && semaphore.CurrentCount == 0;
 }
 
-public sealed class TimelineLock(Timeline timeline, IDisposable timelineLock) : IDisposable
+public sealed class SingleTimelineLock(Timeline timeline, IDisposable timelineLock) : IDisposable
 {
     public Timeline Timeline { get; } = timeline;
 

@@ -2,7 +2,7 @@ namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 /// <summary>
 /// What is done with a timeline: reading it (View, Read), changing its content (Edit, EditLog,
-/// Modify, and ManageAll for others' timelines), or what only its owner may do (Write, Delete).
+/// Modify, Input for tags, and ManageAll for others' timelines), or what only its owner may do (Write, Delete).
 /// </summary>
 public enum TimelineAccessType
 {
@@ -13,5 +13,6 @@ public enum TimelineAccessType
     Modify,
     Write,
     Delete,
-    ManageAll
+    ManageAll,
+    Input
 }

@@ -43,7 +43,7 @@ public class TimelineServiceHelper(IAuthorizationTokenAccessor authorizationToke
         var operation = accessType switch
         {
             TimelineAccessType.View or TimelineAccessType.Read => Operation.ViewAnyTimeline,
-            TimelineAccessType.Edit or TimelineAccessType.EditLog or TimelineAccessType.Modify or TimelineAccessType.ManageAll => Operation.EditTimelines,
+            TimelineAccessType.Edit or TimelineAccessType.EditLog or TimelineAccessType.Modify or TimelineAccessType.ManageAll or TimelineAccessType.Input => Operation.EditTimelines,
             _ => (Operation?) null
         };
 

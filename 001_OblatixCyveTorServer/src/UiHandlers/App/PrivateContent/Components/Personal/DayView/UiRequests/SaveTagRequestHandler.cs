@@ -2,8 +2,6 @@ using Autofac;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DayStartShifting;
-using Oblatix.CyveTor.Shared.Extensions;
-using Oblatix.CyveTor.Shared.Diagnostics;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Mediator;

@@ -1,0 +1,95 @@
+using System.Runtime.CompilerServices;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Tags;
+using Oblatix.CyveTor.Shared.Timelines;
+
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
+
+/// <summary>
+/// Reads activities from the activity store. A tag activity's groups are its tags, another's its
+/// name. Ids are numbers made from an activity's entity id and a group's key, the same at every
+/// read.
+/// </summary>
+public class ReportActivityReader(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, GlobalAppSettings appSettings) : IActivityReader
+{
+    public async IAsyncEnumerable<ActivityReportActivity> GetAsync(GetActivitiesQuery query, [EnumeratorCancellation] CancellationToken cancellationToken)
+    {
+        foreach (var activity in (await GetBatchAsync(query, cancellationToken).ConfigureAwait(false)).Activities.Values)
+        {
+            yield return activity;
+        }
+    }
+
+    public async Task<ActivityReaderResult> GetBatchAsync(GetActivitiesQuery query, CancellationToken cancellationToken)
+    {
+        var timeZone = appSettings.GetSnapshot().GetTimeZoneInfoOrLocal();
+        var (timelineKeys, from, to, activityIds) = query switch
+        {
+            GetActivitiesQuery.General general => (general.TimelineKeys, ToUtc(general.From, timeZone), ToUtc(general.To, timeZone), (int[]?)null),
+            GetActivitiesQuery.ByActivityId byActivityId => ([byActivityId.TimelineKey], DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc), DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc), byActivityId.ActivityIds),
+            _ => throw new ArgumentOutOfRangeException(nameof(query))
+        };
+
+        var result = new ActivityReaderResult(query, new Dictionary<int, ActivityReportActivity>(), new Dictionary<int, ReportGroupList>(), new Dictionary<int, ReportGroup>());
+        foreach (var timelineKey in timelineKeys)
+        {
+            var timeline = await timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+            if (timeline == null)
+            {
+                continue;
+            }
+
+            foreach (var stored in await activityReportDatabase.GetActivitiesAsync(timeline.PublishKey, from, to, cancellationToken).ConfigureAwait(false))
+            {
+                var activityId = GetId(stored.EntityId);
+                if (activityIds != null && !activityIds.Contains(activityId))
+                {
+                    continue;
+                }
+
+                var tagCombination = stored.Values.Value<string>("tagCombination");
+                var groups = (tagCombination != null ? tagCombination.GetAllSingleTagsInSingleCasingFromTagCombination() : [stored.Values.Value<string>("name") ?? ""])
+                    .Select(key => new ReportGroup(GetId(key.ToLowerInvariant()), key)).ToArray();
+                groups.Each(g => result.Groups.TryAdd(g.GroupId, g));
+                var groupListKey = string.Join(", ", groups.Select(g => g.Key));
+                var groupList = new ReportGroupList(GetId(groupListKey.ToLowerInvariant()), groupListKey, groups.Select(g => g.GroupId).ToArray());
+                result.GroupLists.TryAdd(groupList.GroupListId, groupList);
+                result.Activities[activityId] = new ActivityReportActivity
+                {
+                    ActivityId = activityId,
+                    EntityId = stored.EntityId,
+                    Timeline = timeline,
+                    StartTime = ToZone(stored.StartTime, timeZone),
+                    EndTime = ToZone(stored.EndTime, timeZone),
+                    GroupId = groups[0].GroupId,
+                    GroupListId = groupList.GroupListId,
+                    Name = groupListKey,
+                    Values = stored.Values
+                };
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// A number (FNV-1a, 31 bits) that stands for the text.
+    /// </summary>
+    public static int GetId(string text)
+    {
+        var hash = 2166136261;
+        foreach (var c in text)
+        {
+            hash = (hash ^ c) * 16777619;
+        }
+
+        return (int)(hash & 0x7FFFFFFF);
+    }
+
+    private static DateTime ToUtc(DateTime clockTime, TimeZoneInfo timeZone) =>
+        clockTime.Kind == DateTimeKind.Utc ? clockTime : TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(clockTime, DateTimeKind.Unspecified), timeZone);
+
+    private static DateTimeOffset ToZone(DateTime utcTime, TimeZoneInfo timeZone) =>
+        TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc)), timeZone);
+}
