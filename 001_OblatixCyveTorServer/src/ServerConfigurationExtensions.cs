@@ -15,6 +15,8 @@ using Oblatix.CyveTor.Server.ServerTagging.Validation;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
 using Oblatix.CyveTor.Server.Screenshots;
+using Oblatix.CyveTor.Server.DataExport;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Search.UiRequests;
 using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
 using Oblatix.CyveTor.Server.Hosting;
@@ -133,6 +135,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<AutoTagActivityReader>().SingleInstance();
         builder.RegisterType<ScreenshotsDeleteService>().SingleInstance();
         builder.RegisterType<ScreenshotsService>().SingleInstance();
+        builder.RegisterType<SearchService>().SingleInstance();
+        builder.RegisterType<ActivityExporterService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();

@@ -7,6 +7,7 @@ using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Reporting.CommonQueries;
 using Oblatix.CyveTor.Shared.Screenshots.Storage;
+using Oblatix.CyveTor.Shared.Searching;
 using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.ServerTagging.DayView;
 using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
@@ -55,6 +56,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TagService>().SingleInstance();
         builder.RegisterType<ActivityService>().SingleInstance();
         builder.RegisterType<ReportActivityReader>().As<IActivityReader>().SingleInstance();
+        builder.RegisterType<ActivitySearcher>().SingleInstance();
         builder.RegisterType<ScreenshotStorageService>().SingleInstance();
         builder.RegisterType<ScreenshotCaptureFileService>().SingleInstance();
 

@@ -231,7 +231,7 @@ public class AdminControllerTests(ServerFixture server)
         {
             using var device = await ClientAsync(user, password);
             device.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", user + "-pc");
-            await V3PostAsync(device, "api/timelines", new { timelineKey = user + "-apps", name = "Apps", schema = new { name = "Application" } });
+            await ServerFixture.V3PostAsync(device, "api/timelines", new { timelineKey = user + "-apps", name = "Apps", schema = new { name = "Application" } });
         }
 
         var team = await server.Resolve<TeamDatabase>().SaveAsync(new Team(0, "Wanda's team", [new TeamMember(wanda.UserId, null)], null), CancellationToken.None);
@@ -301,14 +301,14 @@ public class AdminControllerTests(ServerFixture server)
         var owner = await server.CreateUserAsync("yuri", password: "Yuri-Pass-2468");
         using var yuri = await ClientAsync("yuri", "Yuri-Pass-2468");
         yuri.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "yuri-pc");
-        await V3PostAsync(yuri, "api/timelines", new { name = "Tags", schema = new { name = "Tag" } });
-        await V3PostAsync(yuri, "api/timelines", new { timelineKey = "yuri-old-tags", name = "Old tags", schema = new { name = "CyveTor/Tags" } });
-        await V3PostAsync(yuri, "api/timelines/yuri-old-tags/changes", new
+        await ServerFixture.V3PostAsync(yuri, "api/timelines", new { name = "Tags", schema = new { name = "Tag" } });
+        await ServerFixture.V3PostAsync(yuri, "api/timelines", new { timelineKey = "yuri-old-tags", name = "Old tags", schema = new { name = "CyveTor/Tags" } });
+        await ServerFixture.V3PostAsync(yuri, "api/timelines/yuri-old-tags/changes", new
         {
             schema = new { name = "CyveTor/Tags", baseName = "Group" },
             changes = new[] { new { entityId = "yuri-old-1", action = "set", values = new { start = "2026-12-12T08:00:00Z", end = "2026-12-12T09:00:00Z", tagCombination = "Legacy" } } }
         });
-        await V3PostAsync(yuri, "api/timelines", new { timelineKey = "yuri-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(yuri, "api/timelines", new { timelineKey = "yuri-apps", name = "Apps", schema = new { name = "Application" } });
 
         await PostFormAsync(yuri, "ui-api/myTimelines/renameDatabase", ("databaseId", "yuri-pc"), ("name", "Yuri's PC"));
         var device = JsonNode.Parse(await yuri.GetStringAsync("ui-api/myTimelines"))!.AsArray().Single(d => d!["databaseId"]!.GetValue<string>() == "yuri-pc")!;
@@ -322,11 +322,6 @@ public class AdminControllerTests(ServerFixture server)
 
         await PostFormAsync(yuri, "ui-api/myTimelines/deleteDatabase", ("databaseId", "yuri-pc"));
         Assert.Null(await timelines.GetTimelineAsync("yuri-apps"));
-    }
-
-    private static async Task V3PostAsync(HttpClient client, string path, object body)
-    {
-        (await client.PostAsync(path, JsonContent.Create(body, new MediaTypeHeaderValue(ApiV3Tests.MediaType)))).EnsureSuccessStatusCode();
     }
 
     [Fact]

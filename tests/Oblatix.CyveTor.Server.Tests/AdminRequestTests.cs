@@ -58,7 +58,7 @@ public class AdminRequestTests(ServerFixture server)
         using var beaClient = await server.SignInAsync("bea@example.test", "Bea-Pass-2468");
         beaClient.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "bea-pc");
         beaClient.DefaultRequestHeaders.Add("CyveTor-Env-DeviceName", "BEA-PC");
-        await V3PostAsync(beaClient, "api/timelines", new { timelineKey = "bea-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(beaClient, "api/timelines", new { timelineKey = "bea-apps", name = "Apps", schema = new { name = "Application" } });
         Assert.Equal("""{"devices":[{"name":"BEA-PC","id":"bea-pc"}]}""", (await ServerFixture.RequestAsync(beaClient, "GetDevicesForUser", new { })).ToJsonString());
 
         await ServerFixture.RequestAsync(admin, "DeleteUser", new { userId = bea.UserId });
@@ -180,8 +180,8 @@ public class AdminRequestTests(ServerFixture server)
         await server.CreateUserAsync("fynn", password: "Fynn-Pass-2468");
         using var fynn = await server.SignInAsync("fynn", "Fynn-Pass-2468");
         fynn.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "fynn-pc");
-        await V3PostAsync(fynn, "api/timelines", new { timelineKey = "fynn-apps", name = "Apps", schema = new { name = "Application" } });
-        await V3PostAsync(fynn, "api/timelines/fynn-apps/changes", new
+        await ServerFixture.V3PostAsync(fynn, "api/timelines", new { timelineKey = "fynn-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(fynn, "api/timelines/fynn-apps/changes", new
         {
             schema = new { name = "Application" },
             changes = new[] { ("f1", 8, "FynnCode.exe"), ("f2", 9, "FynnCode.exe"), ("f3", 10, "Outlook-Fynn"), ("f4", 11, "chrome") }
@@ -232,13 +232,6 @@ public class AdminRequestTests(ServerFixture server)
         }
 
         await updater.CommitAsync();
-    }
-
-    private static async Task V3PostAsync(HttpClient client, string path, object body)
-    {
-        using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };
-        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
-        (await client.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
     private async Task SetPasswordAsync(string link, string password)

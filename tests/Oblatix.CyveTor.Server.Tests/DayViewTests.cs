@@ -22,7 +22,7 @@ public class DayViewTests(ServerFixture server)
         await server.CreateUserAsync("saara", password: "Saara-Pass-2468");
         using var saara = await server.SignInAsync("saara", "Saara-Pass-2468");
         saara.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "saara-pc");
-        await V3PostAsync(saara, "api/timelines", new { timelineKey = "saara-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(saara, "api/timelines", new { timelineKey = "saara-apps", name = "Apps", schema = new { name = "Application" } });
 
         Assert.True((await ServerFixture.RequestAsync(saara, "CheckForNewTimelines", new { existingTimelineKeys = Array.Empty<string>() }))["hasNewTimelines"]!.GetValue<bool>());
         Assert.False((await ServerFixture.RequestAsync(saara, "CheckForNewTimelines", new { existingTimelineKeys = new[] { "saara-apps" } }))["hasNewTimelines"]!.GetValue<bool>());
@@ -69,8 +69,8 @@ public class DayViewTests(ServerFixture server)
         await SetTagListAsync(admin);
         using var client = await server.SignInAsync("vilja", "Vilja-Pass-2468");
         client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "vilja-pc");
-        await V3PostAsync(client, "api/timelines", new { timelineKey = "vilja-autotags", name = "Auto tags", schema = new { name = "AutoTag" } });
-        await V3PostAsync(client, "api/timelines/vilja-autotags/changes", new
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "vilja-autotags", name = "Auto tags", schema = new { name = "AutoTag" } });
+        await ServerFixture.V3PostAsync(client, "api/timelines/vilja-autotags/changes", new
         {
             schema = new { name = "AutoTag" },
             changes = new[] { ("a1", "2027-01-11T08", "Project X, Design"), ("a2", "2027-01-11T11", "Meeting"), ("a3", "2027-01-12T09", "Support") }
@@ -113,8 +113,8 @@ public class DayViewTests(ServerFixture server)
         var wendel = await server.CreateUserAsync("wendel", password: "Wendel-Pass-2468");
         using var client = await server.SignInAsync("wendel", "Wendel-Pass-2468");
         client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "wendel-pc");
-        await V3PostAsync(client, "api/timelines", new { timelineKey = "wendel-apps", name = "Apps", schema = new { name = "Application" } });
-        await V3PostAsync(client, "api/timelines/wendel-apps/changes", new
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "wendel-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(client, "api/timelines/wendel-apps/changes", new
         {
             schema = new { name = "Application" },
             changes = new[] { ("w1", "08:00", "10:00"), ("w2", "10:30", "11:00"), ("w3", "09:10", "09:20") }
@@ -143,7 +143,7 @@ public class DayViewTests(ServerFixture server)
         using var client = await server.SignInAsync("ansgar", "Ansgar-Pass-1357");
         using var other = await server.SignInAsync("berit", "Berit-Pass-1357");
         client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "ansgar-pc");
-        await V3PostAsync(client, "api/timelines", new { timelineKey = "ansgar-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "ansgar-apps", name = "Apps", schema = new { name = "Application" } });
         var folder = Directory.CreateDirectory(Path.Combine(server.DataFolder, "ansgar-shots", ansgar.UserId.ToString(), "ansgar-pc")).FullName;
         string[] names = ["20270111T091500+0100_640x400_100_1.png", "20270111T100000+0100_640x400_100_0.png", "20270111T120000+0100_640x400_100_1.png"];
         foreach (var name in names)
@@ -240,11 +240,4 @@ public class DayViewTests(ServerFixture server)
 
     private static async Task<string> TagsAsync(HttpClient client) => string.Join("|", (await ServerFixture.RequestAsync(client, "GetTags", new { includeExternalSources = false }))["tags"]!.AsArray()
         .Select(t => $"{string.Join(",", t!["tags"]!.AsArray())}:{t["count"]}").Order());
-
-    private static async Task V3PostAsync(HttpClient client, string path, object body)
-    {
-        using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };
-        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
-        (await client.SendAsync(request)).EnsureSuccessStatusCode();
-    }
 }

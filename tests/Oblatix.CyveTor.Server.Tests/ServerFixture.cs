@@ -125,6 +125,13 @@ public class ServerFixture : IDisposable
         return status == HttpStatusCode.OK ? System.Text.Json.Nodes.JsonNode.Parse(await response.Content.ReadAsStringAsync())! : new System.Text.Json.Nodes.JsonObject();
     }
 
+    public static async Task V3PostAsync(HttpClient client, string path, object body)
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };
+        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v3+json");
+        (await client.SendAsync(request)).EnsureSuccessStatusCode();
+    }
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

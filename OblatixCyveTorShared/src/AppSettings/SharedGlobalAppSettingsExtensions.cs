@@ -48,6 +48,9 @@ public static class SharedGlobalAppSettingsExtensions
 
     public static ExportDateTimeFormat GetExportDateTimeFormat(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<ExportDateTimeFormat?>("export.dateTimeFormat") ?? ExportDateTimeFormat.Display;
 
+    public static ExportSettings GetExportSettings(this IGlobalAppSettingsSnapshot snapshot) =>
+        new(snapshot.GetExportCsvDelimiter(), snapshot.GetExportDateTimeFormat(), snapshot.GetDisplayDateFormat(), snapshot.GetDisplayHourFormat() == DisplayHourFormat.Format24);
+
     public static void SetExportDateTimeFormat(this IGlobalAppSettingsUpdater updater, ExportDateTimeFormat format) => updater.Update("export.dateTimeFormat", format);
 
     public static DayOfWeek GetGeneralFirstDayOfWeek(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<DayOfWeek?>("general.firstDayOfWeek") ?? DayOfWeek.Monday;

@@ -23,4 +23,27 @@ public static class DateOnlyExtensions
     public static DateOnly AsStartDateOnly(this DateTimeOffset time, TimeSpan dayStartShift) => DateOnly.FromDateTime(time.DateTime - dayStartShift);
 
     public static DateOnly AsEndDateOnly(this DateTimeOffset time, TimeSpan dayStartShift) => DateOnly.FromDateTime(time.DateTime - dayStartShift - TimeSpan.FromTicks(1));
+
+    public static DateOnly ToDateOnly(this DateTime dateTime) => DateOnly.FromDateTime(dateTime);
+
+    /// <summary>
+    /// start..end split at the starts of days (dayStartShift after midnight), each piece with its
+    /// day; pieces that create gives no interval for are left out.
+    /// </summary>
+    public static IEnumerable<(DateOnly, T)> GetIntervalsByDate<T>(this DateTimeOffset start, DateTimeOffset end, TimeSpan dayStartShift, Func<DateTimeOffset, DateTimeOffset, T?> create)
+        where T : class
+    {
+        for (var pieceStart = start; pieceStart < end;)
+        {
+            var date = pieceStart.AsStartDateOnly(dayStartShift);
+            var dayEnd = new DateTimeOffset(date.EndDateTime(dayStartShift), pieceStart.Offset);
+            var pieceEnd = dayEnd < end ? dayEnd : end;
+            if (create(pieceStart, pieceEnd) is { } interval)
+            {
+                yield return (date, interval);
+            }
+
+            pieceStart = pieceEnd;
+        }
+    }
 }

@@ -1,6 +1,7 @@
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 
@@ -41,6 +42,18 @@ public class ActivityService(ITimelineService timelineService, IActivityReportDa
         }
 
         return await AddChangesAsync(timeline, changes.ToArray(), cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Deletes the activities with those ids (see ReportActivityReader.GetId).
+    /// </summary>
+    public async Task<(Timeline, Change[])> DeleteActivitiesAsync(Timeline timeline, int[] activityIds, CancellationToken cancellationToken = default)
+    {
+        var ids = activityIds.ToHashSet();
+        var activities = await activityReportDatabase.GetActivitiesAsync(timeline.PublishKey, DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc),
+            DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc), cancellationToken).ConfigureAwait(false);
+        return await AddChangesAsync(timeline, activities.Where(a => ids.Contains(ReportActivityReader.GetId(a.EntityId))).Select(a => new Change(null, a.EntityId, ChangeAction.Delete, null)).ToArray(),
+            cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 using Oblatix.CyveTor.Shared.Timelines.DeviceConnection;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
@@ -46,6 +47,13 @@ public record Timeline
     public DeviceUpdateState DeviceUpdateState { get; init; } = new(null, null);
 
     public Dictionary<int, string> SourceIdMap { get; init; } = new();
+
+    /// <summary>
+    /// The key of the change log the server keeps for the timeline, none for one kept elsewhere
+    /// (ExternalAddress).
+    /// </summary>
+    [JsonIgnore]
+    public string? PublicChangeLog => ExternalAddress == null ? PublishKey : null;
 
     public RandomSequence? GetLastChangeId() => LastChangeId;
 

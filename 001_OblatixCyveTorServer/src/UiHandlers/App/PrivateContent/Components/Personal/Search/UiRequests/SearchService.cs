@@ -28,10 +28,11 @@ using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
 using ActivityReader = Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Intervals = Oblatix.CyveTor.Shared.Intervals;
-using Timelines = Oblatix.CyveTor.Shared.Timelines;
 using TranslationServices = Oblatix.CyveTor.Shared.TranslationServices;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Search.UiRequests;
+
+using Timelines = global::Oblatix.CyveTor.Shared.Timelines;
 
 public class SearchService(ITimelineService timelineService,
 	TimelineEnvironmentDatabase timelineEnvironmentCache,
@@ -116,9 +117,10 @@ public class SearchService(ITimelineService timelineService,
 			}
 		}
 
-		// The load-more item carries a query that resumes below the first activity left off this
-		// page; it is null when the results ran out, so the client knows there is nothing more.
-		yield return new SearchResponseLoadMoreItem(lastActivity != null ? query with { MaxEndTime = lastActivity.EndTime.DateTime } : null);
+		// The load-more item carries a query that resumes strictly before the end time of the last
+		// activity shown on this page, so the first activity left off is on the next page; it is
+		// null when the results ran out, so the client knows there is nothing more.
+		yield return new SearchResponseLoadMoreItem(lastActivity != null ? query with { MaxEndTime = (lastUniqueActivity ?? lastActivity).EndTime.DateTime } : null);
 	}
 
 	public async Task<SearchOptions> GetSearchOptionsAsync(int userId, CancellationToken cancellationToken)
@@ -394,7 +396,7 @@ public class SearchService(ITimelineService timelineService,
 	{
 		var environmentIds = timelinesEnvironmentIds.ToHashSet();
 		var settings = globalAppSettings.GetSnapshot();
-		var currentDeviceInfo = settings.GetEnvironment();
+		var currentDeviceInfo = settings.GetCurrentSystemEnvironment();
 		var environmentsById = (await timelineEnvironmentCache.GetAllAsync(cancellationToken).ConfigureAwait(false))
 			.Where(e => environmentIds.Contains(e.Environment.EnvironmentId))
 			.Select(e => new SearchEnvironment(e.Environment.EnvironmentId, timelinesViewHelper.GetDeviceName(e.Environment.EnvironmentId, currentDeviceInfo.EnvironmentId, () => e.DeviceDisplayName)))

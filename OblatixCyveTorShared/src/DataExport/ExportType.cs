@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.DataExport;
+
+public enum ExportType
+{
+    Csv,
+    Excel
+}
