@@ -136,6 +136,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<ScreenshotsDeleteService>().SingleInstance();
         builder.RegisterType<ScreenshotsService>().SingleInstance();
         builder.RegisterType<SearchService>().SingleInstance();
+        builder.RegisterType<DayWorkSummaryReader>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();

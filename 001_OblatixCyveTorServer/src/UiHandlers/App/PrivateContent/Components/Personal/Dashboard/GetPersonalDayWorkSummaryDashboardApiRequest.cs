@@ -1,12 +1,8 @@
 using System;
-using Oblatix.CyveTor.Server.Plugins.AutoTagging;
-using Oblatix.CyveTor.Server.Plugins.DataServer.Persistence.Configuration;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DayStartShifting;
-using Oblatix.CyveTor.Shared.DayWorkSummaries;
 using Oblatix.CyveTor.Shared.Mediator;
-using Oblatix.CyveTor.Shared.Reporting.Activities;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.ServerTagging;
 using Oblatix.CyveTor.Shared.Tags;
