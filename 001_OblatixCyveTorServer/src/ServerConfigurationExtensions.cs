@@ -15,6 +15,8 @@ using Oblatix.CyveTor.Server.ServerTagging.Validation;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
 using Oblatix.CyveTor.Server.Screenshots;
+using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries.LastActiveTime;
 using Oblatix.CyveTor.Server.DataExport;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Search.UiRequests;
 using Oblatix.CyveTor.Server.TagCombinationLists;
@@ -137,6 +139,9 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<ScreenshotsService>().SingleInstance();
         builder.RegisterType<SearchService>().SingleInstance();
         builder.RegisterType<DayWorkSummaryReader>().SingleInstance();
+        builder.RegisterType<TimelineFilterFactory>().SingleInstance();
+        builder.RegisterType<AnalyticsService>().SingleInstance();
+        builder.RegisterType<LastActiveTimeReport>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();

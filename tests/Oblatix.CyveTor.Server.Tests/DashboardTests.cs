@@ -38,7 +38,7 @@ public class DashboardTests(ServerFixture server)
         try
         {
             var dashboard = await ServerFixture.RequestAsync(client, "GetPersonalDayWorkSummaryDashboard", day);
-            Assert.Equal("""{"date":"2027-02-04","activeSeconds":5400,"startTime":"09:00:00","endTime":"11:00:00","expectedSeconds":27000}""", dashboard["todayData"]!.ToJsonString());
+            Assert.Equal("""{"date":"2027-02-04","activeSeconds":5400,"startTime":32400,"endTime":39600,"expectedSeconds":27000}""", dashboard["todayData"]!.ToJsonString());
             Assert.Equal((5400, 3600), (dashboard["monthlyComparisonData"]!["thisMonthActiveSeconds"]!.GetValue<int>(), dashboard["monthlyComparisonData"]!["lastMonthActiveSeconds"]!.GetValue<int>()));
             Assert.Equal("""{"untaggedSeconds":1800,"taggedSeconds":3600}""", dashboard["untaggedTimeData"]!.ToJsonString());
             Assert.Equal("0,0,0,0,0,0,5400", string.Join(",", dashboard["workHistoryData"]!["days"]!.AsArray().Select(d => d!["activeSeconds"])));

@@ -24,6 +24,13 @@ public static class DateOnlyExtensions
 
     public static DateOnly AsEndDateOnly(this DateTimeOffset time, TimeSpan dayStartShift) => DateOnly.FromDateTime(time.DateTime - dayStartShift - TimeSpan.FromTicks(1));
 
+    /// <summary>
+    /// The first day of the date's week (weeks starting on firstDayOfWeek) and of its month.
+    /// </summary>
+    public static DateOnly WeekStart(this DateOnly date, DayOfWeek firstDayOfWeek) => date.AddDays(-(((int)date.DayOfWeek - (int)firstDayOfWeek + 7) % 7));
+
+    public static DateOnly MonthStart(this DateOnly date) => new(date.Year, date.Month, 1);
+
     public static DateOnly ToDateOnly(this DateTime dateTime) => DateOnly.FromDateTime(dateTime);
 
     /// <summary>

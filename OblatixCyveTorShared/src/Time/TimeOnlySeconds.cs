@@ -10,4 +10,6 @@ public readonly record struct TimeOnlySeconds(int TotalSeconds)
     public static explicit operator TimeOnlySeconds(TimeOnly time) => new((int)(time.Ticks / TimeSpan.TicksPerSecond));
 
     public TimeSpan ToTimeSpan() => TimeSpan.FromSeconds(TotalSeconds);
+
+    public TimeSpanSeconds ToTimeSpanSeconds() => new(TotalSeconds);
 }

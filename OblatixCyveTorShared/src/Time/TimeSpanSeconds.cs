@@ -3,4 +3,11 @@ namespace Oblatix.CyveTor.Shared.Time;
 /// <summary>
 /// A length of time in whole seconds.
 /// </summary>
-public readonly record struct TimeSpanSeconds(long Seconds);
+public readonly record struct TimeSpanSeconds(long Seconds)
+{
+    public static TimeSpanSeconds Zero => new(0);
+
+    public static implicit operator long(TimeSpanSeconds timeSpan) => timeSpan.Seconds;
+
+    public static implicit operator TimeSpanSeconds(TimeSpan timeSpan) => new((long)timeSpan.TotalSeconds);
+}

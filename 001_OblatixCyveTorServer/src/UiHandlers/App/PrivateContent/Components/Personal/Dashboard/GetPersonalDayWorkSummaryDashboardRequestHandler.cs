@@ -34,7 +34,7 @@ public class GetPersonalDayWorkSummaryDashboardRequestHandler(DayWorkSummaryRead
 
         var today = summaries[date];
         var lastMonthTo = new[] { monthStart.AddMonths(-1).AddDays(date.Day - 1), monthStart.AddDays(-1) }.Min();
-        int Sum(DateOnly first, DateOnly last, Func<DayWorkSummary, TimeSpan> time) => first.Through(last).Sum(d => Seconds(time(summaries[d])));
+        int Sum(DateOnly first, DateOnly last, Func<DayWorkSummary, TimeSpanSeconds> time) => first.Through(last).Sum(d => Seconds(time(summaries[d])));
 
         var timelines = (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false)).Where(t => t.OwnerId == userId).ToArray();
         var tagTimelines = timelines.Where(t => t.Schema.Type.Name == ChangeLogSchemas.Tag.Type.Name).ToArray();
@@ -42,7 +42,7 @@ public class GetPersonalDayWorkSummaryDashboardRequestHandler(DayWorkSummaryRead
             snapshot.GetDayStartShift(), cancellationToken).ConfigureAwait(false);
 
         return new GetPersonalDayWorkSummaryDashboardResponse(
-            new PersonalDashboardTodayModel(date, Seconds(today.ActiveTime), today.DayInterval?.Start, today.DayInterval?.End, Seconds(today.ExpectedWorkTime)),
+            new PersonalDashboardTodayModel(date, Seconds(today.ActiveTime), today.DayInterval?.Start.TotalSeconds, today.DayInterval?.End.TotalSeconds, Seconds(today.ExpectedWorkTime)),
             new PersonalDashboardDayWorkSummaryMonthlyComparisonModel(Sum(monthStart, date, s => s.ActiveTime), Sum(monthStart.AddMonths(-1), lastMonthTo, s => s.ActiveTime),
                 Sum(monthStart, date, s => s.ExpectedWorkTime), Sum(monthStart.AddMonths(-1), lastMonthTo, s => s.ExpectedWorkTime)),
             new PersonalDashboardUntaggedTimeModel(untagged, Seconds(today.ActiveTime) - untagged),
@@ -67,4 +67,6 @@ public class GetPersonalDayWorkSummaryDashboardRequestHandler(DayWorkSummaryRead
     }
 
     private static int Seconds(TimeSpan time) => (int)time.TotalSeconds;
+
+    private static int Seconds(TimeSpanSeconds time) => (int)time.Seconds;
 }

@@ -1,9 +1,10 @@
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Dashboard;
 
 /// <summary>
-/// The day: the time with activity, its first start and last end, and the hours expected.
+/// The day: the time with activity, its first start and last end (seconds into the day), and the
+/// hours expected.
 /// </summary>
-public record PersonalDashboardTodayModel(DateOnly Date, int ActiveSeconds, TimeOnly? StartTime, TimeOnly? EndTime, int ExpectedSeconds);
+public record PersonalDashboardTodayModel(DateOnly Date, int ActiveSeconds, int? StartTime, int? EndTime, int ExpectedSeconds);
 
 /// <summary>
 /// The month up to the day against as many days of the month before.

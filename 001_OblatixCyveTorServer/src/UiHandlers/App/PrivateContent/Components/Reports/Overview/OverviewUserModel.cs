@@ -78,7 +78,7 @@ public record OverviewUserModel(
                         Tags: s.StopwatchState.Tags, 
                         Duration: (int)(utcNow - s.StopwatchState.StartTime.UtcDateTime).TotalSeconds, 
                         Notes: s.StopwatchState.Notes, 
-                        IconColor: "#" + ColorHelper.ToRgbString(RandomColorGenerator.GetRandomColor(s.StopwatchState.Tags))
+                        Color: "#" + ColorHelper.ToRgbString(RandomColorGenerator.GetRandomColor(s.StopwatchState.Tags))
                         )).ToArray();
 
                 // Zero work time becomes null, the same as no record, so the view shows nothing

@@ -1,0 +1,44 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Shared.Teams;
+using Xunit;
+
+namespace Oblatix.CyveTor.Server.Tests;
+
+[Collection(ServerCollection.Name)]
+public class ReportsTests(ServerFixture server)
+{
+    [Fact]
+    public async Task OverviewAndAllTimelinesShowTheTeamsDayWithStopwatchesToThoseWhoMaySeeIt()
+    {
+        var gorm = await server.CreateUserAsync("gorm", password: "Gorm-Pass-1357");
+        var hilde = await server.CreateUserAsync("hilde", password: "Hilde-Pass-1357");
+        var team = await server.Resolve<TeamDatabase>().SaveAsync(new Team(0, "Gorm's team", [new TeamMember(gorm.UserId, null), new TeamMember(hilde.UserId, null)], null), CancellationToken.None);
+        using var client = await server.SignInAsync("gorm", "Gorm-Pass-1357");
+        using var other = await server.SignInAsync("hilde", "Hilde-Pass-1357");
+        using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "gorm-pc");
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "gorm-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(client, "api/timelines/gorm-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { ("g1", "08:00", "09:00"), ("g2", "09:30", "12:00"), ("g3", "11:00", "11:30") }
+                .Select(a => new { entityId = a.Item1, values = new { start = $"2027-03-02T{a.Item2}:00Z", end = $"2027-03-02T{a.Item3}:00Z", name = "Editor" } })
+        });
+        await ServerFixture.V3PostAsync(client, "api/clientState", new { stopwatchState = new { startTime = DateTimeOffset.UtcNow.AddMinutes(-30), tags = "Support", notes = "call" } });
+        var day = new { dayDate = "2027-03-02", teamId = team.TeamId };
+
+        var user = (await ServerFixture.RequestAsync(admin, "GetOverviewReport", day))["users"]!.AsArray().Single()!;
+        Assert.Equal((gorm.UserId.ToString(), 28800, 43200, 14400, 1800), (user["userId"]!.GetValue<string>(), user["startTime"]!.GetValue<int>(), user["endTime"]!.GetValue<int>(),
+            user["duration"]!.GetValue<int>(), user["awayDuringWork"]!.GetValue<int>()));
+        Assert.Equal("Support", user["stopwatch"]![0]!["tags"]!.GetValue<string>());
+        Assert.Equal(["Present"], user["userStatus"]!.AsArray().Select(s => s!.GetValue<string>()));
+        Assert.Empty((await ServerFixture.RequestAsync(other, "GetOverviewReport", day))["users"]!.AsArray());
+
+        Assert.Equal("gorm:gorm-apps", Timelines(await ServerFixture.RequestAsync(admin, "GetAllTimelines", new { timelineTypes = new[] { "Application" }, teamId = team.TeamId, date = "2027-03-02" })));
+        Assert.Equal("", Timelines(await ServerFixture.RequestAsync(other, "GetAllTimelines", new { teamId = team.TeamId, date = "2027-03-02" })));
+        Assert.Equal("", Timelines(await ServerFixture.RequestAsync(admin, "GetAllTimelines", new { userIds = new[] { gorm.UserId.ToString() }, date = "2020-01-01" })));
+    }
+
+    private static string Timelines(JsonNode answer) => string.Join("|", answer["users"]!.AsArray().SelectMany(u => u!["timelines"]!.AsArray().Select(t => $"{u["username"]}:{t!["timelineKey"]}")));
+}
