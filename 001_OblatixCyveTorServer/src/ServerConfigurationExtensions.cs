@@ -18,6 +18,7 @@ using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.LastActiveTime;
 using Oblatix.CyveTor.Server.DataExport;
+using Oblatix.CyveTor.Shared.DataExport.File;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Personal.Search.UiRequests;
 using Oblatix.CyveTor.Server.TagCombinationLists;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Shared.Login;
@@ -142,6 +143,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<TimelineFilterFactory>().SingleInstance();
         builder.RegisterType<AnalyticsService>().SingleInstance();
         builder.RegisterType<LastActiveTimeReport>().SingleInstance();
+        builder.RegisterType<FileDataExportService>().SingleInstance();
+        builder.RegisterType<TempFileHandler>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();

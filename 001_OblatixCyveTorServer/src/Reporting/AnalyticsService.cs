@@ -3,6 +3,7 @@ using Oblatix.CyveTor.Shared.Reporting;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.LastActiveTime;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 
@@ -29,6 +30,28 @@ public class AnalyticsService(ITimelineService timelineService, TimelineFilterFa
             .ConfigureAwait(false);
         return new CommonReportQuery((await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
             .Where(t => filter(t) && groupTypes.Any(g => IsOfGroupType(t, g))).ToArray());
+    }
+
+    /// <summary>
+    /// The days of a report's filter, "1,2,3" (0 is Sunday) or their names; none when not given.
+    /// </summary>
+    public static DayOfWeek[]? ParseDaysOfWeek(string? daysOfWeek) =>
+        string.IsNullOrWhiteSpace(daysOfWeek) ? null
+            : daysOfWeek.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(d => Enum.Parse<DayOfWeek>(d, true)).Distinct().ToArray();
+
+    /// <summary>
+    /// The hours of a report's filter, "8-17" or "8,17" (from the start of the first hour to the
+    /// start of the second); the whole day when not given.
+    /// </summary>
+    public static TimeOnlyHoursInterval ParseHoursOfDays(string? hoursOfDay) => ParseHoursOfDay(hoursOfDay) ?? new TimeOnlyHoursInterval(new TimeOnlyHours(0), new TimeOnlyHours(24));
+
+    /// <summary>
+    /// The same, none when not given.
+    /// </summary>
+    public static TimeOnlyHoursInterval? ParseHoursOfDay(string? hoursOfDay)
+    {
+        var hours = hoursOfDay?.Split(['-', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(int.Parse).ToArray();
+        return hours is { Length: 2 } ? new TimeOnlyHoursInterval(new TimeOnlyHours(hours[0]), new TimeOnlyHours(hours[1])) : null;
     }
 
     public GetLastActiveTimeQuery CreateGetLastActiveTimeQuery(GroupByUnit groupBy, CommonReportQuery query) => new(groupBy, query);
