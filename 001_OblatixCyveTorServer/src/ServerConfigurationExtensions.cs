@@ -16,6 +16,8 @@ using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.LastActiveTime;
 using Oblatix.CyveTor.Server.DataExport;
 using Oblatix.CyveTor.Shared.DataExport.File;
@@ -75,6 +77,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterModule<ClientStatesModule>();
         builder.RegisterModule<SecurityModule>();
         builder.RegisterModule<ServerApiModule>();
+        builder.RegisterModule<AttendanceModule>();
         builder.RegisterClient();
         builder.RegisterServerTagging();
 
@@ -144,6 +147,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<AnalyticsService>().SingleInstance();
         builder.RegisterType<LastActiveTimeReport>().SingleInstance();
         builder.RegisterType<FileDataExportService>().SingleInstance();
+        builder.RegisterType<GroupDayWorkSummaryReport>().SingleInstance();
         builder.RegisterType<TempFileHandler>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();

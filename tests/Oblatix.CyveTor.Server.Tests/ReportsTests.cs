@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Oblatix.CyveTor.Shared.Teams;
@@ -38,6 +39,34 @@ public class ReportsTests(ServerFixture server)
         Assert.Equal("gorm:gorm-apps", Timelines(await ServerFixture.RequestAsync(admin, "GetAllTimelines", new { timelineTypes = new[] { "Application" }, teamId = team.TeamId, date = "2027-03-02" })));
         Assert.Equal("", Timelines(await ServerFixture.RequestAsync(other, "GetAllTimelines", new { teamId = team.TeamId, date = "2027-03-02" })));
         Assert.Equal("", Timelines(await ServerFixture.RequestAsync(admin, "GetAllTimelines", new { userIds = new[] { gorm.UserId.ToString() }, date = "2020-01-01" })));
+    }
+
+    [Fact]
+    public async Task AttendanceCountsActiveAbsentLeaveAndWorkFreeDaysAndExportsEachDaysStatus()
+    {
+        var ivar = await server.CreateUserAsync("ivar", password: "Ivar-Pass-1357");
+        using var client = await server.SignInAsync("ivar", "Ivar-Pass-1357");
+        using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "ivar-pc");
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "ivar-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(client, "api/timelines/ivar-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { ("i1", "02T08:00", "02T16:00"), ("i2", "03T07:00", "03T09:00"), ("i3", "07T10:00", "07T11:00") }
+                .Select(a => new { entityId = a.Item1, values = new { start = $"2026-11-{a.Item2}:00Z", end = $"2026-11-{a.Item3}:00Z", name = "Editor" } })
+        });
+        await ServerFixture.RequestAsync(client, "EditLeave", new { from = "2026-11-05", to = "2026-11-05", typeId = 1, dayFractionType = "Entire", timestamp = "" });
+        var week = new { from = "2026-11-02", to = "2026-11-08", userIds = new[] { ivar.UserId.ToString() } };
+
+        var item = (await ServerFixture.RequestAsync(admin, "GetAttendanceReports", new { week.from, week.to, week.userIds, groupBy = 0 }))["items"]!.AsArray().Single()!;
+        Assert.Equal("2|2|1|1|5", $"{item["activeWorkdayCount"]}|{item["absentWorkdayCount"]}|{item["activeWorkFreeDayCount"]}|{item["leaveWorkdaysCount"]}|{item["totalWorkdayCount"]}");
+        var morning = (await ServerFixture.RequestAsync(admin, "GetAttendanceReports", new { week.from, week.to, week.userIds, groupBy = 1, hoursOfDay = "7-8" }))["items"]![0]!;
+        Assert.Equal(1, morning["activeWorkdayCount"]!.GetValue<int>());
+
+        var export = await ServerFixture.PostRequestAsync(admin, "AttendanceExportUserDetails", new { week.from, week.to, week.userIds, groupBy = 1, attendanceFilter = "1", exportType = "Csv" });
+        var rows = (await export.Content.ReadAsStringAsync()).TrimStart('\uFEFF').Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(r => r.TrimEnd('\r').Split(',')).ToArray();
+        Assert.Equal(["Active", "Active", "Absent"], rows[1..4].Select(r => r[2]));
+        Assert.Equal(HttpStatusCode.InternalServerError, (await ServerFixture.PostRequestAsync(admin, "AttendanceExportUserDetails", new { week.from, week.to, week.userIds, groupBy = 1, exportType = "Pdf" })).StatusCode);
     }
 
     private static string Timelines(JsonNode answer) => string.Join("|", answer["users"]!.AsArray().SelectMany(u => u!["timelines"]!.AsArray().Select(t => $"{u["username"]}:{t!["timelineKey"]}")));

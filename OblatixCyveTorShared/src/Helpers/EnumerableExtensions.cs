@@ -21,4 +21,6 @@ public static class EnumerableExtensions
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct => items.Where(i => i.HasValue).Select(i => i!.Value);
 
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> items) where T : class => items.Where(i => i != null).Select(i => i!);
+
+    public static bool IsNullOrEmpty<T>(this IEnumerable<T>? items) => items == null || !items.Any();
 }

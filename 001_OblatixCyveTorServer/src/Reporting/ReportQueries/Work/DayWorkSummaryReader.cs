@@ -10,10 +10,10 @@ using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
 namespace Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 
 /// <summary>
-/// The days From..To of the users whose timelines Filter picks (all when none); tag timelines do
-/// not count as work.
+/// The days From..To of the users whose timelines Filter picks (all when none), counting only
+/// the activity within HoursOfDay when given; tag timelines do not count as work.
 /// </summary>
-public record DayWorkSummaryQuery(DateOnly From, DateOnly To, Func<Timeline, bool>? Filter = null)
+public record DayWorkSummaryQuery(DateOnly From, DateOnly To, Func<Timeline, bool>? Filter = null, TimeOnlyHoursInterval? HoursOfDay = null)
 {
     public static DayWorkSummaryQuery GroupByUser(DateOnly from, DateOnly to) => new(from, to);
 }
@@ -58,7 +58,12 @@ public class DayWorkSummaryReader(ActivityTimeTimelineReader activityTimeTimelin
             return query.From.Through(query.To).Select(date =>
             {
                 var (dayStart, dayEnd) = (date.StartDateTime(dayStartShift), date.EndDateTime(dayStartShift));
-                var merged = Merge(times.Select(t => (Start: t.Start > dayStart ? t.Start : dayStart, End: t.End < dayEnd ? t.End : dayEnd)));
+                if (query.HoursOfDay is { } hours)
+                {
+                    (dayStart, dayEnd) = (Max(dayStart, date.ToDateTime(TimeOnly.MinValue).AddHours(hours.Start.Hours)), Min(dayEnd, date.ToDateTime(TimeOnly.MinValue).AddHours(hours.End.Hours)));
+                }
+
+                var merged = Merge(times.Select(t => (Start: Max(t.Start, dayStart), End: Min(t.End, dayEnd))));
                 var leave = leaves.FirstOrDefault(l => l.UserId == user.Key && l.From <= date && date <= l.To);
                 var shouldBeAtWork = workDays.Contains(date) && leave == null;
                 var active = merged.Aggregate(TimeSpan.Zero, (sum, t) => sum + (t.End - t.Start));
@@ -94,6 +99,10 @@ public class DayWorkSummaryReader(ActivityTimeTimelineReader activityTimeTimelin
 
         return merged.ToArray();
     }
+
+    private static DateTime Max(DateTime a, DateTime b) => a > b ? a : b;
+
+    private static DateTime Min(DateTime a, DateTime b) => a < b ? a : b;
 
     private static TimeOnlySeconds Seconds(TimeSpan timeOfDay) => new((int)timeOfDay.TotalSeconds);
 

@@ -9,6 +9,11 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
 /// </summary>
 public class RangeService(IReadOnlyDictionary<DateOnly, WorkDayWithName> workFreeDays, IReadOnlyDictionary<DateOnly, WorkDayWithName> additionalWorkDays)
 {
+    /// <summary>
+    /// The seconds from one time of day to another.
+    /// </summary>
+    public static int GetDuration(int startSeconds, int endSeconds) => endSeconds - startSeconds;
+
     public DateOnly[] GetAllDays(DateOnly from, DateOnly to) => Enumerable.Range(0, Math.Max(0, to.DayNumber - from.DayNumber + 1)).Select(from.AddDays).ToArray();
 
     public DateOnly[] GetWeekendDays(DateOnly from, DateOnly to) => GetAllDays(from, to).Where(IsWeekendDay).ToArray();

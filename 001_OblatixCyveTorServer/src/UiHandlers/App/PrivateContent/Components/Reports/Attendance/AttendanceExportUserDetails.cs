@@ -1,5 +1,4 @@
 using Oblatix.CyveTor.Server.DataExport;
-using Oblatix.CyveTor.Shared.Extensions;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Client;
@@ -50,10 +49,10 @@ public class AttendanceExportUserDetailsRequestHandler(
             teamId: request.TeamId,
             userIds: request.UserIds,
             groupBy: (GroupByUnit)request.GroupBy,
-            filteredDaysOfWeek: AnalyticsService.ParseDaysOfWeek(request.DaysOfWeek),
-            hoursOfDays: AnalyticsService.ParseHoursOfDays(request.HoursOfDay),
+            daysOfWeek: AnalyticsService.ParseDaysOfWeek(request.DaysOfWeek),
+            hoursOfDay: AnalyticsService.ParseHoursOfDays(request.HoursOfDay),
             attendanceFilter: request.AttendanceFilter,
-            currentDate: clientContextAccessor.Context.Time.ToDateOnly(),
+            today: clientContextAccessor.Context.Time.ToDateOnly(),
             currentUserId: userAccessor.User.UserId,
             cancellationToken);
         var fsr = await fileDataExportService.GetExportFileAsync(csvQuery, exportType, appSettings.GetSnapshot().GetExportSettings(), cancellationToken).ConfigureAwait(false);

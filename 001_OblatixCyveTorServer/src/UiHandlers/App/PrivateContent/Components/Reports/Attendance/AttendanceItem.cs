@@ -1,31 +1,12 @@
-using Oblatix.CyveTor.Server.Configuration.Logging;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Leave.Models;
-using Oblatix.CyveTor.Server.Database;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
-using Oblatix.CyveTor.Server.Progress;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
-using Oblatix.CyveTor.Server.Specific.Database;
-using Oblatix.CyveTor.Server.Specific.LeavesOfAbsence;
-using Oblatix.CyveTor.Server.StaticValues;
-using Oblatix.CyveTor.Server.Tags.SummaryReport;
-using Oblatix.CyveTor.Server.Tags.Tags;
-using Oblatix.CyveTor.Server.Tags.Tags.Repository;
-using Oblatix.CyveTor.Server.TimeServices.Extensions;
-using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Analytics.TimeSummaries;
-using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.HelpfulComponents;
-using Oblatix.CyveTor.Server.UiHandlers.Frontend.Reactions.Linking.LocalData;
-using Oblatix.CyveTor.Server.UiHandlers.Frontend.Reactions.Linking.LocalData.Statuses;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
-using Oblatix.CyveTor.Shared.ServerUpdates;
-using Oblatix.CyveTor.Shared.StructMemery;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork;
-using Oblatix.CyveTor.Shared.DependencyInjection.Specific;
-using static Oblatix.CyveTor.Server.Specific.LeavesOfAbsence.LeaveOfAbsenceSessionProvider;
-using static Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.HelpfulComponents.MarkupCommon;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance;
 

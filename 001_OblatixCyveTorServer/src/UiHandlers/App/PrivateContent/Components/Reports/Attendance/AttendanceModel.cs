@@ -5,7 +5,6 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork;
 using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared.Helpers;
-using Oblatix.CyveTor.Shared.Serialization;
 using Oblatix.CyveTor.Shared.Time;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance;

@@ -1,6 +1,5 @@
 using Autofac;
 
-using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.HelpfulComponents;
 
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance;
@@ -9,8 +8,8 @@ public class AttendanceModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
-        // Registered as a single instance, so one AttendanceService is shared by all requests for
-        // the life of the container.
-        builder.RegisterType<AttendanceService>().SingleInstance();
+        // One AttendanceService per request scope, since the leave service it uses belongs to the
+        // request.
+        builder.RegisterType<AttendanceService>().InstancePerLifetimeScope();
     }
 }
