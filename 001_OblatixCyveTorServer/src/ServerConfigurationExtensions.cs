@@ -16,6 +16,7 @@ using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Timelines;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.LastActiveTime;
@@ -148,6 +149,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<LastActiveTimeReport>().SingleInstance();
         builder.RegisterType<FileDataExportService>().SingleInstance();
         builder.RegisterType<GroupDayWorkSummaryReport>().SingleInstance();
+        builder.RegisterType<TagEditorService>().SingleInstance();
+        builder.RegisterType<TagEditorLongUpdateTaskRunner>().InstancePerLifetimeScope();
         builder.RegisterType<TempFileHandler>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();

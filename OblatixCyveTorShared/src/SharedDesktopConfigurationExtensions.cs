@@ -56,6 +56,7 @@ public static class SharedDesktopConfigurationExtensions
         builder.RegisterType<TagService>().SingleInstance();
         builder.RegisterType<ActivityService>().SingleInstance();
         builder.RegisterType<ReportActivityReader>().As<IActivityReader>().SingleInstance();
+        builder.RegisterType<TagColorDatabase>().SingleInstance();
         builder.RegisterType<ActivitySearcher>().SingleInstance();
         builder.RegisterType<ScreenshotStorageService>().SingleInstance();
         builder.RegisterType<ScreenshotCaptureFileService>().SingleInstance();

@@ -66,7 +66,7 @@ public class DayViewTests(ServerFixture server)
     {
         var vilja = await server.CreateUserAsync("vilja", password: "Vilja-Pass-2468");
         using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
-        await SetTagListAsync(admin);
+        await ServerFixture.SetTagListAsync(admin);
         using var client = await server.SignInAsync("vilja", "Vilja-Pass-2468");
         client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "vilja-pc");
         await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "vilja-autotags", name = "Auto tags", schema = new { name = "AutoTag" } });
@@ -96,14 +96,14 @@ public class DayViewTests(ServerFixture server)
 
         Assert.Equal("Meeting:1|Project X,Design:1|Support:1", await TagsAsync(client));
 
-        await SetTagListAsync(admin, "Meeting");
+        await ServerFixture.SetTagListAsync(admin, "Meeting");
         try
         {
             Assert.Equal("SomeTagsNotApproved", (await ServerFixture.RequestAsync(client, "TransferAutoTagsToTags", day))["resultCode"]!.GetValue<string>());
         }
         finally
         {
-            await SetTagListAsync(admin);
+            await ServerFixture.SetTagListAsync(admin);
         }
     }
 
@@ -198,7 +198,7 @@ public class DayViewTests(ServerFixture server)
             timeIntervals = new[] { new { start, end } }, tagCombination = tags, isBillable = false, notes = "n", activityId, eachDay, onlyWeekdays = eachDay, date
         };
         static string Activities(JsonNode answer) => string.Join("|", answer["timeline"]!["activities"]!.AsArray().Select(a => $"{a!["name"]} {a["startTime"]}-{a["endTime"]}"));
-        await SetTagListAsync(admin);
+        await ServerFixture.SetTagListAsync(admin);
 
         var saved = await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-11T09:00:00", "2027-01-11T10:30:00", "Project A, design"));
         Assert.Equal("Project A, design 2027-01-11T09:00:00-2027-01-11T10:30:00", Activities(saved));
@@ -209,14 +209,14 @@ public class DayViewTests(ServerFixture server)
         await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-15T17:00:00", "2027-01-19T18:00:00", "Admin", eachDay: true, date: "2027-01-18"));
         Assert.Equal("Admin:3|Project A:1", await TagsAsync(client));
 
-        await SetTagListAsync(admin, "Admin");
+        await ServerFixture.SetTagListAsync(admin, "Admin");
         try
         {
             Assert.Equal(406, (await ServerFixture.RequestAsync(client, "SaveTag", Tag("2027-01-12T09:00:00", "2027-01-12T10:00:00", "Secret")))["status"]!.GetValue<int>());
         }
         finally
         {
-            await SetTagListAsync(admin);
+            await ServerFixture.SetTagListAsync(admin);
         }
     }
 
@@ -228,14 +228,6 @@ public class DayViewTests(ServerFixture server)
         updater.Update("screenshots.enabled", enabled);
         updater.Update("screenshots.dir", dir);
         await updater.CommitAsync();
-    }
-
-    private static async Task SetTagListAsync(HttpClient admin, params string[] tagCombinations)
-    {
-        using var request = new HttpRequestMessage(HttpMethod.Post, "api/tagCombinationList") { Content = JsonContent.Create(new { tagCombinations }) };
-        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v2+json");
-        request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/vnd.cyvetor.v2+json");
-        (await admin.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
     private static async Task<string> TagsAsync(HttpClient client) => string.Join("|", (await ServerFixture.RequestAsync(client, "GetTags", new { includeExternalSources = false }))["tags"]!.AsArray()

@@ -69,5 +69,35 @@ public class ReportsTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.InternalServerError, (await ServerFixture.PostRequestAsync(admin, "AttendanceExportUserDetails", new { week.from, week.to, week.userIds, groupBy = 1, exportType = "Pdf" })).StatusCode);
     }
 
+    [Fact]
+    public async Task ChangeTagColorColoursTheUsersTagInTheBackgroundAndReportsAnUnknownTag()
+    {
+        await server.CreateUserAsync("jarl", password: "Jarl-Pass-1357");
+        using var client = await server.SignInAsync("jarl", "Jarl-Pass-1357");
+        using (var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword))
+        {
+            await ServerFixture.SetTagListAsync(admin);
+        }
+
+        var tag = new
+        {
+            timeIntervals = new[] { new { start = "2027-04-05T09:00:00", end = "2027-04-05T10:00:00" } }, tagCombination = "Jarl design", isBillable = false, notes = "", eachDay = false,
+            onlyWeekdays = false, date = "2027-04-05"
+        };
+        async Task<JsonNode> GroupAsync() => (await ServerFixture.RequestAsync(client, "SaveTag", tag))["timeline"]!["groups"]![0]!;
+        var group = await GroupAsync();
+        Assert.Equal("#9E9E9E", group["color"]!.GetValue<string>());
+
+        await ServerFixture.RequestAsync(client, "ChangeTagColor", new { commonId = int.Parse(group["id"]!.GetValue<string>()), newColor = "#FF8800" });
+        await ServerFixture.RequestAsync(client, "ChangeTagColor", new { commonId = 12345, newColor = "#000000" });
+        for (var i = 0; i < 50 && ((await GroupAsync())["color"]!.GetValue<string>() != "#FF8800" || !(await client.GetStringAsync("ui-api/notifications")).Contains("\"Error\"")); i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.Equal("#FF8800", (await GroupAsync())["color"]!.GetValue<string>());
+        Assert.Contains("\"state\":\"Error\"", await client.GetStringAsync("ui-api/notifications"));
+    }
+
     private static string Timelines(JsonNode answer) => string.Join("|", answer["users"]!.AsArray().SelectMany(u => u!["timelines"]!.AsArray().Select(t => $"{u["username"]}:{t!["timelineKey"]}")));
 }

@@ -125,6 +125,17 @@ public class ServerFixture : IDisposable
         return status == HttpStatusCode.OK ? System.Text.Json.Nodes.JsonNode.Parse(await response.Content.ReadAsStringAsync())! : new System.Text.Json.Nodes.JsonObject();
     }
 
+    /// <summary>
+    /// Sets the approved tag combinations (none: every tag is approved).
+    /// </summary>
+    public static async Task SetTagListAsync(HttpClient admin, params string[] tagCombinations)
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, "api/tagCombinationList") { Content = JsonContent.Create(new { tagCombinations }) };
+        request.Headers.Accept.ParseAdd("application/vnd.cyvetor.v2+json");
+        request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/vnd.cyvetor.v2+json");
+        (await admin.SendAsync(request)).EnsureSuccessStatusCode();
+    }
+
     public static async Task V3PostAsync(HttpClient client, string path, object body)
     {
         using var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = JsonContent.Create(body) };

@@ -8,10 +8,11 @@ namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 
 /// <summary>
 /// Reads activities from the activity store. A tag activity's groups are its tags, another's its
-/// name. Ids are numbers made from an activity's entity id and a group's key, the same at every
-/// read.
+/// name, coloured as the timeline's owner chose. Ids are numbers made from an activity's entity id
+/// and a group's key, the same at every read.
 /// </summary>
-public class ReportActivityReader(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, GlobalAppSettings appSettings) : IActivityReader
+public class ReportActivityReader(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, GlobalAppSettings appSettings, TagColorDatabase tagColorDatabase)
+    : IActivityReader
 {
     public async IAsyncEnumerable<ActivityReportActivity> GetAsync(GetActivitiesQuery query, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
@@ -40,6 +41,7 @@ public class ReportActivityReader(ITimelineService timelineService, IActivityRep
                 continue;
             }
 
+            var colors = await tagColorDatabase.GetAsync(timeline.OwnerId, cancellationToken).ConfigureAwait(false);
             foreach (var stored in await activityReportDatabase.GetActivitiesAsync(timeline.PublishKey, from, to, cancellationToken).ConfigureAwait(false))
             {
                 var activityId = GetId(stored.EntityId);
@@ -50,7 +52,7 @@ public class ReportActivityReader(ITimelineService timelineService, IActivityRep
 
                 var tagCombination = stored.Values.Value<string>("tagCombination");
                 var groups = (tagCombination != null ? tagCombination.GetAllSingleTagsInSingleCasingFromTagCombination() : [stored.Values.Value<string>("name") ?? ""])
-                    .Select(key => new ReportGroup(GetId(key.ToLowerInvariant()), key)).ToArray();
+                    .Select(key => new ReportGroup(GetId(key.ToLowerInvariant()), key, colors.GetValueOrDefault(key.ToLowerInvariant()))).ToArray();
                 groups.Each(g => result.Groups.TryAdd(g.GroupId, g));
                 var groupListKey = string.Join(", ", groups.Select(g => g.Key));
                 var groupList = new ReportGroupList(GetId(groupListKey.ToLowerInvariant()), groupListKey, groups.Select(g => g.GroupId).ToArray());
