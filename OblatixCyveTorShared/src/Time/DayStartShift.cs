@@ -11,4 +11,19 @@ public readonly record struct DayStartShift(TimeSpan Shift)
     }
 
     public static implicit operator TimeSpan(DayStartShift dayStartShift) => dayStartShift.Shift;
+
+    /// <summary>
+    /// The whole hours of the shift.
+    /// </summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public int Hours => (int)Shift.TotalHours;
+
+    /// <summary>
+    /// The starts of the day's 24 clock hours, from the hour the day starts in on.
+    /// </summary>
+    public IEnumerable<TimeOnly> GetHours()
+    {
+        var first = Hours;
+        return Enumerable.Range(0, 24).Select(h => new TimeOnly((first + h) % 24, 0));
+    }
 }

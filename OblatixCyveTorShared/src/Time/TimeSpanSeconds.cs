@@ -3,9 +3,13 @@ namespace Oblatix.CyveTor.Shared.Time;
 /// <summary>
 /// A length of time in whole seconds.
 /// </summary>
-public readonly record struct TimeSpanSeconds(long Seconds)
+public readonly record struct TimeSpanSeconds(long Seconds) : IComparable<TimeSpanSeconds>
 {
     public static TimeSpanSeconds Zero => new(0);
+
+    public static TimeSpanSeconds FromSeconds(long seconds) => new(seconds);
+
+    public int CompareTo(TimeSpanSeconds other) => Seconds.CompareTo(other.Seconds);
 
     public static implicit operator long(TimeSpanSeconds timeSpan) => timeSpan.Seconds;
 

@@ -1,6 +1,7 @@
 using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.DatabaseInitialization;
+using Oblatix.CyveTor.Shared.Models.Grouping;
 
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
@@ -68,6 +69,14 @@ public class ActivityReportDatabase(DatabaseConnectionInfo reports) : IActivityR
             "SELECT EntityId, StartTime, EndTime, Content FROM Activities WHERE PublishKey = @key AND EndTime > @from AND StartTime < @to ORDER BY StartTime",
             r => new StoredActivity(r.GetString(0), ToTime(r.GetInt64(1)).DateTime, ToTime(r.GetInt64(2)).DateTime, JObject.Parse(r.GetString(3))),
             cancellationToken, ("@key", timelinePublishKey), ("@from", ToSeconds(from)), ("@to", ToSeconds(to)));
+    }
+
+    public async Task<CommonGroup[]> GetCommonGroupsAsync(IEnumerable<int> commonIds, CancellationToken cancellationToken)
+    {
+        var ids = commonIds.ToHashSet();
+        var names = await reports.QueryAsync("SELECT Content FROM Activities", r => JObject.Parse(r.GetString(0)).Value<string>("name"), cancellationToken).ConfigureAwait(false);
+        return names.OfType<string>().DistinctBy(CommonGroup.GetCommonId).Where(n => ids.Contains(CommonGroup.GetCommonId(n)))
+            .Select(n => CommonGroup.Create(ReportGroupType.Application, n)).ToArray();
     }
 
     /// <summary>

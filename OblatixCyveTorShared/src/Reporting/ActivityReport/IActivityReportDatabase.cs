@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Shared.Models.Grouping;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
@@ -31,6 +32,11 @@ public interface IActivityReportDatabase
     /// The activities of the timeline that overlap from..to, the earliest first.
     /// </summary>
     Task<StoredActivity[]> GetActivitiesAsync(string timelinePublishKey, DateTime from, DateTime to, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// The application groups (an activity's value "name") with those common ids.
+    /// </summary>
+    Task<CommonGroup[]> GetCommonGroupsAsync(IEnumerable<int> commonIds, CancellationToken cancellationToken);
 
     Task SaveChangesAsync(string timelinePublishKey, IEnumerable<Change> changes, CancellationToken cancellationToken);
 

@@ -39,7 +39,7 @@ public class ExportCategoriesByTopApplicationsRequestHandler(
     var categoryIdsByGroupKey = hasCustomAssignments
       ? new Dictionary<string, int?>()
       : assignments
-        .ToDictionary(a => a.Key.Group.GroupKey.ToLowerInvariant(), a => a.Value.CategoryId);
+        .ToDictionary(a => a.Key.Group.Key.ToLowerInvariant(), a => a.Value.CategoryId);
 
     var translationForExport = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
     var snapshotForExport = globalAppSettings.GetSnapshot();
@@ -66,8 +66,8 @@ public class ExportCategoriesByTopApplicationsRequestHandler(
       request.StartAt,
       categoryIdsByGroupKey,
       hasCustomAssignments,
-      getCategoryId: a => a.CategoryId,
-      getCategoryIdForCustom: CategoryIds.Ignore,
+      getActivityType: a => a.CategoryId,
+      ignoreActivityType: CategoryIds.Ignore,
       request.CategoryIds.ToHashSet(),
       createModel: (group, categoryId) => new CategoriesByTopApplicationsExportModel(
         group.Group.Name,

@@ -45,7 +45,7 @@ public class GetCategoriesReportRequestHandler(
     var chartCategoryDisplayOrder = categories.Select(c => c.Id).GetOrderByTotalTimeDescending(times).ToArray();
     // Hours are shifted by the configured day start, so hour buckets follow the shifted day rather
     // than midnight.
-    var categoriesByHour = CategoriesByHourModel.Create(categories, chartCategoryDisplayOrder, times, DayStartShiftAppSettingsExtensions.GetDayStartShift(snapshot));
+    var categoriesByHour = CategoriesByHourModel.Create(categories, chartCategoryDisplayOrder, times, DayStartShiftExtensions.GetDayStartShift(snapshot));
     // Per-user totals are computed once and reused for both the per-user and per-team breakdowns.
     var userCategories = CategoriesByTeamsOrUsersModel.GetUserCategories(
         userById,

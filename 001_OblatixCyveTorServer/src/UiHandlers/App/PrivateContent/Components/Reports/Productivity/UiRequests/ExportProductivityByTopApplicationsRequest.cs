@@ -1,8 +1,7 @@
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Shared.Productivity;
-using Oblatix.CyveTor.Shared.Authorization.AccessTokens;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Productivity;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Ui;
-using Oblatix.CyveTor.Shared.Ui.UiRequestOptions;
 using System.Text.Json.Serialization;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Productivity.UiRequests;

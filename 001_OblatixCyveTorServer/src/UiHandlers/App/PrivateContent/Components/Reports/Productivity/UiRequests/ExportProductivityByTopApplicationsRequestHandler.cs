@@ -34,7 +34,7 @@ public class ExportProductivityByTopApplicationsRequestHandler(
         var productivityTypeByGroupKey = hasCustomAssignments
             ? new Dictionary<string, ProductivityType?>()
             : assignments.ToDictionary(
-                a => a.Key.Group.GroupKey.ToLowerInvariant(),
+                a => a.Key.Group.Key.ToLowerInvariant(),
                 a => a.Value.ProductivityType
             );
 

@@ -1,4 +1,5 @@
 using System;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Productivity;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Shared.Productivity;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Ui;

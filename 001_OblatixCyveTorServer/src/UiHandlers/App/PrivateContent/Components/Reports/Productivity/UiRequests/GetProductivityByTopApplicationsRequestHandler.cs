@@ -41,7 +41,7 @@ public class GetProductivityByTopApplicationsRequestHandler : IRequestHandler<Ge
         // lookups ignore case, and ToDictionary throws if two group keys differ only by case.
         var assignedProductivityTypesByGroupKey = allAssignmentsAreForTeams
             ? []
-            : assignmentsGroups.ToDictionary(a => a.Key.Group.GroupKey.ToLowerInvariant(), a => (ProductivityType?)a.Value.ProductivityType);
+            : assignmentsGroups.ToDictionary(a => a.Key.Group.Key.ToLowerInvariant(), a => (ProductivityType?)a.Value.ProductivityType);
         
         // Returns at most 50 groups starting at StartAt. Groups with no assigned rating fall back
         // to ProductivityType.None, and the result is limited to the requested productivity types.

@@ -40,7 +40,7 @@ public class GetProductivityRequestHandler : IRequestHandler<GetProductivityRequ
         // the user list is restricted the same way as the times.
         var (times, translation, restrictToAllowedApplicationsFilter) = await _sourceDataReader.GetAsync(request, cancellationToken).ConfigureAwait(false);
         // ToDictionaryAsync throws if the reader yields the same UserId twice.
-        var userById = await _activeUserReader.GetActiveUsersAsync(new ActiveUserQuery(request.From, request.To, restrictToAllowedApplicationsFilter: restrictToAllowedApplicationsFilter), cancellationToken).ToDictionaryAsync(u => u.UserId, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var userById = await _activeUserReader.GetActiveUsersAsync(new ActiveUserQuery(request.From, request.To, RestrictToAllowedApplicationsFilter: restrictToAllowedApplicationsFilter), cancellationToken).ToDictionaryAsync(u => u.UserId, cancellationToken: cancellationToken).ConfigureAwait(false);
         var teams = await _teamDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false);
         var teamsByTeamId = teams.ToDictionary(t => t.TeamId);
 

@@ -2,8 +2,9 @@ using Oblatix.CyveTor.Server.ProductivityAndCategories.Reports;
 using Oblatix.CyveTor.Server.ProductivityAndCategories.Settings;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Shared.Productivity;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Shared.ProductivityAndCategories;
-using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Shared.TimeAndDay;
+using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Administration.Productivity;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories;
+using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
 using Oblatix.CyveTor.Shared.Time;
 
 namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Productivity.UiRequests
