@@ -60,6 +60,11 @@ using Oblatix.CyveTor.Shared.Tagging.AvailableTagsReading;
 using Oblatix.CyveTor.Shared.Tags.Validation;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.TranslationServices;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.TimeSheet;
+using Oblatix.CyveTor.Server.Timesheets;
+using Oblatix.CyveTor.Server.Timesheets.EmailReports;
+using Oblatix.CyveTor.Shared.CyveTorGrammar;
+using Oblatix.CyveTor.Shared.Timesheets;
 
 namespace Oblatix.CyveTor.Server;
 
@@ -146,6 +151,14 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<FileDataExportService>().SingleInstance();
         builder.RegisterType<TempFileHandler>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();
+        builder.RegisterType<MTGrammarWrapper>().SingleInstance();
+        builder.RegisterType<TimeSheetActivityReader>().SingleInstance();
+        builder.RegisterType<TimesheetReportGenerator>().InstancePerLifetimeScope();
+        builder.RegisterType<ExportTimesheetService>().InstancePerLifetimeScope();
+        builder.RegisterType<TimesheetDatabase>().AsSelf().As<ITimesheetDatabase>().SingleInstance();
+        builder.RegisterType<TimesheetReportFileGenerator>().InstancePerLifetimeScope();
+        builder.RegisterType<TimesheetMailFactory>().SingleInstance();
+        builder.RegisterType<TimesheetReportEmailSender>().InstancePerLifetimeScope();
         builder.RegisterType<TransferAutoTagsToTagsForRangeService>().InstancePerLifetimeScope();
         builder.RegisterType<LocalMediator>().InstancePerLifetimeScope();
         builder.RegisterType<RemoteRequestHandler>().SingleInstance();

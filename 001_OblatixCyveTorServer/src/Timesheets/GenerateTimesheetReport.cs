@@ -25,7 +25,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
         Shared.Time.DayStartShift DayStartShift,
         DayOfWeek GeneralFirstDayOfWeek,
         string DecimalSeparator,
-        AppSettings.TimeSpanFormat TimeSpanFormat);
+        Shared.Time.TimeSpanFormat TimeSpanFormat);
 
     /// <summary>
     /// Record equality compares the Headers and Data array references, not their cells, so two

@@ -153,7 +153,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
 
             // Without rounding settings, rounding is off with accuracy 0, rounding up, and zero
             // allowed.
-            timesheetGenerator.UpdateRoundedTotals(new TimeSheetRounding(timesheetParameters.Rounding != null, (int?)timesheetParameters.Rounding?.Accuracy ?? 0, timesheetParameters.Rounding?.Type ?? RoundingOption.Up, timesheetParameters.Rounding?.NeverRoundToZero ?? false));
+            timesheetGenerator.UpdateRoundedTotals(new TimeSheetRounding(timesheetParameters.Rounding != null, (int?)timesheetParameters.Rounding?.Accuracy ?? 0, timesheetParameters.Rounding?.Type ?? RoundingOption.Top, timesheetParameters.Rounding?.NeverRoundToZero ?? false));
             return timesheetGenerator;
         }
 

@@ -14,6 +14,17 @@ public record Team(int TeamId, string Name, TeamMember[] Members, TeamSource? So
 /// <summary>
 /// A member of a team: a user, or one device (environment) of a user.
 /// </summary>
-public record TeamMember(int UserId, string? EnvironmentId);
+public record TeamMember(int UserId, string? EnvironmentId)
+{
+    /// <summary>
+    /// A member as the user pickers write it: "userId;environmentId" ("5;" or "5" without a device;
+    /// user 0 when no user id is there).
+    /// </summary>
+    public static TeamMember Parse(string value)
+    {
+        var parts = value.Split(';');
+        return new TeamMember(int.TryParse(parts[0], out var userId) ? userId : 0, parts.Length > 1 && parts[1].Length > 0 ? parts[1] : null);
+    }
+}
 
 public record TeamSource(string Name);

@@ -10,5 +10,7 @@ public readonly record struct DayStartShift(TimeSpan Shift)
     {
     }
 
+    public int Hours => Shift.Hours;
+
     public static implicit operator TimeSpan(DayStartShift dayStartShift) => dayStartShift.Shift;
 }

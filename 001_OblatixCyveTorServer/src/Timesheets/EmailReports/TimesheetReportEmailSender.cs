@@ -6,7 +6,6 @@ using Oblatix.CyveTor.Shared.DataExport;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Time;
-using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.TimeSheet;
 using Oblatix.CyveTor.Shared.TranslationServices;
 using Oblatix.CyveTor.Shared.Users;
@@ -166,7 +165,7 @@ public class TimesheetReportEmailSender
                 timesheetEmail.Timesheet.DateRangeType,
                 attachment,
                 interval,
-                Clock.DateTimeUtcNow(),
+                DateTime.UtcNow,
                 cancellationToken);
 
             // throwException makes a failed send propagate, so the caller does not record the

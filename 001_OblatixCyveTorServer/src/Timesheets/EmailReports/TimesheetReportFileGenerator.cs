@@ -49,7 +49,7 @@ public class TimesheetReportFileGenerator
             globalAppSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat());
 
         string fileName = await _exportTimesheetService
-            .CreateTempExportFile(parameters, exportType, ExportDataSettings.Default, globalAppSettingsSnapshot.GetGeneralFirstDayOfWeek(), cancellationToken)
+            .CreateTempExportFile(parameters, exportType, globalAppSettingsSnapshot.GetExportSettings(), globalAppSettingsSnapshot.GetGeneralFirstDayOfWeek(), cancellationToken)
             .ConfigureAwait(false);
 
         return fileName;

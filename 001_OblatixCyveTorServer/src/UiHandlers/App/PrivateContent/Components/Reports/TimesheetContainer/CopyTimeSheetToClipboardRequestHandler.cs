@@ -49,7 +49,7 @@ public class CopyTimeSheetToClipboardRequestHandler(
             dataSources,
             columns,
             totalByColumn,
-            request.IncludeFirstLastOccurence,
+            request.IncludeFirstLastOccurrence,
             request.IncludeNotes,
             request.EnableRounding
                 ? new(
@@ -97,7 +97,7 @@ public class CopyTimeSheetToClipboardRequestHandler(
             tagTreeList,
             builder.GetColumnNames(),
             totalsColumnGenerator.GetTotalsHeaderNames(translation),
-            timesheetParameters.TotalBy != TotalType.None,
+            timesheetParameters.TotalBy != TotalType.All,
             timesheetParameters.IncludeFirstLastOccurence,
             timesheetParameters.IncludeNotes,
             includeNotRounded,

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Timesheets;

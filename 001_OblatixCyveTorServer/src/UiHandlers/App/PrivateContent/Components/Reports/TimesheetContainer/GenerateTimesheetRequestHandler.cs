@@ -52,7 +52,7 @@ public class GenerateTimesheetRequestHandler(
             request.IncludeFirstLastOccurrence,
             request.IncludeNotes,
             request.EnableRounding
-                ? new(request.RoundAccuracyInSeconds, roundingType, request.NeverRoundToZero, request.IncludeNotRounded)
+                ? new(new(request.RoundAccuracyInSeconds), roundingType, request.NeverRoundToZero, request.IncludeNotRounded)
                 : null,
             request.Filter,
             request.OnlyBillable,

@@ -10,7 +10,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// </summary>
 public static class TimesheetDataSourceExtensions
 {
-    public static TimesheetDataSource[]? CreateDataSources(int? teamId, string[]? userIds, IUserAccessor userAccessor)
+    public static TimesheetDataSource[]? CreateDataSources(this int? teamId, string[]? userIds, IUserAccessor userAccessor)
     {
         var dataSources = (userIds ?? [])
             .Select(u =>

@@ -16,9 +16,10 @@ public static class TimesheetParsingExtensions
         // SingleOrDefault throws if more than one data source carries a TeamId, so stored settings
         // may name at most one team.
         var teamId = settings.Timesheet.DataSources?.SingleOrDefault(ds => ds.TeamId != null)?.TeamId;
-        // Every data source becomes a "UserId;EnvironmentId" entry, including the one that carries
-        // the team. A null DataSources list leaves userIds null rather than empty.
+        // Every user data source becomes a "UserId;EnvironmentId" entry; the team's is the TeamId.
+        // A null DataSources list leaves userIds null rather than empty.
         var userIds = settings.Timesheet.DataSources?
+            .Where(ds => ds.TeamId == null)
             .Select(ds => $"{ds.UserId};{ds.EnvironmentId}")
             .ToArray();
         // Stored columns are one comma-separated string of enum names. Enum.Parse throws on any
