@@ -6,6 +6,7 @@ using Oblatix.CyveTor.Shared.DataExport;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Intervals;
 using Oblatix.CyveTor.Shared.Time;
+using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.TimeSheet;
 using Oblatix.CyveTor.Shared.TranslationServices;
 using Oblatix.CyveTor.Shared.Users;
