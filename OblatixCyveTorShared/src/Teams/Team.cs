@@ -17,10 +17,14 @@ public record Team(int TeamId, string Name, TeamMember[] Members, TeamSource? So
 public record TeamMember(int UserId, string? EnvironmentId)
 {
     /// <summary>
-    /// A user id ("5"), or a user id and a device ("5;pc1").
+    /// A member as the user pickers write it: "userId;environmentId" ("5;" or "5" without a device;
+    /// user 0 when no user id is there).
     /// </summary>
-    public static TeamMember Parse(string value) =>
-        value.Split(';', 2) is [var userId, var environmentId] ? new TeamMember(int.Parse(userId), environmentId) : new TeamMember(int.Parse(value), null);
+    public static TeamMember Parse(string value)
+    {
+        var parts = value.Split(';');
+        return new TeamMember(int.TryParse(parts[0], out var userId) ? userId : 0, parts.Length > 1 && parts[1].Length > 0 ? parts[1] : null);
+    }
 }
 
 public record TeamSource(string Name);

@@ -166,7 +166,7 @@ public class TimesheetReportEmailSender
                 timesheetEmail.Timesheet.DateRangeType,
                 attachment,
                 interval,
-                Clock.DateTimeUtcNow(),
+                DateTime.UtcNow,
                 cancellationToken);
 
             // throwException makes a failed send propagate, so the caller does not record the
