@@ -16,6 +16,7 @@ using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
+using Oblatix.CyveTor.Server.UiHandlers;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Timelines;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.GroupWork;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Attendance;
@@ -94,6 +95,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterModule<AttendanceModule>();
         builder.RegisterClient();
         builder.RegisterServerTagging();
+        builder.RegisterUiHandlers();
 
         // Event hubs: one subject for each event type, which publishers get as IObserver and
         // subscribers as IObservable.
@@ -154,7 +156,6 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<VisibleUsersChecker>().InstancePerLifetimeScope();
         builder.RegisterType<AutoTagActivityReader>().SingleInstance();
         builder.RegisterType<ScreenshotsDeleteService>().SingleInstance();
-        builder.RegisterType<ScreenshotsService>().SingleInstance();
         builder.RegisterType<SearchService>().SingleInstance();
         builder.RegisterType<DayWorkSummaryReader>().SingleInstance();
         builder.RegisterType<TimelineFilterFactory>().SingleInstance();
@@ -170,9 +171,6 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<AsyncTopGroupsReports>().SingleInstance();
         builder.RegisterType<ActiveUserReader>().SingleInstance();
         builder.RegisterType<CategoriesSourceDataService>().SingleInstance();
-        builder.RegisterType<CategoriesRequestSourceDataReader>().SingleInstance();
-        builder.RegisterType<ProductivityRequestSourceDataReader>().SingleInstance();
-        builder.RegisterType<ProductivityAndCategoriesTopGroupsService>().SingleInstance();
         builder.RegisterType<ProductivityAndCategoriesActivityReader>().SingleInstance();
         builder.RegisterType<ProductivityAndCategoriesActivityModelReader>().SingleInstance();
         builder.RegisterType<ActivityExporterService>().SingleInstance();

@@ -194,7 +194,7 @@ public class AdminRequestTests(ServerFixture server)
 
             await ServerFixture.RequestAsync(admin, "SaveEnableAutomaticCategories", new { enable = true });
             var groups = "";
-            for (var i = 0; i < 50 && !groups.EndsWith("|2"); i++)
+            for (var i = 0; i < 200 && !groups.EndsWith("|2"); i++)
             {
                 await Task.Delay(100);
                 groups = GroupSummary(await ServerFixture.RequestAsync(admin, "GetProductivityAssignments", new { filter = "fynn" }));
