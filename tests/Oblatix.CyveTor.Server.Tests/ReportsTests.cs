@@ -99,5 +99,22 @@ public class ReportsTests(ServerFixture server)
         Assert.Contains("\"state\":\"Error\"", await client.GetStringAsync("ui-api/notifications"));
     }
 
+    [Fact]
+    public async Task UsageTitleNamesTheApplicationGroupsOfTheKeysWhateverTheirCasing()
+    {
+        await server.CreateUserAsync("kelda", password: "Kelda-Pass-1357");
+        using var client = await server.SignInAsync("kelda", "Kelda-Pass-1357");
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "kelda-pc");
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = "kelda-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(client, "api/timelines/kelda-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { new { entityId = "k1", values = new { start = "2027-05-03T08:00:00Z", end = "2027-05-03T09:00:00Z", name = "KeldaWriter" } } }
+        });
+
+        Assert.Equal("""{"title":"KeldaWriter"}""", await client.GetStringAsync("ui-api/analytics/usageSingle/getTitle?type=1&groupKeys=keldawriter,no%2Csuch"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await server.CreateClient().GetAsync("ui-api/analytics/usageSingle/getTitle?type=1&groupKeys=keldawriter")).StatusCode);
+    }
+
     private static string Timelines(JsonNode answer) => string.Join("|", answer["users"]!.AsArray().SelectMany(u => u!["timelines"]!.AsArray().Select(t => $"{u["username"]}:{t!["timelineKey"]}")));
 }

@@ -31,6 +31,8 @@ public static class DateOnlyExtensions
 
     public static DateOnly MonthStart(this DateOnly date) => new(date.Year, date.Month, 1);
 
+    public static DateTime ToDateTime(this DateOnly date) => date.ToDateTime(TimeOnly.MinValue);
+
     public static DateOnly ToDateOnly(this DateTime dateTime) => DateOnly.FromDateTime(dateTime);
 
     /// <summary>

@@ -11,7 +11,7 @@ public readonly record struct TimeSpanSeconds(long Seconds) : IComparable<TimeSp
 
     public int CompareTo(TimeSpanSeconds other) => Seconds.CompareTo(other.Seconds);
 
-    public static implicit operator long(TimeSpanSeconds timeSpan) => timeSpan.Seconds;
+    public static implicit operator int(TimeSpanSeconds timeSpan) => (int)timeSpan.Seconds;
 
     public static implicit operator TimeSpanSeconds(TimeSpan timeSpan) => new((long)timeSpan.TotalSeconds);
 }

@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DayStartShifting;
-using Oblatix.CyveTor.Shared.Models.Grouping;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.ProductivityAndCategories;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
@@ -56,7 +56,7 @@ public class UserHourGroupTimeReader(ITimelineService timelineService, IActivity
             foreach (var (date, hour, length) in (activity.StartTime.DateTime < from ? from : activity.StartTime.DateTime)
                          .GetHourPieces(activity.EndTime.DateTime > to ? to : activity.EndTime.DateTime, dayStartShift, query.DaysOfWeek, query.HoursOfDay))
             {
-                var key = (activity.Timeline.OwnerId, date, hour, groupId, CommonGroup.GetCommonId(activity.Name!));
+                var key = (activity.Timeline.OwnerId, date, hour, groupId, ActivityReportCommonGroup.GetCommonId(activity.Name!));
                 totals[key] = totals.GetValueOrDefault(key) + (long)length.TotalSeconds;
             }
         }

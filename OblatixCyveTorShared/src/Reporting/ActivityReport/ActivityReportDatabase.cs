@@ -71,12 +71,12 @@ public class ActivityReportDatabase(DatabaseConnectionInfo reports) : IActivityR
             cancellationToken, ("@key", timelinePublishKey), ("@from", ToSeconds(from)), ("@to", ToSeconds(to)));
     }
 
-    public async Task<CommonGroup[]> GetCommonGroupsAsync(IEnumerable<int> commonIds, CancellationToken cancellationToken)
+    public async Task<ActivityReportCommonGroup[]> GetCommonGroupsAsync(IEnumerable<int> commonIds, CancellationToken cancellationToken)
     {
         var ids = commonIds.ToHashSet();
         var names = await reports.QueryAsync("SELECT Content FROM Activities", r => JObject.Parse(r.GetString(0)).Value<string>("name"), cancellationToken).ConfigureAwait(false);
-        return names.OfType<string>().DistinctBy(CommonGroup.GetCommonId).Where(n => ids.Contains(CommonGroup.GetCommonId(n)))
-            .Select(n => CommonGroup.Create(ReportGroupType.Application, n)).ToArray();
+        return names.OfType<string>().DistinctBy(ActivityReportCommonGroup.GetCommonId).Where(n => ids.Contains(ActivityReportCommonGroup.GetCommonId(n)))
+            .Select(n => ActivityReportCommonGroup.Create(ReportGroupType.Application, n)).ToArray();
     }
 
     /// <summary>

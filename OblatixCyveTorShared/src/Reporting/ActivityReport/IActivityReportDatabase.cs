@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Oblatix.CyveTor.Shared.Models.Grouping;
 using Oblatix.CyveTor.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport;
@@ -34,9 +33,16 @@ public interface IActivityReportDatabase
     Task<StoredActivity[]> GetActivitiesAsync(string timelinePublishKey, DateTime from, DateTime to, CancellationToken cancellationToken);
 
     /// <summary>
+    /// The common groups of the type with those keys (whatever their casing).
+    /// </summary>
+    async Task<ActivityReportCommonGroup[]> GetCommonGroupsAsync(ReportGroupType groupType, string[] keys, CancellationToken cancellationToken) =>
+        (await GetCommonGroupsAsync(keys.Select(ActivityReportCommonGroup.GetCommonId), cancellationToken).ConfigureAwait(false))
+        .Select(g => ActivityReportCommonGroup.Create(groupType, g.Name)).ToArray();
+
+    /// <summary>
     /// The application groups (an activity's value "name") with those common ids.
     /// </summary>
-    Task<CommonGroup[]> GetCommonGroupsAsync(IEnumerable<int> commonIds, CancellationToken cancellationToken);
+    Task<ActivityReportCommonGroup[]> GetCommonGroupsAsync(IEnumerable<int> commonIds, CancellationToken cancellationToken);
 
     Task SaveChangesAsync(string timelinePublishKey, IEnumerable<Change> changes, CancellationToken cancellationToken);
 

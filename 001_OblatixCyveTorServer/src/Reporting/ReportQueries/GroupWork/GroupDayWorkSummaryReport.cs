@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries;
 using Oblatix.CyveTor.Shared.Teams;
@@ -20,9 +21,10 @@ public record GroupDayWorkSummaryQuery(DateOnly From, DateOnly To, Func<Timeline
 public record DayWorkSummaryGroup(string? GroupId, string Name);
 
 /// <summary>
-/// A day of one user of the group: the time with activity and its first start and last end.
+/// A day of one user of the group: the time with activity, its first start and last end, the
+/// time without activity between them, the times with activity, and the leave on it.
 /// </summary>
-public record GroupDayWorkSummary(DateOnly Date, TimeSpanSeconds ActiveTime, DayInterval? DayInterval);
+public record GroupDayWorkSummary(DateOnly Date, TimeSpanSeconds ActiveTime, DayInterval? DayInterval, TimeSpanSeconds AwayTime, DayInterval[] ActiveTimes, LeaveType? LeaveType);
 
 public class GroupDayWorkSummaryReport(DayWorkSummaryReader dayWorkSummaryReader, IUserDatabase userDatabase, TeamDatabase teamDatabase)
 {
@@ -30,7 +32,7 @@ public class GroupDayWorkSummaryReport(DayWorkSummaryReader dayWorkSummaryReader
     {
         var summaries = await dayWorkSummaryReader.GetAsync(new DayWorkSummaryQuery(query.From, query.To, query.Filter, query.HoursOfDay), cancellationToken).ConfigureAwait(false);
         var days = summaries.ToDictionary(u => u.Key, u => u.Value.Where(d => query.DaysOfWeek == null || query.DaysOfWeek.Contains(d.Date.DayOfWeek))
-            .Select(d => new GroupDayWorkSummary(d.Date, d.ActiveTime, d.DayInterval)).ToArray());
+            .Select(d => new GroupDayWorkSummary(d.Date, d.ActiveTime, d.DayInterval, d.AwayTime, d.ActiveTimes, d.LeaveType)).ToArray());
 
         if (query.GroupBy == GroupByUnit.Team)
         {
@@ -57,6 +59,11 @@ public static class GroupDayWorkSummaryExtensions
     public static TimeOnlySeconds? AverageStartTime(this GroupDayWorkSummary[] days, Func<GroupDayWorkSummary, TimeOnlySeconds?> time, DayStartShift dayStartShift) => Average(days, time);
 
     public static TimeOnlySeconds? AverageEndTime(this GroupDayWorkSummary[] days, Func<GroupDayWorkSummary, TimeOnlySeconds?> time, DayStartShift dayStartShift) => Average(days, time);
+
+    /// <summary>
+    /// The breaks between the times with activity.
+    /// </summary>
+    public static int GetNumberOfInterruptions(this DayInterval[] activeTimes) => Math.Max(0, activeTimes.Length - 1);
 
     private static TimeOnlySeconds? Average(GroupDayWorkSummary[] days, Func<GroupDayWorkSummary, TimeOnlySeconds?> time)
     {

@@ -22,12 +22,13 @@ public record DayWorkSummaryQuery(DateOnly From, DateOnly To, Func<Timeline, boo
 /// A user's day (beginning at the day start shift): the time with activity, times that overlap
 /// counted once; the first start and last end in clock time, the time between them (WorkTime) and
 /// the part of it without activity (AwayTime); whether it is a workday without leave, with the
-/// hours expected then (the user's own or workTime.expectedWorkHours, when enabled); the approved
+/// hours expected then (the user's own or workTime.expectedWorkHours, when enabled); the times with
+/// activity (ActiveTimes); the approved
 /// leave on it; and, with required presence enabled, whether the day started after its start or
 /// ended before its end, and whether more than the expected hours were worked.
 /// </summary>
 public record DayWorkSummary(DateOnly Date, TimeSpanSeconds ActiveTime, DayInterval? DayInterval, TimeSpanSeconds WorkTime, TimeSpanSeconds AwayTime, bool ShouldBeAtWork,
-    TimeSpanSeconds ExpectedWorkTime, LeaveType? LeaveType, bool ArrivedLate, bool LeftEarly, bool OvertimeViolation);
+    TimeSpanSeconds ExpectedWorkTime, LeaveType? LeaveType, bool ArrivedLate, bool LeftEarly, bool OvertimeViolation, DayInterval[] ActiveTimes);
 
 public record DayInterval(TimeOnlySeconds Start, TimeOnlySeconds End);
 
@@ -74,7 +75,8 @@ public class DayWorkSummaryReader(ActivityTimeTimelineReader activityTimeTimelin
                     leave == null ? null : leaveTypes.GetValueOrDefault(leave.LeaveTypeId),
                     requiredPresence.Enabled && interval != null && interval.Start.TotalSeconds > presence.FromTotalSeconds,
                     requiredPresence.Enabled && interval != null && interval.End.TotalSeconds < presence.ToTotalSeconds,
-                    requiredPresence.Enabled && expectedToday > TimeSpan.Zero && work > expectedToday);
+                    requiredPresence.Enabled && expectedToday > TimeSpan.Zero && work > expectedToday,
+                    merged.Select(t => new DayInterval(Seconds(t.Start - date.ToDateTime(TimeOnly.MinValue)), Seconds(t.End - date.ToDateTime(TimeOnly.MinValue)))).ToArray());
             }).ToArray();
         });
     }

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using Oblatix.CyveTor.Shared.Models.Grouping;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
@@ -15,7 +15,7 @@ namespace Oblatix.CyveTor.Shared.Reporting.ReportQueries.TopGroups;
 public record AsyncTopGroupsQuery(DateOnly From, DateOnly To, DayOfWeek[]? DaysOfWeek, TimeOnlyHoursInterval? HoursOfDay, int? MaxCount, string? Filter,
     ReportGroupType[] GroupTypes, string[] TimelinePublishKeys, DayStartShift DayStartShift);
 
-public record CommonGroupTotalSeconds(CommonGroup Group, long TotalSeconds);
+public record CommonGroupTotalSeconds(ActivityReportCommonGroup Group, long TotalSeconds);
 
 /// <summary>
 /// The groups (an activity's name: the application, document and the like; for tags, the tag
@@ -30,7 +30,7 @@ public class AsyncTopGroupsReports(ITimelineService timelineService, IActivityRe
         var timelineKeys = (await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
             .Where(t => publishKeys.Contains(t.PublishKey) && query.GroupTypes.Contains(GetGroupType(t))).Select(t => t.TimelineKey).ToArray();
         var (from, to) = (query.From.StartDateTime(query.DayStartShift), query.To.EndDateTime(query.DayStartShift));
-        var totals = new Dictionary<int, (CommonGroup Group, long Seconds)>();
+        var totals = new Dictionary<int, (ActivityReportCommonGroup Group, long Seconds)>();
         await foreach (var activity in activityReader.GetAsync(new GetActivitiesQuery.General(timelineKeys, from, to), cancellationToken).ConfigureAwait(false))
         {
             if (activity.Name is not { Length: > 0 } name || (query.Filter != null && !name.Contains(query.Filter, StringComparison.OrdinalIgnoreCase)))
@@ -41,7 +41,7 @@ public class AsyncTopGroupsReports(ITimelineService timelineService, IActivityRe
             var seconds = (activity.StartTime.DateTime < from ? from : activity.StartTime.DateTime)
                 .GetHourPieces(activity.EndTime.DateTime > to ? to : activity.EndTime.DateTime, query.DayStartShift, query.DaysOfWeek, query.HoursOfDay)
                 .Sum(p => (long)p.Length.TotalSeconds);
-            var group = totals.TryGetValue(CommonGroup.GetCommonId(name), out var total) ? total.Group : CommonGroup.Create(GetGroupType(activity.Timeline), name);
+            var group = totals.TryGetValue(ActivityReportCommonGroup.GetCommonId(name), out var total) ? total.Group : ActivityReportCommonGroup.Create(GetGroupType(activity.Timeline), name);
             totals[group.CommonId] = (group, total.Seconds + seconds);
         }
 
