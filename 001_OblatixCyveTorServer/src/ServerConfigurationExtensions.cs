@@ -77,6 +77,8 @@ using Oblatix.CyveTor.Server.Timesheets;
 using Oblatix.CyveTor.Server.Timesheets.EmailReports;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
 using Oblatix.CyveTor.Shared.Timesheets;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.Reporting.ReportQueries.Tags;
 
 namespace Oblatix.CyveTor.Server;
 
@@ -160,6 +162,8 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<DayWorkSummaryReader>().SingleInstance();
         builder.RegisterType<TimelineFilterFactory>().SingleInstance();
         builder.RegisterType<AnalyticsService>().SingleInstance();
+        builder.RegisterType<TagReports>().SingleInstance();
+        builder.RegisterType<EntityReportDatabase>().SingleInstance();
         builder.RegisterType<LastActiveTimeReport>().SingleInstance();
         builder.RegisterType<FileDataExportService>().SingleInstance();
         builder.RegisterType<GroupDayWorkSummaryReport>().SingleInstance();

@@ -22,12 +22,15 @@ public class AnalyticsService(ITimelineService timelineService, TimelineFilterFa
     /// <summary>
     /// The timelines of the team's members or of the users (everyone's when neither is given)
     /// that the current user may see reports of, of the kinds of group: tags for Tag, the others
-    /// for MainGroup and Application.
+    /// for MainGroup and Application. A shared report (Shared) reads the tag timelines of the
+    /// users (everyone's when none are given) whoever asks: its link is what lets one see it.
     /// </summary>
     public async Task<CommonReportQuery> CreateReportQueryAsync(ReportGroupType[] groupTypes, int? teamId, string[]? userIds, CancellationToken cancellationToken)
     {
-        var filter = await timelineFilterFactory.CreateAsync(Operation.ViewReports, TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds), cancellationToken: cancellationToken)
-            .ConfigureAwait(false);
+        var filter = groupTypes.Contains(ReportGroupType.Shared)
+            ? t => userIds == null || userIds.Contains(t.OwnerId.ToString())
+            : await timelineFilterFactory.CreateAsync(Operation.ViewReports, TimelineFilterUiFactory.CreateTimelineFilters(teamId, userIds), cancellationToken: cancellationToken)
+                .ConfigureAwait(false);
         return new CommonReportQuery((await timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false))
             .Where(t => filter(t) && groupTypes.Any(g => IsOfGroupType(t, g))).ToArray());
     }
@@ -58,8 +61,7 @@ public class AnalyticsService(ITimelineService timelineService, TimelineFilterFa
 
     private static bool IsOfGroupType(Timeline timeline, ReportGroupType groupType) => groupType switch
     {
-        ReportGroupType.Tag => timeline.Schema.Type.Name == ChangeLogSchemas.Tag.Type.Name,
-        ReportGroupType.Shared => false,
+        ReportGroupType.Tag or ReportGroupType.Shared => timeline.Schema.Type.Name == ChangeLogSchemas.Tag.Type.Name,
         _ => timeline.Schema.Type.Name != ChangeLogSchemas.Tag.Type.Name && timeline.Schema.Type.Name != ChangeLogSchemas.AutoTag.Type.Name
     };
 }

@@ -21,6 +21,14 @@ public class SharedReportsDatabase(DocumentDatabase documentDatabase)
     public Task<SharedReport?> GetSharedReportAsync(int id, CancellationToken cancellationToken) => documentDatabase.GetAsync<SharedReport>(DocumentType, id.ToString(), cancellationToken);
 
     /// <summary>
+    /// The report shared under that hash, none for another.
+    /// </summary>
+    public async Task<SharedReport?> GetSharedReportByHashAsync(string hash, CancellationToken cancellationToken)
+    {
+        return (await GetSharedReportsAsync(cancellationToken).ConfigureAwait(false)).FirstOrDefault(r => r.Hash == hash);
+    }
+
+    /// <summary>
     /// Nothing is stored for null.
     /// </summary>
     public async Task SaveSharedReportAsync(SharedReport? sharedReport, CancellationToken cancellationToken)

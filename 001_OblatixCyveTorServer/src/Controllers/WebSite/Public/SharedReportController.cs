@@ -116,14 +116,14 @@ public class SharedReportController : Controller
             // An unrecognised or missing groupBy falls back to Day instead of failing the request.
             if (!Enum.TryParse<TagReportTotalBy>(groupBy, out TagReportTotalBy totalBy)) totalBy = TagReportTotalBy.Day;
 
-            Date fromDate = from.ToDate();
-            Date toDate = to.ToDate();
+            DateOnly fromDate = from;
+            DateOnly toDate = to;
 
             // Under multitenancy the query is restricted to the owner's data; null leaves the
             // owner filter unset.
             string[]? sharedReportOwners = _multitenancySettings.Enabled ? [sharedReport.OwnerId] : null;
 
-            CommonReportQuery reportQuery = await _analyticsService.CreateReportQueryAsync(ReportGroupType.Shared, null, sharedReportOwners, cancellationToken);
+            CommonReportQuery reportQuery = await _analyticsService.CreateReportQueryAsync([ReportGroupType.Shared], null, sharedReportOwners, cancellationToken);
 
             List<Tuple<string, TagReportResult>> tagReportResultByTagCombination = [];
 
@@ -158,12 +158,12 @@ public class SharedReportController : Controller
             DayStartShift dayStartShift = settingsSnapshot.GetDayStartShift();
 
             string[]? sharedReportOwners = _multitenancySettings.Enabled ? [sharedReport.OwnerId] : null;
-            CommonReportQuery reportQuery = await _analyticsService.CreateReportQueryAsync(ReportGroupType.Shared, null, sharedReportOwners, cancellationToken);
+            CommonReportQuery reportQuery = await _analyticsService.CreateReportQueryAsync([ReportGroupType.Shared], null, sharedReportOwners, cancellationToken);
 
             // Only the first tag combination drives the table, so a report with no combinations
-            // fails here. The combination is inserted into the query text unescaped,
-            // case-insensitive and anchored at the start.
-            QueryToActivityMatcher queryMatcher = new(_queryParser, "#\"(?i:^" + sharedReport.TagCombinations[0] + ")\"", DefaultNodeBehavior.Or);
+            // fails here. An activity matches when its tag combination starts with it, whatever
+            // the casing.
+            Func<TimeSheetActivity, bool> queryMatcher = a => (a.Values.Value<string>("tagCombination") ?? "").StartsWith(sharedReport.TagCombinations[0], StringComparison.OrdinalIgnoreCase);
 
             // Billable filter type 1 is treated as billable-only; every other value includes all
             // activities.
@@ -173,15 +173,16 @@ public class SharedReportController : Controller
             TotalsColumnGenerator totalsColumnGenerator = new(settingsSnapshot.GetGeneralFirstDayOfWeek(), totalByEnum, false, from, to);
 
             Translation translation = await _translationCache.GetTranslationAsync(cancellationToken: cancellationToken);
-            ColumnOption[] columns = [ColumnOptions.GetColumn(ColumnType.Total, translation)];
+            ColumnOption[] columns = ColumnOptions.GetColumns(translation, [ColumnType.AllTags]);
 
-            TimeSheetTreeBuilder timeSheetTreeBuilder = new(columns, showIdle: false, showAutoIdleAsIdle: true, totalsColumnGenerator, dayStartShift);
+            TimeSheetTreeBuilder timeSheetTreeBuilder = new(columns, includeFirstLastOccurrence: false, includeNotes: true, totalsColumnGenerator, dayStartShift,
+                (a, date) => (int)SharedDateTimeHelper.GetDateDuration(date, a.StartTime.DateTime - dayStartShift, a.EndTime.DateTime - dayStartShift).TotalSeconds);
 
             await AddActivitesToTimesheetTreeBuilderAsync(reportQuery, from, to, onlyBillable, queryMatcher, timeSheetTreeBuilder, dayStartShift, cancellationToken);
 
             // Rounding is switched off so the partial totals used for grouping stay as raw
             // seconds.
-            timeSheetTreeBuilder.UpdateRoundedTotals(new TimeSheetRounding(false, 0, RoundingOption.None, false));
+            timeSheetTreeBuilder.UpdateRoundedTotals(new TimeSheetRounding(false, 0, RoundingOption.Nearest, false));
 
             List<TagNode>? timeSheetNodes = timeSheetTreeBuilder.GetTreeList(true, false, translation);
 
@@ -198,12 +199,12 @@ public class SharedReportController : Controller
     }
 
     private async Task AddActivitesToTimesheetTreeBuilderAsync(CommonReportQuery reportQuery, DateOnly fromDate, DateOnly toDate, bool onlyBillable,
-        QueryToActivityMatcher queryMatcher, TimeSheetTreeBuilder timeSheetTreeBuilder, DayStartShift shiftDayStart, CancellationToken cancellationToken)
+        Func<TimeSheetActivity, bool> queryMatcher, TimeSheetTreeBuilder timeSheetTreeBuilder, DayStartShift shiftDayStart, CancellationToken cancellationToken)
     {
-        foreach (CommonReportTimeline commonTimeline in reportQuery.Timelines)
+        foreach (Timeline commonTimeline in reportQuery.Timelines)
         {
             // Single() throws if the timeline owner is missing or appears more than once.
-            ServerUser user = (await _userDatabase.GetUsersAsync(cancellationToken, commonTimeline.Owner.UserId)).Single();
+            ServerUser user = (await _userDatabase.GetUsersAsync(cancellationToken, commonTimeline.OwnerId)).Single();
 
             Timeline timeline = await _timelineService.GetTimelineAsync(commonTimeline.TimelineKey, cancellationToken);
             TimelineEnvironment environment = await _timelineEnvironmentDatabase.GetAsync(timeline.EnvironmentId, cancellationToken);
@@ -211,7 +212,7 @@ public class SharedReportController : Controller
             await _timeSheetActivityReader.EnumerateActivitiesAsync(user, timeline, environment,
                 fromDate.StartDateTime(shiftDayStart), toDate.EndDateTime(shiftDayStart), onlyBillable, shiftDayStart, activity =>
                 {
-                    if (queryMatcher.IsSatisfiedBy(activity))
+                    if (queryMatcher(activity))
                     {
                         timeSheetTreeBuilder.AddActivity(activity);
                     }
@@ -238,7 +239,7 @@ public class SharedReportController : Controller
                     .Where(n => !n.IsTotalsNode && n.RoundedPartialTotals[i] > 0)
                     .Select(n => new SharedReportTableGroupItemViewModel(TagNode.GetDisplayName(n), NotesUtil.CombineNotes(n.GetDistinctCommentsInRange(
                         column.Date == default ? null : column.Date.RealDayStartTime(shiftDayStart),
-                        totalsColumnGenerator.Columns.Count <= i + 1 ? null : totalsColumnGenerator.Columns[i + 1].Date.RealDayStartTime(shiftDayStart)), ";", true),
+                        totalsColumnGenerator.Columns.Count <= i + 1 ? null : totalsColumnGenerator.Columns[i + 1].Date.RealDayStartTime(shiftDayStart)), ";"),
                         TimeSpan.FromSeconds(n.RoundedPartialTotals[i]).TotalHours))
                     .OrderByDescending(x => x.TotalHours)
             ];
@@ -263,12 +264,12 @@ public class SharedReportController : Controller
                 groupItems = [.. groupItems.Take(maxResultCount - resultCount)];
                 // The group total is still the sum before truncation, so it can exceed the items
                 // shown.
-                groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime() : column.Date.ToDateTime(), groupItems, totalSecondsInGroup, false));
+                groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime(TimeOnly.MinValue) : column.Date.ToDateTime(TimeOnly.MinValue), groupItems, totalSecondsInGroup, false));
                 break;
             }
 
             resultCount += groupItems.Length;
-            groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime() : column.Date.ToDateTime(), groupItems, totalSecondsInGroup, true));
+            groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime(TimeOnly.MinValue) : column.Date.ToDateTime(TimeOnly.MinValue), groupItems, totalSecondsInGroup, true));
             ++i;
         }
 
@@ -286,7 +287,7 @@ public class SharedReportController : Controller
             TagReportTotalBy.Week => TotalType.Week,
             TagReportTotalBy.Month => TotalType.Month,
             TagReportTotalBy.Year => TotalType.Year,
-            TagReportTotalBy.Total => TotalType.Total,
+            TagReportTotalBy.Total => TotalType.All,
             _ => TotalType.Day
         };
     }

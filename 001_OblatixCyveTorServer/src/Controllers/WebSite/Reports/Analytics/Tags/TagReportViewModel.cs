@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.Tags;
@@ -111,7 +112,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Tags
         /// Returns the row name, colour, labels, whether the row is the start tag itself, and the
         /// key used for that row (null for deeper tags).
         /// </summary>
-        private static Tuple<string, int, string[], bool, string> GetNode(string tags, string startTags)
+        private static Tuple<string, Color, string[], bool, string> GetNode(string tags, string startTags)
         {
             var allTags = tags.GetAllSingleTagsInSingleCasingFromTagCombination();
             var labels = allTags.GetLabels();

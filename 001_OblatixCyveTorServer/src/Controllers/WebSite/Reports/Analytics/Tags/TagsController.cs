@@ -24,7 +24,7 @@ public class TagsController : Controller
     private readonly AnalyticsService _analyticsService;
     private readonly ServerTagTimelineService _serverTagTimelineService;
     private readonly IUserAccessor _userAccessor;
-    private readonly IActivityReportDatabase _activityReportDatabase;
+    private readonly EntityReportDatabase _entityReportDatabase;
     private readonly IClientContextAccessor _clientContextAccessor;
 
     public TagsController(
@@ -32,14 +32,14 @@ public class TagsController : Controller
         AnalyticsService analyticsService,
         ServerTagTimelineService serverTagTimelineService,
         IUserAccessor userAccessor,
-        IActivityReportDatabase activityReportDatabase,
+        EntityReportDatabase entityReportDatabase,
         IClientContextAccessor clientContextAccessor)
     {
         _tagReports = tagReports;
         _analyticsService = analyticsService;
         _serverTagTimelineService = serverTagTimelineService;
         _userAccessor = userAccessor;
-        _activityReportDatabase = activityReportDatabase;
+        _entityReportDatabase = entityReportDatabase;
         _clientContextAccessor = clientContextAccessor;
     }
 
@@ -67,15 +67,13 @@ public class TagsController : Controller
 
         // Missing dates default to the client's current date, so with neither given the report
         // covers just today.
-        var fromDate = from.HasValue ? from.Value.ToDate() : SharedDateTimeHelper.ToDate(_clientContextAccessor.Context.Time.DateTime);
-        var toDate = to.HasValue ? to.Value.ToDate() : SharedDateTimeHelper.ToDate(_clientContextAccessor.Context.Time.DateTime);
+        var fromDate = from.HasValue ? from.Value : SharedDateTimeHelper.ToDateOnly(_clientContextAccessor.Context.Time);
+        var toDate = to.HasValue ? to.Value : SharedDateTimeHelper.ToDateOnly(_clientContextAccessor.Context.Time);
         // Normalises the comma list so "a ,b" becomes "a, b"; the same string is sent to the query
         // and to the view model, keeping both in step.
         startTags = startTags == null ? "" : string.Join(", ", startTags.Split(',').Select(s => s.Trim()));
 
-        // The final false is passed through as given; its meaning sits with
-        // CreateReportQueryAsync.
-        var reportQuery = await _analyticsService.CreateReportQueryAsync(ReportGroupType.Tag, teamId, userIds, cancellationToken, false);
+        var reportQuery = await _analyticsService.CreateReportQueryAsync([ReportGroupType.Tag], teamId, userIds, cancellationToken);
 
         var reportResult = await _tagReports.GetAsync(new GetTagsQuery(
                                                           fromDate,
@@ -106,7 +104,7 @@ public class TagsController : Controller
     {
         // Keys are de-duplicated ignoring case, matching the case-insensitive lookup built from
         // the result.
-        var groupListArray = await _activityReportDatabase.EntityReportDatabase.GetGroupListsAsync(
+        var groupListArray = await _entityReportDatabase.GetGroupListsAsync(
                                  serverTagTimelinePublishKey,
                                  reportResult.Rows.Select(r => r.Key).Distinct(StringComparer.OrdinalIgnoreCase).ToArray(),
                                  cancellationToken);
@@ -114,7 +112,7 @@ public class TagsController : Controller
         // ToDictionary throws if two group lists come back with keys differing only by case.
         var groupLists = groupListArray.ToDictionary(gl => gl.Key, StringComparer.OrdinalIgnoreCase);
 
-        var groups = await _activityReportDatabase.EntityReportDatabase.GetGroupsAsync(
+        var groups = await _entityReportDatabase.GetGroupsAsync(
                          GetGroupsQuery.ByGroupIds(serverTagTimelinePublishKey, groupLists.Values.SelectMany(g => g.GroupIds).Distinct().ToArray()),
                          cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);
 
@@ -139,9 +137,9 @@ public class TagsController : Controller
             return "#" + TagUtil.GetColor(reportGroupList.Color, reportGroupList.GroupIds.Select(gid => groupsById[gid]).ToArray(), g => g.Color, g => g.SkipColor);
         }
 
-        // Otherwise a group matched by row name, ignoring case, supplies the colour; stored
-        // colours lack the leading "#".
-        if (groupsByKey.TryGetValue(row.Name, out var reportGroup))
+        // Otherwise a group matched by row name, ignoring case, supplies its colour, when it has
+        // one; stored colours lack the leading "#".
+        if (groupsByKey.TryGetValue(row.Name, out var reportGroup) && reportGroup.Color != null)
         {
             return "#" + reportGroup.Color;
         }

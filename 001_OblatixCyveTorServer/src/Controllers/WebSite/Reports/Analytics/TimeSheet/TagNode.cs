@@ -26,4 +26,20 @@ public class TagNode(Dictionary<string, object?> values, int totalsColumnCount, 
     public long Total => RoundedPartialTotals.Sum();
 
     public List<string> Comments { get; } = [];
+
+    /// <summary>
+    /// The notes, each with the start of the (shifted) day of the time it was written for.
+    /// </summary>
+    internal List<(DateTime DayStart, string Comment)> DatedComments { get; } = [];
+
+    /// <summary>
+    /// The notes of the days that start in from..to (open where not given), each once.
+    /// </summary>
+    public IEnumerable<string> GetDistinctCommentsInRange(DateTime? from, DateTime? to) =>
+        DatedComments.Where(c => (from == null || c.DayStart >= from) && (to == null || c.DayStart < to)).Select(c => c.Comment).Distinct();
+
+    /// <summary>
+    /// The row's values in the group columns, those with any text, joined with ", ".
+    /// </summary>
+    public static string GetDisplayName(TagNode node) => string.Join(", ", node.Values.Values.Select(v => v?.ToString()).Where(v => !string.IsNullOrEmpty(v)));
 }

@@ -48,6 +48,11 @@ public class TimeSheetTreeBuilder(
             {
                 row.Node.Comments.Add(activity.Notes.Trim());
             }
+
+            if (includeNotes && activity.Notes.Trim().Length > 0)
+            {
+                row.Node.DatedComments.Add((date.StartDateTime(dayStartShift), activity.Notes.Trim()));
+            }
         }
     }
 
