@@ -77,6 +77,7 @@ using Oblatix.CyveTor.Server.Timesheets;
 using Oblatix.CyveTor.Server.Timesheets.EmailReports;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
 using Oblatix.CyveTor.Shared.Timesheets;
+using Oblatix.CyveTor.Shared.Invoicing.Invoices;
 
 namespace Oblatix.CyveTor.Server;
 
@@ -107,6 +108,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<LegacyTimelineDatabase>().SingleInstance();
         builder.RegisterType<LatestVersionChecker>().SingleInstance();
         builder.RegisterType<SharedReportsDatabase>().SingleInstance();
+        builder.RegisterType<InvoiceDatabase>().SingleInstance();
         builder.RegisterType<ScreenshotsDiagnosticsService>().SingleInstance();
         builder.RegisterType<MyTimelinesControllerService>().InstancePerLifetimeScope();
         builder.RegisterType<LegacyTimelineChangeGenerator>().SingleInstance();

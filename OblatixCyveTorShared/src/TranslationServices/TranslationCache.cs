@@ -1,11 +1,14 @@
 using Newtonsoft.Json;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Invoicing.Invoices;
 
 namespace Oblatix.CyveTor.Shared.TranslationServices;
 
 /// <summary>
 /// The translation of the server's display language (setting display.language); keys missing in
-/// it come from English. Translations are read once and kept until Invalidate.
+/// it come from English. Translations are read once and kept until Invalidate; the kept one has the
+/// invoice label overrides (invoicing.translations) on top, while one read without the cache
+/// (useCache false) is the plain translation.
 /// </summary>
 public class TranslationCache(GlobalAppSettings appSettings)
 {
@@ -15,24 +18,34 @@ public class TranslationCache(GlobalAppSettings appSettings)
 
     public Task<Translation> GetTranslationAsync(bool useCache = true, CancellationToken cancellationToken = default)
     {
-        var language = appSettings.GetSnapshotForGlobalScope().GetDisplayLanguage();
+        var snapshot = appSettings.GetSnapshotForGlobalScope();
+        var language = snapshot.GetDisplayLanguage();
+        if (!useCache)
+        {
+            return Task.FromResult(Create(language, null));
+        }
 
         lock (_translations)
         {
-            if (!useCache || !_translations.TryGetValue(language, out var translation))
+            if (!_translations.TryGetValue(language, out var translation))
             {
-                var mapper = Read(DefaultLanguage);
-                foreach (var (key, value) in language == DefaultLanguage ? [] : Read(language))
-                {
-                    mapper[key] = value;
-                }
-
-                translation = new Translation(mapper, JsonConvert.SerializeObject(mapper));
+                translation = Create(language, snapshot.GetInvoiceTranslations());
                 _translations[language] = translation;
             }
 
             return Task.FromResult(translation);
         }
+    }
+
+    private static Translation Create(string language, InvoiceTranslations? overrides)
+    {
+        var mapper = Read(DefaultLanguage);
+        foreach (var (key, value) in (language == DefaultLanguage ? [] : Read(language)).Concat(overrides ?? []))
+        {
+            mapper[key] = value;
+        }
+
+        return new Translation(mapper, JsonConvert.SerializeObject(mapper));
     }
 
     public void Invalidate()
