@@ -79,6 +79,7 @@ using Oblatix.CyveTor.Shared.CyveTorGrammar;
 using Oblatix.CyveTor.Shared.Timesheets;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.Tags;
+using Oblatix.CyveTor.Shared.Invoicing.Invoices;
 
 namespace Oblatix.CyveTor.Server;
 
@@ -109,6 +110,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<LegacyTimelineDatabase>().SingleInstance();
         builder.RegisterType<LatestVersionChecker>().SingleInstance();
         builder.RegisterType<SharedReportsDatabase>().SingleInstance();
+        builder.RegisterType<InvoiceDatabase>().SingleInstance();
         builder.RegisterType<ScreenshotsDiagnosticsService>().SingleInstance();
         builder.RegisterType<MyTimelinesControllerService>().InstancePerLifetimeScope();
         builder.RegisterType<LegacyTimelineChangeGenerator>().SingleInstance();

@@ -112,8 +112,8 @@ public class PostgreSqlSetupTests(PostgreSqlServerFixture server)
             credentials.Find("button.next").Click();
             credentials.WaitForAssertion(() => Assert.Contains("password authentication failed", credentials.Find(".input-error-message").TextContent));
 
-            credentials.Find("input[type=password]").Change("postgres");
-            credentials.Find("button.next").Click();
+            credentials.InvokeAsync(() => credentials.Find("input[type=password]").Change("postgres")).Wait();
+            credentials.InvokeAsync(() => credentials.Find("button.next").Click()).Wait();
             credentials.WaitForAssertion(() => Assert.EndsWith("/databaseSettings?newDb=true", navigation.Uri));
 
             var settings = context.Render<DatabaseSettings>();
