@@ -14,6 +14,7 @@ using Oblatix.CyveTor.Server.ServerTagging.AvailableTagsReading;
 using Oblatix.CyveTor.Server.ServerTagging.Validation;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Timelines.Legacy;
+using Oblatix.CyveTor.Server.Mcp;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Timelines.Filtering;
 using Oblatix.CyveTor.Server.UiHandlers;
@@ -99,6 +100,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterClient();
         builder.RegisterServerTagging();
         builder.RegisterUiHandlers();
+        builder.RegisterServerMcp();
 
         // Event hubs: one subject for each event type, which publishers get as IObserver and
         // subscribers as IObservable.
@@ -117,6 +119,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<ErrorHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();
         builder.RegisterType<ScreenshotsDatabase>().SingleInstance();
+        builder.RegisterType<ScreenshotDeviceService>().SingleInstance();
         builder.RegisterType<ServerTimelineReader>().As<ITimelineReader>().SingleInstance();
         builder.RegisterType<ServerApprovedTagsContainerReader>().As<IApprovedTagsContainerReader>().InstancePerLifetimeScope();
         builder.RegisterType<ServerAvailableTagsReader>().As<IAvailableTagsReader>().InstancePerLifetimeScope();

@@ -21,7 +21,7 @@ public class ServerFixture : IDisposable
     private IWebHost _host;
 
     public ServerFixture()
-        : this(""" "api.maxSupportedVersion": 4, "admin.username": "Admin", "admin.password": "Fixture-Admin-Pass-1" """)
+        : this(""" "api.maxSupportedVersion": 4, "admin.username": "Admin", "admin.password": "Fixture-Admin-Pass-1", "mcp.enabled": true """)
     {
     }
 

@@ -16,6 +16,7 @@ using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Client;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.Controllers.Api;
+using Oblatix.CyveTor.Server.Mcp;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Setup;
 using Oblatix.CyveTor.Server.ServerVersioning;
@@ -78,6 +79,7 @@ public class Startup
 
         services.AddRazorComponents().AddInteractiveServerComponents();
         services.AddFeatureManagement();
+        services.AddServerMcp(Container.Resolve<GlobalAppSettings>().GetSnapshotForGlobalScope());
 
         foreach (var assembly in ApplicationParts)
         {
@@ -129,6 +131,7 @@ public class Startup
                 await context.Response.WriteAsync(e.Message);
             }
         });
+        app.UseMcpContentTypeHandling();
         app.UseRouting();
         app.UseAuthentication();
         app.UseUiRequestsAuthentication();
@@ -142,6 +145,7 @@ public class Startup
         {
             endpoints.MapUiRequests();
             endpoints.MapControllers();
+            endpoints.MapMcpEndpoints();
             // The setup pages (Blazor, rendered interactively on the server).
             endpoints.MapStaticAssets();
             endpoints.MapRazorComponents<App>().AddInteractiveServerRenderMode();

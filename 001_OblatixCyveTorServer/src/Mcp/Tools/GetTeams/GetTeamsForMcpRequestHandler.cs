@@ -94,7 +94,7 @@ public class GetTeamsForMcpRequestHandler(
 
         var teamIds = token.GetAuthorizedTeamIds(Operation.UserMembership_Edit);
         // With no authorized team ids the database result is ignored and an empty list returned.
-        if (teamIds.Count == 0)
+        if (teamIds.Length == 0)
         {
             return [];
         }

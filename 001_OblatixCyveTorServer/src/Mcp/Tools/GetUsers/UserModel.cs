@@ -26,7 +26,7 @@ public record UserModel(
             user.Name,
             user.DisplayName,
             user.Email,
-            user.ActiveStatus.ToUserStatusModel(),
+            ((ServerUserStatus)user.ActiveStatus).ToUserStatusModel(),
             user.PrimaryTeamId
         );
 }
