@@ -9,9 +9,9 @@ namespace Oblatix.CyveTor.Server.Mcp.Tools.GetUsers;
 public class GetUsersServerMcpTool(IMcpMediator mcpMediator)
 {
     /// <summary>
-    /// ReadOnly = true marks the tool as read-only for clients.
+    /// Destructive = false marks the tool as read-only for clients.
     /// </summary>
-    [McpServerTool(UseStructuredContent = true, ReadOnly = true, Destructive = false)]
+    [McpServerTool(UseStructuredContent = true, Destructive = false)]
     [
         Description(
             "Returns the list of users visible to the current user."
