@@ -1,0 +1,39 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Oblatix.CyveTor.Server.Tests;
+
+[Collection(ServerCollection.Name)]
+public class McpAutoTagToolsTests(ServerFixture server)
+{
+    [Fact]
+    public async Task GetAutoTagsDocsDescribesTheFormatWithAnExample()
+    {
+        using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
+
+        var docs = (await CallAsync(admin, "get_auto_tags_docs", new { }))["documentation"]!.GetValue<string>();
+        Assert.Contains("`autoTags`", docs);
+        Assert.Contains("Contains, Equals, StartsWith, EndsWith, Regex", docs);
+        Assert.Contains("\"tagCombination\":\"Project X, Billable\"", docs);
+    }
+
+    private static string Call(string tool, object request) =>
+        new JsonObject { ["jsonrpc"] = "2.0", ["id"] = 1, ["method"] = "tools/call", ["params"] = new JsonObject { ["name"] = tool, ["arguments"] = new JsonObject { ["request"] = System.Text.Json.JsonSerializer.SerializeToNode(request) } } }.ToJsonString();
+
+    /// <summary>
+    /// The tool's structured answer.
+    /// </summary>
+    private static async Task<JsonNode> CallAsync(HttpClient client, string tool, object request)
+    {
+        using var message = new HttpRequestMessage(HttpMethod.Post, "mcp") { Content = new StringContent(Call(tool, request), Encoding.UTF8, "application/json") };
+        message.Headers.Accept.ParseAdd("application/json");
+        message.Headers.Accept.ParseAdd("text/event-stream");
+        var response = await client.SendAsync(message);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var data = (await response.Content.ReadAsStringAsync()).Split('\n').Single(l => l.StartsWith("data: "));
+        return JsonNode.Parse(data["data: ".Length..])!["result"]!["structuredContent"]!;
+    }
+}
