@@ -20,6 +20,17 @@ public class McpAutoTagToolsTests(ServerFixture server)
         Assert.Contains("\"tagCombination\":\"Project X, Billable\"", docs);
     }
 
+    [Fact]
+    public async Task ExportAutoTagSettingsIsNullWithANoteForAUserWithoutAnAutoTagTimeline()
+    {
+        await server.CreateUserAsync("yngve", password: "Yngve-Pass-2468");
+        using var yngve = await server.SignInAsync("yngve", "Yngve-Pass-2468");
+
+        var export = await CallAsync(yngve, "export_auto_tag_settings", new { });
+        Assert.Null(export["autoTagSettings"]);
+        Assert.Equal("The user has no auto tag timeline.", export["notes"]!.GetValue<string>());
+    }
+
     private static string Call(string tool, object request) =>
         new JsonObject { ["jsonrpc"] = "2.0", ["id"] = 1, ["method"] = "tools/call", ["params"] = new JsonObject { ["name"] = tool, ["arguments"] = new JsonObject { ["request"] = System.Text.Json.JsonSerializer.SerializeToNode(request) } } }.ToJsonString();
 
