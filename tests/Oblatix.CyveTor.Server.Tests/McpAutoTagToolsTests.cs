@@ -31,6 +31,22 @@ public class McpAutoTagToolsTests(ServerFixture server)
         Assert.Equal("The user has no auto tag timeline.", export["notes"]!.GetValue<string>());
     }
 
+    [Fact]
+    public async Task ImportAutoTagSettingsReplacesTheSettingsThatExportReturnsAndRefusesAMalformedFile()
+    {
+        await server.CreateUserAsync("zakarias", password: "Zakarias-Pass-1357");
+        using var zakarias = await server.SignInAsync("zakarias", "Zakarias-Pass-1357");
+        const string settings = """{"autoTags":[{"tagCombination":"Fjord, Billable","rules":[{"timelineType":"Application","matchType":"Contains","value":"Ferry","caseSensitive":false}],"notes":"Crossing"}],"globalSettings":{"enabled":true,"minDurationSeconds":30}}""";
+
+        var import = await CallAsync(zakarias, "import_auto_tag_settings", new { autoTagSettings = settings });
+        Assert.StartsWith("Imported 1 auto tags with 1 rules into ServerAutoTag-", import["notes"]!.GetValue<string>());
+        Assert.Equal(settings, (await CallAsync(zakarias, "export_auto_tag_settings", new { }))["autoTagSettings"]!.GetValue<string>());
+
+        var malformed = await CallAsync(zakarias, "import_auto_tag_settings", new { autoTagSettings = """{"autoTags":[{"tagCombination":"Fjord","rules":[{"matchType":"Sometimes"}]}]""" });
+        Assert.StartsWith("The auto tag settings were not imported:", malformed["notes"]!.GetValue<string>());
+        Assert.Equal(settings, (await CallAsync(zakarias, "export_auto_tag_settings", new { }))["autoTagSettings"]!.GetValue<string>());
+    }
+
     private static string Call(string tool, object request) =>
         new JsonObject { ["jsonrpc"] = "2.0", ["id"] = 1, ["method"] = "tools/call", ["params"] = new JsonObject { ["name"] = tool, ["arguments"] = new JsonObject { ["request"] = System.Text.Json.JsonSerializer.SerializeToNode(request) } } }.ToJsonString();
 
