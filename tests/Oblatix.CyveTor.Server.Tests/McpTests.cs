@@ -27,7 +27,7 @@ public class McpTests(ServerFixture server)
         var response = await PostAsync(admin, """{"jsonrpc":"2.0","id":1,"method":"tools/list"}""", "application/octet-stream");
 
         var tools = (await ReadAsync(response))["result"]!["tools"]!.AsArray().Select(t => t!["name"]!.GetValue<string>()).Order();
-        Assert.Equal(["get_screenshot_image", "get_screenshots", "get_teams", "get_users"], tools);
+        Assert.Equal(["get_screenshot_image", "get_screenshots", "get_teams", "get_timeline_and_summary_types", "get_users"], tools);
     }
 
     [Fact]
@@ -78,16 +78,16 @@ public class McpTests(ServerFixture server)
         Assert.Equal(("image", "image/jpeg", Convert.ToBase64String([0xFF, 0xD8, 1, 2])), (image["type"]!.GetValue<string>(), image["mimeType"]!.GetValue<string>(), image["data"]!.GetValue<string>()));
     }
 
-    private static string Call(string tool, object request) =>
+    internal static string Call(string tool, object request) =>
         new JsonObject { ["jsonrpc"] = "2.0", ["id"] = 1, ["method"] = "tools/call", ["params"] = new JsonObject { ["name"] = tool, ["arguments"] = new JsonObject { ["request"] = System.Text.Json.JsonSerializer.SerializeToNode(request) } } }.ToJsonString();
 
     /// <summary>
     /// The tool's structured answer.
     /// </summary>
-    private static async Task<JsonNode> CallAsync(HttpClient client, string tool, object request) =>
+    internal static async Task<JsonNode> CallAsync(HttpClient client, string tool, object request) =>
         (await ReadAsync(await PostAsync(client, Call(tool, request))))["result"]!["structuredContent"]!;
 
-    private static async Task<HttpResponseMessage> PostAsync(HttpClient client, string body, string contentType = "application/json")
+    internal static async Task<HttpResponseMessage> PostAsync(HttpClient client, string body, string contentType = "application/json")
     {
         using var request = new HttpRequestMessage(HttpMethod.Post, "mcp") { Content = new StringContent(body, Encoding.UTF8) };
         request.Content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
@@ -99,7 +99,7 @@ public class McpTests(ServerFixture server)
     /// <summary>
     /// The JSON-RPC answer, sent as a server-sent event.
     /// </summary>
-    private static async Task<JsonNode> ReadAsync(HttpResponseMessage response)
+    internal static async Task<JsonNode> ReadAsync(HttpResponseMessage response)
     {
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var data = (await response.Content.ReadAsStringAsync()).Split('\n').Single(l => l.StartsWith("data: "));

@@ -1,0 +1,36 @@
+using System.Text.Json.Nodes;
+using Xunit;
+using static Oblatix.CyveTor.Server.Tests.McpTests;
+
+namespace Oblatix.CyveTor.Server.Tests;
+
+[Collection(ServerCollection.Name)]
+public class McpGroupToolsTests(ServerFixture server)
+{
+    [Fact]
+    public async Task GetTimelineAndSummaryTypesNamesTheTypesOfTheUsersTimelines()
+    {
+        using var client = await SignInWithAppsAsync("ulrik");
+
+        var types = await CallAsync(client, "get_timeline_and_summary_types", new { userScope = "CurrentUser" });
+        Assert.Equal("""[{"type":"Application","timelineCount":1,"summaryTypes":["Application"]}]""", types["timelineTypes"]!.ToJsonString());
+    }
+
+    /// <summary>
+    /// A signed-in user with an Apps timeline on the device "{username}-pc" holding Code.exe on
+    /// 2027-01-11 08:00-09:20 UTC.
+    /// </summary>
+    private async Task<HttpClient> SignInWithAppsAsync(string username)
+    {
+        await server.CreateUserAsync(username, password: "Mcp-Groups-Pass-2468");
+        var client = await server.SignInAsync(username, "Mcp-Groups-Pass-2468");
+        client.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", username + "-pc");
+        await ServerFixture.V3PostAsync(client, "api/timelines", new { timelineKey = username + "-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(client, $"api/timelines/{username}-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { new { entityId = "a1", values = new { start = "2027-01-11T08:00:00Z", end = "2027-01-11T09:20:00Z", name = "Code.exe" } } }
+        });
+        return client;
+    }
+}
