@@ -16,6 +16,21 @@ public class McpGroupToolsTests(ServerFixture server)
         Assert.Equal("""[{"type":"Application","timelineCount":1,"summaryTypes":["Application"]}]""", types["timelineTypes"]!.ToJsonString());
     }
 
+    [Fact]
+    public async Task GetTimelinesGivesTheActivitySpanWithTheDeviceAndOwnerAsRefs()
+    {
+        using var client = await SignInWithAppsAsync("vibeke");
+
+        var timelines = await CallAsync(client, "get_timelines", new
+        {
+            fields = new[] { "key", "type", "firstActivityStartTime", "lastActivityEndTime", "environment/id", "user/username" }, filter = "environment/id eq 'vibeke-pc'"
+        });
+        Assert.Equal("""{"columns":["key","type","firstActivityStartTime","lastActivityEndTime","environmentRef","ownerRef"],"rows":[["vibeke-apps","Application","2027-01-11T08:00:00","2027-01-11T09:20:00",1,1]]}""",
+            timelines["timelines"]!.ToJsonString());
+        Assert.Equal("""{"columns":["ref","id"],"rows":[[1,"vibeke-pc"]]}""", timelines["environments"]!.ToJsonString());
+        Assert.Equal("""{"columns":["ref","username"],"rows":[[1,"vibeke"]]}""", timelines["users"]!.ToJsonString());
+    }
+
     /// <summary>
     /// A signed-in user with an Apps timeline on the device "{username}-pc" holding Code.exe on
     /// 2027-01-11 08:00-09:20 UTC.
