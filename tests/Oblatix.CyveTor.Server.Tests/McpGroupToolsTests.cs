@@ -31,6 +31,16 @@ public class McpGroupToolsTests(ServerFixture server)
         Assert.Equal("""{"columns":["ref","username"],"rows":[[1,"vibeke"]]}""", timelines["users"]!.ToJsonString());
     }
 
+    [Fact]
+    public async Task GetEnvironmentsListsTheUsersDevicesWithTheirOwners()
+    {
+        using var client = await SignInWithAppsAsync("wenche");
+
+        var environments = await CallAsync(client, "get_environments", new { fields = new[] { "id", "user/username" }, filter = "environmentType eq 'client' and owner/username eq 'wenche'" });
+        Assert.Equal("""{"columns":["id","ownerRef"],"rows":[["wenche-pc",1]]}""", environments["environments"]!.ToJsonString());
+        Assert.Equal("""{"columns":["ref","username"],"rows":[[1,"wenche"]]}""", environments["users"]!.ToJsonString());
+    }
+
     /// <summary>
     /// A signed-in user with an Apps timeline on the device "{username}-pc" holding Code.exe on
     /// 2027-01-11 08:00-09:20 UTC.
