@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Xunit;
 using static Oblatix.CyveTor.Server.Tests.McpTests;
 
@@ -39,6 +40,17 @@ public class McpGroupToolsTests(ServerFixture server)
         var environments = await CallAsync(client, "get_environments", new { fields = new[] { "id", "user/username" }, filter = "environmentType eq 'client' and owner/username eq 'wenche'" });
         Assert.Equal("""{"columns":["id","ownerRef"],"rows":[["wenche-pc",1]]}""", environments["environments"]!.ToJsonString());
         Assert.Equal("""{"columns":["ref","username"],"rows":[[1,"wenche"]]}""", environments["users"]!.ToJsonString());
+    }
+
+    [Fact]
+    public async Task GetGroupsListsTheActivityNamesOfTheTimelinesByKey()
+    {
+        using var client = await SignInWithAppsAsync("yrsa");
+        var key = ReportActivityReader.GetId("code.exe").ToString();
+
+        var groups = await CallAsync(client, "get_groups", new { fields = new[] { "key", "summaryType", "name", "timeline/key" }, summaryTypes = new[] { "Application" }, groupKeys = new[] { key } });
+        Assert.Equal($$"""{"columns":["key","summaryType","name","timelineRef"],"rows":[["{{key}}","Application","Code.exe",1]]}""", groups["groups"]!.ToJsonString());
+        Assert.Equal("""{"columns":["ref","key"],"rows":[[1,"yrsa-apps"]]}""", groups["timelines"]!.ToJsonString());
     }
 
     /// <summary>

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Mcp.Tools.GetGroups;
+
+public record GetGroupsForMcpResponse(string? Notes = null, McpTableModel? Groups = null, McpTableModel? Timelines = null);
