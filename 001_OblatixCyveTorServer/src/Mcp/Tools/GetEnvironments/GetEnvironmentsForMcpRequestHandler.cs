@@ -47,11 +47,7 @@ public class GetEnvironmentsForMcpRequestHandler(
         try
         {
             string[] allFields = [..EnvironmentModel.Fields, ..GetTimelinesForMcpRequestHandler.UserFields];
-            var invalidFields = request.Fields.Where(f => !allFields.Contains(f, StringComparer.OrdinalIgnoreCase)).ToArray();
-            if (invalidFields.Length > 0)
-            {
-                throw new ArgumentException($"Invalid fields: {string.Join(", ", invalidFields)}. Valid fields are: {string.Join(", ", allFields)}");
-            }
+            McpRequestChecks.CheckFields(request.Fields, allFields);
 
             var fields = request.Fields.ToHashSet(StringComparer.OrdinalIgnoreCase);
             var matchesUser = UserFilterPredicate.Build(request.UserFilter, userAccessor);

@@ -59,16 +59,9 @@ public class GetGroupsForMcpRequestHandler(
     {
         try
         {
-            var invalidFields = request.Fields.Where(f => !AllFields.Contains(f, StringComparer.OrdinalIgnoreCase)).ToArray();
-            if (invalidFields.Length > 0)
-            {
-                throw new ArgumentException($"Invalid fields: {string.Join(", ", invalidFields)}. Valid fields are: {string.Join(", ", AllFields)}");
-            }
+            McpRequestChecks.CheckFields(request.Fields, AllFields);
 
-            if (request.MaxRowCount is < 1 or > 10000)
-            {
-                throw new ArgumentException("maxRowCount must be between 1 and 10000.");
-            }
+            McpRequestChecks.CheckMaxRowCount(request.MaxRowCount);
 
             var fields = request.Fields.ToHashSet(StringComparer.OrdinalIgnoreCase);
             var includeTimelines = fields.Contains("timeline/key") || fields.Contains("timeline/type");

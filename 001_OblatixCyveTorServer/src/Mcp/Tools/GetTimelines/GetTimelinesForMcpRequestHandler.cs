@@ -50,11 +50,7 @@ public class GetTimelinesForMcpRequestHandler(
         {
             var environmentFields = EnvironmentModel.Fields.Select(f => "environment/" + f).ToArray();
             string[] allFields = [..TimelineFields, ..environmentFields, ..UserFields];
-            var invalidFields = request.Fields.Where(f => !allFields.Contains(f, StringComparer.OrdinalIgnoreCase)).ToArray();
-            if (invalidFields.Length > 0)
-            {
-                throw new ArgumentException($"Invalid fields: {string.Join(", ", invalidFields)}. Valid fields are: {string.Join(", ", allFields)}");
-            }
+            McpRequestChecks.CheckFields(request.Fields, allFields);
 
             var fields = request.Fields.ToHashSet(StringComparer.OrdinalIgnoreCase);
             var snapshot = appSettings.GetSnapshot();

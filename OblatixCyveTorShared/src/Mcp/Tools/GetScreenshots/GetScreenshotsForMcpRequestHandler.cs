@@ -47,16 +47,9 @@ public class GetScreenshotsForMcpRequestHandler(
     {
         try
         {
-            var invalidFields = request.Fields.Where(f => !AllFields.Contains(f, StringComparer.OrdinalIgnoreCase)).ToArray();
-            if (invalidFields.Length > 0)
-            {
-                throw new ArgumentException($"Invalid fields: {string.Join(", ", invalidFields)}. Valid fields are: {string.Join(", ", AllFields)}");
-            }
+            McpRequestChecks.CheckFields(request.Fields, AllFields);
 
-            if (request.MaxRowCount is < 1 or > 10000)
-            {
-                throw new ArgumentException("maxRowCount must be between 1 and 10000.");
-            }
+            McpRequestChecks.CheckMaxRowCount(request.MaxRowCount);
 
             var from = DateTime.Parse(request.FromTime, CultureInfo.InvariantCulture);
             var to = DateTime.Parse(request.ToTime, CultureInfo.InvariantCulture);
