@@ -53,6 +53,20 @@ public class McpGroupToolsTests(ServerFixture server)
         Assert.Equal("""{"columns":["ref","key"],"rows":[[1,"yrsa-apps"]]}""", groups["timelines"]!.ToJsonString());
     }
 
+    [Fact]
+    public async Task GetGroupSummarySumsTheTimeOfEachGroupPerDay()
+    {
+        using var client = await SignInWithAppsAsync("zenta");
+
+        var summary = await CallAsync(client, "get_group_summary", new
+        {
+            fields = new[] { "name", "duration" }, fromDate = "2027-01-10", toDate = "2027-01-11", summaryType = "Application", groupByTime = "Day"
+        });
+        Assert.Equal("01:20:00", summary["totalDuration"]!.GetValue<string>());
+        Assert.Equal("""{"columns":["ref","date","totalDuration"],"rows":[[1,"2027-01-10","00:00:00"],[2,"2027-01-11","01:20:00"]]}""", summary["timeBuckets"]!.ToJsonString());
+        Assert.Equal("""{"columns":["name","duration","timeBucketRef"],"rows":[["Code.exe","01:20:00",2]]}""", summary["groupSummaries"]!.ToJsonString());
+    }
+
     /// <summary>
     /// A signed-in user with an Apps timeline on the device "{username}-pc" holding Code.exe on
     /// 2027-01-11 08:00-09:20 UTC.

@@ -8,6 +8,7 @@ using Oblatix.CyveTor.Shared.Mcp.Tools.UserFilters;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.Mcp.Tools.GetGroups;
@@ -66,10 +67,11 @@ public class GetGroupsForMcpRequestHandler(
             var fields = request.Fields.ToHashSet(StringComparer.OrdinalIgnoreCase);
             var includeTimelines = fields.Contains("timeline/key") || fields.Contains("timeline/type");
             var timelines = await GetTimelinesAsync(timelineServiceHelper, userAccessor, request.UserFilter, request.SummaryTypes, request.TimelineKeys, cancellationToken).ConfigureAwait(false);
-            var query = new GetActivitiesQuery.General(timelines.Keys.ToArray(), DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc), DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc));
+            var summaryTypes = timelines.ToDictionary(t => t.Key.TimelineKey, t => t.Value);
+            var query = new GetActivitiesQuery.General(summaryTypes.Keys.ToArray(), DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc), DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc));
             var groups = await activityReader.GetAsync(query, cancellationToken)
                 .Where(a => request.GroupKeys == null || request.GroupKeys.Contains(a.GroupListId.ToString()))
-                .Select(a => new GroupModel(a.GroupListId.ToString()!, timelines[a.Timeline.TimelineKey].ToString(), a.Name ?? "", new GroupTimelineModel(a.Timeline.TimelineKey, a.Timeline.Schema.Type.Name)))
+                .Select(a => new GroupModel(a.GroupListId.ToString()!, summaryTypes[a.Timeline.TimelineKey].ToString(), a.Name ?? "", new GroupTimelineModel(a.Timeline.TimelineKey, a.Timeline.Schema.Type.Name)))
                 .Distinct()
                 .ToArrayAsync(cancellationToken).ConfigureAwait(false);
             var filtered = groups.ApplyODataFilter(request.Filter, EdmModel, EntitySet)
@@ -98,17 +100,17 @@ public class GetGroupsForMcpRequestHandler(
     /// <summary>
     /// The timelines in the user filter that the current user may see, with those keys (all without
     /// keys), whose summary type is one of those (any without summary types), with their summary
-    /// types by key.
+    /// types.
     /// </summary>
-    public static async Task<Dictionary<string, SummaryTypeModel>> GetTimelinesAsync(TimelineServiceHelper timelineServiceHelper, IUserAccessor userAccessor, UserFilter userFilter,
+    public static async Task<Dictionary<Timeline, SummaryTypeModel>> GetTimelinesAsync(TimelineServiceHelper timelineServiceHelper, IUserAccessor userAccessor, UserFilter userFilter,
         SummaryTypeModel[]? summaryTypes, string[]? timelineKeys, CancellationToken cancellationToken)
     {
         var timelines = await timelineServiceHelper.GetTimelinesInUserFilterAsync(userFilter, userAccessor, cancellationToken).ConfigureAwait(false);
         return timelines
             .Where(t => timelineKeys == null || timelineKeys.Contains(t.TimelineKey))
-            .Select(t => (t.TimelineKey, SummaryType: SummaryTypeModelExtensions.GetSummaryType(t.Schema.Type.Name)))
+            .Select(t => (Timeline: t, SummaryType: SummaryTypeModelExtensions.GetSummaryType(t.Schema.Type.Name)))
             .Where(t => t.SummaryType != null && (summaryTypes == null || summaryTypes.Contains(t.SummaryType.Value)))
-            .ToDictionary(t => t.TimelineKey, t => t.SummaryType!.Value);
+            .ToDictionary(t => t.Timeline, t => t.SummaryType!.Value);
     }
 
     public record GroupModel(string Key, string SummaryType, string Name, GroupTimelineModel? Timeline);
