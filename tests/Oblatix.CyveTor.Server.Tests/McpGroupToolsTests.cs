@@ -67,6 +67,20 @@ public class McpGroupToolsTests(ServerFixture server)
         Assert.Equal("""{"columns":["name","duration","timeBucketRef"],"rows":[["Code.exe","01:20:00",2]]}""", summary["groupSummaries"]!.ToJsonString());
     }
 
+    [Fact]
+    public async Task GetAvailableTagsListsTheRecentTagCombinations()
+    {
+        using var client = await SignInWithAppsAsync("oddvar");
+        await ServerFixture.RequestAsync(client, "SaveTag", new
+        {
+            timeIntervals = new[] { new { start = "2027-01-11T09:00:00", end = "2027-01-11T10:30:00" } }, tagCombination = "Project A, Design", isBillable = true, notes = "x",
+            eachDay = false, onlyWeekdays = false, date = "2027-01-11"
+        });
+
+        var tags = await CallAsync(client, "get_available_tags", new { fields = new[] { "tags", "displayName", "notes", "isBillable" }, filter = "tags/any(t: tolower(t) eq 'design')" });
+        Assert.Equal("""{"columns":["tags","displayName","notes","isBillable"],"rows":[[["Project A","Design"],"Project A, Design","x",true]]}""", tags["availableTags"]!.ToJsonString());
+    }
+
     /// <summary>
     /// A signed-in user with an Apps timeline on the device "{username}-pc" holding Code.exe on
     /// 2027-01-11 08:00-09:20 UTC.
