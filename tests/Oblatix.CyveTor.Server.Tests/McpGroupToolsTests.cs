@@ -81,6 +81,21 @@ public class McpGroupToolsTests(ServerFixture server)
         Assert.Equal("""{"columns":["tags","displayName","notes","isBillable"],"rows":[[["Project A","Design"],"Project A, Design","x",true]]}""", tags["availableTags"]!.ToJsonString());
     }
 
+    [Fact]
+    public async Task SaveTagActivitiesWritesTagsThatGetGroupsThenLists()
+    {
+        using var client = await SignInWithAppsAsync("halvdan");
+
+        var saved = await CallAsync(client, "save_tag_activities", new
+        {
+            activities = new[] { new { startTime = "2027-01-11T08:00:00", endTime = "2027-01-11T09:00:00", tagCombination = "Client B, Review" } }, tagMode = "Overwrite"
+        });
+        Assert.Equal("Saved 1 tag activities (Overwrite).", saved["notes"]!.GetValue<string>());
+
+        var groups = await CallAsync(client, "get_groups", new { fields = new[] { "summaryType", "name" }, summaryTypes = new[] { "Tag" } });
+        Assert.Equal("""{"columns":["summaryType","name"],"rows":[["Tag","Client B, Review"]]}""", groups["groups"]!.ToJsonString());
+    }
+
     /// <summary>
     /// A signed-in user with an Apps timeline on the device "{username}-pc" holding Code.exe on
     /// 2027-01-11 08:00-09:20 UTC.

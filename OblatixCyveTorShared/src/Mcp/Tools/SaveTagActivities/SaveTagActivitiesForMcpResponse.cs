@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.Mcp.Tools.SaveTagActivities;
+
+public record SaveTagActivitiesForMcpResponse(string? Notes = null);
