@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Xunit;
 using static Oblatix.CyveTor.Server.Tests.McpTests;

@@ -57,17 +57,16 @@ public class GetTimelinesForMcpRequestHandler(
             var timeZone = snapshot.GetTimeZoneInfoOrLocal();
             var serverEnvironmentId = snapshot.GetCurrentSystemEnvironment().EnvironmentId;
             var timelines = await timelineServiceHelper.GetTimelinesInUserFilterAsync(request.UserFilter, userAccessor, cancellationToken).ConfigureAwait(false);
-            var summaries = await activityReportDatabase.GetTimelineActivitySummaries(timelines.Select(t => t.PublishKey).ToArray(), cancellationToken)
-                .ToArrayAsync(cancellationToken).ConfigureAwait(false);
-            var summariesByKey = summaries.ToDictionary(s => s.TimelinePublishKey);
+            var summaries = (await activityReportDatabase.GetTimelineActivitySummaries(timelines.Select(t => t.PublishKey).ToArray(), cancellationToken)
+                .ToArrayAsync(cancellationToken).ConfigureAwait(false)).ToDictionary(s => s.TimelinePublishKey);
             var environments = (await timelineEnvironmentDatabase.GetAllAsync(cancellationToken).ConfigureAwait(false)).ToDictionary(e => e.Environment.EnvironmentId);
             var owners = (await userDatabase.GetUsersAsync(cancellationToken, timelines.Select(t => t.OwnerId).Distinct().ToArray()).ConfigureAwait(false))
                 .ToDictionary(u => u.UserId, UserModel.Create);
 
             var models = timelines.Select(t => new TimelineModel(t.TimelineKey, t.Schema.Type.Name, new DateTimeOffset(DateTime.SpecifyKind(t.UpdatedUtcTime, DateTimeKind.Utc)),
-                    summariesByKey.TryGetValue(t.PublishKey, out var summary) ? ToClockTime(summary.FirstActivityStartTime, timeZone) : null,
+                    summaries.TryGetValue(t.PublishKey, out var summary) ? ToClockTime(summary.FirstActivityStartTime, timeZone) : null,
                     summary != null ? ToClockTime(summary.LastActivityEndTime, timeZone) : null,
-                    EnvironmentModel.Create(t.EnvironmentId, environments.GetValueOrDefault(t.EnvironmentId), serverEnvironmentId, owners.GetValueOrDefault(t.OwnerId)),
+                    EnvironmentModel.Create(t.EnvironmentId, environments.GetValueOrDefault(t.EnvironmentId), serverEnvironmentId, null),
                     owners.GetValueOrDefault(t.OwnerId)))
                 .ApplyODataFilter(request.Filter, TimelineModel.EdmModel, TimelineModel.EntitySet)
                 .OrderBy(t => t.Key, StringComparer.OrdinalIgnoreCase)
@@ -99,12 +98,12 @@ public class GetTimelinesForMcpRequestHandler(
     /// <summary>
     /// The selectors of a ref table: its ref and the row's own columns.
     /// </summary>
-    public static IReadOnlyDictionary<string, Func<RefRow<T>, object?>> RefSelectors<T>(IReadOnlyDictionary<string, Func<T, object?>> selectors) =>
+    private static IReadOnlyDictionary<string, Func<RefRow<T>, object?>> RefSelectors<T>(IReadOnlyDictionary<string, Func<T, object?>> selectors) =>
         selectors.Select(s => KeyValuePair.Create(s.Key, (Func<RefRow<T>, object?>) (r => s.Value(r.Data))))
             .Append(KeyValuePair.Create("ref", (Func<RefRow<T>, object?>) (r => r.Ref)))
             .ToDictionary(StringComparer.OrdinalIgnoreCase);
 
-    public static string ToClockTime(DateTime utcTime, TimeZoneInfo timeZone) =>
+    private static string ToClockTime(DateTime utcTime, TimeZoneInfo timeZone) =>
         TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeZone).ToString("yyyy-MM-dd'T'HH:mm:ss");
 
     private record Row(TimelineModel Timeline, int? EnvironmentRef, int? OwnerRef);
