@@ -27,7 +27,7 @@ public class McpTests(ServerFixture server)
         var response = await PostAsync(admin, """{"jsonrpc":"2.0","id":1,"method":"tools/list"}""", "application/octet-stream");
 
         var tools = (await ReadAsync(response))["result"]!["tools"]!.AsArray().Select(t => t!["name"]!.GetValue<string>()).Order();
-        Assert.Equal(["export_auto_tag_settings", "get_auto_tags_docs", "get_available_tags", "get_environments", "get_group_summary", "get_groups", "get_screenshot_image", "get_screenshots", "get_teams", "get_timeline_and_summary_types", "get_timelines", "get_users", "import_auto_tag_settings", "save_tag_activities"], tools);
+        Assert.Equal(["export_auto_tag_settings", "get_auto_tags_docs", "get_available_tags", "get_combined_activities", "get_combined_activity_summary", "get_environments", "get_group_summary", "get_groups", "get_screenshot_image", "get_screenshots", "get_teams", "get_timeline_and_summary_types", "get_timelines", "get_users", "import_auto_tag_settings", "save_tag_activities"], tools);
     }
 
     [Fact]
