@@ -80,6 +80,8 @@ public static class Program
         builder.RegisterInstance(activityReportDatabase).As<IActivityReportDatabase>();
         builder.RegisterShared();
         builder.RegisterServer();
+        // Each plug-in registers its services (and its IConnectionProvider) in an Autofac module.
+        builder.RegisterAssemblyModules(plugins);
         builder.RegisterAssemblyTypes([typeof(Program).Assembly, ..plugins])
             .AssignableTo<IStartupService>()
             .As<IStartupService>();

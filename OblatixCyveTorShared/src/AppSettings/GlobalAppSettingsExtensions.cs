@@ -33,6 +33,8 @@ public static class GlobalAppSettingsExtensions
         };
     }
 
+    public static SystemEnvironment GetEnvironment(this IGlobalAppSettingsSnapshot snapshot) => snapshot.GetCurrentSystemEnvironment();
+
     /// <summary>
     /// "SQLite" (the default), "PostgreSql" or "MsSql".
     /// </summary>

@@ -8,6 +8,8 @@ public static class ColorHelper
     /// The colour as six hex digits, "RRGGBB".
     /// </summary>
     public static string ToRgbString(this Color color) => $"{color.R:X2}{color.G:X2}{color.B:X2}";
+
+    public static Color RgbValuesToColor(int red, int green, int blue) => Color.FromArgb(red, green, blue);
 }
 
 public static class RandomColorGenerator

@@ -1,6 +1,7 @@
 using System.Collections;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Oblatix.CyveTor.Shared.Helpers;
 
 namespace Oblatix.CyveTor.Shared.SystemInformation;
 
@@ -26,6 +27,16 @@ public class SystemEnvironment : IEnumerable<KeyValuePair<string, string>>
     public string? DeviceSystemName => this["deviceSystemName"];
 
     public void Add(string key, string value) => _values[key] = value;
+
+    /// <summary>
+    /// The environment the program runs in: the given one with the program's name and version.
+    /// </summary>
+    public static SystemEnvironment CreateCurrent(SystemInfo systemInfo, SystemEnvironment environment)
+    {
+        var current = new SystemEnvironment { { "applicationName", systemInfo.ApplicationName }, { "applicationVersion", systemInfo.ApplicationVersionString } };
+        environment.Each(v => current.Add(v.Key, v.Value));
+        return current;
+    }
 
     /// <summary>
     /// From the object that a client of protocol version 2 sends (JSON object or expando).

@@ -35,4 +35,14 @@ public record CreateTimeline(string TimelineKey, string? ExternalAddress, System
             SourceIdMap = sourceIdMap
         };
     }
+
+    /// <summary>
+    /// A timeline whose activities an outside source holds (read through the source's
+    /// IExternalSourceActivityReader).
+    /// </summary>
+    public static CreateTimeline External(string key, string? externalAddress, SystemEnvironment environment, int ownerId, string name,
+        ChangeLogSchema changeLogSchema, TimelineProperty[]? properties, SystemEnvironment currentEnvironment, TimelineSource source)
+    {
+        return new CreateTimeline(key, externalAddress, environment, ownerId, name, changeLogSchema, properties, currentEnvironment, source.Key);
+    }
 }

@@ -13,7 +13,9 @@ public interface ITimelineService
     /// </summary>
     Task<Timeline> CreateTimelineAsync(CreateTimeline createTimeline, CancellationToken cancellationToken = default);
 
-    Task DeleteTimelineAsync(string timelineKey, string reason, SystemEnvironment? environment, CancellationToken cancellationToken = default);
+    Task DeleteTimelineAsync(string timelineKey, string reason, SystemEnvironment? systemEnvironment, CancellationToken cancellationToken = default);
+
+    Task<Timeline> RenameTimelineAsync(Timeline timeline, string name, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// The changes after the given one (all without one), at most max. Throws

@@ -101,6 +101,11 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
         ApplicationLog.WriteInfo($"Timeline '{timelineKey}' deleted ({reason}) from environment '{environment?.EnvironmentId}'.");
     }
 
+    public Task<Timeline> RenameTimelineAsync(Timeline timeline, string name, CancellationToken cancellationToken = default)
+    {
+        return UpdateAsync(timeline with { Name = name }, cancellationToken);
+    }
+
     public async Task<TimelineChanges> GetNewPublicChangesAsync(string timelineKey, RandomSequence? afterChangeId, int max, CancellationToken cancellationToken)
     {
         var timeline = await GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false) ?? throw new TimelineNotFoundException(timelineKey);

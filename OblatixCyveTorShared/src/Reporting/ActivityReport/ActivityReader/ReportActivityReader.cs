@@ -1,17 +1,22 @@
 using System.Runtime.CompilerServices;
+using Autofac.Features.Indexed;
+using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Tags;
 using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.ExternalSources;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 
 /// <summary>
 /// Reads activities from the activity store. A tag activity's groups are its tags, another's its
 /// name, coloured as the timeline's owner chose. Ids are numbers made from an activity's entity id
-/// and a group's key, the same at every read.
+/// and a group's key, the same at every read. A timeline of an outside source (Timeline.Source with
+/// an IExternalSourceActivityReader keyed by it) is read from that source.
 /// </summary>
-public class ReportActivityReader(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, GlobalAppSettings appSettings, TagColorDatabase tagColorDatabase)
+public class ReportActivityReader(ITimelineService timelineService, IActivityReportDatabase activityReportDatabase, GlobalAppSettings appSettings, TagColorDatabase tagColorDatabase,
+    IIndex<string, IExternalSourceActivityReader> externalSourceReaders)
     : IActivityReader
 {
     public async IAsyncEnumerable<ActivityReportActivity> GetAsync(GetActivitiesQuery query, [EnumeratorCancellation] CancellationToken cancellationToken)
@@ -38,6 +43,13 @@ public class ReportActivityReader(ITimelineService timelineService, IActivityRep
             var timeline = await timelineService.GetTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
             if (timeline == null)
             {
+                continue;
+            }
+
+            if (timeline.Source != null && query is GetActivitiesQuery.General && externalSourceReaders.TryGetValue(timeline.Source, out var externalSourceReader))
+            {
+                var externalActivities = await externalSourceReader.GetActivitiesAsync(timeline, ToZone(from, timeZone).DateTime, ToZone(to, timeZone).DateTime, cancellationToken).ConfigureAwait(false);
+                externalActivities.Each(a => AddExternal(result, timeline, a, timeZone));
                 continue;
             }
 
@@ -73,6 +85,27 @@ public class ReportActivityReader(ITimelineService timelineService, IActivityRep
         }
 
         return result;
+    }
+
+    private static void AddExternal(ActivityReaderResult result, Timeline timeline, ExternalSourceActivity activity, TimeZoneInfo timeZone)
+    {
+        var group = new ReportGroup(GetId(activity.Group.GroupId), activity.Group.Name, activity.Group.Color);
+        result.Groups.TryAdd(group.GroupId, group);
+        var groupList = new ReportGroupList(group.GroupId, group.Key, [group.GroupId]);
+        result.GroupLists.TryAdd(groupList.GroupListId, groupList);
+        var activityId = GetId(activity.Id);
+        result.Activities[activityId] = new ActivityReportActivity
+        {
+            ActivityId = activityId,
+            EntityId = activity.Id,
+            Timeline = timeline,
+            StartTime = new DateTimeOffset(activity.From, timeZone.GetUtcOffset(activity.From)),
+            EndTime = new DateTimeOffset(activity.To, timeZone.GetUtcOffset(activity.To)),
+            GroupId = group.GroupId,
+            GroupListId = groupList.GroupListId,
+            Name = activity.Name,
+            Values = new JObject { ["name"] = activity.Name, ["notes"] = activity.Notes }
+        };
     }
 
     /// <summary>

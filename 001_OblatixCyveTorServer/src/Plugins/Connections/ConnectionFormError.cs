@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Server.Plugins.Connections;
+
+public record ConnectionFormError(string FieldId, string Error);

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.Plugins.Connections;
+
+public enum UrlMessageType
+{
+    Error,
+    Success
+}

@@ -1,0 +1,10 @@
+namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Services.Connections;
+
+public enum ConnectionActionTypeModel
+{
+    Redirect,
+    RedirectNewTab,
+    Get,
+    Post,
+    Refresh
+}

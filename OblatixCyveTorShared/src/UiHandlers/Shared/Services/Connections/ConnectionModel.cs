@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Services.Connections;
+
+public record ConnectionModel(string Name, string Description, string ConnectionType, ConnectionActionModel[] Actions, string IconName);

@@ -1,0 +1,3 @@
+namespace Oblatix.CyveTor.Shared.UiHandlers.Shared.Services.Connections;
+
+public record ConnectionTypeModel(string Name, string Description, ConnectionActionModel Action, string IconName);
