@@ -51,7 +51,7 @@ public class FileDataExportService(TempFileHandler tempFileHandler)
         await using var writer = new StreamWriter(fileName, false, new UTF8Encoding(true));
         foreach (var row in rows)
         {
-            await writer.WriteLineAsync(string.Join(exportSettings.CsvDelimiter, row.Select(v => Quote(Format(v, exportSettings), exportSettings.CsvDelimiter))).AsMemory(), cancellationToken)
+            await writer.WriteLineAsync(string.Join(exportSettings.CsvDelimiter, row.Select(v => exportSettings.QuoteCsvField(Format(v, exportSettings)))).AsMemory(), cancellationToken)
                 .ConfigureAwait(false);
         }
     }
@@ -63,9 +63,6 @@ public class FileDataExportService(TempFileHandler tempFileHandler)
         IFormattable formattable => formattable.ToString(null, CultureInfo.InvariantCulture),
         _ => value.ToString() ?? ""
     };
-
-    private static string Quote(string value, string delimiter) =>
-        value.IndexOfAny(['"', '\r', '\n']) >= 0 || value.Contains(delimiter) ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
 }
 
 public static class ServerExportHelper

@@ -86,7 +86,7 @@ public sealed class ActivityExporter : IAsyncDisposable
         _rows++;
         if (_csv != null)
         {
-            await _csv.WriteLineAsync(string.Join(_settings.CsvDelimiter, values.Select(Quote)).AsMemory(), cancellationToken).ConfigureAwait(false);
+            await _csv.WriteLineAsync(string.Join(_settings.CsvDelimiter, values.Select(_settings.QuoteCsvField)).AsMemory(), cancellationToken).ConfigureAwait(false);
             return;
         }
 
@@ -96,7 +96,4 @@ public sealed class ActivityExporter : IAsyncDisposable
             row.Cell(i + 1).Value = values[i] ?? "";
         }
     }
-
-    private string Quote(string? value) =>
-        value == null ? "" : value.IndexOfAny(['"', '\r', '\n']) >= 0 || value.Contains(_settings.CsvDelimiter) ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
 }
