@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.Controllers.Api;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
+using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Plugins.Connections;
 using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
@@ -119,6 +120,7 @@ public static class ServerConfigurationExtensions
         builder.RegisterType<LegacyTimelineChangeGenerator>().SingleInstance();
         builder.RegisterType<ErrorHelper>().InstancePerLifetimeScope();
         builder.RegisterType<TagSourceService>().SingleInstance();
+        builder.RegisterType<StartingTagsValidator>().SingleInstance();
         builder.RegisterType<ConnectionRegistry>().InstancePerLifetimeScope();
         builder.RegisterType<ScreenshotsDatabase>().SingleInstance();
         builder.RegisterType<ScreenshotDeviceService>().SingleInstance();

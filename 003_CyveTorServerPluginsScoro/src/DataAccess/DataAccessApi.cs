@@ -364,7 +364,9 @@ public class DataAccessApi
         await SendAsync<object>(method, url, content, cancellationToken).ConfigureAwait(false);
     }
 
-    private string CreateUrl(string domainName, string endpoint) => $"https://{domainName}.scoro.com/api/v2/{endpoint}";
+    // The address is the setting scoro.url, the subdomain put in for {0}.
+    private string CreateUrl(string domainName, string endpoint) =>
+        string.Format(_globalAppSettings.GetSnapshot().Get<string?>("scoro.url") ?? "https://{0}.scoro.com/api/v2/", domainName) + endpoint;
 
     /// <summary>
     /// A fresh snapshot is read on every call, so changes to the settings apply from the next

@@ -237,7 +237,7 @@ public class SettingsService
         {
             var translation = await _translationCache.GetTranslationAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
             var url = _connectionUrls.Message(CreateErrorMessage(translation, "Scoro user with same user Id already connected"));
-            return new ConnectionAction("Error", url, type: ConnectionActionType.Error);
+            return new ConnectionAction("Error", url, actionType: ConnectionActionType.Error);
         }
 
         // User data is always written through the user-scoped updater, regardless of multitenancy,
@@ -270,8 +270,8 @@ public class SettingsService
         {
             return new ConnectionAction(
                 "settings error",
-                type: null,
-                errors: [new ConnectionFormError(SettingsStartingTagsFormId, translation.Mapper[error])]);
+                actionType: null,
+                formErrors: [new ConnectionFormError(SettingsStartingTagsFormId, translation.Mapper[error])]);
         }
 
         var snapshot = _globalAppSettings.GetSnapshot();
@@ -333,7 +333,7 @@ public class SettingsService
         // runs before the shared configuration is deleted.
         await RemovePluginUsersDataAsync(cancellationToken).ConfigureAwait(false);
         await RemoveConfigurationAsync().ConfigureAwait(false);
-        return new ConnectionAction("remove all", type: ConnectionActionType.RemoveAllPluginData);
+        return new ConnectionAction("remove all", actionType: ConnectionActionType.RemoveAllPluginData);
     }
 
     public async Task<ConnectionAction> DisconnectUserAsync()
@@ -352,7 +352,7 @@ public class SettingsService
             }
 
             await _tagCombinationsCache.DeleteFromCacheAndDatabaseAsync(_userAccessor.User.UserId).ConfigureAwait(false);
-            return new ConnectionAction("disconnected", type: ConnectionActionType.RemoveAllPluginData);
+            return new ConnectionAction("disconnected", actionType: ConnectionActionType.RemoveAllPluginData);
         }
         finally
         {

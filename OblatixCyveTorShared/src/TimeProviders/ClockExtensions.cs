@@ -10,5 +10,5 @@ public static class ClockExtensions
     /// <summary>
     /// The provider's UTC time, marked as the kind given.
     /// </summary>
-    public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider, DateTimeKind kind) => DateTime.SpecifyKind(timeProvider.GetUtcNow().UtcDateTime, kind);
+    public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider, DateTimeKind kind = DateTimeKind.Utc) => DateTime.SpecifyKind(timeProvider.GetUtcNow().UtcDateTime, kind);
 }

@@ -3,18 +3,19 @@ using Oblatix.CyveTor.Shared;
 namespace Oblatix.CyveTor.Server.Plugins.TagSources;
 
 /// <summary>
-/// The tag combinations that outside sources offer, as last read from them. No plug-in of this
-/// program offers tags yet, so the list is empty.
+/// The tag combinations that outside sources offer, as last read from them: those of every
+/// plug-in's tag source, in the order the plug-ins were registered.
 /// </summary>
-public class TagSourceService
+public class TagSourceService(IEnumerable<ITagSource> tagSources)
 {
-    private TagCombination[] _tagCombinations = [];
-
-    public Task UpdateAsync(CancellationToken cancellationToken)
+    public async Task UpdateAsync(CancellationToken cancellationToken)
     {
-        _tagCombinations = [];
-        return Task.CompletedTask;
+        foreach (var tagSource in tagSources)
+        {
+            await tagSource.UpdateAsync(cancellationToken).ConfigureAwait(false);
+        }
     }
 
-    public IAsyncEnumerable<TagCombination> GetTagCombinationsAsync(CancellationToken cancellationToken) => _tagCombinations.ToAsyncEnumerable();
+    public IAsyncEnumerable<TagCombination> GetTagCombinationsAsync(CancellationToken cancellationToken) =>
+        tagSources.ToAsyncEnumerable().SelectMany(s => s.GetTagCombinationsAsync(cancellationToken));
 }
