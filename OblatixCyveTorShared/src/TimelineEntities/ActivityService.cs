@@ -4,6 +4,7 @@ using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.TimeProviders;
 
 namespace Oblatix.CyveTor.Shared.TimelineEntities;
 
@@ -21,7 +22,7 @@ public class ActivityService(ITimelineService timelineService, IActivityReportDa
     public async Task<(Timeline, Change[])> DeleteActivitiesAsync(Timeline timeline, Interval<DateTimeSeconds>[] intervals, CancellationToken cancellationToken)
     {
         var timeZone = appSettings.GetSnapshot().GetTimeZoneInfoOrLocal();
-        var cuts = intervals.Select(i => (Start: ToUtc(i.Start, timeZone), End: ToUtc(i.End, timeZone))).Where(i => i.Start < i.End).ToArray();
+        var cuts = intervals.Select(i => (Start: timeZone.ToUtc(i.Start.DateTime), End: timeZone.ToUtc(i.End.DateTime))).Where(i => i.Start < i.End).ToArray();
         if (cuts.Length == 0)
         {
             return (timeline, []);
@@ -97,6 +98,4 @@ public class ActivityService(ITimelineService timelineService, IActivityReportDa
         return (updated, stored.Changes);
     }
 
-    private static DateTime ToUtc(DateTimeSeconds time, TimeZoneInfo timeZone) =>
-        time.DateTime.Kind == DateTimeKind.Utc ? time.DateTime : TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(time.DateTime, DateTimeKind.Unspecified), timeZone);
 }

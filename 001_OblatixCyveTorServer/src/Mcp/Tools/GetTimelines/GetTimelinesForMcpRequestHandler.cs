@@ -9,6 +9,7 @@ using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
 using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
+using Oblatix.CyveTor.Shared.TimeProviders;
 
 namespace Oblatix.CyveTor.Server.Mcp.Tools.GetTimelines;
 
@@ -104,7 +105,7 @@ public class GetTimelinesForMcpRequestHandler(
             .ToDictionary(StringComparer.OrdinalIgnoreCase);
 
     private static string ToClockTime(DateTime utcTime, TimeZoneInfo timeZone) =>
-        TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeZone).ToString("yyyy-MM-dd'T'HH:mm:ss");
+        timeZone.ToClock(utcTime).ToString("yyyy-MM-dd'T'HH:mm:ss");
 
     private record Row(TimelineModel Timeline, int? EnvironmentRef, int? OwnerRef);
 }

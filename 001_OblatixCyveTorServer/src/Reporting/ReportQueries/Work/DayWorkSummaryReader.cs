@@ -6,6 +6,7 @@ using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Time;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ChangeLogs.Schema;
+using Oblatix.CyveTor.Shared.TimeProviders;
 
 namespace Oblatix.CyveTor.Server.Reporting.ReportQueries.Work;
 
@@ -53,7 +54,7 @@ public class DayWorkSummaryReader(ActivityTimeTimelineReader activityTimeTimelin
 
         return timelines.GroupBy(t => t.OwnerId).ToDictionary(user => user.Key, user =>
         {
-            var times = user.SelectMany(t => t.ActivityTimes).Select(a => (Start: ToClock(a.StartTime, timeZone), End: ToClock(a.EndTime, timeZone))).ToArray();
+            var times = user.SelectMany(t => t.ActivityTimes).Select(a => (Start: timeZone.ToClock(a.StartTime.DateTime), End: timeZone.ToClock(a.EndTime.DateTime))).ToArray();
             var presence = CustomWorkTimeSettingsHelper.GetRequiredPresenceForUser(user.Key, new RequiredPresence(requiredPresence.StartTimeOfDay, requiredPresence.EndTimeOfDay), presenceByUser);
             var expected = TimeSpan.FromSeconds(CustomWorkTimeSettingsHelper.GetExpectedDurationForUser(user.Key, hoursByUser) ?? (expectedWorkHours.Enabled ? expectedWorkHours.Hours * 3600 : 0));
             return query.From.Through(query.To).Select(date =>
@@ -107,7 +108,4 @@ public class DayWorkSummaryReader(ActivityTimeTimelineReader activityTimeTimelin
     private static DateTime Min(DateTime a, DateTime b) => a < b ? a : b;
 
     private static TimeOnlySeconds Seconds(TimeSpan timeOfDay) => new((int)timeOfDay.TotalSeconds);
-
-    private static DateTime ToClock(DateTimeSeconds utcTime, TimeZoneInfo timeZone) =>
-        TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime.DateTime, DateTimeKind.Utc), timeZone);
 }

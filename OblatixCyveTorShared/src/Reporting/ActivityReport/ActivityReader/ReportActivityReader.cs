@@ -6,6 +6,7 @@ using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Tags;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Timelines.ExternalSources;
+using Oblatix.CyveTor.Shared.TimeProviders;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
 
@@ -32,7 +33,7 @@ public class ReportActivityReader(ITimelineService timelineService, IActivityRep
         var timeZone = appSettings.GetSnapshot().GetTimeZoneInfoOrLocal();
         var (timelineKeys, from, to, activityIds) = query switch
         {
-            GetActivitiesQuery.General general => (general.TimelineKeys, ToUtc(general.From, timeZone), ToUtc(general.To, timeZone), (int[]?)null),
+            GetActivitiesQuery.General general => (general.TimelineKeys, timeZone.ToUtc(general.From), timeZone.ToUtc(general.To), (int[]?)null),
             GetActivitiesQuery.ByActivityId byActivityId => ([byActivityId.TimelineKey], DateTime.SpecifyKind(DateTime.MinValue, DateTimeKind.Utc), DateTime.SpecifyKind(DateTime.MaxValue, DateTimeKind.Utc), byActivityId.ActivityIds),
             _ => throw new ArgumentOutOfRangeException(nameof(query))
         };
@@ -121,9 +122,6 @@ public class ReportActivityReader(ITimelineService timelineService, IActivityRep
 
         return (int)(hash & 0x7FFFFFFF);
     }
-
-    private static DateTime ToUtc(DateTime clockTime, TimeZoneInfo timeZone) =>
-        clockTime.Kind == DateTimeKind.Utc ? clockTime : TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(clockTime, DateTimeKind.Unspecified), timeZone);
 
     private static DateTimeOffset ToZone(DateTime utcTime, TimeZoneInfo timeZone) =>
         TimeZoneInfo.ConvertTime(new DateTimeOffset(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc)), timeZone);

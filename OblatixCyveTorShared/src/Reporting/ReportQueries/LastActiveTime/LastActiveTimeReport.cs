@@ -1,5 +1,6 @@
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Oblatix.CyveTor.Shared.TimeProviders;
 
 namespace Oblatix.CyveTor.Shared.Reporting.ReportQueries.LastActiveTime;
 
@@ -20,7 +21,7 @@ public class LastActiveTimeReport(IActivityReportDatabase activityReportDatabase
         var summaries = await activityReportDatabase.GetTimelineActivitySummaries(query.Query.GetTimelinePublishKeys(), cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);
         return summaries.GroupBy(s => ownerByPublishKey[s.TimelinePublishKey])
             .Select(g => new GetLastActiveTimeGroup(g.Key.ToString(),
-                TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(g.Max(s => s.LastActivityEndTime.DateTime), DateTimeKind.Utc), timeZone)))
+                timeZone.ToClock(g.Max(s => s.LastActivityEndTime.DateTime))))
             .ToArray();
     }
 }
