@@ -52,7 +52,7 @@ public class ScoroController(SettingsService settingsService, DataAccessApi data
             return new ConnectionAction("test connection successful", _connectionUrls.Message(HttpUtility.UrlEncode(translation.Mapper["scoro.testConnectionSuccessful"]),
                 UrlMessageType.Success), actionType: ConnectionActionType.ErrorDisplay);
         }
-        catch (Exception exception) when (exception is HttpRequestException or System.Text.Json.JsonException)
+        catch (Exception exception)
         {
             return new ConnectionAction("test connection error", _connectionUrls.Message(HttpUtility.UrlEncode(translation.Mapper.GetValueOrDefault("jira.connectionError") + exception.Message)),
                 actionType: ConnectionActionType.ErrorDisplay);
