@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities;
 using Oblatix.CyveTor.Server.Mcp.Tools.GetScreenshots;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -23,6 +24,7 @@ public static class McpConfigurationExtensions
     {
         builder.RegisterType<LocalMcpMediator>().As<IMcpMediator>().InstancePerLifetimeScope();
         builder.RegisterType<ServerMcpScreenshotDeviceReader>().As<IMcpScreenshotDeviceReader>().SingleInstance();
+        builder.RegisterType<CombinedActivitiesReader>().InstancePerLifetimeScope();
         return builder;
     }
 

@@ -5,10 +5,6 @@ using Oblatix.CyveTor.Shared.Mcp.Tools;
 using Oblatix.CyveTor.Shared.Mcp.Tools.CombinedActivities.GetCombinedActivities;
 using Oblatix.CyveTor.Shared.Mcp.Tools.GetScreenshots;
 using Oblatix.CyveTor.Shared.Mediator;
-using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
-using Oblatix.CyveTor.Shared.Screenshots.Storage;
-using Oblatix.CyveTor.Shared.Security;
-using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities;
 
@@ -18,11 +14,7 @@ namespace Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivit
 /// </summary>
 public class GetCombinedActivitiesForMcpRequestHandler(
     ILogger<GetCombinedActivitiesForMcpRequestHandler> logger,
-    TimelineServiceHelper timelineServiceHelper,
-    IActivityReader activityReader,
-    IUserAccessor userAccessor,
-    IMcpScreenshotDeviceReader deviceReader,
-    ScreenshotCaptureFileService captureFileService,
+    CombinedActivitiesReader combinedActivitiesReader,
     GlobalAppSettings appSettings)
     : IRequestHandler<GetCombinedActivitiesForMcpRequest, GetCombinedActivitiesForMcpResponse>
 {
@@ -69,7 +61,7 @@ public class GetCombinedActivitiesForMcpRequestHandler(
 
             var projection = new CombinedActivityProjection(request.Fields);
             var withScreenshots = request.Fields.Any(f => f.Name.StartsWith("screenshot/", StringComparison.OrdinalIgnoreCase));
-            var (blocks, screenshotEnvironments) = await new CombinedActivitiesReader(timelineServiceHelper, activityReader, userAccessor, deviceReader, captureFileService)
+            var (blocks, screenshotEnvironments) = await combinedActivitiesReader
                 .ReadAsync(from, to, request.SummaryTypes, request.TimelineKeys, request.GroupKeys, request.Filter, request.UserId,
                     withScreenshots || request.Filter?.Contains("screenshots/", StringComparison.OrdinalIgnoreCase) == true, timeZone, cancellationToken).ConfigureAwait(false);
 

@@ -5,10 +5,6 @@ using Oblatix.CyveTor.Shared.Mcp.Tools;
 using Oblatix.CyveTor.Shared.Mcp.Tools.CombinedActivities;
 using Oblatix.CyveTor.Shared.Mcp.Tools.CombinedActivities.GetCombinedActivitySummary;
 using Oblatix.CyveTor.Shared.Mediator;
-using Oblatix.CyveTor.Shared.Reporting.ActivityReport.ActivityReader;
-using Oblatix.CyveTor.Shared.Screenshots.Storage;
-using Oblatix.CyveTor.Shared.Security;
-using Oblatix.CyveTor.Shared.UiHandlers.Shared.Pages.Shared.Timelines;
 
 namespace Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivitySummary;
 
@@ -19,11 +15,7 @@ namespace Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivit
 /// </summary>
 public class GetCombinedActivitySummaryForMcpRequestHandler(
     ILogger<GetCombinedActivitySummaryForMcpRequestHandler> logger,
-    TimelineServiceHelper timelineServiceHelper,
-    IActivityReader activityReader,
-    IUserAccessor userAccessor,
-    IMcpScreenshotDeviceReader deviceReader,
-    ScreenshotCaptureFileService captureFileService,
+    CombinedActivitiesReader combinedActivitiesReader,
     GlobalAppSettings appSettings)
     : IRequestHandler<GetCombinedActivitySummaryForMcpRequest, GetCombinedActivitySummaryForMcpResponse>
 {
@@ -60,7 +52,7 @@ public class GetCombinedActivitySummaryForMcpRequestHandler(
             var firstDayOfWeek = snapshot.GetGeneralFirstDayOfWeek();
             var fromClock = request.FromDate.ToDateTime(TimeOnly.MinValue) + shift;
             var toClock = request.ToDate.AddDays(1).ToDateTime(TimeOnly.MinValue) + shift;
-            var (blocks, _) = await new CombinedActivitiesReader(timelineServiceHelper, activityReader, userAccessor, deviceReader, captureFileService)
+            var (blocks, _) = await combinedActivitiesReader
                 .ReadAsync(new DateTimeOffset(fromClock, timeZone.GetUtcOffset(fromClock)), new DateTimeOffset(toClock, timeZone.GetUtcOffset(toClock)), request.SummaryTypes,
                     request.TimelineKeys, request.GroupKeys, request.Filter, request.UserId, false, timeZone, cancellationToken).ConfigureAwait(false);
 
