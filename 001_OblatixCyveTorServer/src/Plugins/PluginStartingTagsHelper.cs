@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared.Tags;
+
 namespace Oblatix.CyveTor.Server.Plugins;
 
 /// <summary>
@@ -6,7 +8,7 @@ namespace Oblatix.CyveTor.Server.Plugins;
 /// </summary>
 public static class PluginStartingTagsHelper
 {
-    public static string[] SplitString(string? tags) => (tags ?? "").Split(',').Select(t => t.Trim()).Where(t => t.Length > 0).ToArray();
+    public static string[] SplitString(string? tags) => TagUtil.GetAllSingleTagsInSingleCasingFromTagCombination(tags ?? "");
 
     public static string[]? SplitStringOrNull(string? tags) => SplitString(tags) is { Length: > 0 } split ? split : null;
 }

@@ -6,6 +6,7 @@ using Oblatix.CyveTor.Server.Plugins.TagSources;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Tags;
 using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -13,7 +14,8 @@ namespace CyveTor.Server.Plugins.Scoro.Sync;
 
 /// <summary>
 /// Offers the Scoro tasks the settings choose as tags: each task's tags are the starting tags, its
-/// project's name and its own name. With AssignedOnly each user with a Scoro user gets the tasks
+/// project's name and its own name, split and kept once as the tags of a saved combination are (so
+/// the sync finds the task again by the tags of an activity). With AssignedOnly each user with a Scoro user gets the tasks
 /// related to that Scoro user; otherwise everyone gets them all.
 /// </summary>
 public class ScoroTagCombinationsUpdater(GlobalAppSettings globalAppSettings, IE ie, DataProvider dataProvider, TagCombinationsCache tagCombinationsCache,
@@ -63,6 +65,6 @@ public class ScoroTagCombinationsUpdater(GlobalAppSettings globalAppSettings, IE
     }
 
     private static ScoroTagCombination[] ToTagCombinations(IEnumerable<ScoroTaskDto> tasks, ScoroSettings settings) =>
-        tasks.Select(t => new ScoroTagCombination(t.TaskId, settings.StartingTags.Append(t.ProjectName).Append(t.Name).OfType<string>().Where(n => n.Length > 0).ToArray()))
-            .ToArray();
+        tasks.Select(t => new ScoroTagCombination(t.TaskId,
+            TagUtil.GetAllSingleTagsInSingleCasingFromTagCombination(string.Join(",", settings.StartingTags.Append(t.ProjectName).Append(t.Name))))).ToArray();
 }
