@@ -67,22 +67,46 @@ public class AdminControllerTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task TeamEditFormListsTheMembersAndDeleteRemovesTheTeam()
+    public async Task TeamIsSavedFromTheEditFormWithKnownMembersRenamedAndDeleted()
     {
         using var admin = await ClientAsync("admin", ServerFixture.AdminPassword);
         var ulla = await server.CreateUserAsync("ulla", password: "Ulla-Pass-2468");
-        var teams = server.Resolve<TeamDatabase>();
-        var team = await teams.SaveAsync(new Team(0, "Design", [new TeamMember(ulla.UserId, null)], null), CancellationToken.None);
+        await server.CreateUserAsync("uwe");
+        using var ullaClient = await ClientAsync("ulla", "Ulla-Pass-2468");
+        ullaClient.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "ulla-pc");
+        ullaClient.DefaultRequestHeaders.Add("CyveTor-Env-DeviceName", "Ulla PC");
+        await ServerFixture.V3PostAsync(ullaClient, "api/timelines", new { timelineKey = "ulla-apps", name = "Apps", schema = new { name = "Application" } });
 
-        var form = JsonNode.Parse(await admin.GetStringAsync($"ui-api/teams/edit?teamId={team.TeamId}"))!;
-        Assert.Equal(("Design", "ulla"), (form["name"]!.GetValue<string>(), form["users"]!.AsArray().Single()!.GetValue<string>()));
+        var saved = await SaveTeamAsync(admin, null, "Design", "ulla;Ulla PC\nUWE\nghost\nulla;No PC");
+        Assert.Equal("""["ghost","ulla;No PC"]""", saved["missingUsers"]!.ToJsonString());
+        Assert.Equal(2, saved["noOfInsertedUsers"]!.GetValue<int>());
+        var teamId = saved["groupId"]!.GetValue<int>();
+        var form = JsonNode.Parse(await admin.GetStringAsync($"ui-api/teams/edit?teamId={teamId}"))!;
+        Assert.Equal(("Design", """["ulla;Ulla PC","uwe"]"""), (form["name"]!.GetValue<string>(), form["users"]!.ToJsonString()));
         Assert.Equal("", JsonNode.Parse(await admin.GetStringAsync("ui-api/teams/edit"))!["name"]!.GetValue<string>());
 
-        await admin.PostAsync("ui-api/teams/delete", new FormUrlEncodedContent(new Dictionary<string, string> { ["teamId"] = team.TeamId.ToString() }));
-        Assert.Null(await teams.GetAsync(team.TeamId, CancellationToken.None));
+        Assert.Equal(teamId, (await SaveTeamAsync(admin, teamId, "Design 2", "ulla"))["groupId"]!.GetValue<int>());
+        var team = (await server.Resolve<TeamDatabase>().GetAsync(teamId, CancellationToken.None))!;
+        Assert.Equal(("Design 2", new TeamMember(ulla.UserId, null)), (team.Name, team.Members.Single()));
 
-        using var ullaClient = await ClientAsync("ulla", "Ulla-Pass-2468");
+        await admin.PostAsync("ui-api/teams/delete", new FormUrlEncodedContent(new Dictionary<string, string> { ["teamId"] = teamId.ToString() }));
+        Assert.Null(await server.Resolve<TeamDatabase>().GetAsync(teamId, CancellationToken.None));
+
         Assert.Equal(HttpStatusCode.Forbidden, (await ullaClient.GetAsync("ui-api/teams/edit")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await ullaClient.PostAsync("ui-api/teams/edit", new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = "Mine" }))).StatusCode);
+    }
+
+    private static async Task<JsonNode> SaveTeamAsync(HttpClient client, int? teamId, string name, string users)
+    {
+        var fields = new Dictionary<string, string> { ["name"] = name, ["users"] = users };
+        if (teamId != null)
+        {
+            fields["teamId"] = teamId.ToString()!;
+        }
+
+        var response = await client.PostAsync("ui-api/teams/edit", new FormUrlEncodedContent(fields));
+        response.EnsureSuccessStatusCode();
+        return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
     }
 
     private static Task EditRoleAsync(HttpClient client, string roleId, string selectedUsers) =>

@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines.Diagnostics;
@@ -53,6 +55,44 @@ public class TeamsController : Controller
         };
     }
 
+    /// <summary>
+    /// Creates the team (no teamId) or renames it, and replaces its members with the lines of
+    /// users ("username" or "username;device"); unknown users and devices are left out and named.
+    /// </summary>
+    [Authorize]
+    [HttpPost]
+    [Route("edit")]
+    public async Task<TeamsHandler_AddUsers> Edit(int? teamId, string name, string? users)
+    {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditServerSettings);
+
+        // Like Delete, the save ignores request cancellation.
+        var team = teamId == null
+            ? Team.CreateNew(name, null)
+            : await _teamDatabase.GetAsync(teamId.Value, CancellationToken.None) ?? throw new NotFoundException($"No team {teamId}.");
+        var environmentIdsByDeviceDisplayNames = await GetEnvironmentIdOrDeviceDisplayName(true).ConfigureAwait(false);
+        var allUsers = await _userDatabase.GetAllUsersAsync(CancellationToken.None);
+
+        var missingUsers = new List<string>();
+        var members = new List<TeamMember>();
+        foreach (var line in (users ?? "").SplitIntoLines(StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        {
+            var parts = line.Split(';', 2, StringSplitOptions.TrimEntries);
+            var user = allUsers.FirstOrDefault(u => u.Username.EqualsIgnoringCase(parts[0]));
+            string? environmentId = null;
+            if (user == null || (parts.Length > 1 && !environmentIdsByDeviceDisplayNames.TryGetValue(parts[1], out environmentId)))
+            {
+                missingUsers.Add(line);
+                continue;
+            }
+
+            members.Add(new TeamMember(user.UserId, environmentId));
+        }
+
+        team = await _teamDatabase.SaveAsync(team with { Name = name, Members = members.Distinct().ToArray() }, CancellationToken.None);
+        return new TeamsHandler_AddUsers { MissingUsers = missingUsers.ToArray(), NoOfInsertedUsers = team.Members.Length, GroupId = team.TeamId };
+    }
+
     [Authorize]
     [HttpPost]
     [Route("delete")]
@@ -79,20 +119,22 @@ public class TeamsController : Controller
     }
 
     /// <summary>
-    /// True maps display name to environment id, false maps environment id to display name; in the
-    /// first form two devices with the same display name make ToDictionary throw.
+    /// True maps display name (the owner's name for the device, else the client's) to environment
+    /// id, false maps environment id to display name; in the first form two devices with the same
+    /// display name make ToDictionary throw, and devices without a name are left out.
     /// </summary>
     private async Task<Dictionary<string, string>> GetEnvironmentIdOrDeviceDisplayName(bool getEnvironmentIdAsValue)
     {
         if (getEnvironmentIdAsValue)
         {
             var environments = await _timelineEnvironmentDatabase.GetAllAsync(CancellationToken.None).ConfigureAwait(false);
-            return environments.ToDictionary(e => e.DeviceDisplayName, e => e.Environment.EnvironmentId);
+            return environments.Where(e => (e.DeviceDisplayName ?? e.Environment["deviceName"]) != null)
+                .ToDictionary(e => e.DeviceDisplayName ?? e.Environment["deviceName"], e => e.Environment.EnvironmentId);
         }
         else
         {
             var environments = await _timelineEnvironmentDatabase.GetAllAsync(CancellationToken.None).ConfigureAwait(false);
-            return environments.ToDictionary(e => e.Environment.EnvironmentId, e => e.DeviceDisplayName);
+            return environments.ToDictionary(e => e.Environment.EnvironmentId, e => e.DeviceDisplayName ?? e.Environment["deviceName"]);
         }
     }
 }
