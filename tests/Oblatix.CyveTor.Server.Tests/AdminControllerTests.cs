@@ -64,6 +64,10 @@ public class AdminControllerTests(ServerFixture server)
         var operations = JsonNode.Parse(await sven.GetStringAsync("ui-api/roles/getLoggedUserRoles"))!.AsArray().Select(o => o!.GetValue<string>()).ToArray();
         Assert.Contains("user_View", operations);
         Assert.DoesNotContain("manageTags", operations);
+
+        var adminOperations = JsonNode.Parse(await admin.GetStringAsync("ui-api/roles/getLoggedUserRoles"))!.AsArray().Select(o => o!.GetValue<string>()).ToArray();
+        Assert.Subset(adminOperations.ToHashSet(), new HashSet<string> { "isAdmin", "viewAnyTimeline", "manageUsers", "changeServerPermissions" });
+        Assert.DoesNotContain("noUiPermissions", adminOperations);
     }
 
     [Fact]
@@ -344,8 +348,20 @@ public class AdminControllerTests(ServerFixture server)
         Assert.Equal(["yuri-old-1"], serverTagChanges.Changes.Select(c => c.EntityId));
         Assert.Null(await timelines.GetTimelineAsync("yuri-old-tags"));
 
+        using (var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
+        {
+            updater.Update("screenshots.dir", null);
+            await updater.CommitAsync();
+        }
+
+        var deviceFolder = Directory.CreateDirectory(Path.Combine(server.DataFolder, "screenshots", owner.UserId.ToString(), "yuri-pc")).FullName;
+        var outsideFolder = Directory.CreateDirectory(Path.Combine(server.DataFolder, "yuri-outside")).FullName;
+        await PostFormAsync(yuri, "ui-api/myTimelines/deleteScreenshots", ("userId", owner.UserId.ToString()), ("databaseId", "../../yuri-outside"));
+        Assert.True(Directory.Exists(outsideFolder));
+
         await PostFormAsync(yuri, "ui-api/myTimelines/deleteDatabase", ("databaseId", "yuri-pc"));
         Assert.Null(await timelines.GetTimelineAsync("yuri-apps"));
+        Assert.False(Directory.Exists(deviceFolder));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Services;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -61,9 +62,13 @@ public class AdminRequestTests(ServerFixture server)
         await ServerFixture.V3PostAsync(beaClient, "api/timelines", new { timelineKey = "bea-apps", name = "Apps", schema = new { name = "Application" } });
         Assert.Equal("""{"devices":[{"name":"BEA-PC","id":"bea-pc"}]}""", (await ServerFixture.RequestAsync(beaClient, "GetDevicesForUser", new { })).ToJsonString());
 
+        await ServerFixture.RequestAsync(admin, "EditLeave", new { userId = bea.UserId, from = "2027-02-01", to = "2027-02-02", typeId = 1, dayFractionType = "Entire" });
+        Assert.Contains(await server.Resolve<LeaveDatabase>().GetAllAsync(CancellationToken.None), l => l.UserId == bea.UserId);
+
         await ServerFixture.RequestAsync(admin, "DeleteUser", new { userId = bea.UserId });
         Assert.Null((await ServerFixture.RequestAsync(admin, "GetUserManagementUserByUsername", new { username = "bea@example.test" }))["user"]);
         Assert.DoesNotContain(await server.Resolve<ITimelineService>().GetTimelinesAsync(CancellationToken.None), t => t.TimelineKey == "bea-apps");
+        Assert.DoesNotContain(await server.Resolve<LeaveDatabase>().GetAllAsync(CancellationToken.None), l => l.UserId == bea.UserId);
     }
 
     [Fact]

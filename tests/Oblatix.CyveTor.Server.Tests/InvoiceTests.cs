@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Oblatix.CyveTor.Shared.AppSettings;
 using PdfSharpCore.Pdf.IO;
 using Xunit;
 
@@ -77,11 +78,25 @@ public class InvoiceTests(ServerFixture server)
             var file = JsonNode.Parse(await admin.GetStringAsync("ui-api/invoices/translationsFileWithoutInvoiceTranslations"))!;
             Assert.Equal("Invoice", file["invoice.invoice"]!.GetValue<string>());
             Assert.Equal("Arve T-1", (await PdfAsync(await admin.PostAsJsonAsync("ui-api/invoices/toPdfFromValues", Invoice))).Info.Title);
+
+            // Under multitenancy the labels are the tenant's.
+            await SetMultitenancyAsync(true);
+            await admin.PostAsJsonAsync("ui-api/invoices/saveInvoiceTranslations", new Dictionary<string, string> { ["invoice.invoice"] = "Faktura" });
+            Assert.Equal("Faktura T-1", (await PdfAsync(await admin.PostAsJsonAsync("ui-api/invoices/toPdfFromValues", Invoice))).Info.Title);
         }
         finally
         {
             await admin.PostAsync("ui-api/invoices/saveInvoiceTranslations", new StringContent("null", MediaTypeHeaderValue.Parse("application/json")));
+            await SetMultitenancyAsync(false);
+            await admin.PostAsync("ui-api/invoices/saveInvoiceTranslations", new StringContent("null", MediaTypeHeaderValue.Parse("application/json")));
         }
+    }
+
+    private async Task SetMultitenancyAsync(bool enabled)
+    {
+        using var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
+        updater.Update("multitenancy.enabled", enabled);
+        await updater.CommitAsync();
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Users;
 using Xunit;
 
 namespace Oblatix.CyveTor.Server.Tests;
@@ -59,6 +60,8 @@ public class MailTests(ServerFixture server)
         using var client = server.CreateClient();
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync("ui-api/account/resetPassword", new { email = "nobody@example.org" })).StatusCode);
+        await server.Resolve<IUserDatabase>().SaveAsync(await server.CreateUserAsync("carl") with { Email = "carl@example.org" }, CancellationToken.None);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync("ui-api/account/resetPassword", new { email = "carl@example.org" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("ui-api/account/resetPassword", new { email = "KIM@example.org" })).StatusCode);
 
         var mail = await receiver.WaitForMailAsync("setPassword/");

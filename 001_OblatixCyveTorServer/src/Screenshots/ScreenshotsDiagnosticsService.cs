@@ -37,7 +37,7 @@ public class ScreenshotsDiagnosticsService(GlobalAppSettings appSettings)
         var screenshotsFolder = new DirectoryInfo(ScreenshotsFolder());
         foreach (var userFolder in screenshotsFolder.Exists ? screenshotsFolder.GetDirectories() : [])
         {
-            DeleteFolder(Path.Combine(userFolder.FullName, databaseId));
+            DeleteDeviceFolder(userFolder.FullName, databaseId);
         }
 
         return Task.CompletedTask;
@@ -45,19 +45,30 @@ public class ScreenshotsDiagnosticsService(GlobalAppSettings appSettings)
 
     public Task DeleteScreenshotsAsync(string userId, string databaseId, CancellationToken cancellationToken)
     {
-        DeleteFolder(Path.Combine(ScreenshotsFolder(), userId, databaseId));
+        if (IsFolderName(userId))
+        {
+            DeleteDeviceFolder(Path.Combine(ScreenshotsFolder(), userId), databaseId);
+        }
+
         return Task.CompletedTask;
     }
 
     private string ScreenshotsFolder() => appSettings.GetSnapshot().GetScreenshotsSettings().Dir ?? Path.Combine(HostEnvironment.DataFolder, "screenshots");
 
-    private static void DeleteFolder(string folder)
+    /// <summary>
+    /// Only the device's folder right inside the user's folder: an id that names another place
+    /// ("", "..", "a/b") deletes nothing.
+    /// </summary>
+    private static void DeleteDeviceFolder(string userFolder, string? databaseId)
     {
-        if (Directory.Exists(folder))
+        var folder = Path.Combine(userFolder, databaseId ?? "");
+        if (IsFolderName(databaseId) && Directory.Exists(folder))
         {
             Directory.Delete(folder, true);
         }
     }
+
+    private static bool IsFolderName(string? name) => !string.IsNullOrEmpty(name) && name is not ("." or "..") && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
 }
 
 /// <summary>

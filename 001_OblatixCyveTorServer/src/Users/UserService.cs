@@ -65,14 +65,13 @@ public class UserService(IUserDatabase userDatabase, PasswordHasher passwordHash
     }
 
     /// <summary>
-    /// Gives the user with that user name or e-mail address the source's reset secret; null when
-    /// there is no such user of the server's own sign-in.
+    /// Gives the user with that user name the source's reset secret; null when there is no such
+    /// user of the server's own sign-in.
     /// </summary>
     public async Task<ServerUser?> ForgetPasswordAsync(CyveTorUser userSource, CancellationToken cancellationToken)
     {
         var users = await userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
-        var user = users.FirstOrDefault(u => u.UserType == CyveTorUser.Type
-                                             && (u.UserKey == userSource.UserKey || string.Equals(u.Email, userSource.Username, StringComparison.OrdinalIgnoreCase)));
+        var user = users.FirstOrDefault(u => u.UserType == CyveTorUser.Type && u.UserKey == userSource.UserKey);
 
         return user == null
             ? null

@@ -26,12 +26,12 @@ public static class AuthorizationTokenExtensions
     }
 
     /// <summary>
-    /// The operations granted on the server: all of them for an administrator.
+    /// The operations granted on the server: all of them but NoUiPermissions for an administrator.
     /// </summary>
     public static IReadOnlySet<Operation> GetAuthorizedOperations(this AuthorizationToken token)
     {
         var operations = token.Operations.GetValueOrDefault(ResourceKey.Server) ?? new HashSet<Operation>();
-        return operations.Contains(Operation.IsAdmin) ? Enum.GetValues<Operation>().ToHashSet() : operations;
+        return operations.Contains(Operation.IsAdmin) ? Enum.GetValues<Operation>().Where(o => o != Operation.NoUiPermissions).ToHashSet() : operations;
     }
 
     /// <summary>

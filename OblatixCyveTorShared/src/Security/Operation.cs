@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace Oblatix.CyveTor.Shared.Security;
 
 /// <summary>
@@ -68,4 +70,16 @@ public enum Operation
     ConfigureInvoicing,
     ReadProductivityAndCategoriesSettings,
     ManageProductivityAndCategories
+}
+
+public static class OperationExtensions
+{
+    private static readonly Dictionary<Operation, string> FirstNames = typeof(Operation).GetFields(BindingFlags.Public | BindingFlags.Static)
+        .DistinctBy(f => f.GetValue(null))
+        .ToDictionary(f => (Operation) f.GetValue(null)!, f => f.Name);
+
+    /// <summary>
+    /// The first name of the operation; ToString may give any of its names.
+    /// </summary>
+    public static string GetName(this Operation operation) => FirstNames[operation];
 }

@@ -7,8 +7,9 @@ namespace Oblatix.CyveTor.Shared.TranslationServices;
 /// <summary>
 /// The translation of the server's display language (setting display.language); keys missing in
 /// it come from English. Translations are read once and kept until Invalidate; the kept one has the
-/// invoice label overrides (invoicing.translations) on top, while one read without the cache
-/// (useCache false) is the plain translation.
+/// invoice label overrides (invoicing.translations) on top, read from the scope they are saved in
+/// (under multitenancy the tenant's), while one read without the cache (useCache false) is the
+/// plain translation.
 /// </summary>
 public class TranslationCache(GlobalAppSettings appSettings)
 {
@@ -25,12 +26,14 @@ public class TranslationCache(GlobalAppSettings appSettings)
             return Task.FromResult(Create(language, null));
         }
 
+        var scopes = snapshot.Get<bool>("multitenancy.enabled") ? appSettings.ScopesAccessor?.Scopes ?? [] : [];
+        var key = $"{language}|{string.Join(",", scopes)}";
         lock (_translations)
         {
-            if (!_translations.TryGetValue(language, out var translation))
+            if (!_translations.TryGetValue(key, out var translation))
             {
-                translation = Create(language, snapshot.GetInvoiceTranslations());
-                _translations[language] = translation;
+                translation = Create(language, appSettings.GetSnapshot(scopes).GetInvoiceTranslations());
+                _translations[key] = translation;
             }
 
             return Task.FromResult(translation);

@@ -30,7 +30,7 @@ public class RolesController : Controller
     [Authorize]
     public IEnumerable<string> GetLoggedUserRoles()
     {
-        return _authorizationTokenAccessor.Token!.GetAuthorizedOperations().Select(x => x.ToString().ToCamelCase())!;
+        return _authorizationTokenAccessor.Token!.GetAuthorizedOperations().Select(x => x.GetName().ToCamelCase())!;
     }
 
     #endregion

@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Mediator;
@@ -16,11 +17,13 @@ public class DeleteUserRequestHandler : IRequestHandler<DeleteUserRequest, Unit>
 {
     private readonly IAuthorizationTokenAccessor _authorizationTokenAccessor;
     private readonly IUserService _userService;
+    private readonly LeaveService _leaveService;
 
-    public DeleteUserRequestHandler(IAuthorizationTokenAccessor authorizationTokenAccessor, IUserService userService)
+    public DeleteUserRequestHandler(IAuthorizationTokenAccessor authorizationTokenAccessor, IUserService userService, LeaveService leaveService)
     {
         _authorizationTokenAccessor = authorizationTokenAccessor;
         _userService = userService;
+        _leaveService = leaveService;
     }
 
 
@@ -36,6 +39,7 @@ public class DeleteUserRequestHandler : IRequestHandler<DeleteUserRequest, Unit>
         _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageUsers);
 
         // No check here stops callers from deleting their own account.
+        await _leaveService.DeleteAllForUserAsync(request.UserId, cancellationToken).ConfigureAwait(false);
         await _userService.DeleteAsync(request.UserId, cancellationToken).ConfigureAwait(false);
 
         return Unit.Value;
