@@ -52,6 +52,15 @@ public class ConnectionsTests(ServerFixture server)
             Assert.Equal("Didrik planning,Didrik review", string.Join(",", day.Select(a => a!["name"]!.GetValue<string>()).Order()));
             Assert.All(day, a => Assert.Equal("CyveTor/WebSource", a!["timelineType"]!.GetValue<string>()));
 
+            // A second user's web source shares the device.
+            await server.CreateUserAsync("dorte", password: "Dorte-Pass-1357");
+            using (var dorte = await server.SignInAsync("dorte", "Dorte-Pass-1357"))
+            {
+                await PostAsync(dorte, "webSource/settings/e1", new { title = "Dorte's feed", url });
+                Assert.Equal(2, (await ServerFixture.RequestAsync(dorte, "Search", new { @params = new { from = "2027-04-06", to = "2027-04-06" } })).AsArray()
+                    .Count(i => i!["itemType"]!.GetValue<string>() == "Activity"));
+            }
+
             await PostAsync(client, "webSource/settings/d1", new { title = "Didrik's renamed feed", url });
             Assert.Equal("Didrik's renamed feed", JsonNode.Parse(await client.GetStringAsync("ui-api/connections/webSource/settings/d1"))!["fields"]![0]!["value"]!.GetValue<string>());
             Assert.Equal("Disconnect", (await PostAsync(client, "webSource/disconnect/d1", new { }))["type"]!.GetValue<string>());
@@ -85,7 +94,9 @@ public class ConnectionsTests(ServerFixture server)
             var taskId = (await ScoroAsync(scoroUrl, "tasks/modify", new { event_name = "Quay design", project_id = projectId, is_completed = false, related_users = new[] { elofId } }))["event_id"]!.GetValue<int>();
             await ScoroAsync(scoroUrl, "tasks/modify", new { event_name = "Someone else's task", is_completed = false, related_users = new[] { elofId + 100 } });
 
-            Assert.Contains("type=Error", (await PostAsync(admin, "scoro/testconnection", new { apiKey = "wrong", companyAccountId = "NORD", subDomain = "nord" }))["url"]!.GetValue<string>());
+            var wrongKey = Uri.UnescapeDataString((await PostAsync(admin, "scoro/testconnection", new { apiKey = "wrong", companyAccountId = "NORD", subDomain = "nord" }))["url"]!.GetValue<string>()).Replace('+', ' ');
+            Assert.Contains("type=Error", wrongKey);
+            Assert.Contains("Invalid API key", wrongKey);
             var configuration = new { apiKey = "nord-key", companyAccountId = "NORD", subDomain = "nord" };
             Assert.Contains("type=Success", (await PostAsync(admin, "scoro/testconnection", configuration))["url"]!.GetValue<string>());
             Assert.Equal("connections/configuration/scoro/settings", (await PostAsync(admin, "scoro/configure", configuration))["url"]!.GetValue<string>());
@@ -123,13 +134,22 @@ public class ConnectionsTests(ServerFixture server)
                 timeIntervals = new[] { new { start = start.ToString("yyyy-MM-ddTHH:mm:ss+00:00"), end = end.ToString("yyyy-MM-ddTHH:mm:ss+00:00") } },
                 tagCombination = "Scoro, Harbour, Quay design", isBillable = false, notes = "Bollards", tagMode = "Overwrite"
             });
-            await PostAsync(admin, "scoro/settings", settings);
+            // Quick saves each start the sync over (a save while the tasks are still read answers an
+            // error after saving); one sync at a time gives the activity one entry.
+            for (var i = 0; i < 5; i++)
+            {
+                await admin.PostAsJsonAsync("ui-api/connections/scoro/settings", settings);
+            }
+
             JsonArray entries = [];
             for (var i = 0; i < 50 && entries.Count == 0; i++)
             {
                 await Task.Delay(100);
                 entries = (await ScoroAsync(scoroUrl, "timeEntries/list", null, HttpMethod.Get)).AsArray();
             }
+
+            await Task.Delay(1000);
+            entries = (await ScoroAsync(scoroUrl, "timeEntries/list", null, HttpMethod.Get)).AsArray();
 
             var entry = Assert.Single(entries)!;
             Assert.Equal($"{taskId}|{elofId}|Bollards|{start:yyyy-MM-ddTHH:mm:ss}+00:00", $"{entry["event_id"]}|{entry["user_id"]}|{entry["description"]}|{entry["start_datetime"]}");

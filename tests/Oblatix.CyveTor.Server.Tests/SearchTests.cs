@@ -19,7 +19,8 @@ public class SearchTests(ServerFixture server)
         await ServerFixture.V3PostAsync(client, "api/timelines/dagny-apps/changes", new
         {
             schema = new { name = "Application" },
-            changes = new[] { ("d1", "11T08:00", "11T09:00", "Editor"), ("d2", "11T09:00", "11T09:30", "Browser"), ("d3", "12T10:00", "12T11:00", "Editor"), ("d4", "12T11:00", "12T11:20", "Mail") }
+            changes = new[] { ("d1", "11T08:00", "11T09:00", "Editor"), ("d2", "11T09:00", "11T09:30", "Browser"), ("d3", "12T10:00", "12T11:00", "Editor"), ("d4", "12T11:00", "12T11:20", "Mail"),
+                    ("p1", "13T08:00", "13T09:00", "Paged"), ("p2", "13T07:00", "14T12:00", "Paged"), ("p3", "13T10:00", "13T11:00", "Paged"), ("p4", "14T09:00", "14T10:00", "Paged") }
                 .Select(a => new { entityId = a.Item1, values = new { start = $"2027-01-{a.Item2}:00Z", end = $"2027-01-{a.Item3}:00Z", name = a.Item4 } })
         });
         var all = new { from = "2027-01-11", to = "2027-01-12", timelineTypes = new[] { "Application" } };
@@ -29,6 +30,25 @@ public class SearchTests(ServerFixture server)
         Assert.Equal("12T10:00", Names(page, "startTime"));
         var next = page.Last()!["query"]!;
         Assert.Equal("11T08:00", Names((await ServerFixture.RequestAsync(client, "Search", new { @params = new { all.from, all.to, filter = "editor", maxCount = 1, maxEndTime = next["maxEndTime"] } })).AsArray(), "startTime"));
+
+        // Following LoadMore to its end brings every match once, also a span (p2) that started before the last one shown.
+        object? paging = new { from = "2027-01-13", to = "2027-01-14", filter = "paged", maxCount = 1 };
+        var pagedIds = new List<int>();
+        while (paging != null)
+        {
+            var items = (await ServerFixture.RequestAsync(client, "Search", new { @params = paging })).AsArray();
+            pagedIds.AddRange(items.Where(i => i!["itemType"]!.GetValue<string>() == "Activity").Select(i => i!["activityId"]!.GetValue<int>()));
+            paging = items.Last()!["query"]?.DeepClone();
+        }
+
+        Assert.Equal(4, pagedIds.Distinct().Count());
+        Assert.Equal(4, pagedIds.Count);
+
+        // Overlapping matches tag each moment once: 13T07:00 to 14T12:00.
+        await ServerFixture.RequestAsync(client, "SearchTagAllAs", new { searchParams = new { from = "2027-01-13", to = "2027-01-14", filter = "paged" }, notes = "", tagCombination = "Paging", isBillable = false, tagMode = "Overwrite" });
+        var pagingTags = (await ServerFixture.RequestAsync(client, "Search", new { @params = new { from = "2027-01-13", to = "2027-01-14", timelineTypes = new[] { "Tag" } } })).AsArray()
+            .Where(i => i!["itemType"]!.GetValue<string>() == "Activity");
+        Assert.Equal(29, pagingTags.Sum(t => (t!["endTime"]!.GetValue<DateTimeOffset>() - t["startTime"]!.GetValue<DateTimeOffset>()).TotalHours));
 
         using (var updater = await server.Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync())
         {

@@ -21,6 +21,7 @@ public class TagReportTests(ServerFixture server)
         await SaveTagAsync(client, "2027-05-03T09:00:00", "2027-05-03T10:30:00", "Quirin Project, Design", true, "mock-ups");
         await SaveTagAsync(client, "2027-05-11T13:00:00", "2027-05-11T14:00:00", "Quirin Project, Testing", false, "");
         await SaveTagAsync(client, "2027-05-04T08:00:00", "2027-05-04T09:00:00", "Quirin Other", false, "");
+        await SaveTagAsync(client, "2027-05-05T08:00:00", "2027-05-05T09:00:00", "", true, "");
 
         var report = JsonNode.Parse(await client.GetStringAsync("ui-api/analytics/tags/getTags?from=2027-05-03&to=2027-05-16&groupBy=Week&startTags=quirin project"))!;
         Assert.Equal(["2027-05-03", "2027-05-10"], report["columns"]!.AsArray().Select(c => c!.GetValue<string>()));
@@ -29,6 +30,10 @@ public class TagReportTests(ServerFixture server)
         var notBillable = JsonNode.Parse(await client.GetStringAsync("ui-api/analytics/tags/getTags?from=2027-05-03&to=2027-05-16&groupBy=Bogus&billableFilter=2&daysOfWeek=2&hoursOfDay=8-9"))!;
         Assert.Equal(["2027-05-04", "2027-05-11"], notBillable["columns"]!.AsArray().Select(c => c!.GetValue<string>()));
         Assert.Equal("Quirin Other:1,0|", Rows(notBillable));
+
+        // Time tagged with a label alone is left out as untagged time is.
+        var all = JsonNode.Parse(await client.GetStringAsync("ui-api/analytics/tags/getTags?from=2027-05-04&to=2027-05-05&groupBy=Total"))!;
+        Assert.Equal("Quirin Other:1|", Rows(all));
     }
 
     [Fact]

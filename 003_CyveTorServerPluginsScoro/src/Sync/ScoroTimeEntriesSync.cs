@@ -59,7 +59,8 @@ public class ScoroTimeEntriesSync(GlobalAppSettings globalAppSettings, IE ie, IU
                     if (existing == null)
                     {
                         var timeEntry = await dataAccessApi.CreateTimeEntryAsync(new ScoroTimeEntryRequest(entry), cancellationToken).ConfigureAwait(false);
-                        await syncedTimeEntriesDatabase.SaveAsync(new ScoroSyncedTimeEntry(syncedTimeEntriesDatabase.Tenant, activityId, user.UserId, timeEntry.TimeEntryId, content), cancellationToken)
+                        // The record of a created entry is saved even when the sync is cancelled, so it is never created twice.
+                        await syncedTimeEntriesDatabase.SaveAsync(new ScoroSyncedTimeEntry(syncedTimeEntriesDatabase.Tenant, activityId, user.UserId, timeEntry.TimeEntryId, content), CancellationToken.None)
                             .ConfigureAwait(false);
                         created++;
                     }

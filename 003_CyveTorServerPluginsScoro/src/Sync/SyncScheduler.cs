@@ -5,11 +5,13 @@ using Oblatix.CyveTor.Shared.StartupServices;
 namespace CyveTor.Server.Plugins.Scoro.Sync;
 
 /// <summary>
-/// Syncs tagged time to Scoro now and then every ten minutes; scheduling again starts over.
+/// Syncs tagged time to Scoro now and then every ten minutes; scheduling again starts over, once the
+/// running sync has ended (one sync at a time).
 /// </summary>
 public class SyncScheduler(ScoroTimeEntriesSync timeEntriesSync)
 {
     private static readonly TimeSpan Interval = TimeSpan.FromMinutes(10);
+    private readonly SemaphoreSlim _syncLock = new(1, 1);
     private CancellationTokenSource _scheduled = new();
 
     public void Schedule()
@@ -27,6 +29,7 @@ public class SyncScheduler(ScoroTimeEntriesSync timeEntriesSync)
         {
             while (true)
             {
+                await _syncLock.WaitAsync(cancellationToken).ConfigureAwait(false);
                 try
                 {
                     await timeEntriesSync.SyncAsync(cancellationToken).ConfigureAwait(false);
@@ -34,6 +37,10 @@ public class SyncScheduler(ScoroTimeEntriesSync timeEntriesSync)
                 catch (Exception exception) when (!cancellationToken.IsCancellationRequested)
                 {
                     ApplicationLog.WriteError(exception);
+                }
+                finally
+                {
+                    _syncLock.Release();
                 }
 
                 await Task.Delay(Interval, cancellationToken).ConfigureAwait(false);

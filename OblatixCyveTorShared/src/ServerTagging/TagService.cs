@@ -56,6 +56,9 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
     private async Task<Timeline> SaveLockedAsync(Timeline timeline, (DateTime Start, DateTime End, TagActivityToSave Activity)[] newTags, TagMode tagMode, string? editedBy,
         string? replacedEntityId, CancellationToken cancellationToken)
     {
+        // Each moment is tagged once: a new tag is cut where an earlier one of them lies.
+        var given = newTags;
+        newTags = given.SelectMany((t, i) => ActivityService.Subtract((t.Start, t.End), given.Take(i).Select(n => (n.Start, n.End))).Select(p => (p.Start, p.End, t.Activity))).ToArray();
         var existing = (await activityReportDatabase.GetActivitiesAsync(timeline.PublishKey, newTags.Min(t => t.Start), newTags.Max(t => t.End), cancellationToken)
             .ConfigureAwait(false)).Where(a => a.EntityId != replacedEntityId).ToArray();
         var changes = new List<Change>();

@@ -48,7 +48,7 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
                 throw new DBConcurrencyException("Timeline with the same key already exist.");
             }
 
-            var environment = await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(createTimeline.Environment, OwnerOf(createTimeline.Environment, createTimeline.OwnerId), cancellationToken).ConfigureAwait(false);
+            var environment = await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(createTimeline.Environment, OwnerOf(createTimeline.Environment, createTimeline.OwnerId, createTimeline.Source), cancellationToken).ConfigureAwait(false);
             if (environment?.OwnerId is { } ownerId && ownerId != createTimeline.OwnerId)
             {
                 throw new InvalidOperationException($"Environment '{createTimeline.Environment.EnvironmentId}' belongs to another user.");
@@ -151,7 +151,7 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
         }
 
         await activityReportDatabase.SaveChangesAsync(timeline.PublishKey, stored, cancellationToken).ConfigureAwait(false);
-        await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(environment, OwnerOf(environment, timeline.OwnerId), cancellationToken).ConfigureAwait(false);
+        await timelineEnvironmentDatabase.CreateOrUpdateSystemEnvironmentAsync(environment, OwnerOf(environment, timeline.OwnerId, timeline.Source), cancellationToken).ConfigureAwait(false);
 
         return await UpdateAsync(timeline with
         {
@@ -182,11 +182,12 @@ public class TimelineService(DocumentDatabase documentDatabase, TimelineEnvironm
     }
 
     /// <summary>
-    /// The server's own device, which every user's tag timelines are homed on, belongs to no user.
+    /// The server's own device, which every user's tag timelines are homed on, belongs to no user;
+    /// nor does the device of an outside source (a timeline with Source), which its users share.
     /// </summary>
-    private int? OwnerOf(SystemEnvironment environment, int ownerId)
+    private int? OwnerOf(SystemEnvironment environment, int ownerId, string? source)
     {
-        return environment.EnvironmentId == appSettings.GetSnapshot().GetCurrentSystemEnvironment().EnvironmentId ? null : ownerId;
+        return source != null || environment.EnvironmentId == appSettings.GetSnapshot().GetCurrentSystemEnvironment().EnvironmentId ? null : ownerId;
     }
 
     private async Task<Timeline> UpdateAsync(Timeline timeline, CancellationToken cancellationToken)

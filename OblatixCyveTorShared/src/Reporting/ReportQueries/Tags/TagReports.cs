@@ -27,7 +27,7 @@ public class TagReports(IActivityReader activityReader, GlobalAppSettings appSet
         {
             var tags = (activity.Values.Value<string>("tagCombination") ?? "").GetAllSingleTagsInSingleCasingFromTagCombination();
             var tagsWithoutLabels = tags.GetDisplayKeyWithoutLabels();
-            if (tags.Length == 0 || !query.LabelFilter.Matches(tags) || tagsWithoutLabels.Length < startTags.Length
+            if (tagsWithoutLabels.Length == 0 || !query.LabelFilter.Matches(tags) || tagsWithoutLabels.Length < startTags.Length
                 || !startTags.SequenceEqual(tagsWithoutLabels.Take(startTags.Length), StringComparer.OrdinalIgnoreCase))
             {
                 continue;

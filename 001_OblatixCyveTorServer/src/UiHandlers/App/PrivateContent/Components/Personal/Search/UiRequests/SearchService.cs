@@ -47,7 +47,7 @@ public class SearchService(ITimelineService timelineService,
 	ActivitySearcher activitySearcher,
 	ActivityReader.IActivityReader activityReader)
 {
-	private static readonly ActivityReader.EnumerateActivitiesOrder DefaultOrder = new(ActivityReader.EnumerateActivitiesOrderField.StartTime, ActivityReader.EnumerateActivitiesOrderDirection.Descending);
+	private static readonly ActivityReader.EnumerateActivitiesOrder DefaultOrder = new(ActivityReader.EnumerateActivitiesOrderField.EndTime, ActivityReader.EnumerateActivitiesOrderDirection.Descending);
 
 	public async IAsyncEnumerable<SearchResponseItem> SearchAsync(SearchQuery query, bool waitForReports, TranslationServices.ITranslation translation, [EnumeratorCancellation] CancellationToken cancellationToken)
 	{
@@ -285,7 +285,7 @@ public class SearchService(ITimelineService timelineService,
 			{
 				var newDate = activity.EndTime.AsEndDateOnly(dayStartShift);
 				// A new day is counted only when the date goes down, which relies on DefaultOrder
-				// being descending by start time.
+				// being descending by end time.
 				if (!currentDate.HasValue || newDate < currentDate.Value)
 				{
 					dateCount++;
