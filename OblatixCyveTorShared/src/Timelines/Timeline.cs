@@ -62,6 +62,5 @@ public record Timeline
     /// </summary>
     public string GetTimelineTypeName() => Schema.BaseType?.Name ?? Schema.Type.Name;
 
-    public string? GetDeviceDisplayName(TimelineEnvironment? timelineEnvironment) =>
-        timelineEnvironment?.DeviceDisplayName ?? timelineEnvironment?.Environment["deviceName"];
+    public string? GetDeviceDisplayName(TimelineEnvironment? timelineEnvironment) => timelineEnvironment?.GetShownName();
 }

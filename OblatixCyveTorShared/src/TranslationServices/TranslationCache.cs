@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Invoicing.Invoices;
+using Oblatix.CyveTor.Shared.Multitenancy;
 
 namespace Oblatix.CyveTor.Shared.TranslationServices;
 
@@ -11,7 +12,7 @@ namespace Oblatix.CyveTor.Shared.TranslationServices;
 /// (under multitenancy the tenant's), while one read without the cache (useCache false) is the
 /// plain translation.
 /// </summary>
-public class TranslationCache(GlobalAppSettings appSettings)
+public class TranslationCache(GlobalAppSettings appSettings, IMultitenancySettings multitenancySettings)
 {
     public const string DefaultLanguage = "en";
 
@@ -26,7 +27,7 @@ public class TranslationCache(GlobalAppSettings appSettings)
             return Task.FromResult(Create(language, null));
         }
 
-        var scopes = snapshot.Get<bool>("multitenancy.enabled") ? appSettings.ScopesAccessor?.Scopes ?? [] : [];
+        var scopes = multitenancySettings.Enabled ? appSettings.ScopesAccessor?.Scopes ?? [] : [];
         var key = $"{language}|{string.Join(",", scopes)}";
         lock (_translations)
         {

@@ -128,13 +128,13 @@ public class TeamsController : Controller
         if (getEnvironmentIdAsValue)
         {
             var environments = await _timelineEnvironmentDatabase.GetAllAsync(CancellationToken.None).ConfigureAwait(false);
-            return environments.Where(e => (e.DeviceDisplayName ?? e.Environment["deviceName"]) != null)
-                .ToDictionary(e => e.DeviceDisplayName ?? e.Environment["deviceName"], e => e.Environment.EnvironmentId);
+            return environments.Select(e => (Name: e.GetShownName(), e.Environment.EnvironmentId)).Where(e => e.Name != null)
+                .ToDictionary(e => e.Name!, e => e.EnvironmentId);
         }
         else
         {
             var environments = await _timelineEnvironmentDatabase.GetAllAsync(CancellationToken.None).ConfigureAwait(false);
-            return environments.ToDictionary(e => e.Environment.EnvironmentId, e => e.DeviceDisplayName ?? e.Environment["deviceName"]);
+            return environments.ToDictionary(e => e.Environment.EnvironmentId, e => e.GetShownName());
         }
     }
 }
