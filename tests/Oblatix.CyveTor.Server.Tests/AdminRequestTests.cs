@@ -72,6 +72,23 @@ public class AdminRequestTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task ADeletedUsersIdIsNotGivenAgainAfterARestart()
+    {
+        using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);
+        var gone = await server.CreateUserAsync("gone", password: "Gone-Pass-2468");
+        using var goneClient = await server.SignInAsync("gone", "Gone-Pass-2468");
+        await ServerFixture.RequestAsync(goneClient, "SaveDayViewSettings", new { timelineSelectionType = "All", timeSnapInMinutes = 15 });
+        await ServerFixture.RequestAsync(admin, "DeleteUser", new { userId = gone.UserId });
+
+        server.Restart();
+
+        var next = await server.CreateUserAsync("next", password: "Next-Pass-2468");
+        using var nextClient = await server.SignInAsync("next", "Next-Pass-2468");
+        Assert.True(next.UserId > gone.UserId);
+        Assert.Equal("""{"timelineSelectionType":"Untagged","timeSnapInMinutes":1}""", JsonNode.Parse(await nextClient.GetStringAsync("ui-api/generalSettings"))!["dayViewSettings"]!.ToJsonString());
+    }
+
+    [Fact]
     public async Task PrimaryTeamIsOneOfTheUsersTeams()
     {
         using var admin = await server.SignInAsync("admin", ServerFixture.AdminPassword);

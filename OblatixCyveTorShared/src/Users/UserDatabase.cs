@@ -9,11 +9,13 @@ namespace Oblatix.CyveTor.Shared.Users;
 public class UserDatabase : IUserDatabase, IDocumentDatabase
 {
     private const string DocumentType = "User";
+    private const string LastUserIdDocumentType = "LastUserId";
 
     private readonly DocumentDatabase _documentDatabase;
     private readonly SemaphoreSlim _saveLock = new(1, 1);
     private readonly System.Collections.Concurrent.ConcurrentDictionary<int, SemaphoreSlim> _deleteLocks = new();
     private Dictionary<int, ServerUser> _users = new();
+    private int _lastUserId;
 
     public UserDatabase(DocumentDatabase documentDatabase)
     {
@@ -26,6 +28,7 @@ public class UserDatabase : IUserDatabase, IDocumentDatabase
     {
         _users = _documentDatabase.GetAllAsync<ServerUser>(DocumentType, CancellationToken.None).GetAwaiter().GetResult()
             .ToDictionary(u => u.UserId);
+        _lastUserId = _documentDatabase.GetAsync<int>(LastUserIdDocumentType, DocumentType, CancellationToken.None).GetAwaiter().GetResult();
     }
 
     public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => GetAsync(UserDatabaseQuery.All, cancellationToken);
@@ -50,7 +53,14 @@ public class UserDatabase : IUserDatabase, IDocumentDatabase
         await _saveLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            var saved = user.UserId == 0 ? user with { UserId = _users.Keys.DefaultIfEmpty().Max() + 1 } : user;
+            var saved = user;
+            if (user.UserId == 0)
+            {
+                // An id is given once: the highest ever given is kept, so a deleted user's id is not given again.
+                saved = user with { UserId = Math.Max(_lastUserId, _users.Keys.DefaultIfEmpty().Max()) + 1 };
+                await _documentDatabase.SaveAsync(LastUserIdDocumentType, DocumentType, saved.UserId, cancellationToken).ConfigureAwait(false);
+                _lastUserId = saved.UserId;
+            }
 
             await _documentDatabase.SaveAsync(DocumentType, saved.UserId.ToString(), saved, cancellationToken).ConfigureAwait(false);
             _users = new Dictionary<int, ServerUser>(_users) { [saved.UserId] = saved };
