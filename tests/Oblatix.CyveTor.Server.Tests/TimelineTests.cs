@@ -17,6 +17,7 @@ public class TimelineTests(ServerFixture server)
 
         Assert.Equal(HttpStatusCode.OK, (await PostAsync(client, "api/timelines", new { timelineKey = "nina-apps", name = "Apps", schema = new { name = "Application" } })).StatusCode);
         Assert.Equal(HttpStatusCode.Conflict, (await PostAsync(client, "api/timelines", new { timelineKey = "nina-apps", name = "Apps", schema = new { name = "Application" } })).StatusCode);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await PostAsync(client, "api/timelines", new { timelineKey = "nina-apps", name = "Apps", republish = true })).StatusCode);
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await PostAsync(client, "api/timelines", new { timelineKey = "nina-x", name = "X", schema = new { name = "X", baseName = "Unknown" } })).StatusCode);
         var tag = await ReadAsync(await PostAsync(client, "api/timelines", new { name = "Tags", schema = new { name = "Tag" } }));
         Assert.True(tag["isServerTagTimeline"]!.GetValue<bool>());

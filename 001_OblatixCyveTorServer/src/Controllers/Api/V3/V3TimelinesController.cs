@@ -168,6 +168,7 @@ public class V3TimelinesController(
                 await _timelineLockService.LockTimelineForUpdateAsync(timelineResource.TimelineKey, TimeSpan.FromSeconds(3));
             try
             {
+                var changeLogSchema = timelineResource.Schema?.CreateSchema();
                 var existingTimeline = await _timelineService.GetTimelineAsync(timelineResource.TimelineKey);
                 if (existingTimeline is not null)
                 {
@@ -176,6 +177,13 @@ public class V3TimelinesController(
                     if (timelineResource.Republish == true
                         && _timelinesHandlerHelper.CanTimelineBeRepublished(existingTimeline, _userAccessor.User.UserId))
                     {
+                        // A republish with an unsupported schema returns 422 before the old
+                        // timeline is deleted.
+                        if (changeLogSchema is null)
+                        {
+                            return StatusCode(422, "Unsupported schema.");
+                        }
+
                         // The old timeline is deleted before the new one is created under the same
                         // key, while the lock is still held.
                         await _timelineService.DeleteTimelineAsync(timelineResource.TimelineKey, "Republish",
@@ -191,10 +199,6 @@ public class V3TimelinesController(
                     }
                 }
 
-                // The schema is checked only after the existence check. A republish with an
-                // unsupported schema therefore returns 422 after the old timeline has already been
-                // deleted.
-                var changeLogSchema = timelineResource.Schema?.CreateSchema();
                 if (changeLogSchema is null)
                 {
                     return StatusCode(422, "Unsupported schema.");
