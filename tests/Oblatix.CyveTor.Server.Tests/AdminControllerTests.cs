@@ -320,6 +320,8 @@ public class AdminControllerTests(ServerFixture server)
 
         using var zeno = await ClientAsync("zeno", "Zeno-Pass-2468");
         Assert.Equal(HttpStatusCode.Forbidden, (await zeno.GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await zeno.GetAsync("ui-api/setup/checkUser?clientUsername=zeno")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await zeno.PostAsync("ui-api/setup", null)).StatusCode);
     }
 
     [Fact]

@@ -55,6 +55,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
         [Route("checkUser")]
         public async Task<object> CheckUser(string? clientUsername, string? clientPassword, bool updateClientPassword, CancellationToken cancellationToken)
         {
+			_authorizationTokenAccessor.Token.AssertAuthorized(Shared.Security.Operation.ModifyServerSettings);
+
             try
             {
 				if (string.IsNullOrEmpty(clientUsername)) return ClientValidStatus.Invalid;
@@ -101,6 +103,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
         [Route("")]
 		public object Post(CancellationToken cancellationToken)
 		{
+			_authorizationTokenAccessor.Token.AssertAuthorized(Shared.Security.Operation.ModifyServerSettings);
+
 			Response.ContentType = Shared.Http.MediaTypes.ApplicationJson;
 			Response.Headers.Append("Content-Disposition", "attachment; filename=CyveTorTrackerSettings.json");
 
