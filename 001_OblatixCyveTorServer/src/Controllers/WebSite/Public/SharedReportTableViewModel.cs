@@ -15,11 +15,11 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Public
         {
             var groups = Groups;
 
-            if (groups == null)
+            if (groups == null || groups.Length == 0)
             {
                 return true;
             }
-            // An empty, non-null Groups array makes Last throw.
+            // Groups is non-empty here, so Last has an element.
             return groups.Last().IsComplete;
         }
     }
