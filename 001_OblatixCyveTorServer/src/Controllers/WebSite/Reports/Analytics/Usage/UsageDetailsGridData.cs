@@ -33,18 +33,20 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Reports.Analytics.Usage
                 dateRange = dateRange.Where(d => daysOfWeek.Contains(d.DayOfWeek));
             }
 
-            // Day entries from all groups are flattened together, so the same date can appear once
-            // per group.
+            // Day entries from all groups are flattened together, and entries for the same date
+            // are merged into one.
             KeyValuePair<DateOnly, GroupDayWorkSummary[]>[] allDaysSummary =
                 groupedDayWorkSummaries
                     .SelectMany(g => g.Value)
+                    .GroupBy(kv => kv.Key)
+                    .Select(kg => new KeyValuePair<DateOnly, GroupDayWorkSummary[]>(
+                        kg.Key, kg.SelectMany(kv => kv.Value ?? Array.Empty<GroupDayWorkSummary>()).ToArray()))
                     .ToArray()!;
 
             UsageDetailsGridDataItem[] items = dateRange.Select(d =>
                                                 {
-                                                    // SingleOrDefault throws if more than one group has
-                                                    // an entry for this date; with no entry it yields a
-                                                    // default pair whose Value is null.
+                                                    // Each date has at most one merged entry; with no
+                                                    // entry it yields a default pair whose Value is null.
                                                     KeyValuePair<DateOnly, GroupDayWorkSummary[]> daySummary =
                                                         allDaysSummary.SingleOrDefault(ad => ad.Key.Equals(d));
 
