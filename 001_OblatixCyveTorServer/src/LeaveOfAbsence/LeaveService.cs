@@ -525,13 +525,13 @@ public class LeaveService
     {
       userIdsList = [currentUserId];
     }
-    else if (userIds.Length != 0)
+    else if (userIds is { Length: > 0 })
     {
       // For entries containing ";", only the part before the first ";" is parsed. int.Parse throws
       // on text that is not a number.
       userIdsList = userIds.Select(x => x.Contains(";") ? int.Parse(x.Split(";").First()) : int.Parse(x)).ToArray();
     }
-    else if (userIds.Length == 0)
+    else if (userIds is null or { Length: 0 })
     {
       // With no ids, the Team grouping covers only users who belong to some team, with duplicates
       // removed. Any other grouping covers all users.
