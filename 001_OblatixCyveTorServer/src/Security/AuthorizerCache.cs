@@ -181,6 +181,7 @@ namespace Oblatix.CyveTor.Server.Security
             // next refresh; with the cache disabled every refresh call rebuilds.
             _authorizedOperationsByMemberId = [];
             _authorizedResourceIds = [];
+            _timeSinceLastFullUpdate = null;
         }
 
         /// <summary>
