@@ -17,8 +17,8 @@ namespace Oblatix.CyveTor.Server.Setup.Pages.ConfigPages.Authentication;
 public class Authentication : ComponentBase
 {
     public Translation Translation = null!;
-    public bool IsWindows;
-    public string AuthenticationType = null!;
+    public bool IsWindows = true;
+    public string AuthenticationType = "Windows";
 
     [Inject]
     public NavigationManager NavigationManager { get; set; } = null!;
