@@ -57,9 +57,9 @@ public class DatabaseAdministratorCredentials : ComponentBase
 
         Translation = await TranslationCache.GetTranslationAsync();
 
-        // Windows authentication is preselected only for MsSql. For other providers
+        // Windows authentication is preselected only for MsSql on a Windows host. Otherwise
         // AuthenticationType stays null, so the form always requires a username and password.
-        if (DatabaseSetupState.DatabaseProvider == "MsSql")
+        if (DatabaseSetupState.DatabaseProvider == "MsSql" && SystemInfo.Current.IsWindows())
         {
             AuthenticationType = "Windows";
         }
@@ -218,8 +218,8 @@ public class DatabaseAdministratorCredentials : ComponentBase
         builder.CloseElement();
         builder.CloseElement();
 
-        // The authentication choice is offered only on Windows with MsSql. Elsewhere an MsSql
-        // setup keeps the "Windows" value set during initialisation.
+        // The authentication choice is offered only on Windows with MsSql. Elsewhere
+        // AuthenticationType stays null, so a username and password are required.
         if (SystemInfo.Current.IsWindows() && DatabaseSetupState.DatabaseProvider == "MsSql")
         {
             builder.OpenElement(32, "label");
