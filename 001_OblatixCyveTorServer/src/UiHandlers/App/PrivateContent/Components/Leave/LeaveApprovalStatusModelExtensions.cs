@@ -11,7 +11,7 @@ public static class LeaveApprovalStatusModelExtensions
     public static LeaveApprovalStatusModel ToLeaveApprovalStatusModel(this LeaveApprovalStatus leaveApprovalStatus) =>
         leaveApprovalStatus switch
         {
-            LeaveApprovalStatus.Pending => LeaveApprovalStatusModel.Pending,
+            LeaveApprovalStatus.Pending or LeaveApprovalStatus.None => LeaveApprovalStatusModel.Pending,
             LeaveApprovalStatus.Approved => LeaveApprovalStatusModel.Approved,
             LeaveApprovalStatus.NotRequired => LeaveApprovalStatusModel.NotRequired,
             LeaveApprovalStatus.DeleteRequested => LeaveApprovalStatusModel.DeleteRequested,
