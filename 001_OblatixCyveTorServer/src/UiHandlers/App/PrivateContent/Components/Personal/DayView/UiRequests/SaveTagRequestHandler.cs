@@ -165,7 +165,7 @@ public class SaveTagRequestHandler(
 				CreateGroups(groupListIndicesForDate, groupsForDate),
 				activityResults
 					.Select(a => TimelineActivityModel.CreateFromTag(a,
-						result.ActivitiesAfterUpdate.GroupLists[a.GroupListId.MustNotBeNull()].GroupIds.Select(id => result.ActivitiesAfterUpdate.Groups[id]).ToList(),
+						(result.ActivitiesAfterUpdate.GroupLists[a.GroupListId.MustNotBeNull()].GroupIds ?? []).Select(id => result.ActivitiesAfterUpdate.Groups[id]).ToList(),
 						request.Date, dayStartShift, timeline.Schema.Type.Name, null, calculatedActivityIdFactory,
 						result.ActivitiesAfterUpdate.GroupLists[a.GroupListId.MustNotBeNull()]))
 					.OrderBy(a => a.StartTime)
@@ -204,7 +204,7 @@ public class SaveTagRequestHandler(
 		IDictionary<int, ReportGroup> groups)
 	{
 		return groupLists
-			.Select(gl => new { GroupList = gl, Groups = gl.GroupIds.Select(id => groups[id]).ToArray() })
+			.Select(gl => new { GroupList = gl, Groups = (gl.GroupIds ?? []).Select(id => groups[id]).ToArray() })
 			.Select(x => new TimelineGroupModel(null, x.GroupList.GroupListId.ToString(),
 				x.Groups.GetTagName(), x.Groups.IsTagBillable(),
 				$"#{TagUtil.GetColor(x.GroupList.Color, x.Groups, g => g.Color, g => g.SkipColor)}"))
