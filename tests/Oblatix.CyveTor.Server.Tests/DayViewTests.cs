@@ -177,6 +177,7 @@ public class DayViewTests(ServerFixture server)
             Assert.Equal(File.ReadAllBytes(Path.Combine(folder, names[1])), await (await ServerFixture.PostRequestAsync(client, "DownloadScreenshot", new { day.environmentId, url = names[1] })).Content.ReadAsByteArrayAsync());
 
             await ServerFixture.RequestAsync(client, "DeleteTimelineScreenshot", new { day.environmentId, image = names[0] });
+            await ServerFixture.RequestAsync(other, "DeleteTimelineScreenshot", new { day.environmentId, image = names[1] }, HttpStatusCode.Forbidden);
             await ServerFixture.RequestAsync(other, "DeleteScreenshotsInRange", new { timelineKeys = new[] { "ansgar-apps" }, selections = new[] { new { start = day.from, end = day.to } } }, HttpStatusCode.Forbidden);
             await ServerFixture.RequestAsync(client, "DeleteScreenshotsInRange", new { timelineKeys = new[] { "ansgar-apps" }, selections = new[] { new { start = day.from, end = day.to } } });
             Assert.Equal([names[2]], Directory.GetFiles(folder).Select(Path.GetFileName));

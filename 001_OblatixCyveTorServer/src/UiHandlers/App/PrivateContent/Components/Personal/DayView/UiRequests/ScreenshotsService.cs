@@ -34,9 +34,10 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
         private readonly TimelineEnvironmentDatabase _timelineEnvironmentDatabase;
         private readonly ITimelineService _timelineService;
         private readonly TimelineHandlerHelper _timelineHandlerHelper;
+        private readonly TimelineServiceHelper _timelineServiceHelper;
         private readonly IUserAccessor _userAccessor;
 
-        public ScreenshotsService(ScreenshotsDatabase screenshotsDatabase, ScreenshotStorageService screenshotStorageService, ScreenshotCaptureFileService screenshotCaptureFileService, GlobalAppSettings globalAppSettings, TimelineEnvironmentDatabase timelineEnvironmentDatabase, ITimelineService timelineService, TimelineHandlerHelper timelineHandlerHelper, IUserAccessor userAccessor)
+        public ScreenshotsService(ScreenshotsDatabase screenshotsDatabase, ScreenshotStorageService screenshotStorageService, ScreenshotCaptureFileService screenshotCaptureFileService, GlobalAppSettings globalAppSettings, TimelineEnvironmentDatabase timelineEnvironmentDatabase, ITimelineService timelineService, TimelineHandlerHelper timelineHandlerHelper, TimelineServiceHelper timelineServiceHelper, IUserAccessor userAccessor)
         {
             _screenshotsDatabase = screenshotsDatabase;
             _screenshotStorageService = screenshotStorageService;
@@ -45,6 +46,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
             _timelineEnvironmentDatabase = timelineEnvironmentDatabase;
             _timelineService = timelineService;
             _timelineHandlerHelper = timelineHandlerHelper;
+            _timelineServiceHelper = timelineServiceHelper;
             _userAccessor = userAccessor;
         }
 
@@ -63,6 +65,11 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
             }
 
             var userId = environment.OwnerId.Value;
+            if (!await _timelineServiceHelper.HasAccessToTimelineAsync(userId, environment.DeviceDisplayName, environment.Environment.EnvironmentId, TimelineAccessType.ManageAll, cancellationToken).ConfigureAwait(false))
+            {
+                throw new SecurityException("Access denied.");
+            }
+
             var screenshotDocument = await _screenshotsDatabase.GetAsync(userId.ToString(), environment.Environment.EnvironmentId, cancellationToken).ConfigureAwait(false);
             if (screenshotDocument == null)
             {
