@@ -47,9 +47,9 @@ public class GetPersonalLeaveLegendRequestHandler(
         // this call ignores the request's cancellation token.
         var allLeaves = await leaveService.GetAsync(new LeaveQuery([userAccessor.User.UserId], from, to, false), CancellationToken.None).ConfigureAwait(false);
 
-        // The legend totals come from this second query, which is keyed by request.Year as passed,
-        // so with Year 0 it is not switched to the current year like from and to.
-        var leaves = await leaveService.GetWithUserAsync(request.Year, true, cancellationToken).ConfigureAwait(false);
+        // The legend totals come from this second query, which is keyed by the same resolved year
+        // as from and to.
+        var leaves = await leaveService.GetWithUserAsync(from.Year, true, cancellationToken).ConfigureAwait(false);
 
         var rangeService = rangeServiceProvider.Create();
 
@@ -63,7 +63,7 @@ public class GetPersonalLeaveLegendRequestHandler(
 
         if (enabled)
             annualLeaveRemaining = await annualLeaveReader.GetAnnualLeaveRemainingAsync(
-                    request.Year, request.Year, [userAccessor.User.UserId], allLeaves.Where(x => x.LeaveTypeId == annualLeaveType.Id), Array.Empty<UserLeaveInterval>(), CancellationToken.None)
+                    from.Year, from.Year, [userAccessor.User.UserId], allLeaves.Where(x => x.LeaveTypeId == annualLeaveType.Id), Array.Empty<UserLeaveInterval>(), CancellationToken.None)
                 .SingleAsync(cancellationToken).ConfigureAwait(false);
 
         // Working days are summed per leave type, so weekend and work-free days inside a leave do
