@@ -64,9 +64,9 @@ public class GetAnnualLeaveSummaryRequestHandler(LeaveService leaveService, Leav
 
         if (settingsSnapshot.GetAnnualLeaveAllowanceEnabled())
         {
-            // The remaining allowance is read for request.Year as given, so a Year of 0 is passed
-            // through here unchanged rather than resolved to the current year.
-            IReadOnlyDictionary<int, AnnualLeaveRemaining> annualLeaveRemainingByUserId = await annualLeaveReader.GetAnnualLeaveRemainingAsync(from: request.Year, to: request.Year,
+            // The remaining allowance is read for the resolved year, so a Year of 0 means the
+            // current year here as well.
+            IReadOnlyDictionary<int, AnnualLeaveRemaining> annualLeaveRemainingByUserId = await annualLeaveReader.GetAnnualLeaveRemainingAsync(from: from.Year, to: from.Year,
             users.Select(u => u.UserId), leaves.Where(x => x.LeaveTypeId == annualLeaveType.Id), [], cancellationToken)
                 .ToDictionaryAsync(l => l.UserId, cancellationToken: cancellationToken).ConfigureAwait(false);
 
@@ -74,7 +74,7 @@ public class GetAnnualLeaveSummaryRequestHandler(LeaveService leaveService, Leav
             // every listed user has an allowance entry.
             createAnnualLeaveRemainingForUser = userId => annualLeaveRemainingByUserId.TryGetValue(userId, out var remaining)
                 ? YearAnnualLeaveRemainingModel.Create(remaining)
-                : YearAnnualLeaveRemainingModel.CreateEmpty(userId, request.Year);
+                : YearAnnualLeaveRemainingModel.CreateEmpty(userId, from.Year);
         }
 
         // Users are kept when ShouldDisplayUser allows it, given whether ActiveStatus is 4 and
