@@ -32,8 +32,10 @@ public class ExportSearchResultRequestHandler : IRequestHandler<ExportSearchResu
         Enum.TryParse<ExportType>(request.ExportType, true, out var exportType);
 
         // Only the last path segment is kept, so "reports/x.csv" becomes "x.csv". The file is
-        // written and reopened under that bare name, relative to the process working directory.
-        var fileName = GetExportFileName(request.FileName);
+        // written and reopened under that bare name, inside a new directory of its own under the temp path.
+        var exportDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var fileName = Path.Combine(exportDir, GetExportFileName(request.FileName));
+        Directory.CreateDirectory(exportDir);
 
         // Devices, timeline types, range and filter come from the request. The slots for max end
         // time, max count and only-untagged are left at their defaults, and the user id always
@@ -55,8 +57,8 @@ public class ExportSearchResultRequestHandler : IRequestHandler<ExportSearchResu
             .ConfigureAwait(false);
 
         // The file is opened only after the export has been awaited, so it is complete when the
-        // stream is handed back.
-        return new FileStreamResponse(File.Open(fileName, FileMode.Open));
+        // stream is handed back, and it is removed once the stream is closed.
+        return new FileStreamResponse(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose));
     }
 
     /// <summary>
