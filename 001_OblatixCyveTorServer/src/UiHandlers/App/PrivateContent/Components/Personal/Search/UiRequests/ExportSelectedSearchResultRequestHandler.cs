@@ -31,8 +31,11 @@ public class ExportSelectedSearchResultRequestHandler : IRequestHandler<ExportSe
         // ExportType value.
         Enum.TryParse<ExportType>(request.ExportType, true, out var exportType);
 
-        // Only the file name part is kept, so no directory from the request is used.
-        var fileName = GetExportFileName(request.FileName);
+        // Only the file name part is kept, so no directory from the request is used. It is written
+        // inside a new directory of its own under the temp path, so the download keeps that name.
+        var exportDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var fileName = Path.Combine(exportDir, GetExportFileName(request.FileName));
+        Directory.CreateDirectory(exportDir);
 
         // Exports only the activities the client chose. They are scoped to the signed-in user's
         // id, not to any id in the request.
@@ -45,8 +48,9 @@ public class ExportSelectedSearchResultRequestHandler : IRequestHandler<ExportSe
                 cancellationToken)
             .ConfigureAwait(false);
 
-        // Opened after the export has finished, and from the same bare name the export wrote to.
-        return new FileStreamResponse(File.Open(fileName, FileMode.Open));
+        // Opened after the export has finished, from the same per-request path the export wrote to,
+        // and removed once the stream is closed.
+        return new FileStreamResponse(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose));
     }
 
     private static string GetExportFileName(string fileName)
