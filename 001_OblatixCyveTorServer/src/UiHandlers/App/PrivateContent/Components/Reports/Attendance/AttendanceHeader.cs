@@ -49,7 +49,7 @@ public class AttendanceHeader
         // Each user listed on a workday counts once; a day with no user list adds zero.
         TotalWorkdays = items.Sum(x => x.Users?.Count(_ => x.DayType.Type == DayWorkType.WorkDay) ?? 0);
         TotalActiveWorkdays = items.Sum(x => x.Users?.Count(u => u?.AttendanceStatus == AttendanceStatus.Active) ?? 0);
-        TotalAbsentWorkdays = items.Sum(x => x.Users?.Count(u => x.LeaveTypesWithUsers == null || x.LeaveTypesWithUsers.Any(l => l.Usernames.Contains(u?.DisplayName))) ?? 0);
+        TotalAbsentWorkdays = items.Sum(x => x.Users?.Count(u => u?.AttendanceStatus == AttendanceStatus.Absent && (x.LeaveTypesWithUsers == null || !x.LeaveTypesWithUsers.Any(l => l.Usernames.Contains(u?.DisplayName)))) ?? 0);
         TotalActiveWorkFreeDays = items.Sum(x => (x.DayType.Type == default(DayWorkType) && x.Users != null) ? x.Users.Count(u => u?.AttendanceStatus == AttendanceStatus.Active) : 0);
         // Leave days count only on workdays, one per listed username.
         TotalLeaveDays = items.Where(x => x.DayType.Type == DayWorkType.WorkDay).Sum(x => x.LeaveTypesWithUsers?.Sum(l => l.Usernames.Length) ?? 0);
