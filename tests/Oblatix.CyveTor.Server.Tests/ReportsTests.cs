@@ -67,6 +67,20 @@ public class ReportsTests(ServerFixture server)
         var rows = (await export.Content.ReadAsStringAsync()).TrimStart('\uFEFF').Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(r => r.TrimEnd('\r').Split(',')).ToArray();
         Assert.Equal(["Active", "Active", "Absent"], rows[1..4].Select(r => r[2]));
         Assert.Equal(HttpStatusCode.InternalServerError, (await ServerFixture.PostRequestAsync(admin, "AttendanceExportUserDetails", new { week.from, week.to, week.userIds, groupBy = 1, exportType = "Pdf" })).StatusCode);
+
+        // Under Month grouping of several users, each row counts its own user's leave, not the team's.
+        var ivrun = await server.CreateUserAsync("ivrun", password: "Ivrun-Pass-1357");
+        await server.Resolve<TeamDatabase>().SaveAsync(new Team(0, "Ivar's team", [new TeamMember(ivar.UserId, null), new TeamMember(ivrun.UserId, null)], null), CancellationToken.None);
+        using var ivrunClient = await server.SignInAsync("ivrun", "Ivrun-Pass-1357");
+        ivrunClient.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "ivrun-pc");
+        await ServerFixture.V3PostAsync(ivrunClient, "api/timelines", new { timelineKey = "ivrun-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(ivrunClient, "api/timelines/ivrun-apps/changes", new
+        {
+            schema = new { name = "Application" },
+            changes = new[] { new { entityId = "j1", values = new { start = "2026-11-03T08:00:00Z", end = "2026-11-03T12:00:00Z", name = "Editor" } } }
+        });
+        var month = (await ServerFixture.RequestAsync(admin, "GetAttendanceReports", new { week.from, week.to, userIds = new[] { ivar.UserId.ToString(), ivrun.UserId.ToString() }, groupBy = 1 }))["items"]!.AsArray();
+        Assert.Equal("ivar:1|ivrun:0", string.Join("|", month.Select(i => $"{i!["groupName"]}:{i["leaveWorkdaysCount"]}").Order()));
     }
 
     [Fact]

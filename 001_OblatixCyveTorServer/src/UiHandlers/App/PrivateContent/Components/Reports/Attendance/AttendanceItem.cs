@@ -51,6 +51,7 @@ public class AttendanceItem
                 fromDate,
                 toDate,
                 groupByUnit,
+                isSingleUser,
                 rangeService,
                 teams,
                 leavesGroupedByUser);
@@ -130,12 +131,13 @@ public class AttendanceItem
     }
 
     /// <summary>
-    /// Returns one leave entry per user, or one per team when the grouping is Month.
+    /// Returns one leave entry per user, or one per team for a single user under Month grouping.
     /// </summary>
     private static LeaveByGroup[] CreateDataForAttendanceDetailsAsync(
         DateOnly from,
         DateOnly to,
         GroupByUnit groupByUnit,
+        bool isSingleUser,
         RangeService rangeService,
         Team[] teams,
         IGrouping<LeaveUserModel, LeaveWithUser>[] leavesGroupedByUser)
@@ -153,7 +155,8 @@ public class AttendanceItem
             .Where(x => x.LeaveWorkDays.Length != 0)
             .ToArray();
 
-        if (groupByUnit is not GroupByUnit.Month)
+        // Rows of several users are users under Month grouping too, so each gets its own leave.
+        if (groupByUnit is not GroupByUnit.Month || !isSingleUser)
         {
             return usersLeaves;
         }
@@ -212,11 +215,10 @@ public class AttendanceItem
                                                      (groupId.Contains(';') ? groupId.Split(";").First() : groupId));
         }
 
-        // For several users under Month grouping, the leave days of all teams are merged. A day
-        // shared by two teams appears twice, which inflates the leave count.
-        return new LeaveByGroup
-        {
-            LeaveWorkDays = leavesByGroups.SelectMany(l => l.LeaveWorkDays).ToArray()
-        };
+        // For several users under Month grouping, the user's entry matching the group id is used.
+        return groupId is null
+            ? null
+            : leavesByGroups.FirstOrDefault(l => l.GroupId ==
+                                                 (groupId.Contains(';') ? groupId.Split(";").First() : groupId));
     }
 }
