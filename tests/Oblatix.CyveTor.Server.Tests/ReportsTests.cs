@@ -70,7 +70,7 @@ public class ReportsTests(ServerFixture server)
 
         // Under Month grouping of several users, each row counts its own user's leave, not the team's.
         var ivrun = await server.CreateUserAsync("ivrun", password: "Ivrun-Pass-1357");
-        await server.Resolve<TeamDatabase>().SaveAsync(new Team(0, "Ivar's team", [new TeamMember(ivar.UserId, null), new TeamMember(ivrun.UserId, null)], null), CancellationToken.None);
+        var team = await server.Resolve<TeamDatabase>().SaveAsync(new Team(0, "Ivar's team", [new TeamMember(ivar.UserId, null), new TeamMember(ivrun.UserId, null)], null), CancellationToken.None);
         using var ivrunClient = await server.SignInAsync("ivrun", "Ivrun-Pass-1357");
         ivrunClient.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "ivrun-pc");
         await ServerFixture.V3PostAsync(ivrunClient, "api/timelines", new { timelineKey = "ivrun-apps", name = "Apps", schema = new { name = "Application" } });
@@ -81,6 +81,9 @@ public class ReportsTests(ServerFixture server)
         });
         var month = (await ServerFixture.RequestAsync(admin, "GetAttendanceReports", new { week.from, week.to, userIds = new[] { ivar.UserId.ToString(), ivrun.UserId.ToString() }, groupBy = 1 }))["items"]!.AsArray();
         Assert.Equal("ivar:1|ivrun:0", string.Join("|", month.Select(i => $"{i!["groupName"]}:{i["leaveWorkdaysCount"]}").Order()));
+        // A team's export by user gives each member's days.
+        var teamExport = await ServerFixture.PostRequestAsync(admin, "AttendanceExportUserDetails", new { week.from, week.to, teamId = team.TeamId, userIds = Array.Empty<string>(), groupBy = 0, attendanceFilter = "1", exportType = "Csv" });
+        Assert.Equal(["ivar", "ivrun"], (await teamExport.Content.ReadAsStringAsync()).Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(r => r.Split(',')[0]).Distinct().Order());
     }
 
     [Fact]

@@ -189,9 +189,8 @@ public class AttendanceService(
 
 		if (teamId.HasValue)
 		{
-			// With a team, the call is expected to return exactly one group; Single throws if the
-			// team filter leaves none or several.
-			var (group, details) = (await GetAttendanceAndLeaveDetailsAsync(
+			// With a team, every group the call returns is added; there may be none or several.
+			foreach (var (group, details) in (await GetAttendanceAndLeaveDetailsAsync(
 				from,
 				to,
 				teamId,
@@ -205,9 +204,10 @@ public class AttendanceService(
 				true,
 				currentUserId,
 				cancellationToken
-				).ConfigureAwait(false)).Single();
-
-			result.Add(group, details);
+				).ConfigureAwait(false)))
+			{
+				result.Add(group, details);
+			}
 		}
 		else
 		{
