@@ -149,14 +149,14 @@ public class ProductivityAndCategoriesTopGroupsService
 
                 // Only yielded models count toward the cap; groups that were skipped above do not.
                 count++;
-                if (count >= 50)
+                if (maxResultCount is { } max && count >= (long)startAt + max)
                     break;
             }
         }
 
-        // GetModelsAsync stops after 50 matches counted before Skip, so paging only moves within
-        // those first 50. For example, startAt 40 returns at most 10 items.
-        var result = await GetModelsAsync().Skip(startAt).Take(50).ToArrayAsync(cancellationToken)
+        // GetModelsAsync stops once startAt plus maxResultCount matches have been yielded, so Skip
+        // and Take page over the matches in report order. A null maxResultCount means no limit.
+        var result = await GetModelsAsync().Skip(startAt).Take(maxResultCount ?? int.MaxValue).ToArrayAsync(cancellationToken)
             .ConfigureAwait(false);
         return result;
     }
