@@ -112,6 +112,7 @@ public class ConnectionsTests(ServerFixture server)
             await server.CreateUserAsync("fritjof", password: "Fritjof-Pass-1357");
             using var fritjof = await server.SignInAsync("fritjof", "Fritjof-Pass-1357");
             Assert.Equal("Error", (await PostAsync(fritjof, "scoro/userSettings", new { username = "elof.s", password = "elof-scoro-pw" }))["type"]!.GetValue<string>());
+            Assert.NotEqual("Error", (await PostAsync(elof, "scoro/userSettings", new { username = "elof.s", password = "elof-scoro-pw" }))["type"]?.GetValue<string>());
 
             var settings = new { startingTags = "Scoro", showResolved = false, resolvedWithinDays = (int?)null, assigned = true, syncToScoro = true };
             Assert.Equal("startingTags", (await PostAsync(admin, "scoro/settings", settings with { startingTags = "Scoro, Bad\ttag" }))["errorModels"]![0]!["fieldId"]!.GetValue<string>());

@@ -368,6 +368,7 @@ public class SettingsService
             updater.DeleteScoro();
             await updater.CommitAsync().ConfigureAwait(false);
             await _syncReportDatabase.DeleteAllAsync().ConfigureAwait(false);
+            await _syncedTimeEntriesDatabase.DeleteAllForTenantAsync().ConfigureAwait(false);
             // In multitenant mode tag combinations are removed for the current user; otherwise
             // null is passed for the global scope.
             await _tagCombinationsCache.DeleteFromCacheAndDatabaseAsync(_multitenancySettings.Enabled ? _userAccessor.User.UserId : null).ConfigureAwait(false);
@@ -422,6 +423,7 @@ public class SettingsService
         }
 
         var users = (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
+            .Where(user => user.UserId != _userAccessor.User.UserId)
             .Select(user => _globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(_ie))
             .Any(userData => userData?.UserId == userId);
         
