@@ -20,6 +20,7 @@ public class ApiV2Tests(ServerFixture server)
 
         Assert.Equal(HttpStatusCode.OK, (await PublishAsync(client, "v2-docs", "DocumentActivity", "v2-desk")).StatusCode);
         Assert.Equal((HttpStatusCode) 422, (await PublishAsync(client, "v2-bad", "FooActivity", "v2-desk")).StatusCode);
+        Assert.Equal((HttpStatusCode) 422, (await PublishAsync(client, "v2-docs", "FooActivity", "v2-desk")).StatusCode);
 
         var list = JsonNode.Parse(await client.GetStringAsync("api/timelines?timelineKey=v2-docs"))!["timelines"]!.AsArray();
         var timelineId = list.Single()!["timelineId"]!.GetValue<string>();

@@ -117,6 +117,17 @@ public class TimelinesController : Controller
         {
             try
             {
+                var schema = LegacyTimelineTypeSchemaMap.GetSchema(
+                    timelineResource.TimelineType.TypeName, timelineResource.TimelineType.GenericTypeName);
+
+                // An unknown type pair returns 422 before any republish delete runs, so the old
+                // timeline stays.
+                if (schema == null)
+                {
+                    return StatusCode(422, "Invalid timeline type or generic type " +
+                                           $"('{timelineResource.TimelineType.TypeName}', '{timelineResource.TimelineType.GenericTypeName}'.");
+                }
+
                 var legacyTimeline = await _timelineService.GetTimelineAsync(timelineResource.TimelineKey, CancellationToken.None);
 
                 // Republishing deletes the existing timeline first, but only when the helper
@@ -125,17 +136,6 @@ public class TimelinesController : Controller
                 if (legacyTimeline != null && _timelinesHandlerHelper.CanTimelineBeRepublished(legacyTimeline, _userAccessor.User.UserId))
                 {
                     await _timelineService.DeleteTimelineAsync(timelineResource.TimelineKey, "Republish", SystemEnvironment.CreateFromLegacy(timelineResource.ClientEnvironment), CancellationToken.None);
-                }
-
-                var schema = LegacyTimelineTypeSchemaMap.GetSchema(
-                    timelineResource.TimelineType.TypeName, timelineResource.TimelineType.GenericTypeName);
-
-                // An unknown type pair returns 422 after any republish delete has already run, so
-                // the old timeline is gone without a replacement.
-                if (schema == null)
-                {
-                    return StatusCode(422, "Invalid timeline type or generic type " +
-                                           $"('{timelineResource.TimelineType.TypeName}', '{timelineResource.TimelineType.GenericTypeName}'.");
                 }
 
                 var timelineBase = CreateTimeline.MasterWithActivitiesUpdateProtocol(
