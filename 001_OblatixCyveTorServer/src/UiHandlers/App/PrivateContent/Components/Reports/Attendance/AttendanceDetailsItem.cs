@@ -52,7 +52,7 @@ public class AttendanceDetailsItem
                         // an attendance record, so the Users array can hold nulls.
                         if (leaveTypeWithUsers == null || !leaveTypeWithUsers.SelectMany(l => l.Usernames).Contains(x.Key.Name))
                         {
-                            return CreateAttendanceUser2(minActiveTimeInSeconds, x, d, today, attendanceFilter, isSingleUser, dayStartShift);
+                            return CreateAttendanceUser(minActiveTimeInSeconds, x, d, today, attendanceFilter, isSingleUser, dayStartShift);
                         }
 
                         // The null keeps the array aligned with groupedDayWorkSummaries rather
@@ -65,7 +65,7 @@ public class AttendanceDetailsItem
         }).ToArray();
     }
     
-    private static AttendanceUser? CreateAttendanceUser2(int minActiveTimeInSeconds, KeyValuePair<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>> groupDayWorkSummary, DateOnly date, DateOnly today, int attendanceFilter, bool isSingleUser, DayStartShift dayStartShift)
+    private static AttendanceUser? CreateAttendanceUser(int minActiveTimeInSeconds, KeyValuePair<DayWorkSummaryGroup, Dictionary<DateOnly, GroupDayWorkSummary[]>> groupDayWorkSummary, DateOnly date, DateOnly today, int attendanceFilter, bool isSingleUser, DayStartShift dayStartShift)
     {
         var daySummary = groupDayWorkSummary.Value.SingleOrDefault(ad => ad.Key == date);
         if (daySummary.Value.IsNullOrEmpty())
