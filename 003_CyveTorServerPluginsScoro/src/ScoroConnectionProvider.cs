@@ -9,14 +9,14 @@ namespace CyveTor.Server.Plugins.Scoro;
 /// The Scoro connection: its configuration for the administrators, and for a user, once it is
 /// configured, the user's own Scoro user (or the kind that adds it).
 /// </summary>
-public class ScoroConnectionProvider(GlobalAppSettings globalAppSettings, IE ie, TranslationCache translationCache, ConnectionUrls connectionUrls) : IConnectionProvider
+public class ScoroConnectionProvider(GlobalAppSettings globalAppSettings, ISecretEncryption encryption, TranslationCache translationCache, ConnectionUrls connectionUrls) : IConnectionProvider
 {
     private const string Description = "Scoro tasks as tags, tagged time as Scoro time entries";
 
     public async Task<Connection[]> GetConnectionsConfigurationAsync(CancellationToken cancellationToken)
     {
         var translation = await translationCache.GetTranslationAsync(false, cancellationToken).ConfigureAwait(false);
-        var configuration = globalAppSettings.GetSnapshot().GetScoroConfiguration(ie);
+        var configuration = globalAppSettings.GetSnapshot().GetScoroConfiguration(encryption);
         var configure = new ConnectionAction(translation.Mapper["configuration"], connectionUrls.ApiAction("configure"), actionType: ConnectionActionType.Get);
         ConnectionAction[] actions = configuration == null
             ? [configure]
@@ -32,7 +32,7 @@ public class ScoroConnectionProvider(GlobalAppSettings globalAppSettings, IE ie,
     public async Task<Connection[]> GetMyConnectionsAsync(CancellationToken cancellationToken)
     {
         var translation = await translationCache.GetTranslationAsync(false, cancellationToken).ConfigureAwait(false);
-        return globalAppSettings.GetSnapshot().GetScoroUserData(ie) is { } user
+        return globalAppSettings.GetSnapshot().GetScoroUserData(encryption) is { } user
             ?
             [
                 new Connection(Name(translation), user.Username, Name(translation),
@@ -48,7 +48,7 @@ public class ScoroConnectionProvider(GlobalAppSettings globalAppSettings, IE ie,
     {
         var translation = await translationCache.GetTranslationAsync(false, cancellationToken).ConfigureAwait(false);
         var snapshot = globalAppSettings.GetSnapshot();
-        return snapshot.GetScoroConfiguration(ie) != null && snapshot.GetScoroUserData(ie) == null
+        return snapshot.GetScoroConfiguration(encryption) != null && snapshot.GetScoroUserData(encryption) == null
             ? [new ConnectionType(Name(translation), Description, UserSettingsAction(translation), ScoroPlugin.IconName)]
             : [];
     }
@@ -57,8 +57,8 @@ public class ScoroConnectionProvider(GlobalAppSettings globalAppSettings, IE ie,
     {
         var translation = await translationCache.GetTranslationAsync(false, cancellationToken).ConfigureAwait(false);
         var snapshot = globalAppSettings.GetSnapshot();
-        return snapshot.GetScoroConfiguration(ie) != null
-            ? [new OnboardingConnection(ScoroPlugin.Id, Name(translation), Description, snapshot.GetScoroUserData(ie) != null, UserSettingsAction(translation), ScoroPlugin.IconName)]
+        return snapshot.GetScoroConfiguration(encryption) != null
+            ? [new OnboardingConnection(ScoroPlugin.Id, Name(translation), Description, snapshot.GetScoroUserData(encryption) != null, UserSettingsAction(translation), ScoroPlugin.IconName)]
             : [];
     }
 

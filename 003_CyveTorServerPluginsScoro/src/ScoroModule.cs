@@ -20,7 +20,7 @@ public class ScoroModule : Module
     {
         var connectionUrls = new ConnectionUrls(ScoroPlugin.Id);
         builder.Register(_ => new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>()).SingleInstance();
-        builder.RegisterType<ServerKeyEncryption>().As<IE>().SingleInstance();
+        builder.RegisterType<ServerKeyEncryption>().As<ISecretEncryption>().SingleInstance();
         builder.RegisterType<DataAccessApi>().SingleInstance();
         builder.RegisterType<DataProvider>().SingleInstance();
         builder.RegisterType<TagCombinationsCache>().SingleInstance();

@@ -15,14 +15,14 @@ public class DataAccessApi
 {
     private readonly IHttpClientFactory _httpClientFactory;
     private readonly GlobalAppSettings _globalAppSettings;
-    private readonly IE _ie;
+    private readonly ISecretEncryption _encryption;
     private readonly TimeProvider _timeProvider;
 
-    public DataAccessApi(IHttpClientFactory httpClientFactory, GlobalAppSettings globalAppSettings, IE ie, TimeProvider timeProvider)
+    public DataAccessApi(IHttpClientFactory httpClientFactory, GlobalAppSettings globalAppSettings, ISecretEncryption encryption, TimeProvider timeProvider)
     {
         _httpClientFactory = httpClientFactory;
         _globalAppSettings = globalAppSettings;
-        _ie = ie;
+        _encryption = encryption;
         _timeProvider = timeProvider;
     }
 
@@ -213,7 +213,7 @@ public class DataAccessApi
     {
         // Reads the same settings snapshot as GetConfiguration and throws the same way when the
         // settings are missing.
-        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_ie);
+        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_encryption);
 
         if (configuration == null)
         {
@@ -248,7 +248,7 @@ public class DataAccessApi
 
     public async Task DeleteTimeEntryAsync(int timeEntryId, CancellationToken cancellationToken)
     {
-        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_ie);
+        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_encryption);
 
         if (configuration == null)
         {
@@ -374,7 +374,7 @@ public class DataAccessApi
     /// </summary>
     private Configuration GetConfiguration()
     {
-        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_ie);
+        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_encryption);
 
         if (configuration == null)
         {

@@ -13,17 +13,17 @@ public static class ScoroSettingsExtensions
     private const string SettingsKey = "scoro.settings";
     private const string SyncStartDateKey = "scoro.syncStartDate";
 
-    public static Configuration? GetScoroConfiguration(this IGlobalAppSettingsSnapshot snapshot, IE ie) =>
-        snapshot.Get<Configuration?>(ConfigurationKey) is { } stored ? stored with { ApiKey = ie.Decrypt(stored.ApiKey) } : null;
+    public static Configuration? GetScoroConfiguration(this IGlobalAppSettingsSnapshot snapshot, ISecretEncryption encryption) =>
+        snapshot.Get<Configuration?>(ConfigurationKey) is { } stored ? stored with { ApiKey = encryption.Decrypt(stored.ApiKey) } : null;
 
-    public static void SetScoroConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, IE ie) =>
-        updater.Update(ConfigurationKey, configuration with { ApiKey = ie.Encrypt(configuration.ApiKey) });
+    public static void SetScoroConfiguration(this IGlobalAppSettingsUpdater updater, Configuration configuration, ISecretEncryption encryption) =>
+        updater.Update(ConfigurationKey, configuration with { ApiKey = encryption.Encrypt(configuration.ApiKey) });
 
-    public static ScoroUser? GetScoroUserData(this IGlobalAppSettingsSnapshot snapshot, IE ie) =>
-        snapshot.Get<ScoroUser?>(UserKey) is { } stored ? stored with { UserToken = ie.Decrypt(stored.UserToken) } : null;
+    public static ScoroUser? GetScoroUserData(this IGlobalAppSettingsSnapshot snapshot, ISecretEncryption encryption) =>
+        snapshot.Get<ScoroUser?>(UserKey) is { } stored ? stored with { UserToken = encryption.Decrypt(stored.UserToken) } : null;
 
-    public static void SetScoroUserData(this IGlobalAppSettingsUpdater updater, ScoroUser user, IE ie) =>
-        updater.Update(UserKey, user with { UserToken = ie.Encrypt(user.UserToken) });
+    public static void SetScoroUserData(this IGlobalAppSettingsUpdater updater, ScoroUser user, ISecretEncryption encryption) =>
+        updater.Update(UserKey, user with { UserToken = encryption.Encrypt(user.UserToken) });
 
     public static ScoroSettings? GetScoroSettings(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<ScoroSettings?>(SettingsKey);
 

@@ -32,7 +32,7 @@ public class SettingsService
     private const int DefaultResoledDays = 30;
     private readonly GlobalAppSettings _globalAppSettings;
     private readonly TranslationCache _translationCache;
-    private readonly IE _ie;
+    private readonly ISecretEncryption _encryption;
     private readonly ConnectionUrls _connectionUrls;
     private readonly DataProvider _dataProvider;
     private readonly SyncScheduler _syncScheduler;
@@ -47,11 +47,11 @@ public class SettingsService
     private readonly StartingTagsValidator _startingTagsValidator;
     private readonly ScoroSyncedTimeEntriesDatabase _syncedTimeEntriesDatabase;
 
-    public SettingsService(GlobalAppSettings globalAppSettings, TranslationCache translationCache, IE ie, ConnectionUrls connectionUrls, DataProvider dataProvider, SyncScheduler syncScheduler, IUserDatabase userDatabase, ScoroSyncReportDatabase syncReportDatabase, IMultitenancySettings multitenancySettings, ILogger<SettingsService> logger, LongRunningTaskRunner longRunningTaskRunner, IUserAccessor userAccessor, ScoroTagCombinationsUpdater tagCombinationsUpdater, TagCombinationsCache tagCombinationsCache, StartingTagsValidator startingTagsValidator, ScoroSyncedTimeEntriesDatabase syncedTimeEntriesDatabase)
+    public SettingsService(GlobalAppSettings globalAppSettings, TranslationCache translationCache, ISecretEncryption encryption, ConnectionUrls connectionUrls, DataProvider dataProvider, SyncScheduler syncScheduler, IUserDatabase userDatabase, ScoroSyncReportDatabase syncReportDatabase, IMultitenancySettings multitenancySettings, ILogger<SettingsService> logger, LongRunningTaskRunner longRunningTaskRunner, IUserAccessor userAccessor, ScoroTagCombinationsUpdater tagCombinationsUpdater, TagCombinationsCache tagCombinationsCache, StartingTagsValidator startingTagsValidator, ScoroSyncedTimeEntriesDatabase syncedTimeEntriesDatabase)
     {
         _globalAppSettings = globalAppSettings;
         _translationCache = translationCache;
-        _ie = ie;
+        _encryption = encryption;
         _connectionUrls = connectionUrls;
         _dataProvider = dataProvider;
         _syncScheduler = syncScheduler;
@@ -70,7 +70,7 @@ public class SettingsService
     public async Task<ConnectionForm> GetConfigurationFormAsync()
     {
         var translation = await _translationCache.GetTranslationAsync().ConfigureAwait(false);
-        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_ie);
+        var configuration = _globalAppSettings.GetSnapshot().GetScoroConfiguration(_encryption);
 
         return new ConnectionForm(
                 $"{translation.Mapper.GetValueOrDefault(SourceName)} - {translation.Mapper.GetValueOrDefault("configuration")} ",
@@ -92,7 +92,7 @@ public class SettingsService
 
     public async Task<ConnectionForm> GetUserSettingsFormAsync(CancellationToken cancellationToken)
     {
-        var user = _globalAppSettings.GetSnapshot().GetScoroUserData(_ie);
+        var user = _globalAppSettings.GetSnapshot().GetScoroUserData(_encryption);
         var translation = await _translationCache.GetTranslationAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
         return new ConnectionForm(
                 translation.Mapper["scoro.settings"],
@@ -115,7 +115,7 @@ public class SettingsService
         var snapshot = _globalAppSettings.GetSnapshot();
         var settings = snapshot.GetScoroSettings();
 
-        var configuration = snapshot.GetScoroConfiguration(_ie);
+        var configuration = snapshot.GetScoroConfiguration(_encryption);
 
         try
         {
@@ -186,7 +186,7 @@ public class SettingsService
         var updater = _multitenancySettings.Enabled ? await _globalAppSettings.GetUpdaterAsync().ConfigureAwait(false) : await _globalAppSettings.GetUpdaterForGlobalScopeAsync().ConfigureAwait(false);
         try
         {
-            updater.SetScoroConfiguration(Configuration.FromForm(form), _ie);
+            updater.SetScoroConfiguration(Configuration.FromForm(form), _encryption);
 
             await updater.CommitAsync().ConfigureAwait(false);
 
@@ -209,7 +209,7 @@ public class SettingsService
     public async Task<ConnectionAction> SaveUserSettingsFormAsync(UserSettingsForm form, CancellationToken cancellationToken)
     {
         var snapshot = _globalAppSettings.GetSnapshot();
-        var userData = snapshot.GetScoroUserData(_ie);
+        var userData = snapshot.GetScoroUserData(_encryption);
         // The password field is pre-filled with this placeholder when a token exists, so an
         // unchanged placeholder plus the same username means nothing was edited and no new
         // authentication is needed. A changed username with the placeholder still goes to
@@ -245,7 +245,7 @@ public class SettingsService
         var updater = await _globalAppSettings.GetUpdaterAsync();
         try
         {
-            updater.SetScoroUserData(new ScoroUser(form.Username, userToken.Settings.UserId, userToken.Token), _ie);
+            updater.SetScoroUserData(new ScoroUser(form.Username, userToken.Settings.UserId, userToken.Token), _encryption);
 
             await updater.CommitAsync().ConfigureAwait(false);
         
@@ -396,7 +396,7 @@ public class SettingsService
         var users = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
         foreach (var user in users)
         {
-            if (_globalAppSettings.GetSnapshot(new[] { new SettingsScope("User", user.UserId.ToString()) }).GetScoroUserData(_ie) == null)
+            if (_globalAppSettings.GetSnapshot(new[] { new SettingsScope("User", user.UserId.ToString()) }).GetScoroUserData(_encryption) == null)
             {
                 continue;
             }
@@ -424,7 +424,7 @@ public class SettingsService
 
         var users = (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
             .Where(user => user.UserId != _userAccessor.User.UserId)
-            .Select(user => _globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(_ie))
+            .Select(user => _globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(_encryption))
             .Any(userData => userData?.UserId == userId);
         
         return users;

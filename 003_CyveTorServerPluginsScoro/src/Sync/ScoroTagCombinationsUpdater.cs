@@ -18,14 +18,14 @@ namespace CyveTor.Server.Plugins.Scoro.Sync;
 /// the sync finds the task again by the tags of an activity). With AssignedOnly each user with a Scoro user gets the tasks
 /// related to that Scoro user; otherwise everyone gets them all.
 /// </summary>
-public class ScoroTagCombinationsUpdater(GlobalAppSettings globalAppSettings, IE ie, DataProvider dataProvider, TagCombinationsCache tagCombinationsCache,
+public class ScoroTagCombinationsUpdater(GlobalAppSettings globalAppSettings, ISecretEncryption encryption, DataProvider dataProvider, TagCombinationsCache tagCombinationsCache,
     IUserDatabase userDatabase, IUserAccessor userAccessor) : ITagSource
 {
     public async Task InitStoredTagCombinationForTenantAsync(CancellationToken cancellationToken)
     {
         var snapshot = globalAppSettings.GetSnapshot();
         var settings = snapshot.GetScoroSettings();
-        if (settings == null || snapshot.GetScoroConfiguration(ie) == null)
+        if (settings == null || snapshot.GetScoroConfiguration(encryption) == null)
         {
             return;
         }
@@ -40,7 +40,7 @@ public class ScoroTagCombinationsUpdater(GlobalAppSettings globalAppSettings, IE
 
         foreach (var user in await userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
         {
-            if (globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(ie) is { } scoroUser)
+            if (globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(encryption) is { } scoroUser)
             {
                 await tagCombinationsCache.SaveAsync(user.UserId, ToTagCombinations(tasks.Where(t => t.RelatedUsers?.Contains(scoroUser.UserId) == true), settings),
                     cancellationToken).ConfigureAwait(false);

@@ -17,7 +17,7 @@ namespace CyveTor.Server.Plugins.Scoro.Sync;
 /// a Scoro task becomes a time entry of the user's Scoro user on that task. An activity that changed
 /// changes its entry, one that is gone deletes it. Each user's run ends in a sync report.
 /// </summary>
-public class ScoroTimeEntriesSync(GlobalAppSettings globalAppSettings, IE ie, IUserDatabase userDatabase, ServerTagTimelineService serverTagTimelineService,
+public class ScoroTimeEntriesSync(GlobalAppSettings globalAppSettings, ISecretEncryption encryption, IUserDatabase userDatabase, ServerTagTimelineService serverTagTimelineService,
     IActivityReportDatabase activityReportDatabase, TagCombinationsCache tagCombinationsCache, DataAccessApi dataAccessApi,
     ScoroSyncedTimeEntriesDatabase syncedTimeEntriesDatabase, ScoroSyncReportDatabase syncReportDatabase, TimeProvider timeProvider)
 {
@@ -26,7 +26,7 @@ public class ScoroTimeEntriesSync(GlobalAppSettings globalAppSettings, IE ie, IU
         var snapshot = globalAppSettings.GetSnapshot();
         var settings = snapshot.GetScoroSettings();
         var startDate = snapshot.GetScoroSyncStartDate();
-        if (settings is not { SyncToScoro: true } || startDate == null || snapshot.GetScoroConfiguration(ie) == null)
+        if (settings is not { SyncToScoro: true } || startDate == null || snapshot.GetScoroConfiguration(encryption) == null)
         {
             return;
         }
@@ -35,7 +35,7 @@ public class ScoroTimeEntriesSync(GlobalAppSettings globalAppSettings, IE ie, IU
         var synced = await syncedTimeEntriesDatabase.GetAllForTenantAsync(cancellationToken).ConfigureAwait(false);
         foreach (var user in await userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
         {
-            if (globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(ie) is not { } scoroUser)
+            if (globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(encryption) is not { } scoroUser)
             {
                 continue;
             }

@@ -5,7 +5,7 @@ namespace CyveTor.Server.Plugins.Scoro;
 /// <summary>
 /// Hides the Scoro secrets (the API key and the users' tokens) in the stored settings.
 /// </summary>
-public interface IE
+public interface ISecretEncryption
 {
     string Encrypt(string value);
 
@@ -15,7 +15,7 @@ public interface IE
 /// <summary>
 /// The secrets encrypted with the server's key, as the server keeps its own.
 /// </summary>
-public class ServerKeyEncryption : IE
+public class ServerKeyEncryption : ISecretEncryption
 {
     public string Encrypt(string value) => EncryptionHelper.Encrypt(value)!;
 
