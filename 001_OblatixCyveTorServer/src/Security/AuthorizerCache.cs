@@ -142,9 +142,8 @@ namespace Oblatix.CyveTor.Server.Security
             var res = _authorizedOperationsByMemberId?.GetValueOrDefault((memberId, isMemberArchived));
             if (res is null)
             {
-                var otr = (isMemberArchived ? _defaultAuthorizedOperationsWhenMemberArchived : _defaultAuthorizedOperations)
+                res = (isMemberArchived ? _defaultAuthorizedOperationsWhenMemberArchived : _defaultAuthorizedOperations)
                             ?? ReadOnlyDictionary<ResourceKey, IReadOnlySet<Operation>>.Empty;
-                res = otr;
             }
             return res;
         }
