@@ -75,17 +75,17 @@ namespace Oblatix.CyveTor.Server.Timesheets
             // Totals columns span From to To and are grouped by TotalBy, starting weeks on the
             // general first day of week.
             var totalsColumnGenerator = new TotalsColumnGenerator(timesheetParameters.GeneralFirstDayOfWeek, timesheetParameters.TotalBy, false, timesheetParameters.From, timesheetParameters.To);
-            var columnGenerator = await GetTimesheetTreeBuilderAsync(timesheetParameters, totalsColumnGenerator, cancellationToken)
+            var treeBuilder = await GetTimesheetTreeBuilderAsync(timesheetParameters, totalsColumnGenerator, cancellationToken)
                .ConfigureAwait(false);
 
             var translation = await _translationCache.GetTranslationAsync(false, cancellationToken);
-            var treeList = columnGenerator.GetTreeList(true, false, translation);
+            var treeList = treeBuilder.GetTreeList(true, false, translation);
             var appSettingsSnapshot = _appSettings.GetSnapshot();
             var displayDateFormat = appSettingsSnapshot.GetDisplayDateFormat();
             // The grand total column is added only when TotalBy differs from its default value.
             var report = !treeList.Any()
                 ? null
-                : GetReport(treeList, columnGenerator.GetColumnNames(), totalsColumnGenerator.GetTotalsHeaderNames(translation, displayDateFormat), timesheetParameters.TotalBy != default, timesheetParameters.IncludeFirstLastOccurence, timesheetParameters.IncludeNotes, timesheetParameters.Rounding?.IncludeNotRounded ?? false, timesheetParameters.DecimalSeparator, timesheetParameters.TimeSpanFormat
+                : GetReport(treeList, treeBuilder.GetColumnNames(), totalsColumnGenerator.GetTotalsHeaderNames(translation, displayDateFormat), timesheetParameters.TotalBy != default, timesheetParameters.IncludeFirstLastOccurence, timesheetParameters.IncludeNotes, timesheetParameters.Rounding?.IncludeNotRounded ?? false, timesheetParameters.DecimalSeparator, timesheetParameters.TimeSpanFormat
                     , translation.Translate("timesheet.firstOccurrence")
                     , translation.Translate("timesheet.lastOccurrence")
                     , translation.Translate("notes")

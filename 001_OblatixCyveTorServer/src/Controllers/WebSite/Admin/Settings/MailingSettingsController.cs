@@ -141,8 +141,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings
 			// hand an encrypted password on.
 			if (password == "xxxxxxxxx")
 			{
-				var pass = _globalAppSettings.GetSnapshot().GetEmailSettings();
-				password = pass.EmailPassword;
+				var storedEmailSettings = _globalAppSettings.GetSnapshot().GetEmailSettings();
+				password = storedEmailSettings.EmailPassword;
 			}
 			else
 			{

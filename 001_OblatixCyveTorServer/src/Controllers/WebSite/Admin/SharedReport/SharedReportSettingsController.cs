@@ -45,10 +45,10 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.SharedReport
 			_authorizationTokenAccessor.Token.AssertAuthorized(Operation.ChangeAdministrationSettings);
 			// With multitenancy on, only reports owned by the current user are listed; otherwise
 			// every shared report is returned.
-			var sharedReportsDatabase = _multitenancySettings.Enabled
+			var sharedReports = _multitenancySettings.Enabled
 				? await _sharedReportsDatabase.GetSharedReportByOwnerAsync(_userAccessor.User.UserId.ToString(), cancellationToken)
 				: await _sharedReportsDatabase.GetSharedReportsAsync(cancellationToken);
-			return sharedReportsDatabase.Select(sp => new SharedReportSettingsViewModel(sp.Id, sp.Name, sp.Hash, sp.TagCombinations, (TagLabelFilterType) sp.BillableFilterType)).ToArray();
+			return sharedReports.Select(sp => new SharedReportSettingsViewModel(sp.Id, sp.Name, sp.Hash, sp.TagCombinations, (TagLabelFilterType) sp.BillableFilterType)).ToArray();
 		}
 
 		[Authorize]

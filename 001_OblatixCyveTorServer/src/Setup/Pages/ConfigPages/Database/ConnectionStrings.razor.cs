@@ -70,15 +70,15 @@ public partial class ConnectionStrings : ComponentBase
 
             // Validation works on an in-memory copy with the edited strings applied, so nothing is
             // written before the handler has checked them.
-            var settingsTuple = snapshot.GetDynamicSettings();
+            var dynamicSettings = snapshot.GetDynamicSettings();
 
-            settingsTuple = settingsTuple
+            dynamicSettings = dynamicSettings
                 .Update("database.connectionString", Core)
                 .Update("reporting.database.connectionString", Reports);
 
             var navigation = await DatabaseConnectionHandler
                 .HandleExistingDatabaseAndGetNavigationUrl(
-                    settingsTuple, // validation
+                    dynamicSettings, // validation
                     async ct =>
                     {
                         using var updater = await SettingsFileUpdater

@@ -76,8 +76,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
                         : ClientValidStatus.Valid;
                 }
 
-                var classicWindowsActivityTokens = clientUsername.Split('\\');
-				if (classicWindowsActivityTokens.Length != 2) return ClientValidStatus.Invalid;
+                var domainAndUsername = clientUsername.Split('\\');
+				if (domainAndUsername.Length != 2) return ClientValidStatus.Invalid;
 
                 if (!updateClientPassword)
                 {
@@ -87,7 +87,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
 					clientPassword = deploymentFile?.Server?.Password;
                 }
 
-                return CheckWindowsUser(classicWindowsActivityTokens[0], classicWindowsActivityTokens[1], clientPassword)
+                return CheckWindowsUser(domainAndUsername[0], domainAndUsername[1], clientPassword)
                     ? ClientValidStatus.Valid
                     : ClientValidStatus.InvalidPassword;
             }

@@ -16,8 +16,8 @@ public class GetSavedTimesheetDataRequestHandler(ITimesheetDatabase timesheetDat
     {
         var timesheets = await timesheetDatabase.GetAllByOwnerIdAsync(userAccessor.User.UserId, cancellationToken).ConfigureAwait(false);
 
-        var users = timesheets.Select(SavedTimesheetModel.Create).ToArray();
+        var savedTimesheets = timesheets.Select(SavedTimesheetModel.Create).ToArray();
 
-        return new(users);
+        return new(savedTimesheets);
     }
 }

@@ -20,13 +20,13 @@ public class RefreshUserDetailsFromActiveDirectoryRequestHandler(IAuthorizationT
 
         // With no user ID every user is refreshed; the single-user lookup ignores the caller's
         // cancellation token.
-        var windowsUsers = request.UserId is null ? await userDatabase.GetAllUsersAsync(cancellationToken) : await userDatabase.GetUsersAsync(CancellationToken.None, request.UserId.Value);
+        var allUsers = request.UserId is null ? await userDatabase.GetAllUsersAsync(cancellationToken) : await userDatabase.GetUsersAsync(CancellationToken.None, request.UserId.Value);
         // Only Windows users are sent to the directory refresh, compared without regard to case;
         // others in the request are skipped silently.
-        var users = windowsUsers.Where(x => x.UserType.EqualsIgnoringCase("Windows"));
+        var windowsUsers = allUsers.Where(x => x.UserType.EqualsIgnoringCase("Windows"));
         // Runs with no cancellation, so a refresh once started is not cut short by the request
         // ending.
-        await userService.UpdateUserDetailsFromActiveDirectoryAsync(users, CancellationToken.None);
+        await userService.UpdateUserDetailsFromActiveDirectoryAsync(windowsUsers, CancellationToken.None);
         return Unit.Value;
     }
 }

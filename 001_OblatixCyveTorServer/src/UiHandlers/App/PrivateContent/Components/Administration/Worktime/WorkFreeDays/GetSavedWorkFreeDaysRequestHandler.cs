@@ -24,8 +24,8 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Admini
             _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ManageWorkingTimeSettings);
             // A snapshot is read so the list reflects one consistent settings state even if
             // settings change during the request.
-            var workDays = _globalAppSettings.GetSnapshot().GetWorkFreeDays();
-            var uiPresentableFreeDays = workDays.Select(x =>
+            var workFreeDays = _globalAppSettings.GetSnapshot().GetWorkFreeDays();
+            var uiPresentableFreeDays = workFreeDays.Select(x =>
             {
                 // Only the date part is formatted with WorkFreeDayDateFormat under the invariant
                 // culture, so output does not vary with server locale and matches what

@@ -187,9 +187,9 @@ public class SearchService(ITimelineService timelineService,
 			true, cancellationToken).ConfigureAwait(false);
 
 		var activities = AsyncEnumerable.Empty<ActivityReportActivity>();
-		foreach (var activityIds in activityIdsByTimelineKey.Keys)
+		foreach (var timelineKey in activityIdsByTimelineKey.Keys)
 		{
-			activities = activities.Concat(activityReader.GetAsync(new ActivityReader.GetActivitiesQuery.ByActivityId(activityIds, activityIdsByTimelineKey[activityIds]), cancellationToken));
+			activities = activities.Concat(activityReader.GetAsync(new ActivityReader.GetActivitiesQuery.ByActivityId(timelineKey, activityIdsByTimelineKey[timelineKey]), cancellationToken));
 		}
 
 		await exporter.ExportHeaderAsync(cancellationToken);
