@@ -75,9 +75,8 @@ public class V3TimelinesController(
             timelines.Timelines,
             Operation.ViewAnyTimeline,
             cancellationToken);
-        // Despite the name, this holds the keys that passed the ViewContent check. It drives the
-        // last flag passed to the resource.
-        var timelinesWithEditContentAccess = viewableTimelines.Select(t => t.TimelineKey).ToHashSet();
+        // It drives the last flag passed to the resource.
+        var timelinesWithContentAccess = viewableTimelines.Select(t => t.TimelineKey).ToHashSet();
         var deviceEnvironmentId = _appSettings.GetSnapshot().GetEnvironmentEnvironmentId();
         // Server tag timelines are detected against this server's own environment id, and only
         // among the timelines already fetched.
@@ -94,7 +93,7 @@ public class V3TimelinesController(
             id => timelines.Users[id],
             id => _timelineLockService.IsTimelineLocked(id),
             id => serverTagTimelines.Contains(id),
-            id => timelinesWithEditContentAccess.Contains(id)
+            id => timelinesWithContentAccess.Contains(id)
         );
     }
 

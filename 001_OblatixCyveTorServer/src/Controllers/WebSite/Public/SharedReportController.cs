@@ -252,8 +252,8 @@ public class SharedReportController : Controller
                 continue;
             }
 
-            // Despite the name, this sums hours, for example 1.5 + 2.25 = 3.75.
-            double totalSecondsInGroup = groupItems.Sum(t => t.TotalHours);
+            // For example 1.5 + 2.25 = 3.75 hours.
+            double totalHoursInGroup = groupItems.Sum(t => t.TotalHours);
 
             // With maxResultCount 10, 7 items already emitted and 5 in this group, only 3 are kept
             // and the group is flagged incomplete. A group that lands exactly on the limit is also
@@ -264,12 +264,12 @@ public class SharedReportController : Controller
                 groupItems = [.. groupItems.Take(maxResultCount - resultCount)];
                 // The group total is still the sum before truncation, so it can exceed the items
                 // shown.
-                groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime(TimeOnly.MinValue) : column.Date.ToDateTime(TimeOnly.MinValue), groupItems, totalSecondsInGroup, false));
+                groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime(TimeOnly.MinValue) : column.Date.ToDateTime(TimeOnly.MinValue), groupItems, totalHoursInGroup, false));
                 break;
             }
 
             resultCount += groupItems.Length;
-            groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime(TimeOnly.MinValue) : column.Date.ToDateTime(TimeOnly.MinValue), groupItems, totalSecondsInGroup, true));
+            groups.Add(new SharedReportTableGroupViewModel(column.Date == default ? fromDate.ToDateTime(TimeOnly.MinValue) : column.Date.ToDateTime(TimeOnly.MinValue), groupItems, totalHoursInGroup, true));
             ++i;
         }
 

@@ -65,9 +65,9 @@ public class AttendanceItem
             IEnumerable<KeyValuePair<DateOnly, GroupDayWorkSummary[]>> filteredByWorkdays =
                 x.Value.Where(v => workDays.Contains(v.Key));
 
-            // Despite the name, these are workdays with zero active time strictly before today, so
+            // These are workdays with zero active time strictly before today, so
             // the current and future days are never counted as absent.
-            DateOnly[] activeDays = filteredByWorkdays.SelectMany(wd => wd.Value.Where(v =>
+            DateOnly[] absentDays = filteredByWorkdays.SelectMany(wd => wd.Value.Where(v =>
                 v.ActiveTime == TimeSpanSeconds.Zero && v.Date < today)
             ).Select(d => d.Date).ToArray();
             // Counts come from one group's per-day summaries, so a date with several summaries is
@@ -85,8 +85,8 @@ public class AttendanceItem
                     .ToArray().Length,
 
                 AbsentWorkdayCount = groupByUnit == GroupByUnit.Month
-                    ? activeDays.Length
-                    : activeDays.Except(leavesByGroup?.LeaveWorkDays ?? []).ToArray().Length,
+                    ? absentDays.Length
+                    : absentDays.Except(leavesByGroup?.LeaveWorkDays ?? []).ToArray().Length,
 
                 ActiveWorkFreeDayCount = x.Value
                     .Where(v => workDays.Contains(v.Key) == false)

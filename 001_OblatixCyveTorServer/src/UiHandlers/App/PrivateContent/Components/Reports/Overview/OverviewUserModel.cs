@@ -37,7 +37,7 @@ public record OverviewUserModel(
         var today = DateOnly.FromDateTime(clientNow);
         // Example: 7.5 hours becomes 27000 seconds.
         var generalExpectedUserWorkHoursInSeconds = Convert.ToInt32(TimeSpan.FromHours(generalExpectedUserWorkHours).TotalSeconds);
-        const int daysWeekLength = 100;
+        const int percentFactor = 100;
         return
         [
             ..dayWorkSummaryMapWithUsernames.Select(x =>
@@ -93,12 +93,12 @@ public record OverviewUserModel(
                                                          ?? generalExpectedUserWorkHoursInSeconds;
 
                 var awayDuringWork = dayWorkSummary?.AwayTime is null ? (int?)null : (int)dayWorkSummary.AwayTime;
-                // Null when either value is missing. A zero work time becomes null at line 75, so
+                // Null when either value is missing. A zero work time becomes null above, where workingTimeToday is set, so
                 // this never divides by zero. Example: away 1800 s and worked 28800 s give 6.25,
                 // which rounds to 6.2 because decimal rounding defaults to round-half-to-even.
                 var percentAway =
                     awayDuringWork is { } && workingTimeToday is { }
-                        ? Math.Round((decimal)awayDuringWork.Value / workingTimeToday.Value * (decimal)daysWeekLength, 1)
+                        ? Math.Round((decimal)awayDuringWork.Value / workingTimeToday.Value * (decimal)percentFactor, 1)
                         : (decimal?)null;
 
                 // Both ranges include their start date and leave out the client's today, so a day
