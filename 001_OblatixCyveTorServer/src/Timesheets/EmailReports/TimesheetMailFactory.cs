@@ -18,10 +18,10 @@ public class TimesheetMailFactory(TranslationCache translationCache, GlobalAppSe
         var translation = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
         var settings = appSettings.GetSnapshot();
         var range = DateRangeHelper.Format(dateRangeType.ToMailingDateRangeType(), interval, translation);
-        var made = CustomDateTimeFormatter.Format(TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcNow, DateTimeKind.Utc), settings.GetTimeZoneInfoOrLocal()),
+        var createdTime = CustomDateTimeFormatter.Format(TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcNow, DateTimeKind.Utc), settings.GetTimeZoneInfoOrLocal()),
             settings.GetDisplayDateFormat(), settings.GetDisplayHourFormat());
         var model = new TimesheetReportMailTemplateViewModel($"{name}: {range}",
-            translation.Translate(attachment is null ? "timesheet.mail.noData" : "timesheet.mail.attached").Replace("{range}", range).Replace("{time}", made));
+            translation.Translate(attachment is null ? "timesheet.mail.noData" : "timesheet.mail.attached").Replace("{range}", range).Replace("{time}", createdTime));
 
         return new Mail
         {

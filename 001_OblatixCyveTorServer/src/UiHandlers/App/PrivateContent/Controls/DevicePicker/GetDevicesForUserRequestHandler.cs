@@ -46,7 +46,7 @@ public class GetDevicesForUserRequestHandler : IRequestHandler<GetDevicesForUser
 		// timelines on the same device give a single entry. A missing device record passes null to
 		// GetDeviceDisplayName. The current environment id is passed so the helper can name the
 		// server's own device apart from others.
-		var devices1 = timelines.Where(t => t.OwnerId == _userAccessor.User.UserId).DistinctBy(t => t.EnvironmentId).Select(t => new DeviceModel(_timelinesViewHelper.GetDeviceName(t.EnvironmentId, environment.EnvironmentId, () => t.GetDeviceDisplayName(devices.GetValueOrDefault(t.EnvironmentId))), t.EnvironmentId)).ToArray();
-		return new GetDevicesForUserResponse(devices1);
+		var deviceModels = timelines.Where(t => t.OwnerId == _userAccessor.User.UserId).DistinctBy(t => t.EnvironmentId).Select(t => new DeviceModel(_timelinesViewHelper.GetDeviceName(t.EnvironmentId, environment.EnvironmentId, () => t.GetDeviceDisplayName(devices.GetValueOrDefault(t.EnvironmentId))), t.EnvironmentId)).ToArray();
+		return new GetDevicesForUserResponse(deviceModels);
 	}
 }

@@ -35,12 +35,12 @@ public class GetProductivityAssignmentsForGroupRequestHandler(IAuthorizationToke
             .Where(a => a.Key.Group == requestAssignmentGroup)
             .OrderBy(a => a.Key.Assignee is null ? 0 : 1).ThenBy(a => a.Key.Assignee?.Type == AssigneeType.User ? 0 : 1).ThenBy(a => a.Key.Assignee?.Id)
             .ToArray();
-        var strings = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
+        var translation = await translationCache.GetTranslationAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
 
         // Teams and users are sorted by display name for the pickers, independent of the
         // assignment order above.
         return new(
-            AssigneeTypeNames.Get(strings).Select(AssigneeTypeNameModel.Create).ToArray(),
+            AssigneeTypeNames.Get(translation).Select(AssigneeTypeNameModel.Create).ToArray(),
             teams.Select(AssigneeNameModel.Create).OrderBy(a => a.Name).ToArray(),
             users.Select(AssigneeNameModel.Create).OrderBy(a => a.Name).ToArray(),
             assignments.Select(GroupAssignmentModel.Create).ToArray()

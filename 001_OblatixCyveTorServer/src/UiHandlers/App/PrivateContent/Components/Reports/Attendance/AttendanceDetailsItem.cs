@@ -30,9 +30,9 @@ public class AttendanceDetailsItem
         DayStartShift dayStartShift)
     {
         // Each leave is expanded into one entry per covered date within the range, passing the
-        // work-free and additional work days; a null leave list leaves store and dateItems null.
-        var store = leaves?.SelectMany(x => LeavesByDate.CreateFromResult(x, rangeService, fromDate, toDate, workFreeDays, additionalWorkDays)).ToArray();
-        var dateItems = store?.GroupBy(x => x.Date).ToArray();
+        // work-free and additional work days; a null leave list leaves leavesByDate and dateItems null.
+        var leavesByDate = leaves?.SelectMany(x => LeavesByDate.CreateFromResult(x, rangeService, fromDate, toDate, workFreeDays, additionalWorkDays)).ToArray();
+        var dateItems = leavesByDate?.GroupBy(x => x.Date).ToArray();
         
         return rangeService.GetAllDays(fromDate, toDate).Select(d =>
         {

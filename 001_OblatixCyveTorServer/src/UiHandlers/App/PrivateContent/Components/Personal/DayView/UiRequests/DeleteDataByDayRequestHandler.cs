@@ -82,12 +82,12 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
                     // other updates to it.
                     using (var timelineLock = await _timelineLockService.LockAndGetTimelineForUpdateAsync(timeline.TimelineKey, TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false))
                     {
-                        var result2 = await _activityService.DeleteActivitiesAsync(timelineLock.Timeline, selections, cancellationToken).ConfigureAwait(false);
+                        var deleteResult = await _activityService.DeleteActivitiesAsync(timelineLock.Timeline, selections, cancellationToken).ConfigureAwait(false);
                         // A timeline is reported only if something was actually deleted; the last
                         // change id is what the client uses to resync.
-                        if (result2.Item2.Any())
+                        if (deleteResult.Item2.Any())
                         {
-                            changedTimelines.Add(new TimelineLastChangeModel(result2.Item1.TimelineKey, result2.Item2.Last().ChangeId.Format()));
+                            changedTimelines.Add(new TimelineLastChangeModel(deleteResult.Item1.TimelineKey, deleteResult.Item2.Last().ChangeId.Format()));
                         }
                     }
                 }

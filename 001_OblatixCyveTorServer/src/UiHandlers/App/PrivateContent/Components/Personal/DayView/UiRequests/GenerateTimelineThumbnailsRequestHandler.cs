@@ -25,10 +25,10 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
         /// </summary>
         public async Task<GenerateTimelineThumbnailsResponse> Handle(GenerateTimelineThumbnailsRequest request, CancellationToken cancellationToken)
         {
-            var x = await _screenshotsService.GenerateThumbnails(request.Urls, request.EnvironmentId, _screenshotsControllerHelper.GenerateThumbnail, cancellationToken).ConfigureAwait(false);
+            var screenshotList = await _screenshotsService.GenerateThumbnails(request.Urls, request.EnvironmentId, _screenshotsControllerHelper.GenerateThumbnail, cancellationToken).ConfigureAwait(false);
 
             // The service result is copied into the response field by field.
-            return new GenerateTimelineThumbnailsResponse(x.EnvironmentId, x.Screenshots, x.Timestamp);
+            return new GenerateTimelineThumbnailsResponse(screenshotList.EnvironmentId, screenshotList.Screenshots, screenshotList.Timestamp);
         }
     }
 }

@@ -157,10 +157,10 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Person
             }
 
             cancellationToken.ThrowIfCancellationRequested();
-            return CreateGenerateThumbnails(environmentId, diff.Select(CreateScreenshotResource).ToArray());
+            return CreateScreenshotList(environmentId, diff.Select(CreateScreenshotResource).ToArray());
         }
 
-        private ScreenshotListModel CreateGenerateThumbnails(string environmentId, TimelineScreenshotModel[] screenshots, string? timestamp = null)
+        private ScreenshotListModel CreateScreenshotList(string environmentId, TimelineScreenshotModel[] screenshots, string? timestamp = null)
         {
             return new ScreenshotListModel(environmentId, screenshots, timestamp);
         }

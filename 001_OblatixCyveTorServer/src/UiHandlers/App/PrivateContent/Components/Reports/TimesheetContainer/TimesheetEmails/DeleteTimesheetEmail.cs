@@ -25,9 +25,9 @@ public class DeleteTimesheetEmailRequestHandler : IRequestHandler<DeleteTimeshee
     public async Task<Unit> Handle(DeleteTimesheetEmailRequest request, CancellationToken cancellationToken) {
         // The lists are read from a snapshot taken before the updater is obtained, so the commit
         // writes back lists built from that earlier read.
-        var state = _globalAppSettings.GetSnapshot();
-        var timesheetEmailData = state.GetEmailTimesheetReports();
-        var timesheetEmailState = state.GetEmailTimesheetReportingState();
+        var snapshot = _globalAppSettings.GetSnapshot();
+        var timesheetEmailData = snapshot.GetEmailTimesheetReports();
+        var timesheetEmailState = snapshot.GetEmailTimesheetReportingState();
         var updater = await _globalAppSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false);
         using (updater) {
             // A missing list is written back as empty rather than null, so deleting from empty
