@@ -107,7 +107,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
                  timesheetParameters.IncludeNotes,
                  totalsColumnGenerator,
                  timesheetParameters.DayStartShift,
-                 GetElapsedSecondsForDateAsync(null, timesheetParameters.DayStartShift));
+                 GetElapsedSecondsForDate(null, timesheetParameters.DayStartShift));
 
             // A null source list is passed through as null, leaving the factory to decide the
             // unrestricted case; duplicate sources collapse in the set.
@@ -161,7 +161,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
         /// fromTo, when given, holds an hour range as [from, to] for the day; it is moved back by
         /// DayStartShift so it lines up with the shifted activity times.
         /// </summary>
-        private Func<TimeSheetActivity, DateTime, int> GetElapsedSecondsForDateAsync(int[] fromTo, DayStartShift dayStartShift)
+        private Func<TimeSheetActivity, DateTime, int> GetElapsedSecondsForDate(int[] fromTo, DayStartShift dayStartShift)
         {
             var fromHour = 0;
             var toHour = 0;

@@ -51,7 +51,7 @@ public class GetPersonalLeaveChartRequestHandler : IRequestHandler<GetPersonalLe
         var additionalWorkDays = appSettings.GetAdditionalWorkDays().Where(x => from <= x.Key && x.Key <= to).ToDictionary();
 
         var model = GetPersonalLeaveChartResponseFactory.Create(leavesBefore, rangeService, from, to, workFreeDays, additionalWorkDays);
-        var weekendsAndWorkFreeDays = GetWeekendsAndWorkFreeDaysAsync(from, to);
+        var weekendsAndWorkFreeDays = GetWeekendsAndWorkFreeDays(from, to);
         // Weekend and work-free day items are appended after the leave items, so a date can appear
         // both as a leave item and as a day-type item.
         model = model with { Items = model.Items.Concat(weekendsAndWorkFreeDays).ToArray() };
@@ -62,7 +62,7 @@ public class GetPersonalLeaveChartRequestHandler : IRequestHandler<GetPersonalLe
     /// Builds one chart item per weekend day or configured work-free day in the range; additional
     /// work days only affect how each of those dates is classified.
     /// </summary>
-    private LeaveChartModelItem[] GetWeekendsAndWorkFreeDaysAsync(DateOnly from, DateOnly to)
+    private LeaveChartModelItem[] GetWeekendsAndWorkFreeDays(DateOnly from, DateOnly to)
     {
         var rangeService = _rangeServiceProvider.Create();
         var weekendDays = rangeService.GetWeekendDays(from, to);

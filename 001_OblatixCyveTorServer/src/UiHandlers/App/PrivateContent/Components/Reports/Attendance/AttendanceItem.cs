@@ -47,7 +47,7 @@ public class AttendanceItem
         // is neither subtracted nor counted.
         if (groupByUnit is not GroupByUnit.Day && !isSingleUser || isSingleUser)
         {
-            leavesByUsers = CreateDataForAttendanceDetailsAsync(
+            leavesByUsers = CreateDataForAttendanceDetails(
                 fromDate,
                 toDate,
                 groupByUnit,
@@ -133,7 +133,7 @@ public class AttendanceItem
     /// <summary>
     /// Returns one leave entry per user, or one per team for a single user under Month grouping.
     /// </summary>
-    private static LeaveByGroup[] CreateDataForAttendanceDetailsAsync(
+    private static LeaveByGroup[] CreateDataForAttendanceDetails(
         DateOnly from,
         DateOnly to,
         GroupByUnit groupByUnit,
