@@ -54,7 +54,7 @@ public class UiRequestAuthenticationMiddleware
             // Adapted from https://github.com/dotnet/aspnetcore/blob/main/src/Security/Authorization/Policy/src/AuthorizationMiddlewareResultHandler.cs
 
             var policyProvider = context.RequestServices.GetRequiredService<IAuthorizationPolicyProvider>();
-            var defaultPolicy = (AuthorizationPolicy?)await policyProvider.GetDefaultPolicyAsync();
+            var defaultPolicy = await policyProvider.GetDefaultPolicyAsync();
             var policyEvaluator = context.RequestServices.GetRequiredService<IPolicyEvaluator>();
 
             // Sets HttpContext.User from the default policy's schemes; the result is ignored here

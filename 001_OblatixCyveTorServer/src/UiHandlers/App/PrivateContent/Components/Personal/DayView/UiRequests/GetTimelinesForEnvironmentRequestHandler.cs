@@ -25,7 +25,7 @@ public class GetTimelinesForEnvironmentRequestHandler : IRequestHandler<GetTimel
         // handle null.
         return result == null
             ? null
-            : new GetTimelinesForEnvironmentResponse((int)result.ShiftDayStart.Hours, result.Users,
+            : new GetTimelinesForEnvironmentResponse(result.ShiftDayStart.Hours, result.Users,
                 result.ServerTimelineExists);
     }
 }
