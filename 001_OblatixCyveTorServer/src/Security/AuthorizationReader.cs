@@ -45,8 +45,7 @@ public class AuthorizationReader
 		var operations = _authorizerCache.GetAuthorizedOperations(user.UserId, user.IsArchived);
 		var authorizedResourceIds = _authorizerCache.GetAuthorizedResourceIds(user.UserId, user.IsArchived);
 
-		var token = new AuthorizationToken(operations, authorizedResourceIds);
-		return token;
+		return new AuthorizationToken(operations, authorizedResourceIds);
 	}
 
 	public Task<ServerUser[]> GetAuthorizedUsersAsync(ResourceKey resourceKey, Operation operation, ServerUser[] users,
@@ -67,10 +66,9 @@ public class AuthorizationReader
 		await _authorizerCache.RefreshIfStaleAsync(AuthorizerCacheMaxAge, cancellationToken).ConfigureAwait(false);
 		// A user is kept if the operation is granted on any one of the resource keys, not all of
 		// them.
-		var usersWithAccess = users.Where(u => resourceKeys.Any(resourceKey =>
+		return users.Where(u => resourceKeys.Any(resourceKey =>
 			this._authorizerCache.GetAuthorizedOperations(u.UserId, u.ActiveStatus == ServerUser.EActiveStatus.Archived).TryGetValue(resourceKey, out var operations) &&
 			operations.Contains(operation))).ToArray();
-		return usersWithAccess;
 	}
 
 	public async Task AssertAuthorizedAsync(AuthorizationToken token, int? targetUserId, Operation operation, CancellationToken cancellationToken = default)

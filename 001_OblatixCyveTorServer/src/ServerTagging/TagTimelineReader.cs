@@ -26,13 +26,11 @@ namespace Oblatix.CyveTor.Server.ServerTagging
         /// </summary>
         public async Task<Timeline> GetTagTimelineAsync(CancellationToken cancellationToken)
         {
-            var serverTagTimeline = await _serverTagTimelineService
+            return await _serverTagTimelineService
                 .GetServerTagTimelineAsync(
                     _userAccessor.User.UserId,
                     cancellationToken)
                 .ConfigureAwait(false);
-
-            return serverTagTimeline;
         }
     }
 }

@@ -83,15 +83,13 @@ namespace Oblatix.CyveTor.Server.Timesheets
             var appSettingsSnapshot = _appSettings.GetSnapshot();
             var displayDateFormat = appSettingsSnapshot.GetDisplayDateFormat();
             // The grand total column is added only when TotalBy differs from its default value.
-            var report = !treeList.Any()
+            return !treeList.Any()
                 ? null
                 : GetReport(treeList, treeBuilder.GetColumnNames(), totalsColumnGenerator.GetTotalsHeaderNames(translation, displayDateFormat), timesheetParameters.TotalBy != default, timesheetParameters.IncludeFirstLastOccurence, timesheetParameters.IncludeNotes, timesheetParameters.Rounding?.IncludeNotRounded ?? false, timesheetParameters.DecimalSeparator, timesheetParameters.TimeSpanFormat
                     , translation.Translate("timesheet.firstOccurrence")
                     , translation.Translate("timesheet.lastOccurrence")
                     , translation.Translate("notes")
                     , translation.Translate("total"));
-
-            return report;
         }
 
 
@@ -292,9 +290,7 @@ namespace Oblatix.CyveTor.Server.Timesheets
                 data.Add(row.ToArray());
             }
 
-            var report = new TimesheetReport(header.ToArray(), data.ToArray());
-
-            return report;
+            return new TimesheetReport(header.ToArray(), data.ToArray());
         }
     }
 }

@@ -37,10 +37,8 @@ namespace Oblatix.CyveTor.Server.ServerTagging.Validation
                 .GetUserTagCombinationsAsync(user.UserId, user.Username, cancellationToken)
                 .ConfigureAwait(false);
 
-            var approvedTagsContainer = _approvedTagsService
+            return _approvedTagsService
                 .GetApprovedTagsContainer(tagCombinationsWithHash);
-
-            return approvedTagsContainer;
         }
     }
 }

@@ -48,10 +48,8 @@ public class TimesheetReportFileGenerator
             globalAppSettingsSnapshot.GetDisplayDecimalSeparator(),
             globalAppSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat());
 
-        string fileName = await _exportTimesheetService
+        return await _exportTimesheetService
             .CreateTempExportFile(parameters, exportType, globalAppSettingsSnapshot.GetExportSettings(), globalAppSettingsSnapshot.GetGeneralFirstDayOfWeek(), cancellationToken)
             .ConfigureAwait(false);
-
-        return fileName;
     }
 }

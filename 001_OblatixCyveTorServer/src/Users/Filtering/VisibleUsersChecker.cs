@@ -36,8 +36,7 @@ public class VisibleUsersChecker
     /// </summary>
     public async Task<ServerUser[]> GetAllUsersVisibleToCurrentUserAsync(CancellationToken cancellationToken = default)
     {
-        var users = await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
-        return users;
+        return await GetUsersVisibleToCurrentUserAsync(null, cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>

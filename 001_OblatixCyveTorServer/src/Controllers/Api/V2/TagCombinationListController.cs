@@ -27,8 +27,7 @@ public class TagCombinationListController : Controller
     [ApiVersion(2)]
     public async Task<IActionResult> Get(bool? getAll, CancellationToken cancellationToken)
     {
-        var result = await _combinationListControllerHelper.GetTagCombinationListAsync(getAll, HttpContext, cancellationToken);
-        return result;
+        return await _combinationListControllerHelper.GetTagCombinationListAsync(getAll, HttpContext, cancellationToken);
     }
         
     [HttpPost]
@@ -36,7 +35,6 @@ public class TagCombinationListController : Controller
     public async Task<IActionResult> Post([FromBody] TagCombinationListResource tagCombinationList)
     {
         // The V2 body needs the URI builder to convert into the V3 shape before it is saved.
-        var result = await _combinationListControllerHelper.SetTagCombinationListAsync(V3TagCombinationListResource.CreateV3TagCombinationListResource(tagCombinationList, _uris));
-        return result;
+        return await _combinationListControllerHelper.SetTagCombinationListAsync(V3TagCombinationListResource.CreateV3TagCombinationListResource(tagCombinationList, _uris));
     }
 }

@@ -223,10 +223,9 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Public
             var encryptedSecret = EncryptionHelper.Encrypt(secret);
             // The secret is encrypted before it is compared, because both stored secrets are held
             // encrypted. SingleOrDefault throws if more than one user matches.
-            var user = _userCache.Users
+            return _userCache.Users
                 .SingleOrDefault(x => x.LockSecret == encryptedSecret ||
                                       x.PasswordResetSecret == encryptedSecret);
-            return user;
         }
 
         private async Task UnlockUserAsync(string password, ServerUser user, string lockSecret, CancellationToken cancellationToken)

@@ -69,7 +69,7 @@ public static class CustomWorkTimeSettingsHelper
 		}
 
 		// ToDictionary throws if two custom entries share an OwnerId.
-		var customWorkTime = settingsSnapshot
+		return settingsSnapshot
 			.GetWorkTimeCustomWorkTime()
 			.ToDictionary(x => x.OwnerId,
 				x => x.ExpectedWorkHours?.Enabled == true
@@ -77,8 +77,6 @@ public static class CustomWorkTimeSettingsHelper
 						.FromHours(x.ExpectedWorkHours.Hours!.MustNotBeNull("x.ExpectedWorkHours.Hours"))
 						.TotalSeconds)
 					: expectedWorkHoursSettings.Hours!.ExpectedWorkHoursToSeconds());
-
-		return customWorkTime;
 	}
 
 	/// <summary>
@@ -94,7 +92,7 @@ public static class CustomWorkTimeSettingsHelper
 			return new Dictionary<int, RequiredPresence>();
 		}
 
-		var expectedPresenceByUser = settingsSnapshot
+		return settingsSnapshot
 			.GetWorkTimeCustomWorkTime()
 			.ToDictionary(ws => ws.OwnerId,
 				ws => ws.RequiredPresence?.Enabled == true
@@ -103,7 +101,6 @@ public static class CustomWorkTimeSettingsHelper
 						ws.RequiredPresence.EndTimeOfDay!.MustNotBeNull("ws.RequiredPresence.EndTimeOfDay"))
 					: new RequiredPresence(workTimeRequiredPresence.StartTimeOfDay,
 						workTimeRequiredPresence.EndTimeOfDay));
-		return expectedPresenceByUser;
 	}
 
 	#endregion

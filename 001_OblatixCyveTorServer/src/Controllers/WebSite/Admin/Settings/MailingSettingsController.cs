@@ -57,8 +57,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings
 		public EmailModel GetMailingSettings()
 		{
 			_authorizationTokenAccessor.Token.AssertAuthorized(Operation.ChangeEmailSettings);
-			var settings = new EmailModel(_globalAppSettings.GetSnapshot());
-			return settings;
+			return new EmailModel(_globalAppSettings.GetSnapshot());
 		}
 
 		[Authorize(Policy = "IsNotCloud")]

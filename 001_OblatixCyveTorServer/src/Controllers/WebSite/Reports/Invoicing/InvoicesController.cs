@@ -48,8 +48,7 @@ public class InvoicesController : Controller
 			// A missing id returns an empty result without touching the database.
 			if (id == null)
 				return null;
-			var result = await _invoiceDatabase.GetAsync(id.Value, cancellationToken);
-			return result;
+			return await _invoiceDatabase.GetAsync(id.Value, cancellationToken);
 		}
 
 		[HttpGet]
@@ -73,8 +72,7 @@ public class InvoicesController : Controller
 			var invoices = await _invoiceDatabase.GetAllAsync(cancellationToken);
 			// The last invoice is the one with the highest Id, not the latest date. An empty set
 			// gives null.
-			var last = invoices.MaxBy(x => x.Id);
-			return last;
+			return invoices.MaxBy(x => x.Id);
 		}
 
 		[HttpGet]
@@ -129,8 +127,7 @@ public class InvoicesController : Controller
 			var settings = snap.GetInvoicingSettings();
 			if (settings == null)
 				return null;
-			var dto = settings.CreateDto();
-			return dto;
+			return settings.CreateDto();
 		}
 
 		[HttpPost]

@@ -118,9 +118,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.General
         public async Task<TimeZoneViewModel[]> GetTimeZones(
             CancellationToken cancellationToken)
         {
-            TimeZoneViewModel[] models = 
-                await _generalSettingsControllerService.GetTimeZones(cancellationToken);
-            return models;
+            return await _generalSettingsControllerService.GetTimeZones(cancellationToken);
         }
 
         [Authorize]

@@ -70,11 +70,9 @@ public class GetPersonalLeaveChartRequestHandler : IRequestHandler<GetPersonalLe
         var workFreeDays = appSettings.GetWorkFreeDays().Where(x => from <= x.Key && x.Key <= to).ToDictionary();
         var additionalWorkDays = appSettings.GetAdditionalWorkDays().Where(x => from <= x.Key && x.Key <= to).ToDictionary();
         // Union removes duplicates, so a holiday that falls on a weekend yields a single item.
-        var items = weekendDays.Union(workFreeDays.Keys)
+        return weekendDays.Union(workFreeDays.Keys)
             .Select(x => new LeaveChartModelItem(
                 x, DayWorkTypeInfoViewModel.CreateFromModel(DayWorkTypeInfoModel.Create(x, workFreeDays, additionalWorkDays, x.IsWeekend()))))
             .ToArray();
-
-        return items;
     }
 }

@@ -55,7 +55,6 @@ public class AttendanceExportUserDetailsRequestHandler(
             today: clientContextAccessor.Context.Time.ToDateOnly(),
             currentUserId: userAccessor.User.UserId,
             cancellationToken);
-        var fsr = await fileDataExportService.GetExportFileAsync(csvQuery, exportType, appSettings.GetSnapshot().GetExportSettings(), cancellationToken).ConfigureAwait(false);
-        return fsr;
+        return await fileDataExportService.GetExportFileAsync(csvQuery, exportType, appSettings.GetSnapshot().GetExportSettings(), cancellationToken).ConfigureAwait(false);
     }
 }

@@ -156,9 +156,8 @@ public class ProductivityAndCategoriesTopGroupsService
 
         // GetModelsAsync stops once startAt plus maxResultCount matches have been yielded, so Skip
         // and Take page over the matches in report order. A null maxResultCount means no limit.
-        var result = await GetModelsAsync().Skip(startAt).Take(maxResultCount ?? int.MaxValue).ToArrayAsync(cancellationToken)
+        return await GetModelsAsync().Skip(startAt).Take(maxResultCount ?? int.MaxValue).ToArrayAsync(cancellationToken)
             .ConfigureAwait(false);
-        return result;
     }
 
     /// <summary>

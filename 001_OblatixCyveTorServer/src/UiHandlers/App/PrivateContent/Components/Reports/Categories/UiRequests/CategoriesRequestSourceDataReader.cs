@@ -14,7 +14,7 @@ public class CategoriesRequestSourceDataReader(CategoriesSourceDataService categ
   public async Task<CategoriesSourceData> GetAsync(ICategoriesRequest request,
     CancellationToken cancellationToken = default)
   {
-    var dayTimeTotals = await _categoriesSourceDataService.GetAsync(
+    return await _categoriesSourceDataService.GetAsync(
       request.From,
       request.To,
       request.UserIds.Select(u => TeamMember.Parse(u).UserId).ToArray(),
@@ -22,7 +22,5 @@ public class CategoriesRequestSourceDataReader(CategoriesSourceDataService categ
       request.DaysOfWeek,
       request.HoursOfDay,
       cancellationToken).ConfigureAwait(false);
-
-    return dayTimeTotals;
   }
 }
