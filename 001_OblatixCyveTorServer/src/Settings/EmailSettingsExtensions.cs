@@ -1,3 +1,4 @@
+using Oblatix.CyveTor.Server.Mailing;
 using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Server.Settings;
@@ -18,7 +19,7 @@ public static class EmailSettingsExtensions
         return new EmailAccountSettings(
             snapshot.Get<string?>("email.fromDisplayName") ?? EmailAccountSettings.DefaultFromDisplayName,
             snapshot.Get<string?>("email.fromAddress"),
-            snapshot.Get<int?>("email.smtpProviderId") ?? 0,
+            snapshot.Get<int?>("email.smtpProviderId") ?? PredefinedSmtpProviderDic.Custom,
             snapshot.Get<int?>("email.port"),
             snapshot.Get<string?>("email.hostName"),
             snapshot.Get<bool>("email.authEnabled"),

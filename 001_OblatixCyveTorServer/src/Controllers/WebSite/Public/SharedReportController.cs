@@ -167,7 +167,7 @@ public class SharedReportController : Controller
 
             // Billable filter type 1 is treated as billable-only; every other value includes all
             // activities.
-            bool onlyBillable = sharedReport.BillableFilterType == 1;
+            bool onlyBillable = sharedReport.BillableFilterType == (int)TagLabelFilterType.With;
 
             TotalType totalByEnum = GetTimeSheetTotalByFromGroupByParam(groupBy);
             TotalsColumnGenerator totalsColumnGenerator = new(settingsSnapshot.GetGeneralFirstDayOfWeek(), totalByEnum, false, from, to);

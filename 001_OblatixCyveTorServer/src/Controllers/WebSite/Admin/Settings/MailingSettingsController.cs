@@ -110,7 +110,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings
 
 			updater.SetEmailFromAddress(string.IsNullOrWhiteSpace(fromMailAddress) ? null : fromMailAddress);
 			// Provider id 0 is stored as null.
-			updater.SetEmailSmtpProviderId(predefinedSmtpProviderId != 0 ? predefinedSmtpProviderId : null);
+			updater.SetEmailSmtpProviderId(predefinedSmtpProviderId != PredefinedSmtpProviderDic.Custom ? predefinedSmtpProviderId : null);
 			updater.SetEmailPort(port);
 			updater.SetEmailHostName(string.IsNullOrWhiteSpace(hostName) ? null : hostName);
 			updater.SetEmailAuthEnabled(authEnabled);
