@@ -53,9 +53,8 @@ public class ActivityReader(DataProvider dataProvider) : IExternalSourceActivity
                 }
 
                 // A GroupId missing from Groups throws KeyNotFoundException.
-                var externalSourceActivity = new ExternalSourceActivity(Guid.NewGuid().ToString(), webSourceActivity.GroupId != null ? groups[webSourceActivity.GroupId] : customGroup,
+                yield return new ExternalSourceActivity(Guid.NewGuid().ToString(), webSourceActivity.GroupId != null ? groups[webSourceActivity.GroupId] : customGroup,
                     webSourceActivity.Name ?? timeline.Name, null, fromLocalTime > from ? fromLocalTime : from, toLocalTime < to ? toLocalTime : to);
-                yield return externalSourceActivity;
             }
         }
 

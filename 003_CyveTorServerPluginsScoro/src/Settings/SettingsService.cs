@@ -422,12 +422,10 @@ public class SettingsService
             return false;
         }
 
-        var users = (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
+        return (await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false))
             .Where(user => user.UserId != _userAccessor.User.UserId)
             .Select(user => _globalAppSettings.GetSnapshot(SettingsScopes.User(user.UserId)).GetScoroUserData(_encryption))
             .Any(userData => userData?.UserId == userId);
-        
-        return users;
     }
     
     private string CreateErrorMessage(Translation translation, string message)

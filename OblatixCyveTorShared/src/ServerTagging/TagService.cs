@@ -88,9 +88,8 @@ public class TagService(ITimelineService timelineService, IActivityReportDatabas
             }
         }
 
-        var updated = await timelineService.AddChangesAsync(timeline, changes.ToArray(), "Tags", appSettings.GetSnapshot().GetCurrentSystemEnvironment(), false, cancellationToken)
+        return await timelineService.AddChangesAsync(timeline, changes.ToArray(), "Tags", appSettings.GetSnapshot().GetCurrentSystemEnvironment(), false, cancellationToken)
             .ConfigureAwait(false);
-        return updated;
     }
 
     private static EntityValues Values(TagActivityToSave activity, (DateTime Start, DateTime End) time, string? editedBy)
