@@ -365,8 +365,8 @@ public class DataAccessApi
     }
 
     // The address is the setting scoro.url, the subdomain put in for {0}.
-    private string CreateUrl(string domainName, string endpoint) =>
-        string.Format(_globalAppSettings.GetSnapshot().Get<string?>("scoro.url") ?? "https://{0}.scoro.com/api/v2/", domainName) + endpoint;
+    private string CreateUrl(string subDomain, string endpoint) =>
+        string.Format(_globalAppSettings.GetSnapshot().Get<string?>("scoro.url") ?? "https://{0}.scoro.com/api/v2/", subDomain) + endpoint;
 
     /// <summary>
     /// A fresh snapshot is read on every call, so changes to the settings apply from the next

@@ -25,7 +25,7 @@ public class DocumentDatabaseWithCaching<TDocument, TId, TEntity>(DocumentDataba
     private Dictionary<TId, TDocument>? _documents;
     private DateTime _loadedUtcTime;
 
-    private DocumentConfiguration<TDocument> Document => configuration.DocumentConfiguration;
+    private DocumentConfiguration<TDocument> DocumentConfiguration => configuration.DocumentConfiguration;
 
     public async Task<TEntity[]> GetAllAsync(CancellationToken cancellationToken)
     {
@@ -47,7 +47,7 @@ public class DocumentDatabaseWithCaching<TDocument, TId, TEntity>(DocumentDataba
         await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            await documentDatabase.DeleteAsync(Document.DocumentType, configuration.FormatId(id), cancellationToken).ConfigureAwait(false);
+            await documentDatabase.DeleteAsync(DocumentConfiguration.DocumentType, configuration.FormatId(id), cancellationToken).ConfigureAwait(false);
             _documents?.Remove(id);
         }
         finally
@@ -58,7 +58,7 @@ public class DocumentDatabaseWithCaching<TDocument, TId, TEntity>(DocumentDataba
 
     private async Task<TEntity> SaveAsync(TDocument document, bool create, CancellationToken cancellationToken)
     {
-        var id = configuration.ParseId(Convert.ToString(Document.GetId(document))!);
+        var id = configuration.ParseId(Convert.ToString(DocumentConfiguration.GetId(document))!);
         await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
@@ -66,17 +66,17 @@ public class DocumentDatabaseWithCaching<TDocument, TId, TEntity>(DocumentDataba
             var exists = documents.TryGetValue(id, out var stored);
             if (create ? exists : !exists || !Equals(configuration.GetVersion(stored!), configuration.GetVersion(document)))
             {
-                throw new DBConcurrencyException($"{Document.DocumentType} {id} was changed.");
+                throw new DBConcurrencyException($"{DocumentConfiguration.DocumentType} {id} was changed.");
             }
 
-            var metadata = new DocumentMetadata(configuration.FormatId(id), Document.GetOwner(document), Document.NextTimestamp(Document.GetTimestamp(document)));
+            var metadata = new DocumentMetadata(configuration.FormatId(id), DocumentConfiguration.GetOwner(document), DocumentConfiguration.NextTimestamp(DocumentConfiguration.GetTimestamp(document)));
             var content = JObject.FromObject(document!, Serializer);
-            foreach (var member in Document.NotSerialized)
+            foreach (var member in DocumentConfiguration.NotSerialized)
             {
                 content.Remove(member.ToCamelCase());
             }
 
-            await documentDatabase.SaveAsync(Document.DocumentType, metadata.Id, new StoredDocument(metadata.Owner, metadata.Timestamp, content), cancellationToken).ConfigureAwait(false);
+            await documentDatabase.SaveAsync(DocumentConfiguration.DocumentType, metadata.Id, new StoredDocument(metadata.Owner, metadata.Timestamp, content), cancellationToken).ConfigureAwait(false);
             var saved = Read(metadata.Id, new StoredDocument(metadata.Owner, metadata.Timestamp, content));
             documents[id] = saved;
             return configuration.ToEntity(saved);
@@ -104,8 +104,8 @@ public class DocumentDatabaseWithCaching<TDocument, TId, TEntity>(DocumentDataba
     {
         if (_documents == null || DateTime.UtcNow - _loadedUtcTime > configuration.CacheMaxAge)
         {
-            var stored = await documentDatabase.GetAllAsync<StoredDocument>(Document.DocumentType, cancellationToken).ConfigureAwait(false);
-            _documents = stored.Select(s => Read(null, s)).ToDictionary(d => configuration.ParseId(Convert.ToString(Document.GetId(d))!));
+            var stored = await documentDatabase.GetAllAsync<StoredDocument>(DocumentConfiguration.DocumentType, cancellationToken).ConfigureAwait(false);
+            _documents = stored.Select(s => Read(null, s)).ToDictionary(d => configuration.ParseId(Convert.ToString(DocumentConfiguration.GetId(d))!));
             _loadedUtcTime = DateTime.UtcNow;
         }
 
@@ -115,7 +115,7 @@ public class DocumentDatabaseWithCaching<TDocument, TId, TEntity>(DocumentDataba
     private TDocument Read(string? id, StoredDocument stored)
     {
         var document = stored.Document.ToObject<TDocument>(Serializer)!;
-        return Document.UpdateDocumentMetadata(document, new DocumentMetadata(id ?? Convert.ToString(Document.GetId(document))!, stored.Owner, stored.Timestamp));
+        return DocumentConfiguration.UpdateDocumentMetadata(document, new DocumentMetadata(id ?? Convert.ToString(DocumentConfiguration.GetId(document))!, stored.Owner, stored.Timestamp));
     }
 
     private record StoredDocument(string? Owner, string? Timestamp, JObject Document);
