@@ -75,7 +75,7 @@ public class V3TimelinesController(
             timelines.Timelines,
             Operation.ViewAnyTimeline,
             cancellationToken);
-        // It drives the last flag passed to the resource.
+        // The keys of the viewable timelines drive the last flag passed to the resource.
         var timelinesWithContentAccess = viewableTimelines.Select(t => t.TimelineKey).ToHashSet();
         var deviceEnvironmentId = _appSettings.GetSnapshot().GetEnvironmentEnvironmentId();
         // Server tag timelines are detected against this server's own environment id, and only

@@ -93,9 +93,10 @@ public record OverviewUserModel(
                                                          ?? generalExpectedUserWorkHoursInSeconds;
 
                 var awayDuringWork = dayWorkSummary?.AwayTime is null ? (int?)null : (int)dayWorkSummary.AwayTime;
-                // Null when either value is missing. A zero work time becomes null above, where workingTimeToday is set, so
-                // this never divides by zero. Example: away 1800 s and worked 28800 s give 6.25,
-                // which rounds to 6.2 because decimal rounding defaults to round-half-to-even.
+                // Null when either value is missing. A zero work time becomes null above, where
+                // workingTimeToday is set, so this never divides by zero. Example: away 1800 s and
+                // worked 28800 s give 6.25, which rounds to 6.2 because decimal rounding defaults to
+                // round-half-to-even.
                 var percentAway =
                     awayDuringWork is { } && workingTimeToday is { }
                         ? Math.Round((decimal)awayDuringWork.Value / workingTimeToday.Value * (decimal)percentFactor, 1)
