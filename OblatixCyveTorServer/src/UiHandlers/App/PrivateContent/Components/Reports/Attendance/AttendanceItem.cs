@@ -205,20 +205,11 @@ public class AttendanceItem
             return leavesByGroups.FirstOrDefault();
         }
 
-        // In other groupings, the entry is matched by id. SingleOrDefault throws if two entries
-        // share the same first id part.
-        if (groupByUnit is not GroupByUnit.Month || isSingleUser)
-        {
-            return groupId is null
-                ? null
-                : leavesByGroups.SingleOrDefault(l => l.GroupId ==
-                                                     (groupId.Contains(';') ? groupId.Split(";").First() : groupId));
-        }
-
-        // For several users under Month grouping, the user's entry matching the group id is used.
+        // In other groupings, several users under Month grouping included, the entry is matched by
+        // id. SingleOrDefault throws if two entries share the same first id part.
         return groupId is null
             ? null
-            : leavesByGroups.FirstOrDefault(l => l.GroupId ==
+            : leavesByGroups.SingleOrDefault(l => l.GroupId ==
                                                  (groupId.Contains(';') ? groupId.Split(";").First() : groupId));
     }
 }
