@@ -24,6 +24,7 @@ public class LeaveTests(ServerFixture server)
         await ServerFixture.RequestAsync(admin, "EditLeaveType", new { id = training, typeName = "Course", color = "#00AA00" });
         Assert.Equal(HttpStatusCode.BadRequest, (await ServerFixture.PostRequestAsync(admin, "EditLeaveType", new { id = 1, typeName = "Holiday", color = "#000000" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await ServerFixture.PostRequestAsync(admin, "DeleteLeaveType", new { id = 1 })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await ServerFixture.PostRequestAsync(rosaClient, "EditLeaveType", new { typeName = "Rosa's", color = "#000000" })).StatusCode);
 
         await ServerFixture.RequestAsync(rosaClient, "EditLeave", new { from = "2027-02-01", to = "2027-02-02", typeId = training, dayFractionType = "Entire", timestamp = "" });
         Assert.Equal(1, (await ServerFixture.RequestAsync(admin, "ConfirmDeleteLeavesForLeaveType", new { id = training }))["leaveCount"]!.GetValue<int>());

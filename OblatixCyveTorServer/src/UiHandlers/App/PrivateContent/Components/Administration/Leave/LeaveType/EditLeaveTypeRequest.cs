@@ -13,14 +13,18 @@ public record EditLeaveTypeRequest(int? Id, string TypeName, string Color) : IRe
 public class EditLeaveTypeRequestHandler : IRequestHandler<EditLeaveTypeRequest>
 {
 	private readonly LeaveTypeDatabase _leaveTypeDatabase;
+	private readonly IAuthorizationTokenAccessor _authorizationTokenAccessor;
 
-	public EditLeaveTypeRequestHandler(LeaveTypeDatabase leaveTypeDatabase)
+	public EditLeaveTypeRequestHandler(LeaveTypeDatabase leaveTypeDatabase, IAuthorizationTokenAccessor authorizationTokenAccessor)
 	{
 		_leaveTypeDatabase = leaveTypeDatabase;
+		_authorizationTokenAccessor = authorizationTokenAccessor;
 	}
 
 	public async Task<Unit> Handle(EditLeaveTypeRequest request, CancellationToken cancellationToken)
 	{
+		_authorizationTokenAccessor.Token.AssertAuthorized(Operation.ConfigureLeaveOfAbsence);
+
 		if (string.IsNullOrEmpty(request.TypeName))
 			throw new ValidationException("Name cannot be empty");
 
