@@ -62,6 +62,16 @@ public class SearchTests(ServerFixture server)
         var mail = (await ServerFixture.RequestAsync(client, "Search", new { @params = new { all.from, all.to, filter = "mail" } })).AsArray()[1]!["activityId"]!.GetValue<int>();
         var selected = await ServerFixture.PostRequestAsync(client, "ExportSelectedSearchResult", new { activities = new[] { new { timelineKey = "dagny-apps", activityId = mail } }, exportType = "Excel", fileName = "dagny.xlsx" });
         Assert.Equal("PK", System.Text.Encoding.ASCII.GetString((await selected.Content.ReadAsByteArrayAsync())[..2]));
+        await server.CreateUserAsync("dagfinn", password: "Dagfinn-Pass-1357");
+        using var dagfinn = await server.SignInAsync("dagfinn", "Dagfinn-Pass-1357");
+        dagfinn.DefaultRequestHeaders.Add("CyveTor-Env-EnvironmentId", "dagfinn-pc");
+        await ServerFixture.V3PostAsync(dagfinn, "api/timelines", new { timelineKey = "dagfinn-apps", name = "Apps", schema = new { name = "Application" } });
+        await ServerFixture.V3PostAsync(dagfinn, "api/timelines/dagfinn-apps/changes", new { schema = new { name = "Application" }, changes = new[] { new { entityId = "f1", values = new { start = "2027-01-12T11:00:00Z", end = "2027-01-12T11:20:00Z", name = "Mail" } } } });
+        var theirs = (await ServerFixture.RequestAsync(dagfinn, "Search", new { @params = new { all.from, all.to } })).AsArray()[1]!["activityId"]!.GetValue<int>();
+        var mixed = await ServerFixture.PostRequestAsync(client, "ExportSelectedSearchResult", new { activities = new[] { new { timelineKey = "dagny-apps", activityId = mail }, new { timelineKey = "dagfinn-apps", activityId = theirs } }, exportType = "Csv", fileName = "dagny.csv" });
+        Assert.Equal(2, (await mixed.Content.ReadAsStringAsync()).TrimEnd().Split(Environment.NewLine).Length);
+        var noTags = await ServerFixture.PostRequestAsync(dagfinn, "ExportSearchResult", new { searchParams = new { all.from, all.to, timelineTypes = new[] { "Tag" } }, exportType = "Csv", fileName = "dagfinn.csv" });
+        Assert.Equal("Device,Start,End,Duration,Tag,Notes", (await noTags.Content.ReadAsStringAsync()).TrimStart('\uFEFF').TrimEnd());
         await ServerFixture.RequestAsync(client, "ExportSearchResult", new { searchParams = all, exportType = "Csv", fileName = ".." }, HttpStatusCode.InternalServerError);
         File.Delete("dagny.csv");
         File.Delete("dagny.xlsx");

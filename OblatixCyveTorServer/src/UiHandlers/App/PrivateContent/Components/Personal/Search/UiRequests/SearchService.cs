@@ -146,7 +146,7 @@ public class SearchService(ITimelineService timelineService,
 			fileName,
 			exportType,
 			query.TimelineTypes?.Length == 1 ? query.TimelineTypes.First() : null,
-			query.TimelineTypes?.Length == 1 ? timelines.First().Schema.Type.BaseType?.Name : null,
+			query.TimelineTypes?.Length == 1 ? timelines.FirstOrDefault()?.Schema.Type.BaseType?.Name : null,
 			true, cancellationToken).ConfigureAwait(false);
 
 		await exporter.ExportHeaderAsync(cancellationToken);
@@ -187,7 +187,7 @@ public class SearchService(ITimelineService timelineService,
 			true, cancellationToken).ConfigureAwait(false);
 
 		var activities = AsyncEnumerable.Empty<ActivityReportActivity>();
-		foreach (var timelineKey in activityIdsByTimelineKey.Keys)
+		foreach (var timelineKey in timelines.Select(t => t.TimelineKey))
 		{
 			activities = activities.Concat(activityReader.GetAsync(new ActivityReader.GetActivitiesQuery.ByActivityId(timelineKey, activityIdsByTimelineKey[timelineKey]), cancellationToken));
 		}
