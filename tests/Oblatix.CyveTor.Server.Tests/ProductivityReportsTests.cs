@@ -78,6 +78,7 @@ public class ProductivityReportsTests(ServerFixture server)
         var top = new { query.from, query.to, query.userIds, query.teamId, query.daysOfWeek, query.hoursOfDay, startAt = 0, filter = "kaja", categoryIds = new[] { 1, 2 } };
         Assert.Equal("KajaWrite.exe:Work:3600|KajaChat.exe:Communication:1200", string.Join("|", (await ServerFixture.RequestAsync(admin, "GetCategoriesByTopApplications", top))["items"]!.AsArray()
             .Select(i => $"{i!["name"]}:{i["categoryName"]}:{i["totalTime"]!["seconds"]}")));
+        Assert.Equal(3, (await ServerFixture.RequestAsync(admin, "GetCategoriesByTopApplications", top with { categoryIds = (int[]?)null }))["items"]!.AsArray().Count);
         var export = await ServerFixture.PostRequestAsync(admin, "ExportCategoriesByTopApplications", new { top.from, top.to, top.userIds, top.teamId, top.daysOfWeek, top.hoursOfDay, top.startAt, top.filter, top.categoryIds, exportType = 1 });
         Assert.Equal("PK", System.Text.Encoding.ASCII.GetString((await export.Content.ReadAsByteArrayAsync())[..2]));
 

@@ -65,7 +65,7 @@ public class GetCategoriesByTopApplicationsRequestHandler(
           a => a.Key.Group.Key.ToLowerInvariant(),
           a => a.Value.CategoryId);
     // Asks for at most 50 groups. Groups whose category is Ignore are passed as the excluded
-    // category, and only categories listed in the request are kept.
+    // category, and only categories listed in the request (all of them, when none are listed) are kept.
     var groups = await productivityAndCategoriesTopGroupsService.GetTopGroupsAsync(
       request.From,
       request.To,
@@ -80,7 +80,7 @@ public class GetCategoriesByTopApplicationsRequestHandler(
       hasAssignees,
       a => a.CategoryId,
       CategoryIds.Ignore,
-      request.CategoryIds.ToHashSet(),
+      request.CategoryIds?.ToHashSet() ?? categoriesById.Keys.ToHashSet(),
       (group, categoryId) => new CategoriesByTopApplicationsModel(
         group.Group.Name,
         categoriesById[categoryId].Name,
